@@ -1,0 +1,8 @@
+using UnityEditor;
+
+using UnityEngine;
+
+/// <summary>
+/// Marker only. Any effect comes from a property drawer registered for this type.
+/// </summary>
+public class NotEditableAttribute : PropertyAttribute { }

@@ -1,0 +1,12 @@
+using JalroLix.AbsurdServer;
+
+
+namespace Tangle
+{
+    public class ClientNotConnected
+    {
+        public ClientNotConnected()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Tangle
+{
+    public class NotAuthorizedError : ClientError
+    {
+        public override ErrorCode Code => ErrorCode.NOT_AUTHORIZED;
+        public NotAuthorizedError()
+        {
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+
+namespace Tangle.App.Services.AudioFX
+{
+    /// <summary>
+    /// Listens for the local cursor's visibility only while the cursor service is connected. It
+    /// subscribes on connect and unsubscribes on disconnect.
+    /// </summary>
+    public class CursorAudio : IDisposable
+    {
+        private readonly ICursorStatesProvider _cursors;
+        private readonly IAudioFXService _fx;
+        private readonly ITangleLogger _logger;
+
+        public CursorAudio(ICursorStatesProvider cursors, IAudioFXService fx, ITangleLogger logger)
+        {
+            _cursors = cursors;
+            _fx = fx;
+            _logger = logger;
+
+            _cursors.ServiceConnected += OnServiceConnected;
+            _cursors.ServiceDisconnected += OnServiceDisconnected;
+        }
+
+        public void Dispose()
+        {
+            _cursors.ServiceConnected -= OnServiceConnected;
+            _cursors.ServiceDisconnected -= OnServiceDisconnected;
+        }
+
+        private void OnServiceConnected(Service service)
+        {
+            // No cursor state means no handler is attached, so no cursor sound plays for this
+            // connection.
+            if (_cursors.LocalCursorState == null)
+            {
+                _logger.Error("Service connected but LocalCursorState == null");
+                return;
+            }
+            _cursors.LocalCursorState.IsVisibleChanged += OnVisibilityChanged;
+        }
+
+        private void OnServiceDisconnected(Service service, ServiceDisconnectReason reason)
+        {
+            // If the cursor state is already gone, the handler attached on connect cannot be
+            // detached here.
+            if (_cursors.LocalCursorState == null)
+            {
+                _logger.Warning("OnServiceDisconnected but LocalCursorState == null. Potential order-of-operations problem.");
+                return;
+            }
+            _cursors.LocalCursorState.IsVisibleChanged -= OnVisibilityChanged;
+        }
+
+        private void OnVisibilityChanged(ICursorState cursor, bool visible)
+        {
+            _fx.Play(visible ? AudioKey.MOVEMODECURSOR_ON : AudioKey.MOVEMODECURSOR_OFF, 1f);
+        }
+    }
+}

@@ -1,0 +1,272 @@
+// Stand-in for the backend server behind JalroLix.AbsurdServer: one in-process store per server
+// address, seeded from the embedded seed.json (accounts, servers, memberships), holding tokens,
+// profiles, bits and uploads, and serving uploaded files over HTTP at `/files/{hash}` when the
+// address is loopback. RevokeToken, RemoveMembership and Reset are what only an operator could do.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace JalroLix.AbsurdServer
+{
+    public sealed class ServerStore
+    {
+        internal sealed class Account
+        {
+            public uint userId;
+            public string emailAddress;
+            public string password;
+            public string displayName;
+        }
+
+        internal sealed class ServerRecord
+        {
+            public Server server;
+            public bool openToNewAccounts;
+        }
+
+        internal sealed class StoredUpload
+        {
+            public Upload upload;
+            public uint serverId;
+        }
+
+        private sealed class Seed
+        {
+            public int pageSize;
+            public List<Account> users;
+            public List<ServerRecord> servers;
+            public List<Membership> memberships;
+        }
+
+        private static readonly Dictionary<string, ServerStore> Stores = new Dictionary<string, ServerStore>();
+
+        private readonly Uri _baseUri;
+        private HttpListener _fileServer;
+
+        internal int PageSize;
+        internal List<Account> Accounts;
+        internal List<ServerRecord> Servers;
+        internal List<Membership> Memberships;
+        internal Dictionary<string, uint> Tokens;
+        internal Dictionary<(uint serverId, uint userId), MembershipProfile<JObject>> Profiles;
+        internal SortedDictionary<uint, Bit<JObject>> Bits;
+        internal SortedDictionary<uint, StoredUpload> Uploads;
+        internal Dictionary<string, byte[]> Files;
+        internal uint LastBitId, LastUploadId;
+
+        private ServerStore(Uri baseUri)
+        {
+            _baseUri = baseUri;
+            Reset();
+        }
+
+        // One store per scheme, host and port; the base URI's path does not matter.
+        internal static ServerStore For(Uri baseUri)
+        {
+            string key = baseUri.GetLeftPart(UriPartial.Authority);
+            lock (Stores)
+            {
+                if (!Stores.TryGetValue(key, out var store)) Stores.Add(key, store = new ServerStore(baseUri));
+                return store;
+            }
+        }
+
+        // Back to the seed: accounts, servers, memberships and profiles as seeded; no tokens, bits or uploads.
+        public void Reset()
+        {
+            Seed seed;
+            using (var stream = typeof(ServerStore).Assembly.GetManifestResourceStream("AbsurdServer.seed.json"))
+            using (var reader = new StreamReader(stream))
+                seed = JsonConvert.DeserializeObject<Seed>(reader.ReadToEnd());
+            lock (this)
+            {
+                PageSize = seed.pageSize;
+                Accounts = seed.users;
+                Servers = seed.servers;
+                Memberships = seed.memberships.Select(m => WithServer(m.userId, m.serverId, m.type)).ToList();
+                Tokens = new Dictionary<string, uint>();
+                Profiles = new Dictionary<(uint, uint), MembershipProfile<JObject>>();
+                foreach (var m in Memberships)
+                    SetProfile(m.serverId, m.userId, new JObject { ["DisplayName"] = Accounts.First(a => a.userId == m.userId).displayName });
+                Bits = new SortedDictionary<uint, Bit<JObject>>();
+                Uploads = new SortedDictionary<uint, StoredUpload>();
+                Files = new Dictionary<string, byte[]>();
+                LastBitId = LastUploadId = 0;
+            }
+        }
+
+        public void RevokeToken(string token)
+        {
+            lock (this) Tokens.Remove(token);
+        }
+
+        public void RemoveMembership(uint userId, uint serverId)
+        {
+            lock (this)
+            {
+                Memberships.RemoveAll(m => m.userId == userId && m.serverId == serverId);
+                Profiles.Remove((serverId, userId));
+            }
+        }
+
+        internal static string Now() => DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
+
+        internal static MessageException Error(ErrorCode code, HttpStatusCode status) => new MessageException(code.ToString(), code, status);
+
+        // The calls below run under lock (this).
+
+        internal Membership WithServer(uint userId, uint serverId, MembershipType type)
+        {
+            var server = Servers.First(s => s.server.serverId == serverId).server;
+            return new Membership { userId = userId, serverId = serverId, type = type, name = server.name, description = server.description, uuid = server.uuid };
+        }
+
+        internal Account FindAccount(string emailAddress) =>
+            Accounts.FirstOrDefault(a => string.Equals(a.emailAddress, emailAddress, StringComparison.OrdinalIgnoreCase));
+
+        internal User IssueToken(Account account)
+        {
+            var bytes = new byte[24];
+            RandomNumberGenerator.Fill(bytes);
+            string token = Convert.ToHexString(bytes).ToLowerInvariant();
+            Tokens.Add(token, account.userId);
+            return new User { userId = account.userId, emailAddress = account.emailAddress, authToken = token };
+        }
+
+        internal Account Authorize(string token)
+        {
+            if (token == null || !Tokens.TryGetValue(token, out uint userId)) throw Error(ErrorCode.NotAuthorized, HttpStatusCode.Unauthorized);
+            return Accounts.First(a => a.userId == userId);
+        }
+
+        internal void RequireMember(Account account, uint serverId)
+        {
+            if (!Memberships.Any(m => m.userId == account.userId && m.serverId == serverId))
+                throw Error(ErrorCode.MemberNotFound, HttpStatusCode.Forbidden);
+        }
+
+        internal MembershipProfile<JObject> SetProfile(uint serverId, uint userId, JObject data)
+        {
+            var profile = new MembershipProfile<JObject> { userId = userId, updatedAt = Now(), data = (JObject)data.DeepClone() };
+            Profiles[(serverId, userId)] = profile;
+            return Copy(profile);
+        }
+
+        internal static MembershipProfile<JObject> Copy(MembershipProfile<JObject> p) =>
+            new MembershipProfile<JObject> { userId = p.userId, updatedAt = p.updatedAt, data = (JObject)p.data.DeepClone() };
+
+        internal Bit<JObject> FindBit(Account account, uint bitId)
+        {
+            if (!Bits.TryGetValue(bitId, out var bit)) throw Error(ErrorCode.NotFound, HttpStatusCode.NotFound);
+            RequireMember(account, bit.serverId);
+            return bit;
+        }
+
+        internal Bit<JObject> CreateBit(Account account, Bit<JObject> proto)
+        {
+            RequireMember(account, proto.serverId);
+            string now = Now();
+            var bit = new Bit<JObject>
+            {
+                bitId = ++LastBitId, serverId = proto.serverId, appId = proto.appId, userId = account.userId, type = proto.type,
+                isPrivate = proto.isPrivate, createdAt = now, updatedAt = now, data = (JObject)proto.data?.DeepClone() ?? new JObject(),
+            };
+            Bits.Add(bit.bitId, bit);
+            return bit.Clone();
+        }
+
+        internal Bit<JObject> UpdateBit(Account account, uint bitId, JObject data)
+        {
+            var bit = FindBit(account, bitId);
+            bit.data = (JObject)data?.DeepClone() ?? new JObject();
+            bit.updatedAt = Now();
+            return bit.Clone();
+        }
+
+        internal Upload AddUpload(Account account, uint serverId, string originalFilename, byte[] bytes)
+        {
+            RequireMember(account, serverId);
+            ServeFiles();
+            string hash = Convert.ToHexString(SHA256.HashData(bytes)).ToLowerInvariant();
+            Files[hash] = bytes;
+            var upload = new Upload { uploadId = ++LastUploadId, hashedFilename = hash, originalFilename = originalFilename };
+            Uploads.Add(upload.uploadId, new StoredUpload { upload = upload, serverId = serverId });
+            return Copy(upload);
+        }
+
+        internal void DeleteUpload(Account account, uint uploadId)
+        {
+            if (!Uploads.TryGetValue(uploadId, out var stored)) throw Error(ErrorCode.NotFound, HttpStatusCode.NotFound);
+            RequireMember(account, stored.serverId);
+            Uploads.Remove(uploadId);
+            string hash = stored.upload.hashedFilename;
+            if (!Uploads.Values.Any(u => u.upload.hashedFilename == hash)) Files.Remove(hash);
+        }
+
+        internal static Upload Copy(Upload u) => new Upload { uploadId = u.uploadId, hashedFilename = u.hashedFilename, originalFilename = u.originalFilename };
+
+        // Starts, once, an HTTP listener on the base URI's loopback host and port.
+        private void ServeFiles()
+        {
+            if (_fileServer != null || !_baseUri.IsLoopback || _baseUri.Scheme != Uri.UriSchemeHttp) return;
+            _fileServer = new HttpListener();
+            _fileServer.Prefixes.Add($"http://{_baseUri.Authority}/");
+            _fileServer.Start();
+            var listener = _fileServer;
+            Task.Run(() => ServeLoop(listener));
+        }
+
+        private async Task ServeLoop(HttpListener listener)
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); }
+                catch (Exception) { return; }
+                try
+                {
+                    var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
+                    byte[] bytes = null;
+                    string name = null;
+                    if (segments.Length >= 2 && segments[^2] == "files")
+                        lock (this)
+                        {
+                            Files.TryGetValue(segments[^1], out bytes);
+                            name = Uploads.Values.Select(u => u.upload).FirstOrDefault(u => u.hashedFilename == segments[^1])?.originalFilename;
+                        }
+                    var response = context.Response;
+                    if (bytes == null) response.StatusCode = 404;
+                    else
+                    {
+                        response.ContentType = ContentType(name);
+                        response.ContentLength64 = bytes.Length;
+                        if (context.Request.HttpMethod != "HEAD") await response.OutputStream.WriteAsync(bytes);
+                    }
+                    response.Close();
+                }
+                catch (Exception e) when (e is HttpListenerException or IOException)
+                {
+                }
+            }
+        }
+
+        private static string ContentType(string fileName)
+        {
+            switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
+            {
+                case ".png": return "image/png";
+                case ".jpg":
+                case ".jpeg": return "image/jpeg";
+                case ".gif": return "image/gif";
+                case ".webp": return "image/webp";
+                default: return "application/octet-stream";
+            }
+        }
+    }
+}

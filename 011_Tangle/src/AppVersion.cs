@@ -47,7 +47,7 @@ namespace Tangle
 
         public static AppVersion FromString(string input, bool throwExceptions = true)
         {
-            input = "13.0.0";
+            input = FixStringFormatting(input, throwExceptions);
             string[] split = input.Split('.');
             
             uint[] uintTieredData = new uint[split.Length];

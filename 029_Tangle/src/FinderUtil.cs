@@ -9,7 +9,7 @@ namespace Tangle {
         /// scene has no roots or nothing matches. Inactive objects are skipped unless
         /// includeInactive is true.
         /// </summary>
-        public static T FindObjectOfTypeInScene<T>(Scene scene, bool includeInactive = false) {
+        public static T FindObjectOfTypeInScene<T>(this Scene scene, bool includeInactive = false) {
             var found = default(T);
             var roots = scene.GetRootGameObjects();
             foreach (var root in roots) {

@@ -141,7 +141,31 @@ namespace UnityEngine
         internal static object NewInstance(Type type)
         {
             var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            return ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
+            var instance = ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
+            if (instance is Object) FillSerializedDefaults(instance, 0);
+            return instance;
+        }
+
+        // As Unity's serializer does for a new object: serialized strings, lists, arrays and [Serializable]
+        // class fields are never null ([SerializeReference] and object references stay null).
+        static void FillSerializedDefaults(object target, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null || f.IsDefined(typeof(SerializeReference), true)) continue;
+                var t = f.FieldType;
+                object value = null;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (IsList(t)) value = Activator.CreateInstance(t);
+                else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition)
+                {
+                    value = NewInstance(t);
+                    FillSerializedDefaults(value, depth + 1);
+                }
+                if (value != null) f.SetValue(target, value);
+            }
         }
 
         static readonly Dictionary<Type, FieldInfo[]> s_SerializedFields = new Dictionary<Type, FieldInfo[]>();

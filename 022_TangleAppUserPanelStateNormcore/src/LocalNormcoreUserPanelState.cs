@@ -8,7 +8,7 @@ using Zenject;
 using Cysharp.Threading.Tasks;
 using UnityEngine.SceneManagement;
 using OneOf;
-using Normal.Realtime.Room;
+using ConnectOptions = Normal.Realtime.Room.ConnectOptions;
 
 namespace Tangle.App.UserPanelState.Normcore
 {

@@ -3,7 +3,7 @@ using JalroLix.AbsurdServer;
 using JalroLix.Core;
 using Cysharp.Threading.Tasks;
 using Normal.Realtime;
-using Normal.Realtime.Room;
+using ConnectOptions = Normal.Realtime.Room.ConnectOptions;
 using OneOf;
 using Tangle.App;
 using Tangle.App.UserPanelState;

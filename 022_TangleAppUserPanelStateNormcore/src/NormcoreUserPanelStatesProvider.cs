@@ -15,7 +15,7 @@ using Cysharp.Threading.Tasks;
 using System.Linq;
 using OneOf;
 using OneOf.Types;
-using Normal.Realtime.Room;
+using ConnectOptions = Normal.Realtime.Room.ConnectOptions;
 using NormCorePreferences = Tangle.App.Preferences.IPreferencesProvider;
 
 namespace Tangle.App.UserPanelState.Normcore

@@ -12,6 +12,17 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
+        public float this[int index]
+        {
+            get => index == 0 ? x : index == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
+            set
+            {
+                if (index == 0) x = value;
+                else if (index == 1) y = value;
+                else throw new IndexOutOfRangeException("Invalid Vector2 index!");
+            }
+        }
+
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 right => new Vector2(1f, 0f);

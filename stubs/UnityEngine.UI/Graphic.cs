@@ -54,8 +54,9 @@ namespace UnityEngine.UI
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public Canvas canvas => GetComponentsInParent<Canvas>().FirstOrDefault(c => c.isActiveAndEnabled);
 
-        // Unity falls back to the default UI material; the stand-in has none until the graphics stand-in gives one.
-        public virtual Material material { get => m_Material; set { m_Material = value; SetVerticesDirty(); } }
+        static Material s_DefaultMaterial;
+        // Unity falls back to the default UI material.
+        public virtual Material material { get => m_Material ? m_Material : s_DefaultMaterial ? s_DefaultMaterial : s_DefaultMaterial = new Material((Shader)null) { name = "Default UI Material" }; set { m_Material = value; SetVerticesDirty(); } }
         public virtual Material materialForRendering => material;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); }

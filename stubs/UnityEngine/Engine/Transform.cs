@@ -173,10 +173,10 @@ namespace UnityEngine
         [NonSerialized] Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100, 100), m_Pivot = new Vector2(0.5f, 0.5f);
         [NonSerialized] float m_Z;
 
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; Resized(); } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; Resized(); } }
-        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; Resized(); } }
-        public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; Resized(); } }
+        public Vector2 anchorMin { get => m_AnchorMin; set { if (m_AnchorMin == value) return; m_AnchorMin = value; Resized(); } }
+        public Vector2 anchorMax { get => m_AnchorMax; set { if (m_AnchorMax == value) return; m_AnchorMax = value; Resized(); } }
+        public Vector2 pivot { get => m_Pivot; set { if (m_Pivot == value) return; m_Pivot = value; Resized(); } }
+        public Vector2 sizeDelta { get => m_SizeDelta; set { if (m_SizeDelta == value) return; m_SizeDelta = value; Resized(); } }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; Changed(); } }
         public Vector3 anchoredPosition3D { get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_Z); set { m_AnchoredPosition = value; m_Z = value.z; Changed(); } }
 

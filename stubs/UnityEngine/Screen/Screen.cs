@@ -25,13 +25,3 @@ namespace UnityEngine
         public int renderingHeight => systemHeight;
     }
 }
-
-namespace UnityEngine.Device
-{
-    public static class Screen { }
-
-    public static class Application
-    {
-        public static string persistentDataPath => UnityEngine.Application.persistentDataPath;
-    }
-}

@@ -127,7 +127,7 @@ namespace Tangle.CommonRealtime
         }
 
         public static async UniTask TryConnectRealtime(
-            Realtime realtime,
+            this Realtime realtime,
             string dataStoreName,
             Room.ConnectOptions connectOptions,
             CancellationToken cancellationToken)

@@ -226,6 +226,12 @@ public class DarkRiftCursorStatesProvider : AbstractCursorStatesProvider
     private void ProcessClientLoggedInAlert(ClientLoggedInAlert clientLoggedInAlert)
     {
         CursorState cursorState = new CursorState((TangleUserId)clientLoggedInAlert.TangleUserId, (TangleSessionId)clientLoggedInAlert.SessionId);
+        // The local cursor may arrive here too, and is subscribed as in the connect response.
+        if (cursorState.TangleUserId == _sessionContext.User.userId)
+        {
+            cursorState.PositionChanged += OnCursorStatePositionChanged;
+            cursorState.IsVisibleChanged += OnLocalCursorStateIsVisibleChanged;
+        }
         OneOf<Success, DuplicateIdError, DuplicateLocalModelError> addCursorStateResult = AddCursorState(cursorState);
 
 
@@ -308,7 +314,7 @@ public class DarkRiftCursorStatesProvider : AbstractCursorStatesProvider
                 {
                     CursorStateChangeUpdate cursorStateChangeUpdatePayload = new CursorStateChangeUpdate
                     {
-                        TangleSessionId = _sessionContext.User.userId.ToString(),
+                        TangleSessionId = _assignedSessionId.ToString(),
                         CursorX = LocalCursorState.Position.X,
                         CursorY = LocalCursorState.Position.Y,
                     };

@@ -13,9 +13,7 @@ using TangleDarkRiftCommon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using Logger = Tangle.Logger;
 using Tangle.Unity;
-using static AbsurdServerV2.AbsurdServerAPI;
 
 namespace Tangle.App.Unity.Normcore
 {
@@ -174,19 +172,20 @@ namespace Tangle.App.Unity.Normcore
             var cursorState = new CursorStateModel
             {
                 userID = userId,
-                position = Input.mousePosition,
+                position = UnityEngine.Input.mousePosition,
                 visibility = false,
                 destroyWhenOwnerLeaves = true,
                 destroyWhenLastClientLeaves = true,
                 preventOwnershipTakeover = true,
             };
 
-            bool inserted = false;
-            _model.cursorStatesDictionary.Insert(localIdString, cursorState, success => inserted = true);
+            bool? inserted = null;
+            _model.cursorStatesDictionary.Insert(localIdString, cursorState, success => inserted = success);
 
             // Whether local data or remote data, ALWAYS wait until the model is inserted in our local scene so that everything is up to date.
             // only then can we get a correct / updated list of cursor states
-            await UniTask.WaitUntil(() => inserted, cancellationToken: cancellationToken);
+            await UniTask.WaitUntil(() => inserted.HasValue, cancellationToken: cancellationToken);
+            if (inserted == false) throw new ErrorCodeException(ErrorCode.RealtimeProvider_FailedToInsertData, $"User ID: {userId} cursor state could not be inserted.");
 
             //after we verified, that it is inserted we can set ownership
             cursorState.SetOwnership(_realtime.clientID, restrictToThisSession: false);

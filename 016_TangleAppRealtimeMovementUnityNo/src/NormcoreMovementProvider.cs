@@ -181,16 +181,16 @@ namespace Tangle.App.RealtimeMovement.Unity.Normcore
         {
             uint.TryParse(bitIDAsString, out uint bitId);
 
-            // A key this client removed through UnSyncPosition has already been taken out of
-            // ProxiesByBitID and disposed, so the echo of that removal only clears the marker. Any
-            // other removal, local or remote, drops the proxy here.
+            // A key this client removes through UnSyncPosition is marked before the Remove, and its
+            // callback takes the proxy out and disposes it, so the echo of that removal only clears
+            // the marker, whichever comes first. Any other removal drops and disposes the proxy here.
             if (_locallyDeSyncedProxiesByBitId.Contains(bitId))
             {
                 _locallyDeSyncedProxiesByBitId.Remove(bitId);
             }
-            else
+            else if (ProxiesByBitID.TryGetValue(bitId, out IRealtimePositionProxy proxy) && RemoveProxy(bitId).IsT0)
             {
-                RemoveProxy(bitId);
+                proxy.Dispose();
             }
         }
 
@@ -286,11 +286,13 @@ namespace Tangle.App.RealtimeMovement.Unity.Normcore
             if (_normcorePositionProxiesByBitIDModel.positionProxiesByBitIDs.ContainsKey(stringKeyBitID))
             {
                 // RealtimePositionProxy is going to be UnSync, internally will destroy the proxy
+                _locallyDeSyncedProxiesByBitId.Add(bitId);
                 _normcorePositionProxiesByBitIDModel.positionProxiesByBitIDs.Remove(stringKeyBitID, success =>
                 {
                     if (!success)
                     {
                         _logger.Error("Failed to remove position proxy with bit ID " + stringKeyBitID);
+                        _locallyDeSyncedProxiesByBitId.Remove(bitId);
                     }
                     else
                     {
@@ -302,8 +304,6 @@ namespace Tangle.App.RealtimeMovement.Unity.Normcore
                         else
                         {
                             realtimePositionProxy.Dispose();
-
-                            _locallyDeSyncedProxiesByBitId.Add(bitId);
                         }
                     }
                 });

@@ -137,7 +137,7 @@ namespace Tangle.App.RealtimeMovement.Unity.Normcore {
             if (targetState.timeStamp < interpolationTime) {
                 //Some packets arrived behind in time, leaving us interpolation for user.
                 //Lets stop and catch up so that it looks a bit better for the user.
-                if (_positionsBufferQueue[2] != null) {
+                if (_positionsBufferQueue.Count > 2) {
                     previousState = _positionsBufferQueue[1];
                     targetState = _positionsBufferQueue[2];
                     //Hold until we catch up in time.

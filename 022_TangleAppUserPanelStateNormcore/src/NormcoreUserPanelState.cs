@@ -51,7 +51,7 @@ namespace Tangle.App.UserPanelState.Normcore
         protected UserPanelStateModel _panelStateRtModel;
 
         /// <summary>
-        /// Starts at zero, so the first room change reports zero as the previous room.
+        /// Seeded from the model, so the first room change reports the room the user was in.
         /// </summary>
         private uint previousRoomID;
 
@@ -62,6 +62,7 @@ namespace Tangle.App.UserPanelState.Normcore
         public NormcoreUserPanelState(UserPanelStateModel model){
             
             _panelStateRtModel = model;
+            previousRoomID = model.currentRoomId;
 
             _panelStateRtModel.currentRoomIdDidChange += OnCurrentRoomChanged;
             _panelStateRtModel.isMicOnDidChange += OnMicOnChanged;

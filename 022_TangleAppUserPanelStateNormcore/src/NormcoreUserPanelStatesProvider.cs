@@ -210,11 +210,12 @@ namespace Tangle.App.UserPanelState.Normcore
             };
 
             string localIdString = Context.User.userId.ToString();
-            bool finishedInsert = false;
-            _model.userPanelStatesDictionary.Insert(localIdString, userPanelState, (b) => finishedInsert = true);
+            bool? finishedInsert = null;
+            _model.userPanelStatesDictionary.Insert(localIdString, userPanelState, (b) => finishedInsert = b);
             // Waits for the insert callback so ownership is set only once the model is part of the
             // shared dictionary; the token ends the wait if the connect is cancelled.
-            await UniTask.WaitUntil(() => finishedInsert, PlayerLoopTiming.Update, cancellationToken);
+            await UniTask.WaitUntil(() => finishedInsert.HasValue, PlayerLoopTiming.Update, cancellationToken);
+            if (finishedInsert == false) throw new ErrorCodeException(ErrorCode.RealtimeProvider_FailedToInsertData, $"User panel state of user {localIdString} could not be inserted.");
             // Ownership is given to this client so that only it can write its own panel state.
             userPanelState.SetOwnership(_realtime.clientID, false);
 

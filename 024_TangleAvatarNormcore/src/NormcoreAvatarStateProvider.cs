@@ -83,12 +83,13 @@ namespace Tangle.Avatar.Normcore
                 preventOwnershipTakeover = true
             };
 
-            // A leftover entry for this user means the key is taken. The connection is dropped,
-            // though execution continues to the insert below.
+            // A leftover entry for this user means the key is taken. The connection is dropped and
+            // preparation fails.
             if (_dictionaryModel.dictionary.ContainsKey(localUserIdString))
             {
                 _logger.Error("Your avatar state has already been added.");
                 _realtime.Disconnect();
+                return (ServiceConnectionError)new DuplicateIdError(_localUser.userId);
             }
 
             var finishedInsert = false;
@@ -220,6 +221,7 @@ namespace Tangle.Avatar.Normcore
 
                 var localAvatarStateToUpdate = GetOrGenerateAvatarState(userId) as NormcoreAvatarState;
                 localAvatarStateToUpdate?.Bind(model);
+                localAvatarStateToUpdate?.RaiseCurrentValues();
 
                 return;
             }
@@ -257,12 +259,13 @@ namespace Tangle.Avatar.Normcore
         }
 
         /// <summary>
-        /// Creates an unbound remote placeholder that a later insert binds. The local user must
-        /// never reach here, because its state always comes from the inserted model.
+        /// Creates an unbound placeholder that a later insert binds. After prepare the local user
+        /// never reaches here, because its state always comes from the inserted model; before it,
+        /// the local user is not known yet and gets a placeholder like anyone else.
         /// </summary>
         protected override IAvatarState GenerateDefaultAvatarState(uint userId)
         {
-            if (userId == _localUser.userId) throw new ArgumentException("trying to add a unbound default avatar state for the local avatar state, this should have a model already");
+            if (userId == _localUser?.userId) throw new ArgumentException("trying to add a unbound default avatar state for the local avatar state, this should have a model already");
 
             var normcoreAvatarState = new NormcoreAvatarState(_logger);
             AddAvatarState(userId, normcoreAvatarState);

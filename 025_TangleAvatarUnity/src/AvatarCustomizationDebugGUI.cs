@@ -94,7 +94,7 @@ namespace Tangle.Avatar.Unity
             {
                 // Resets to the default avatar JSON and reapplies everything.
                 avatarCustomization.SetData(AvatarData.DefaultAvatarDataJson);
-                avatarCustomization.Apply().Forget();
+                avatarCustomization.Apply(avatarCustomization.GetCancellationTokenOnDestroy()).Forget();
             }
 
             GUILayout.EndHorizontal();
@@ -142,7 +142,7 @@ namespace Tangle.Avatar.Unity
             // During a randomize, rows only set data; one full Apply runs here after every row has
             // been set.
             if (randomize)
-                avatarCustomization.Apply().Forget();
+                avatarCustomization.Apply(avatarCustomization.GetCancellationTokenOnDestroy()).Forget();
         }
 
         /// <summary>

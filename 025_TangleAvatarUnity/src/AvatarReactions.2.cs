@@ -14,7 +14,8 @@ namespace Tangle.Avatar.Unity
          HeartEyes = 6,
          StarEyes = 7,
          Sad = 8,
-         Blink = 9
+         Blink = 9,
+         ConfettiBurst = 10
      }
 
      public enum Status

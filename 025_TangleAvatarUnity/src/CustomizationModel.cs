@@ -1,4 +1,3 @@
-using Tangle.Services;
 using UnityEngine;
 
 namespace Tangle.Avatar.Unity
@@ -19,6 +18,7 @@ namespace Tangle.Avatar.Unity
     {
         Full = 0,
         Head = 1,
+        FullBodySecondView = Full,
     }
 
     public enum HairMask
@@ -47,6 +47,9 @@ namespace Tangle.Avatar.Unity
         ApparelColorPalette = 6,
         HeadwearColorPalette = 7,
         EyewearColorPalette = 8,
-        BgColorPalette = 9
+        BgColorPalette = 9,
+        Skin = SkinColorPalette, Hair = HairColorPalette, Eyebrow = EyebrowColorPalette, Facial_Hair = FacialHairColorPalette,
+        Eye = EyeColorPalette, Apparel = ApparelColorPalette, Headwear = HeadwearColorPalette, Eyewear = EyewearColorPalette,
+        Background = BgColorPalette
     }
 }

@@ -37,7 +37,8 @@ namespace Tangle.App.Unity
     {
       Default,
       Body,
-      Clothes
+      Clothes,
+      None = Default, BodyFeatures = Body, Clothing = Clothes
     }
   }
   

@@ -30,9 +30,6 @@ public class UnreliableFloatModel : RealtimeModel {
         _floatValueProperty = new UnreliableProperty<float>((uint) PropertyID.FloatValue, _floatValue);
     }
 
-    protected override void OnParentReplaced(RealtimeModel previousParent, RealtimeModel currentParent) {
-    }
-
     private void FireFloatValueDidChange(float value) {
         try {
             floatValueDidChange?.Invoke(this, value);

@@ -30,9 +30,6 @@ public class UnreliableIntModel : RealtimeModel {
         _intValueProperty = new UnreliableProperty<int>((uint) PropertyID.IntValue, _intValue);
     }
 
-    protected override void OnParentReplaced(RealtimeModel previousParent, RealtimeModel currentParent) {
-    }
-
     private void FireIntValueDidChange(int value) {
         try {
             intValueDidChange?.Invoke(this, value);

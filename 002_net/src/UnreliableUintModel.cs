@@ -30,9 +30,6 @@ public class UnreliableUintModel : RealtimeModel {
         _uintValueProperty = new UnreliableProperty<uint>((uint) PropertyID.UintValue, _uintValue);
     }
 
-    protected override void OnParentReplaced(RealtimeModel previousParent, RealtimeModel currentParent) {
-    }
-
     private void FireUintValueDidChange(uint value) {
         try {
             uintValueDidChange?.Invoke(this, value);

@@ -28,4 +28,19 @@ public class AudioFilterMixer : MonoBehaviour
         _cachedData = new float[bufferLength * channels];
     }
 
+    /// <summary>
+    /// Runs each block of the source's samples through the filters in list order. They work on the
+    /// scratch buffer (a filter may swap it through its ref), which is then copied to the output.
+    /// In synthesizer mode the filters make the sound themselves, so they start from silence.
+    /// </summary>
+    void OnAudioFilterRead(float[] data, int channels)
+    {
+        if (!Initialized) return;
+        if (_cachedData == null || _cachedData.Length != data.Length) _cachedData = new float[data.Length];
+        if (SynthesizerMode) System.Array.Clear(_cachedData, 0, _cachedData.Length);
+        else System.Array.Copy(data, _cachedData, data.Length);
+        for (int i = 0; i < Filters.Count; i++)
+            if (Filters[i] != null) Filters[i].ProcessSamples(ref _cachedData, channels);
+        System.Array.Copy(_cachedData, data, Mathf.Min(data.Length, _cachedData.Length));
+    }
 }

@@ -128,8 +128,8 @@ public class AudioPool : MonoBehaviour, IAudioBehaviour
             return;
 
         // A controller that is still active is only told to stop and stays in PlayingControllers;
-        // it goes back to the queue only on a later call made once its state is NotPlaying.
-        if (controller.State != SourceControllerState.NotPlaying)
+        // it goes back to the queue only on a later call made once its state is Stopped.
+        if (controller.State != AudioSourceController.AudioState.Stopped)
         {
             controller.Stop();
             return;

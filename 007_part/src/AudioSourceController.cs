@@ -1317,7 +1317,7 @@ public class AudioSourceController : MonoBehaviour, IAudioBehaviour, IAudioRTPCX
             // the term is None or a constant of exactly 1.
             if (_currentCue.VolumeRTPC.Type != AudioRTPCTerm.TermType.None
 
-                && (_currentCue.VolumeRTPC.Type != AudioRTPCTerm.TermType.Value
+                && (_currentCue.VolumeRTPC.Type != AudioRTPCTerm.TermType.Constant
 
                 || ((AudioRTPCConstant)_currentCue.VolumeRTPC.Value).ConstantValue != 1f)) // Validation
 
@@ -1327,7 +1327,7 @@ public class AudioSourceController : MonoBehaviour, IAudioBehaviour, IAudioRTPCX
 
 
 
-        RTPC = _currentCue.HasRTPC;
+        RTPC = RTPC && _currentCue.HasRTPC; // The caller's flag, set in Play, can only turn it off.
 
         PerformRTPC(RTPC, Time.deltaTime);
 

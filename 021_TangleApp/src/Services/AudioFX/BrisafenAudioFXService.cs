@@ -42,7 +42,7 @@ namespace Tangle.App.Services.AudioFX
             var sound = AudioManager.Instance.GloablSoundBank.FindAsset(sfxKey.Key);
             if (sound)
             {
-                AudioPlayHelper.Play(sound, position, volume: new AudioVolumeStruct(volume));
+                AudioPlayHelper.Play(sound, position, volumes: new AudioVolumeStruct(volume));
             }
             else
             {

@@ -1,10 +1,13 @@
 // Stand-in for Unity's serialization, inspector and lifecycle attributes (Unity engine). Inspector
 // attributes carry their arguments and do nothing; SerializeField/SerializeReference decide what
-// Instantiate copies; RequireComponent and DefaultExecutionOrder act as in Unity.
+// Instantiate copies; RequireComponent and DefaultExecutionOrder act as in Unity. ISerializationCallbackReceiver is
+// declared for the types that implement it (the stand-in serializer does not call it).
 using System;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver { void OnBeforeSerialize(); void OnAfterDeserialize(); }
+
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeReference : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }

@@ -47,6 +47,28 @@ namespace JalroLix.Tasks
             return _instance;
         }
 
+        /// <summary>
+        /// Draws every open GUI once per IMGUI pass, over a copy because completing a task removes its
+        /// entry. A cancelled token ends its task instead of drawing it, and an exception thrown while
+        /// drawing faults that task alone.
+        /// </summary>
+        private void OnGUI()
+        {
+            foreach (var gui in _guis.ToArray())
+            {
+                var actions = gui.Value;
+                if (actions.CancellationToken.IsCancellationRequested)
+                {
+                    actions.TrySetCancelled(actions.CancellationToken);
+                    continue;
+                }
+
+                try { actions.OnGUI(); }
+                catch (OperationCanceledException) { actions.TrySetCancelled(CancellationToken.None); }
+                catch (Exception e) { actions.TrySetException(e); }
+            }
+        }
+
         public static async UniTask From(Action<Action> onGUI, CancellationToken cancellationToken, Action onClose = null)
         {
             var popupInstance = GetInstance();

@@ -1,7 +1,5 @@
 using JalroLix.AbsurdServer;
 using JalroLix.Core;
-using JalroLix.Core.Scopes;
-using JalroLix.Core.WorkerQueues;
 using Cysharp.Threading.Tasks;
 using Normal.Realtime;
 using Normal.Realtime.Collections;

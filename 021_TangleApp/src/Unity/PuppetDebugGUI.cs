@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 using JalroLix.AbsurdServer;
 using JalroLix.Core;
 using JalroLix.Tasks;
-using JalroLix.Tasks.Util;
 using Cysharp.Threading.Tasks;
 using Tangle.PersistentData;
 using UnityEngine;

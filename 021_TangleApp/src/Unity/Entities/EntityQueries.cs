@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using JalroLix.AbsurdServer;
-using JalroLix.Core.System;
 
 namespace Tangle.App.Unity.Entities
 {

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Pool;
 using Zenject;
 using JalroLix.AbsurdServer;
-using JalroLix.Core.System;
 using JalroLix.Core.Unity;
 using JalroLix.Tasks;
 

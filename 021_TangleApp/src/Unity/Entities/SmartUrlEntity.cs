@@ -1,5 +1,4 @@
 using JalroLix.AbsurdServer;
-using JalroLix.Core.Unity.Extensions;
 using JalroLix.Style;
 using Cysharp.Threading.Tasks;
 using System;

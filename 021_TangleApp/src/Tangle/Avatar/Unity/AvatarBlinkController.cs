@@ -4,6 +4,7 @@ using JalroLix.Core.Unity;
 using Cysharp.Threading.Tasks;
 using Tangle.Avatar;
 using UnityEngine;
+using Range = JalroLix.Core.Unity.Range;
 
 namespace Tangle.Avatar.Unity
 {

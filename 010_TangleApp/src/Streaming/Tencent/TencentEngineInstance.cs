@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Tangle.App.Streaming.Tencent
 {
      /// <summary>
-     /// Encoder presets, one per quality type. GetQuality throws ArgumentOutOfRangeException for
-     /// any other value.
+     /// Encoder presets, one per quality type. GetQuality gives the normal webcam preset for any
+     /// other value.
      /// </summary>
      public struct VideoConfig
     {
@@ -25,7 +25,7 @@ namespace Tangle.App.Streaming.Tencent
                 case (IVideoStreamOut.VideoQualityType.Screenshare):
                     return ScreenShareQuality;
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(qualityType), qualityType, null);
+                    return WebcamNormalQuality;
             }
         }
         public VideoConfig(TRTCVideoEncParam screenShareQuality, TRTCVideoEncParam webcamNormalQuality, TRTCVideoEncParam webcamLowQuality)

@@ -96,7 +96,7 @@ namespace Tangle.App.Streaming.Tencent
         public override void SetupPreviewStream()
         {
             _logger.Info("Setting up preview stream");
-            videoOut = new TencentVideoStreamOut(this, 0, _logger);
+            videoOut ??= new TencentVideoStreamOut(this, 0, _logger);
         }
 
         public override void TeardownPreviewStream()
@@ -111,11 +111,13 @@ namespace Tangle.App.Streaming.Tencent
                 this.videoOut.Dispose();
                 this.videoOut = null;
             }
+            previewing = false;
         }
 
         public override void PreviewStream(bool enabled)
         {
             previewing = enabled;
+            if (isOnline) return; // in a session the camera stays as the user published it
             if (previewing)
             {
                 _logger.Info("Starting preview");
@@ -131,8 +133,7 @@ namespace Tangle.App.Streaming.Tencent
 
         protected override async Task<ServiceConnectionResult> PrepareInternal(SessionContext sessionContext, CancellationToken cancellationToken)
         {
-            if (previewing)
-                TeardownPreviewStream();
+            TeardownPreviewStream();
             await ConnectToRoom(Context.ServerInfo.uuid, cancellationToken, OnLocalUserJoined);
             return new OneOf.Types.Success();
         }
@@ -315,12 +316,7 @@ namespace Tangle.App.Streaming.Tencent
                     value.Dispose();
                 }
 
-                foreach (var kvp in videoStreams)
-                {
-                    kvp.Value.Dispose();
-                }
-
-                videoStreams = null;
+                videoStreams.Clear();
             }
 
             if (audioStreams != null)
@@ -330,7 +326,7 @@ namespace Tangle.App.Streaming.Tencent
                     kvp.Value.Dispose();
                 }
 
-                audioStreams = null;
+                audioStreams.Clear();
             }
 
             if (audioOut != null)
@@ -374,10 +370,7 @@ namespace Tangle.App.Streaming.Tencent
                 return;
 
             LeaveChannel();
-
-            TencentEngine.TRTCCloud.removeCallback(TencentEngine.eventHandler);            
-            ITRTCCloud.destroyTRTCShareInstance();
-            TencentEngine.eventHandler = null;
+            base.Dispose();
         }
 
         public override void SetQualityScenario(IVideoStreamOut.VideoQualityType quality)

@@ -186,7 +186,7 @@ namespace Tangle.App.Streaming.Tencent
         /// <summary>
         /// Picks the capture source whose display or window ID matches config. The list comes from
         /// the last GetAvailableScreenshare* call and is fetched here only when it is empty. If
-        /// nothing matches, the method logs and returns with camera state untouched.
+        /// nothing matches, the method logs and throws with camera state untouched.
         /// </summary>
         public void EnableScreenshare(ScreenshareConfig config)
         {
@@ -200,7 +200,7 @@ namespace Tangle.App.Streaming.Tencent
             if (sources == null || sources.Length == 0)
             {
                 _logger.Error("Unable to find any sources when starting screenshare");
-                return;
+                throw new ErrorCodeException(ErrorCode.AV_StartScreenshareFailed, "No screenshare sources");
             }
 
 
@@ -244,7 +244,7 @@ namespace Tangle.App.Streaming.Tencent
             if (!foundMatchingSource)
             {
                 _logger.Error("Unable to find matching source when starting screenshare");
-                return;
+                throw new ErrorCodeException(ErrorCode.AV_StartScreenshareFailed, "No matching screenshare source");
             }
 
             // A published camera is stopped and muted before capture starts. Listeners get Error
@@ -259,6 +259,7 @@ namespace Tangle.App.Streaming.Tencent
             }
 
             isScreensharing = true;
+            screenShareConfig = config;
             TRTCVideoEncParam requestedVideoQuality = _videoConfig.ScreenShareQuality;
             _tencentConnection.TRTCCloud.selectScreenCaptureTarget(sourceInfo, new Rect(), new TRTCScreenCaptureProperty());
             // Screen share always goes on the sub stream with ScreenShareQuality, independent of
@@ -296,7 +297,7 @@ namespace Tangle.App.Streaming.Tencent
 
         /// <summary>
         /// Refreshes the cached source list that EnableScreenshare searches. thumbWidth and
-        /// thumbHeight echo the requested size, not the size of the returned thumbnail.
+        /// thumbHeight are the size of the returned thumbnail.
         /// </summary>
         public List<ScreenshareInfo> GetAvailableScreenshare(int thumbnailWidth = 0, int thumbnailHeight = 0, int iconWidth = 0, int iconHeight = 0)
         {
@@ -321,8 +322,8 @@ namespace Tangle.App.Streaming.Tencent
                 }
                 // The thumbnail bytes are copied into a managed array for each entry.
                 outInfo.thumbBuffer = sources[i].thumbBGRA.buffer.ToArray();
-                outInfo.thumbWidth = System.Convert.ToInt32(thumbnailWidth);
-                outInfo.thumbHeight = System.Convert.ToInt32(thumbnailHeight);
+                outInfo.thumbWidth = System.Convert.ToInt32(sources[i].thumbBGRA.width);
+                outInfo.thumbHeight = System.Convert.ToInt32(sources[i].thumbBGRA.height);
                 
                 screenshareInfo.Add(outInfo);
 

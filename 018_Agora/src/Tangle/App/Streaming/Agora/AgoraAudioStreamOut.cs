@@ -40,8 +40,8 @@ namespace Tangle.App.Streaming.Agora
 			
 			// Can throw ErrorCodeException before the remaining subscriptions are added.
 			SetPublishTo(preferences.MicEnabled.GetValue());
-			// Outgoing volume starts at zero until a microphone level preference change arrives.
-			SetOutgoingStreamVolume(0);
+			// Outgoing volume starts at the microphone level preference and follows its changes.
+			SetOutgoingStreamVolume(preferences.MicrophoneLevel.GetValue());
 			_preferences.MicrophoneLevel.PrefChanged += OnMicLevelPrefChanged;
 			eventHandler.LocalAudioStateChanged += OnLocalAudioStateChanged;
 		}
@@ -50,7 +50,7 @@ namespace Tangle.App.Streaming.Agora
 		{
 			if (_eventHandler != null)
 				_eventHandler.LocalDetectedVolumeChanged -= OnDetectedVolumeChanged;
-			// LocalAudioStateChanged is not detached here, so it can still fire after Dispose.
+			_eventHandler.LocalAudioStateChanged -= OnLocalAudioStateChanged;
 			_preferences.MicrophoneLevel.PrefChanged -= OnMicLevelPrefChanged;
 			AgoraStreamingConnection.AgoraInstance.Engine.EnableLocalAudio(false);
 		}
@@ -71,7 +71,7 @@ namespace Tangle.App.Streaming.Agora
 			else
 			{
 				// Failure throws instead of returning, and isPublished keeps its previous value.
-				throw new ErrorCodeException(ErrorCode.StreamingManagerEnablingAudioFailed,
+				throw new ErrorCodeException(ErrorCode.AV_AudioPublishStateChangeFailed,
 					$"publish status attempted: {publish} resultCode: {resultCode}");
 			}
 		}

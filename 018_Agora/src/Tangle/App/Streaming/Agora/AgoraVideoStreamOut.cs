@@ -226,7 +226,7 @@ namespace Tangle.App.Streaming.Agora
 
             if (ret != (int) ERROR_CODE_TYPE.ERR_OK)
             {
-                throw new ErrorCodeException(ErrorCode.VIDEO_OUT_FAILED_TO_UPDATE_PUBLISHING_VIDEO_TRACK,
+                throw new ErrorCodeException(ErrorCode.AV_VideoPublishStateChangeFailed,
                     $"publish status attempted: {publish} resultCode: {ret}");
             }
 
@@ -283,10 +283,10 @@ namespace Tangle.App.Streaming.Agora
             };
             
             // For single display screen share, we need the dimensions, not the captureDimensions
-            Agora.Rtc.Rectangle displayDimensions = GetDisplayDimensions(config.displayID);
+            Rectangle displayDimensions = GetDisplayDimensions(config.displayID);
             // Stays empty for Display and Window modes, which means the whole display or window is
             // captured.
-            Agora.Rtc.Rectangle captureRect = new Agora.Rtc.Rectangle();
+            Rectangle captureRect = new Rectangle();
 
             int attemptScreenshareResult = int.MinValue;
             switch (config.captureMode)
@@ -304,7 +304,7 @@ namespace Tangle.App.Streaming.Agora
                 // from Unity's Display list.
                 case (IVideoStreamOut.ScreenshareMode.Rect):
 
-                    captureRect = new Agora.Rtc.Rectangle()
+                    captureRect = new Rectangle()
                     {
                         x = config.captureRectangle.X, y = config.captureRectangle.Y,
                         width = config.captureRectangle.Width, height = config.captureRectangle.Height
@@ -320,7 +320,7 @@ namespace Tangle.App.Streaming.Agora
             if (attemptScreenshareResult != (int) ERROR_CODE_TYPE.ERR_OK)
             {
                 isScreensharing = false;
-                throw new ErrorCodeException(ErrorCode.VIDEO_OUT_FAILED_TO_ENABLE_SCREENSHARE_BY_SOURCE,
+                throw new ErrorCodeException(ErrorCode.AV_StartScreenshareFailed,
                     $"resultCode: {attemptScreenshareResult}");
             }
             
@@ -499,9 +499,9 @@ namespace Tangle.App.Streaming.Agora
         /// <summary>
         /// An index outside Unity's display list gives a zero-sized rectangle instead of throwing.
         /// </summary>
-        private Agora.Rtc.Rectangle GetDisplayDimensions(uint displayNum)
+        private Rectangle GetDisplayDimensions(uint displayNum)
         {
-            Agora.Rtc.Rectangle rect = new Agora.Rtc.Rectangle();
+            Rectangle rect = new Rectangle();
             
             if (displayNum < Display.displays.Length)
             {

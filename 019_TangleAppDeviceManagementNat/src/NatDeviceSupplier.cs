@@ -17,7 +17,7 @@ namespace Tangle.App.DeviceManagement.Nat
 
         private HardwareDevice CurrentDeviceAsHardwareDevice
         {
-            get { return new HardwareDevice(this.currentDevice.name, this.currentDevice.uniqueID); }
+            get { return new HardwareDevice(this.currentDevice.uniqueID, this.currentDevice.name); }
         }
 
         public HardwareDevice[] GetAvailableDevices()
@@ -66,9 +66,7 @@ namespace Tangle.App.DeviceManagement.Nat
                 return false;
             }
             
-            // The query's cursor must be advanced once before current refers to its first matching
-            // device.
-            query.Advance();
+            // The query's cursor starts at its first matching device.
             this.currentDevice = query.current;
             return true;
         }

@@ -8,9 +8,7 @@ using Tangle.App.UI;
 using UnityEngine;
 using UnityEngine.Localization;
 using Zenject;
-using LocFlags = Tangle.App.Preferences.Settings.LocalSettings.LocalFlags;
 using Screen = UnityEngine.Device.Screen;
-using SettingsString = Tangle.Settings.Unity.UI.SettingsString;
 
 namespace Tangle.App.Unity
 {

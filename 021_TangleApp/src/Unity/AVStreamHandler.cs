@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Tangle.App.Input;
 using Tangle.App.Localization;
 using Tangle.App.Preferences;
-using Tangle.App.Session;
 using Tangle.App.Streaming;
 using Tangle.App.Unity.Localization;
 using Tangle.App.UI;
@@ -11,7 +10,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Localization;
 using Zenject;
-using LocFlags = Tangle.App.Preferences.Settings.LocalSettings.LocalFlags;
 using Object = UnityEngine.Object;
 
 
@@ -115,6 +113,8 @@ namespace Tangle.App.Unity
 			_prefs.MicEnabled.PrefChanged += ToggleAudioStream;
 			_prefs.VideoEnabled.PrefChanged += ToggleVideoStream;
 			_prefs.ScreenSharingEnabled.PrefChanged += ToggleScreenshareStream;
+			_prefs.AcousticEchoCancellationEnabled.PrefChanged += ToggleAcousticEchoCancellation;
+			_prefs.NoiseSuppressionEnabled.PrefChanged += ToggleNoiseSuppression;
 			
 			_userPanelStateProvider.LocalUserPanel.CurrentRoomIdChanged += OnRoomChanged;
 			_subscriptionManager.NumVideoSubscriptionChanged += OnNumSubscriptionChanged;
@@ -143,6 +143,8 @@ namespace Tangle.App.Unity
 				_prefs.MicEnabled.PrefChanged -= ToggleAudioStream;
 				_prefs.VideoEnabled.PrefChanged -= ToggleVideoStream;
 				_prefs.ScreenSharingEnabled.PrefChanged -= ToggleScreenshareStream;
+				_prefs.AcousticEchoCancellationEnabled.PrefChanged -= ToggleAcousticEchoCancellation;
+				_prefs.NoiseSuppressionEnabled.PrefChanged -= ToggleNoiseSuppression;
 			}
 			
 			_focusManager?.ReleaseInputFocus(this);
@@ -334,7 +336,7 @@ namespace Tangle.App.Unity
 			_focusManager.ReleaseInputFocus(this);
 			_screenshareMenu.OnScreenshareSelection -= HandleScreenshareSelection;
 			_screenshareMenu.OnScreenshareCancelled -= HandleCloseScreenshareMenu;
-			fsdt.DisableFullScreen(); //Only fires when Screenshare Tile is clicked again (Unmarks FullScreen Button Toggle so next time when it is pressed it triggers again)
+			if (fsdt) fsdt.DisableFullScreen(); //Only fires when Screenshare Tile is clicked again (Unmarks FullScreen Button Toggle so next time when it is pressed it triggers again)
 			_screenshareMenu.Close();
 		}
 		

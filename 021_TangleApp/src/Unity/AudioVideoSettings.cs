@@ -184,16 +184,9 @@ namespace Tangle.App.Unity
             }
         }
 
-        /// <summary>
-        /// Only switching off is handled here; turning the preview on does not start the stream
-        /// from this method.
-        /// </summary>
         private void OnPreviewDeviceToggleChanged(bool isOn)
         {
-            if (!isOn)
-            {
-                avPreviewHandler.ToggleVideoStream(isOn);
-            }
+            avPreviewHandler.ToggleVideoStream(isOn);
         }
 
         /// <summary>

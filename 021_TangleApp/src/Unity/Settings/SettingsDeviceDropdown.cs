@@ -74,7 +74,7 @@ namespace Tangle.App.Unity.Settings
             _deviceSupplier = deviceSupplier;
             _deviceIdPreference = deviceIdPreference;
 
-            selectedDeviceText.text = _deviceSupplier.GetCurrentDevice().DeviceName;
+            selectedDeviceText.text = _deviceSupplier.GetCurrentDevice()?.DeviceName ?? "";
             deviceSelectionMenu.Setup(_deviceSupplier, _deviceIdPreference);
             deviceIdPreference.PrefChanged += OnDeviceItemSelected;
         }
@@ -128,7 +128,7 @@ namespace Tangle.App.Unity.Settings
         /// </summary>
         private void OnDeviceItemSelected(string deviceId)
         {
-            selectedDeviceText.text = _deviceSupplier.GetCurrentDevice().DeviceName;
+            selectedDeviceText.text = _deviceSupplier.GetCurrentDevice()?.DeviceName ?? "";
 
             OnSelectionChanged?.SafeInvoke(_logger.Exception);
         }

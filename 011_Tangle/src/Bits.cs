@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalroLix.GalsaDex;
+using JalroLix.AbsurdServer;
 using JalroLix.Core;
-using JalroLix.DataModel;
 using Newtonsoft.Json;
 using OneOf;
 

@@ -23,6 +23,8 @@ namespace Tangle
         Production,
         Development,
         Local,
+        Stage,
+        Staging = Stage,
     }
 
     public interface IClient
@@ -80,6 +82,8 @@ namespace Tangle
         RealtimeProvider_CodeCalledWhileDisconnected = 0x050005,
         RealtimeProvider_LostConnection = 0x050006,
         RealtimeProvider_FailedToRemoveData = 0x050007,
+        DUPLICATE_SESSION_ID = RealtimeProvider_DuplicateUniqueId,
+        FAILED_TO_CONNECT = RealtimeProvider_FailedToConnect,
         #endregion RealtimeProvider Errors
 
 
@@ -104,12 +108,21 @@ namespace Tangle
         Client_NoMemberships = 0x053001,
         Client_SpriteCreationError = 0x053002,
         Client_NoInternetConnection = 0x053003,
+        NO_SERVER_ACCESS = Client_NoMemberships,
+        JOIN_WITH_NO_AVAILABLE_ASSETS = Client_NoMemberships,
+        GAME_VERSION_TOO_OLD = Client_VersionInvalid,
+        VERSION_CHECK_FAILED = Client_VersionInvalid,
+        Client_SpriteCreationFailed = Client_SpriteCreationError,
+        ConnectToBackendFailed = Client_NoInternetConnection,
         #endregion Client Errors
 
         /// <summary>
         /// Unknown sits at 0x054000, between the client and DarkRift blocks.
         /// </summary>
         Unknown = 0x054000,
+        Exception = Unknown,
+        Missing = Unknown,
+        UnhandledError = Unknown,
 
         #region DarkRift Messaging Client Errors (0x55000)
         DarkRift_ConnectionError = 0x055001,

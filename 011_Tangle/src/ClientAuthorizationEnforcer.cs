@@ -29,7 +29,7 @@ namespace Tangle
         {
             // Avoids disconnecting a client that is already disconnected when several monitors
             // fire.
-            if (_client.ConnectionState != ConnectionState.Disconnected)
+            if (_client.ConnectionState != ClientConnectionState.Disconnected)
                 _client.Disconnect(new InvalidAuthorization(monitor));
         }
     }

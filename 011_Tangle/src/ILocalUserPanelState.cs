@@ -1,5 +1,4 @@
 #nullable enable
-using JalroLix.TangleSocialize;
 
 namespace Tangle
 {

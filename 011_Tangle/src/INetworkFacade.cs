@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using Tangle.Messaging;
-using Tangle.Movement;
 using Tangle.PersistentData;
 
 namespace Tangle
@@ -12,6 +11,7 @@ namespace Tangle
     {
         Normcore,
         DarkRift,
+        Server = Normcore,
     }
 
     /// <summary>

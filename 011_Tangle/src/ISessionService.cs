@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using OneOf;
 using OneOf.Types;
-using JalroLix.Networking;
 
 namespace Tangle
 {

@@ -98,6 +98,6 @@ namespace Tangle
         /// <summary>
         /// A missing or failed subscription comes back as an ErrorCode value, not as an exception.
         /// </summary>
-        Task<OneOf<Subscription, ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken);
+        Task<OneOf<Subscription, JalroLix.AbsurdServer.ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken);
     }
 }

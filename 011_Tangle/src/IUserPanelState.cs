@@ -1,6 +1,5 @@
 #nullable enable
 using System;
-using JalroLix.TangleSocialize;
 
 namespace Tangle
 {
@@ -16,6 +15,9 @@ namespace Tangle
             None = 0,
             NiceTowne = 1 << 0,
             JokeDungeon = 1 << 1,
+            NONE = None,
+            NICE_TOWNE = NiceTowne,
+            JOKE_DUNGEON = JokeDungeon,
         }
 
         /// <summary>

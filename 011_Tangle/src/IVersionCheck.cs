@@ -14,6 +14,13 @@ namespace Tangle
         UpToDate,
         OptionalUpdateAvailable,
         RequiredUpdateAvailable,
+        Unknown = Error,
+        ManualUpdateRequired = OptionalUpdateAvailable,
+        ForceUpdate = RequiredUpdateAvailable,
+        Normal = UpToDate,
+        OptionalUpdate = OptionalUpdateAvailable,
+        Outdated = RequiredUpdateAvailable,
+        VersionOnUpdateRequired = RequiredUpdateAvailable,
     }
 
     public interface IVersionCheck : IClientAuthorizationMonitor

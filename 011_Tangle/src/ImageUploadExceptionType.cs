@@ -8,6 +8,10 @@ namespace Tangle
         FileNotFound,
         FileCannotBeAccessed,
         FileIsTooLarge,
-        FileNotCorrectType
+        FileNotCorrectType,
+        FileDoesNotExist = FileNotFound,
+        CouldNotGetLocalImage = FileCannotBeAccessed,
+        SizeLimitReached = FileIsTooLarge,
+        CorrectFileTypeOnly = FileNotCorrectType,
     }
 }

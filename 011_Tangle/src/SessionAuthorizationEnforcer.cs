@@ -29,7 +29,7 @@ namespace Tangle
         {
             // Avoids disconnecting a session that is already disconnected when several monitors
             // fire.
-            if (_session.ConnectionState != ConnectionState.Disconnected)
+            if (_session.ConnectionState != SessionConnectionState.Disconnected)
                 _session.Disconnect(new InvalidAuthorization(monitor));
         }
     }

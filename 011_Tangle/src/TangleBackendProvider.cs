@@ -85,7 +85,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 // The null-conditional makes this a no-op when nobody subscribes. The logger's
                 // Exception member is handed to SafeInvoke along with this provider as the sender.
@@ -119,7 +119,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -139,7 +139,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -156,7 +156,7 @@ namespace Tangle
                     await AbsurdServer.AbsurdServer.DeleteUpload(_absurdServerUri, authToken, uploadId, cancellationToken);
                 }, cancellationToken);
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -189,7 +189,7 @@ namespace Tangle
                 }
                 return totalMemberships.ToArray();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -209,7 +209,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -229,7 +229,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -252,7 +252,7 @@ namespace Tangle
                 MembershipProfile<MemberProfileData> membershipProfile = MemberProfileParser.ParseFromJObjectProfile(jProfile);
                 return membershipProfile;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -274,7 +274,7 @@ namespace Tangle
                 MembershipProfile<MemberProfileData> membershipProfile = MemberProfileParser.ParseFromJObjectProfile(jProfile);
                 return membershipProfile;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -296,7 +296,7 @@ namespace Tangle
                 IEnumerable<MembershipProfile<MemberProfileData>> profiles = jProfiles.Select(MemberProfileParser.ParseFromJObjectProfile);
                 return profiles.ToList();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -314,7 +314,7 @@ namespace Tangle
                 MembershipProfile<MemberProfileData> membershipProfile = MemberProfileParser.ParseFromJObjectProfile(jProfile);
                 return membershipProfile;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -336,7 +336,7 @@ namespace Tangle
                     // Entries the server could not find keep their error, method and path but get
                     // a null body, so the parser is never handed a missing profile. Every other
                     // entry's body is parsed, whatever its error code.
-                    if (batchJProfile.error.code == ErrorCode.NotFound)
+                    if (batchJProfile.error.code == AbsurdServer.ErrorCode.NotFound)
                     {
                         return new BatchRequest<MembershipProfile<MemberProfileData>>
                         {
@@ -357,7 +357,7 @@ namespace Tangle
                 });
                 return batchProfiles.ToArray();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -380,7 +380,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 return new NotAuthorizedError();
@@ -398,7 +398,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -416,7 +416,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -435,7 +435,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -457,7 +457,7 @@ namespace Tangle
                 // null jBit here would throw.
                 return jBit.CloneFromJObjectTo<TBitPayload>();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -475,7 +475,7 @@ namespace Tangle
                 }, cancellationToken);
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -503,7 +503,7 @@ namespace Tangle
                 });
                 return abstractBitBatchRequests.ToArray();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -523,7 +523,7 @@ namespace Tangle
                 }, cancellationToken);
                 return jBit.CloneFromJObjectTo<TBitPayload>();
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -558,13 +558,13 @@ namespace Tangle
                 // The server can reject single items in the batch as NotAuthorized without
                 // throwing. Listeners are told once however many items failed, and the full array
                 // is still returned so callers can inspect per-item errors.
-                if(batchBitsArray.Any(item => item.error.code == ErrorCode.NotAuthorized))
+                if(batchBitsArray.Any(item => item.error.code == AbsurdServer.ErrorCode.NotAuthorized))
                 {
                     this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 }
                 return batchBitsArray;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -591,13 +591,13 @@ namespace Tangle
                 BatchRequest<AbstractBit>[] batchBitsArray = abstractBitBatchRequests.ToArray();
                 // Same rule as the generic overload: per-item NotAuthorized errors notify
                 // listeners once and the results are still returned.
-                if (batchBitsArray.Any(item => item.error.code == ErrorCode.NotAuthorized))
+                if (batchBitsArray.Any(item => item.error.code == AbsurdServer.ErrorCode.NotAuthorized))
                 {
                     this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 }
                 return batchBitsArray;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -613,7 +613,7 @@ namespace Tangle
                     await AbsurdServer.AbsurdServer.DeleteBit(_absurdServerUri, authToken, bitId, cancellationToken);
                 }, cancellationToken);
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -631,13 +631,13 @@ namespace Tangle
                 }, cancellationToken);
                 // DeleteBits reports per-item failures in the response rather than throwing, so
                 // NotAuthorized is looked for in each entry as well as in the catch below.
-                if (response.Any(request => request.error.code == ErrorCode.NotAuthorized))
+                if (response.Any(request => request.error.code == AbsurdServer.ErrorCode.NotAuthorized))
                 {
                     this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 }
                 return response;
             }
-            catch (MessageException msgEx) when (msgEx.code == ErrorCode.NotAuthorized)
+            catch (MessageException msgEx) when (msgEx.code == AbsurdServer.ErrorCode.NotAuthorized)
             {
                 this.AuthorizationInvalid?.SafeInvoke(this, _logger.Exception);
                 throw;
@@ -647,7 +647,7 @@ namespace Tangle
 
         #region [  Subscriptions  ]
 
-        public async Task<OneOf<Subscription, ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken)
+        public async Task<OneOf<Subscription, AbsurdServer.ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken)
         {
             try
             {

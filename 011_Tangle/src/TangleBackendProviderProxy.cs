@@ -205,7 +205,7 @@ namespace Tangle
 		/// Unlike the other members this one is not virtual, so a subclass cannot change how
 		/// subscriptions are fetched; it always goes straight to the wrapped provider.
 		/// </summary>
-		public Task<OneOf<Subscription, ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken)
+		public Task<OneOf<Subscription, JalroLix.AbsurdServer.ErrorCode>> GetSubscription(string authToken, uint serverId, CancellationToken cancellationToken)
 		{
 			return _tangleBackendProvider.GetSubscription(authToken, serverId, cancellationToken);
 		}

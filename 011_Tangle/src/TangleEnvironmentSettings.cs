@@ -15,12 +15,12 @@ namespace Tangle
 
 		public Uri MatchmakerServerUri;
 
-		public TangleEnvironmentSettings(EnvironmentType environmentType, NetworkFlavour networkFlavour, Uri absurdServerUri, Uri matchmakerServerServerUri)
+		public TangleEnvironmentSettings(EnvironmentType environmentType, NetworkFlavour networkFlavour, Uri absurdServerUri, Uri matchmakerServerUri)
 		{
 			EnvironmentType = environmentType;
 			NetworkFlavour = networkFlavour;
 			AbsurdServerUri = absurdServerUri;
-			MatchmakerServerUri = matchmakerServerServerUri;
+			MatchmakerServerUri = matchmakerServerUri;
 		}
 
 		public override string ToString()

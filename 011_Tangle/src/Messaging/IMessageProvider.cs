@@ -3,7 +3,6 @@ using System;
 using OneOf;
 using OneOf.Types;
 using Tangle.Messaging;
-using JalroLix.Networking;
 
 namespace Tangle.Messaging
 {
@@ -21,6 +20,13 @@ namespace Tangle.Messaging
         Heart,
         Airhorn,
         ServerNewcomerJoined,
+        USER_PANEL_PING,
+        FXSpawn = Confetti,
+        StartConfetti = Confetti,
+        LikeHeart = Heart,
+        RealtimeVFX = Heart,
+        StartUserHeart = Heart,
+        StartAUDIO = Airhorn,
     }
 
     public interface IMessageProvider : ISessionService

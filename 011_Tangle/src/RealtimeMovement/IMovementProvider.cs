@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Tangle.Movement;
 
 namespace Tangle.RealtimeMovement
 {

@@ -1,5 +1,4 @@
 #nullable enable
-using Tangle.Movement;
 using System.Threading;
 
 namespace Tangle.RealtimeMovement
@@ -20,7 +19,7 @@ namespace Tangle.RealtimeMovement
         /// </summary>
         CancellationToken DisposeCancellationToken { get; }
 
-        void SetRealtimePosition(Movement.Float3 position);
+        void SetRealtimePosition(Float3 position);
 
         /// <summary>
         /// Returns false when ownership could not be taken, for example when someone else holds it.

@@ -41,9 +41,8 @@ namespace Tangle {
         }
 
         public Dictionary<uint, AbstractBit> GetBitsByIds(IEnumerable<uint> bitIds) {
-            // Throws KeyNotFoundException for an unknown id, and ArgumentException for a duplicate
-            // id.
-            return bitIds.Select(id => _bits[id]).ToDictionary(foundBit => foundBit.bitId);
+            // Unknown ids are left out, so callers test the result with TryGetValue.
+            return bitIds.Distinct().Where(_bits.ContainsKey).ToDictionary(id => id, id => _bits[id]);
         }
         
         // -------------------------------------
@@ -137,7 +136,7 @@ namespace Tangle {
                 string u = JsonConvert.SerializeObject(updatedBit);
                 JsonConvert.PopulateObject(u, _bits[id]);
             }
-            // Throws if an id is missing, but every id here came from _bits.Keys.
+            // Every id here came from _bits.Keys.
             var localUpdatedBits = GetBitsByIds(updatedBitIds);
 
             // create

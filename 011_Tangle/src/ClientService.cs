@@ -37,10 +37,13 @@ namespace Tangle
             CancellationTokenSource linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, LifecycleCancellationTokenSource.Token);
             try
             {
-                ServiceConnectionResult connectInternalResult = await ConnectInternal(linkedCancellation.Token);
+                // A throw counts as a failed result, so the clean-up below still runs.
+                ServiceConnectionResult connectInternalResult = await ServiceStep.Run(() => ConnectInternal(linkedCancellation.Token));
                 return await connectInternalResult.Match<Task<ServiceConnectionResult>>(success =>
                     {
                         ConnectTaskCompletionSource.SetResult(connectInternalResult);
+                        // Cleared as SessionService does, so the service reports IsConnected.
+                        ConnectTaskCompletionSource = null;
                         SendServiceConnectedEvent();
                         return Task.FromResult<ServiceConnectionResult>(success);
                     },

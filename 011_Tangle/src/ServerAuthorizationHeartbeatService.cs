@@ -69,7 +69,7 @@ namespace Tangle
                 {
                     // A missing membership on the server counts as lost access; any other server
                     // error ends the loop by rethrowing.
-                    if (msgEx.code == ErrorCode.MemberNotFound)
+                    if (msgEx.code == JalroLix.AbsurdServer.ErrorCode.MemberNotFound)
                     {
                         AuthorizationInvalid?.Invoke(this);
                         break;
@@ -94,8 +94,9 @@ namespace Tangle
 
         protected override async Task DisconnectInternal(ServiceDisconnectReason reason)
         {
-            // Waits for the loop to end, so a fault rethrown from it surfaces here.
-            await _heartbeatTask;
+            // Waits for the loop to end, so a fault rethrown from it surfaces here; there is no
+            // loop when Initialize never ran.
+            if (_heartbeatTask != null) await _heartbeatTask;
         }
     }
 }

@@ -15,6 +15,9 @@ namespace Tangle
 	{
 		public SessionContext Context { get; private set; }
 
+		// True between a successful Prepare and the Initialize that completes the connect.
+		private bool _awaitingInitialize;
+
 		//--------------------------------------------------
 		// Constructor
 		//--------------------------------------------------
@@ -119,8 +122,8 @@ namespace Tangle
 
 			// Immediate Operations
 
-			// Step 1: Prepare
-			ServiceConnectionResult prepareInternalResult = await PrepareInternal(context, linkedCancellation.Token);
+			// Step 1: Prepare. A throw counts as a failed result, so the steps below still run.
+			ServiceConnectionResult prepareInternalResult = await ServiceStep.Run(() => PrepareInternal(context, linkedCancellation.Token));
 
 			// Any non-success result completes the connect task first, so the Disconnect awaited
 			// next does not wait on it forever.
@@ -142,6 +145,7 @@ namespace Tangle
 					});
 			}
 
+			_awaitingInitialize = true;
 			return prepareInternalResult;
 		}
 
@@ -156,14 +160,15 @@ namespace Tangle
 				return new ServiceConnectionError(new AlreadyConnected());
 
 			// Initialization
+			_awaitingInitialize = false;
 			CancellationTokenSource linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, LifecycleCancellationTokenSource.Token);
 
 			try
 			{
 				// Immediate Operations
 				
-				// Step 3: Initialize (optional)
-				ServiceConnectionResult initializeResult = await InitializeInternal(linkedCancellation.Token);
+				// Step 3: Initialize (optional). A throw counts as a failed result.
+				ServiceConnectionResult initializeResult = await ServiceStep.Run(() => InitializeInternal(linkedCancellation.Token));
 				return await initializeResult.Match<Task<ServiceConnectionResult>>(
 					async initializeSuccess =>
 					{
@@ -214,6 +219,14 @@ namespace Tangle
 
 			// Step 1: Cancel Tasks
 			CancellationTokenSourceUtility.Release(ref LifecycleCancellationTokenSource);
+
+			// A service that was prepared but never initialized has no step running to wait for.
+			if (_awaitingInitialize)
+			{
+				_awaitingInitialize = false;
+				ConnectTaskCompletionSource.TrySetResult(new Cancelled());
+				ConnectTaskCompletionSource = null;
+			}
 
 			// Step 2: Wait for Connect Task Completion
 			if (ConnectTaskCompletionSource != null)

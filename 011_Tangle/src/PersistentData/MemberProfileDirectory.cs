@@ -48,12 +48,11 @@ namespace Tangle.PersistentData
 
             foreach (var batchEntry in memberProfileBatchEntries)
             {
-                // A duplicate user ID in the batch keeps the first entry in the cache. The
-                // duplicate's data is then sent through UpdateMemberProfile.
+                // A duplicate user ID in the batch replaces the cached entry with the later one.
                 if (!_memberProfiles.TryAdd(batchEntry.userId, batchEntry))
                 {
                     // Unlikely to happen but in the case that it does happen, update the local profile being inserted with latest info
-                    await UpdateMemberProfile(batchEntry.userId, batchEntry.data, cancellationToken);
+                    _memberProfiles[batchEntry.userId] = batchEntry;
                 }
             }
 
@@ -211,9 +210,9 @@ namespace Tangle.PersistentData
             var fetchedProfiles = await _tangleBackendProvider.BatchGetMemberProfiles(Context.User.authToken, Context.ServerInfo.serverId, updatedProfileUserIds, cancellationToken, new PaginationOptions());
             foreach (var batchResult in fetchedProfiles)
             {
-                // Profiles the backend reports as not found are skipped and leave any cached entry
-                // untouched.
-                if (batchResult.error.code == JalroLix.AbsurdServer.ErrorCode.JalroLix_AbsurdServer_DataError_Mongo_NotFound)
+                // Entries without a profile (not found, or failed) are skipped and leave any cached
+                // entry untouched.
+                if (batchResult.body == null)
                 {
                     continue;
                 }

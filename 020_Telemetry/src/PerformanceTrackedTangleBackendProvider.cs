@@ -16,11 +16,11 @@ public class PerformanceTrackedTangleBackendProvider : TangleBackendProviderProx
     {
         _performanceTracker = performanceTracker;
     }
-    public override Task<User> Login(string emailAddress, string password, CancellationToken cancellationToken)
+    public override async Task<User> Login(string emailAddress, string password, CancellationToken cancellationToken)
     {
-        // The span is disposed when this method returns the login task.
+        // The span is disposed when the login has completed.
         using var span = _performanceTracker
             .GetOrCreateActiveSpan("Backend Login", "UnityClient", "Login_Internal");
-        return base.Login(emailAddress, password, cancellationToken);
+        return await base.Login(emailAddress, password, cancellationToken);
     }
 }

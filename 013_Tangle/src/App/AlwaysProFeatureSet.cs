@@ -51,6 +51,14 @@ namespace Tangle.App
             _currentMembership = membership;
             _membershipSet = true;
             MembershipChanged?.Invoke(this, _currentMembership);
+            UpgradePrivilegeChanged?.Invoke(this, HasUpgradePrivileges());
+        }
+
+        public void ClearCurrentMembership()
+        {
+            _membershipSet = false;
+            MembershipChanged?.Invoke(this, null);
+            UpgradePrivilegeChanged?.Invoke(this, false);
         }
 
         ///<inheritdoc/>

@@ -90,6 +90,13 @@ namespace Tangle.App
                 });
         }
 
+        public void ClearCurrentMembership()
+        {
+            _membershipSet = false;
+            _subscriptionSet = false;
+            MembershipChanged?.Invoke(this, null);
+        }
+
         ///<inheritdoc/>
         public OneOf<string, NoMembership, NotOwnerOrAdmin> GetServerAdminUrlForCurrentMembership()
         {

@@ -23,14 +23,16 @@ namespace Tangle.App
         private readonly INotificationService _notifications;
         private readonly ILocalizationProvider _localization;
         private readonly ITangleBackendProvider _backend;
+        private readonly IFeatureSet _featureSet;
         private readonly ITangleLogger _logger;
         
         private CancellationTokenSource _appCancellation;
         private CancellationTokenSource _viewCancellation;
 
         public TangleApp(IAppViewController viewController, ITangleBackendProvider backend, IPreferencesProvider preferencesProvider,
-            INotificationService notifications, ILocalizationProvider localizationProvider, ITangleLogger logger)
+            INotificationService notifications, ILocalizationProvider localizationProvider, IFeatureSet featureSet, ITangleLogger logger)
         {
+            _featureSet = featureSet;
             _logger = logger;
             _appCancellation = new CancellationTokenSource();
             _viewCancellation = new CancellationTokenSource();
@@ -136,6 +138,8 @@ namespace Tangle.App
                 if (string.IsNullOrEmpty(targetMembership.name) == false)
                 {
                     Server serverInfo = targetMembership.ExtractServerInfo();
+                    // Server select does this when a server is chosen there.
+                    await _featureSet.SetCurrentMembership(user, targetMembership, cancellationToken);
                     await _viewController.LoadSession(user, serverInfo, cancellationToken);
                 }
                 else

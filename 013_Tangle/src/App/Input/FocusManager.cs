@@ -43,6 +43,31 @@ namespace Tangle.App.Input
             return _focusables.Contains(focusable);
         }
 
+        // Moves the focusable to the top of the stack; the one it replaces is told it lost focus.
+        public void GetInputFocus(IFocusable focusable)
+        {
+            if (focusable == null || CurrentFocusable == focusable) return;
+            var previous = CurrentFocusable;
+            _focusables.Remove(focusable);
+            _focusables.Add(focusable);
+            OnFocusMoved(previous);
+        }
+
+        // Takes the focusable off the stack; if it held focus, the one below gets it back.
+        public void ReleaseInputFocus(IFocusable focusable)
+        {
+            var previous = CurrentFocusable;
+            if (!_focusables.Remove(focusable) || previous != focusable) return;
+            OnFocusMoved(previous);
+        }
+
+        private void OnFocusMoved(IFocusable previous)
+        {
+            previous?.OnInputFocusChanged(false);
+            CurrentFocusable?.OnInputFocusChanged(true);
+            CurrentFocusChanged?.Invoke();
+        }
+
         #region Debugging Methods
         /// <summary>
         /// Builds one line per focusable for debugging; Log discards the text.

@@ -29,6 +29,11 @@ namespace Tangle.App.Input
         /// Removes focusable from input focus manager when object is destroyed.
         /// Ensures that destroyed focusables that hold focus don't require polling to determine when focus is lost
         /// </summary>
+        public void OnInputFocusChanged(bool gainedFocus)
+        {
+            FocusChanged?.Invoke(gainedFocus);
+        }
+
         public void Dispose()
         {
             // Releases focus on disposal, so a destroyed focusable that holds focus does not leave

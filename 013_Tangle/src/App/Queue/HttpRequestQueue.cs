@@ -43,6 +43,7 @@ namespace Tangle.App.Queue
 
         public override void Dispose()
         {
+            base.Dispose();
             _client.Dispose();
             // Set to null after disposal, so a later QueueRequestAsync fails instead of using a
             // disposed client.

@@ -111,8 +111,8 @@ namespace Tangle.App.Queue
             }
             catch (OperationCanceledException e)
             {
-                // TimedOut - Request timed out. Check if we should retry
-                if (e.CancellationToken != cancelToken)
+                // TimedOut - Request timed out (the caller did not cancel). Check if we should retry
+                if (!cancelToken.IsCancellationRequested)
                 {
                     // Retry
                     if (Attempts < MaxAttempts)

@@ -12,7 +12,7 @@ namespace Tangle.App.UI
 
         public IToastData.ToastType Type { get; }
 
-        public DefaultToastData(ILocalizedResult message, IToastData.ToastContext context)
+        public DefaultToastData(ILocalizedResult message, IToastData.ToastContext context = IToastData.ToastContext.General)
         {
             Message = message;
             Context = context;

@@ -11,7 +11,7 @@ namespace Tangle.App.UI
         public IToastData.ToastContext Context { get; }
         public IToastData.ToastType Type { get; }
 
-        public ErrorToastData(ILocalizedResult message, IToastData.ToastContext toastContext)
+        public ErrorToastData(ILocalizedResult message, IToastData.ToastContext toastContext = IToastData.ToastContext.Error)
         {
             Message = message;
             Context = toastContext;

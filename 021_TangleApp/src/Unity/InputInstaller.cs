@@ -9,11 +9,6 @@ namespace Tangle.App.Unity
 	{
 		public override void InstallBindings()
 		{
-			// NonLazy so the action set exists before the wrapper and input system below resolve
-			// it.
-			Container.Bind<TangleActions>().AsSingle().NonLazy();
-			Container.BindInterfacesTo<UnityTangleActionsWrapper>().AsSingle();
-
 			Container.BindInterfacesTo<UnityInputSystem>().AsSingle();
 
 			Container.BindInterfacesTo<FocusManager>().AsSingle();

@@ -36,7 +36,6 @@ namespace Tangle.App.Services.Input
         public void Teardown()
         {
             _tangleInputActions?.Disable();
-            _tangleInputActions?.Dispose();
             TangleActions?.Dispose();
         }
     }

@@ -2,6 +2,7 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
+using Tangle.App.Unity;
 using Text = Tangle.Unity.UI.Text.Text;
 
 namespace Tangle.App.UI.Unity

@@ -170,6 +170,28 @@ namespace Tangle.App.UI.Unity
 
         #region ToastMethods
 
+        /// <summary>
+        /// Spawns the toast for the data's type at its place in the stack (only one error toast is
+        /// kept: a new one dismisses the last), then deactivates the toast pushed past the limit.
+        /// </summary>
+        public IToast QueueToast<TData>(TData data) where TData : IToastData
+        {
+            Toast toastSeed = data.Type switch
+            {
+                IToastData.ToastType.Error => errorToastSeed,
+                IToastData.ToastType.Actionable => actionableToastSeed,
+                _ => defaultToastSeed,
+            };
+            if (data.Type == IToastData.ToastType.Error && _errorToast != null) _errorToast.Dismiss();
+
+            var toast = SpawnToast(toastSeed, GetToastIndex(data));
+            if (data.Type == IToastData.ToastType.Error) _errorToast = toast;
+            toast.Setup(data);
+            DeactivateOverflowToasts();
+            QueuedToast?.Invoke();
+            return toast;
+        }
+
         public void DismissErrorToast()
         {
             // The error toast is only hidden here, not destroyed.
@@ -189,19 +211,19 @@ namespace Tangle.App.UI.Unity
             {
                 case TextInputPopUpData textInputData:
                     var textInputPopUp = SpawnPopUp(textInputPopupSeed);
-                    textInputPopUp.Configure(textInputData);
+                    await textInputPopUp.Setup(textInputData, _screenBlocker, _inputSystem, _focusManager, _logger);
                     popUp = textInputPopUp as TPopUp;
                     break;
 
                 case ActionablePopUpData actionableData:
                     var actionablePopUp = SpawnPopUp(actionablePopUpSeed);
-                    actionablePopUp.Configure(actionableData);
+                    await actionablePopUp.Setup(actionableData, _screenBlocker, _inputSystem, _focusManager, _logger);
                     popUp = actionablePopUp as TPopUp;
                     break;
 
                 case PatchNotesPopupData patchNotesPopupData:
                     var patchNotesPopUp = ShowPatcherModal();
-                    patchNotesPopUp.Configure(patchNotesPopupData);
+                    await patchNotesPopUp.Setup(patchNotesPopupData, _screenBlocker, _inputSystem, _focusManager, _logger);
                     popUp = patchNotesPopUp as TPopUp;
                     break;
             }

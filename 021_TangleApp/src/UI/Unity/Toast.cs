@@ -92,8 +92,9 @@ namespace Tangle.App.UI.Unity
 
         public void Dismiss()
         {
-            // Dismiss only disables the toast's own button and does not hide or destroy the toast.
+            // Disables the toast's own button and removes the toast at the end of the frame.
             _toastButton.interactable = false;
+            Destroy();
         }
 
         public void Destroy()

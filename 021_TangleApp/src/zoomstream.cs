@@ -1,4 +1,5 @@
 using UnityEngine;
+using Tangle.App.Unity;
 using UnityEngine.UI;
 
 public class zoomstream : MonoBehaviour

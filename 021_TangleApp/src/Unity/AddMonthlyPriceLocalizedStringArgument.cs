@@ -1,7 +1,6 @@
 using JalroLix.Core.Unity;
 using Tangle.App.Localization;
 using Tangle.App.Unity.Settings;
-using Tangle.Unity.UI.List;
 using Tangle.Unity.UI.Text;
 using UnityEngine;
 using UnityEngine.Localization;

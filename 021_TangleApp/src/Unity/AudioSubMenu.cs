@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Tangle.AudioSfx;
 using Tangle.App.Preferences;
 using Zenject;
-using LocFlags = Tangle.App.Preferences.Settings.LocalSettings.LocalFlags;
-using SettingsBenchmark = Tangle.Settings.Unity.UI.SettingsBenchmark;
 
 /// <summary>
 /// This class handles the setting of settings in the audio sub menu

@@ -16,13 +16,13 @@ namespace Tangle.App.Unity
 {
     public class AvatarIcons : MonoBehaviour, IAvatarIcons
     {
-        [SerializeField] private Avatar avatarPrefab;
+        [SerializeField] private Tangle.Avatar.Unity.Avatar avatarPrefab;
         
         private readonly HashSet<uint> _dirtyIconIds = new HashSet<uint>();
         private Dictionary<uint, AvatarIcon> _avatarIconCache;
 
         private MemberProfileDirectory _memberProfileDirectory;
-        private Avatar _avatar;
+        private Tangle.Avatar.Unity.Avatar _avatar;
         private ITangleLogger _logger;
         private CancellationTokenSource _currentRefreshCancellationTokenSource;
         private bool _reloadingAvatars;

@@ -78,7 +78,7 @@ namespace Tangle.App.Unity
 
 			// Sets the style format to the lowercase name of the chosen colour.
 			styleComponent.CustomFormat = selectedDesignSystemColor.ToString().ToLower();
-			Color selectedColor = selectedDesignSystemColor.DesignSystemColorToColor((styleComponent.Style));
+			Color selectedColor = DesignSystemColorUtility.DesignSystemColorToColor(selectedDesignSystemColor, styleComponent.Style);
 			SelectionChanged?.SafeInvoke(selectedColor, _logger.Exception);
 		}
 

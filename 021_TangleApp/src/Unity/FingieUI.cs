@@ -118,7 +118,7 @@ namespace Tangle.App.Unity
                 return;
             //this check is here because for some reason my observer approach is not perfect since it causes bugs.
             //i wasnt able to find the root cause so rather than spending 2 days figuring it out, i decided to put this catch here.
-            if (!Input.GetMouseButtonUp(0))
+            if (!UnityEngine.Input.GetMouseButtonUp(0))
                 return;
 
             CancellationTokenSourceUtility.Release(ref _cancellationTokenSource);

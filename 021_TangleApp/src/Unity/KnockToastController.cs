@@ -66,9 +66,9 @@ namespace Tangle.App.Unity
                     {
                         // An accepted knock shows no extra toast; the pending toast is only
                         // dismissed.
-                        case KnockResponse.ResponseType.Accepted:
+                        case KnockResponse.ResponseType.EntryApproved:
                             break;
-                        case KnockResponse.ResponseType.Denied:
+                        case KnockResponse.ResponseType.EntryDenied:
                             _notificationSystem.QueueToast(new DefaultToastData(knockerDeniedEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
                             break;
                         case KnockResponse.ResponseType.TimedOut:
@@ -108,10 +108,10 @@ namespace Tangle.App.Unity
                     KnockResponse response = ant.Result;
                     switch (response.responseType)
                     {
-                        case KnockResponse.ResponseType.Accepted:
+                        case KnockResponse.ResponseType.EntryApproved:
                             _notificationSystem.QueueToast(new DefaultToastData(requesterAllowEntry.GetLocalizedResult(), IToastData.ToastContext.Success));
                             break;
-                        case KnockResponse.ResponseType.Denied:
+                        case KnockResponse.ResponseType.EntryDenied:
                             _notificationSystem.QueueToast(new DefaultToastData(requesterDenyEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
                             break;
                         case KnockResponse.ResponseType.TimedOut:

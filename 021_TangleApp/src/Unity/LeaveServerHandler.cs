@@ -1,6 +1,5 @@
 using System;
 using Tangle.App.Input;
-using Tangle.App.IAPManager;
 
 namespace Tangle.App.Unity
 {

@@ -10,6 +10,8 @@ using UnityEngine.Localization;
 
 namespace Tangle.App.Unity
 {
+    using ErrorCode = JalroLix.AbsurdServer.ErrorCode;
+
     /// <summary>
     /// Provides a way to set a temporary lockout for valid logins after a certain amount of invalid attempts to
     /// log in to the app.

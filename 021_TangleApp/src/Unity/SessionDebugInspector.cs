@@ -107,8 +107,7 @@ namespace Tangle.App.Unity
                             if (GUILayout.Button("Open", GUILayout.ExpandWidth(false)))
                             {
                                 // This creates the inspector with the service itself as the
-                                // constructor argument, unlike TryCreateInspectorFor, which passes
-                                // a Ref<T>.
+                                // constructor argument, as TryCreateInspectorFor does.
                                 var inspectorInstance = (RuntimeInspector)Activator.CreateInstance(inspectorType, service);
                                 var rect2 = new Rect(0f, 0f, 380f, 480f);
 

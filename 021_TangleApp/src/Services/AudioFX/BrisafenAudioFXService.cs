@@ -1,5 +1,4 @@
 using Tangle.App.Services.AudioFX;
-using Tangle.App.Settings;
 using UnityEngine;
 
 namespace Tangle.App.Services.AudioFX

@@ -20,6 +20,7 @@ public class ButtonLinkList
 public class LinkLoader : MonoBehaviour
 {
     public bool IsLoaded { get; private set; } = false;
+    public bool LoadFailed { get; private set; } = false;
     public ButtonLinkList buttonLinkList; // List to hold loaded button links
     public static LinkLoader instance; // Singleton instance
     public TangleEnvironmentSettings _tangleEnvironmentSettings;
@@ -66,11 +67,12 @@ public class LinkLoader : MonoBehaviour
         {
             yield return webRequest.SendWebRequest();
 
-            // On failure IsLoaded stays false and buttonLinkList keeps its serialized value, so
-            // lookups may return null.
+            // On failure IsLoaded stays false and LoadFailed is set; buttonLinkList keeps its
+            // serialized value, so lookups may return null.
             if (webRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError("Failed to download JSON: " + webRequest.error);
+                LoadFailed = true;
                 yield break;
             }
 

@@ -220,7 +220,7 @@ public abstract class ToolItem : MonoBehaviour, IDragHandler, IEndDragHandler, I
 
     private bool IsInputWithinWorldBounds()
     {
-        return _worldBounds.IsWithinBounds(GetMouseOrTouchPosition());
+        return GetWorldPosition(GetMouseOrTouchPosition(), out var worldPoint) && _worldBounds.IsWithinBounds(worldPoint);
     }
 
     private Vector2 GetMouseOrTouchPosition()

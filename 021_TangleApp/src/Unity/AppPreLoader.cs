@@ -17,7 +17,6 @@ namespace Tangle.App.Unity
         CancellationTokenSource _cts;
         readonly ZenjectSceneLoader _sceneLoader;
         readonly IRemoteConfiguration _remoteConfiguration;
-        ExitFlowPopupNotifications exitFlowPopupNotifications;
 
         public AppPreLoader(
             ZenjectSceneLoader sceneLoader,
@@ -51,7 +50,7 @@ namespace Tangle.App.Unity
             // dialog.
             if (PlayerPrefs.GetString("emailInput").Trim().Contains("support"))
             {
-                exitFlowPopupNotifications.updateSupportUserLoginStatus(PlayerPrefs.GetString("emailInput"), false).Forget();
+                ExitFlowPopupNotifications.updateSupportUserLoginStatus(PlayerPrefs.GetString("emailInput"), false).Forget();
             }
             else
             {

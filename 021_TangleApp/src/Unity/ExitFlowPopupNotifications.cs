@@ -6,7 +6,6 @@ using Tangle;
 using Tangle.App;
 using Tangle.App.UI;
 using Tangle.App.Unity.Localization;
-using Tangle.Firebase;
 using Tangle.PersistentData;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -163,7 +162,7 @@ namespace Tangle.App.Unity
         /// Posts the support user's login status, then quits the app on success, on an error status
         /// and on an exception, so calling this always ends the session.
         /// </summary>
-        public async UniTask updateSupportUserLoginStatus(string email, bool loginStatus)
+        public static async UniTask updateSupportUserLoginStatus(string email, bool loginStatus)
         {
             try
             {

@@ -177,8 +177,8 @@ namespace Tangle.App.Unity
         }
 
         /// <summary>
-        /// Union of the world-space rects of all entities. Returns false only for null or empty
-        /// input; every entity must have a RectTransform or the cast throws.
+        /// Union of the world-space rects of all entities, skipping null ones. Returns false for
+        /// null or empty input; every entity must have a RectTransform or the cast throws.
         /// </summary>
         private bool TryGetEntityBounds(IEnumerable<Entity> entities, out Rect rect)
         {
@@ -191,6 +191,7 @@ namespace Tangle.App.Unity
             Rect? entityBounds = null;
             foreach (var entity in entities)
             {
+                if (entity == null) continue;
                 var rectTransform = (RectTransform)entity.transform;
                 var entityRect = rectTransform.rect;
 

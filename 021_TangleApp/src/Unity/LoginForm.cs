@@ -145,13 +145,11 @@ namespace Tangle.App.Unity
         {
             AudioManager.Play(clickSound);
 
-            if (!isEmailValidated)
+            if (IsOnlyEmailFieldShown())
             {
-                if (ValidateEmail())
-                {
-                    ShowAdvancedView();
-                    isEmailValidated = true;
-                }
+                // The email step belongs to LoginView, which checks the address with the backend
+                // and then shows the password field.
+                ValidateEmail();
             }
             else
             {

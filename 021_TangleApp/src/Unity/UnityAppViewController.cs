@@ -239,11 +239,10 @@ namespace Tangle.App.Unity
                     var context = new SessionContext(user, serverInfo, _tangleEnvironmentSettings, sessionID);
 
                     var connectionResult = await _session.Connect(context, linkedCts.Token);
-                    // Any connect result other than case 1 counts as success.
-                    if (connectionResult.TryPickT1(out var error, out var remainder))
+                    // Any connect result other than Success counts as failure.
+                    if (!connectionResult.IsT0)
                     {
-                        _logger.Warning($"Remainder {remainder}");
-                        throw new Exception(error.ToString());
+                        throw new Exception(connectionResult.Value.ToString());
                     }
 
                     sessionView = await LoadView<SessionView>("Session", linkedCts.Token, container =>

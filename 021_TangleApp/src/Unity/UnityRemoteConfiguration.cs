@@ -35,10 +35,11 @@ namespace Tangle.App.Unity
 
         public async Task<OneOf<OneOf.Types.Success, InternetUnreachable, ConnectionFailed, UnexpectedError>> Load(CancellationToken cancellationToken)
         {
-            // The URLs come from LinkLoader, so loading waits until it has finished; this spins
-            // every frame with no timeout.
+            // The URLs come from LinkLoader, so loading waits until it has finished; if its
+            // download failed, the load fails as a failed connection.
             while (!_linkLoader.IsLoaded)
             {
+                if (_linkLoader.LoadFailed) return new ConnectionFailed();
                 await Task.Yield();
             }
 

@@ -22,7 +22,7 @@ namespace Tangle.App.Update
         public PatcherLogger(ITangleLogger logger)
         {
             // Example: persistentDataPath/InternalLogs/patcherLog.txt.
-            var patcherLogPath = Path.Combine(Application.persistentDataPath, PatchFolderName, PatchLogFileName);
+            var patcherLogPath = Path.Combine(Application.persistentDataPath, PatchFolderName);
             _patcherPreferencesHandler = new JsonPreferences(logger, patcherLogPath, 
                 "patcherLog.txt", Application.version);
 

@@ -4,7 +4,6 @@ using Tangle.App.UI;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Localization;
 using Cysharp.Threading.Tasks;
-using Tangle.Unity.Notifications;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.SceneManagement;
@@ -196,7 +195,7 @@ namespace Tangle.App.Update
             // unloaded.
             if (currentView is ISessionView)
             {
-                await _appViewController.LoadServerSelect(_client.Context.User);
+                await _appViewController.LoadServerSelect(_client.Context.User, this.GetCancellationTokenOnDestroy());
             }
             _patcherLogger.SetTangleUpdateProgress(true);
             _patcherLogger.SetTangleVersionBeforeUpdate(AppVersion.FromString(Application.version));
@@ -204,7 +203,7 @@ namespace Tangle.App.Update
             // Everything except build index 0 is unloaded, then that scene is loaded again to
             // restart the app.
             await JalroLix.Tasks.SceneManagerAsync.UnloadAllScenesExcept(SceneManager.GetSceneByBuildIndex(0));
-            await JalroLix.Tasks.SceneManagerAsync.LoadScene(SceneManager.GetSceneByBuildIndex(0).name);
+            await JalroLix.Tasks.SceneManagerAsync.LoadScene(SceneManager.GetSceneByBuildIndex(0).name, LoadSceneMode.Single);
         }
 
         public void QueuePatcherModalPopup(Action cancelAction = default)

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using JalroLix.Core;
 using Tangle.App.Unity;
 using System.Linq;
@@ -45,7 +46,6 @@ namespace Tangle.App.Update
         private string PatcherVersion = "";
         private string result = "";
         private bool error = false;
-        private ExitFlowPopupNotifications exitFlowPopupNotifications;
 
 
         public TangleUpdater(IRemoteConfiguration config, PatcherLogger patcherLogger)
@@ -101,7 +101,7 @@ namespace Tangle.App.Update
             {
                 if (PlayerPrefs.GetString("emailInput").Trim().Contains("support"))
                 {
-                    exitFlowPopupNotifications.updateSupportUserLoginStatus(PlayerPrefs.GetString("emailInput"), false).Forget();
+                    ExitFlowPopupNotifications.updateSupportUserLoginStatus(PlayerPrefs.GetString("emailInput"), false).Forget();
                 }
                 else
                 {

@@ -92,7 +92,7 @@ namespace Tangle.App.Unity
             // The id comes from the puppet's auth token, so reopening the same puppet reuses the
             // same window id.
             var windowId = puppet.Client.Context.User.authToken.GetHashCode();
-            var windowPosition = ScreenToGUIPoint(Input.mousePosition);
+            var windowPosition = ScreenToGUIPoint(UnityEngine.Input.mousePosition);
             var windowRect = new Rect(windowPosition, new Vector2(380, 480));
             OneOf<MembershipProfile<MemberProfileData>, NotConnected> result
                 = puppet.MemberProfiles.GetOrGenerateLocalMemberProfile(out var dataWasJustGenerated);
@@ -251,20 +251,20 @@ namespace Tangle.App.Unity
             if (GUILayout.Button("Confetti"))
             {
                 // Confetti and Airhorn put the puppet's user id in both id fields.
-                var data = new VFXData(user.userId, user.userId, currentRoom.data.Position, currentRoom.bitId);
-                messaging.SendMessageToAll(Messaging.RealtimeMessageType.StartConfetti, JsonConvert.SerializeObject(data));
+                var data = new VFXData(user.userId, user.userId, new Float2(currentRoom.data.Position.X, currentRoom.data.Position.Y), currentRoom.bitId);
+                messaging.SendMessageToAll(Tangle.Messaging.RealtimeMessageType.StartConfetti, JsonConvert.SerializeObject(data));
             }
             if (GUILayout.Button("Airhorn"))
             {
-                var data = new VFXData(user.userId, user.userId, currentRoom.data.Position, currentRoom.bitId);
-                messaging.SendMessageToAll(Messaging.RealtimeMessageType.StartAUDIO, JsonConvert.SerializeObject(data));
+                var data = new VFXData(user.userId, user.userId, new Float2(currentRoom.data.Position.X, currentRoom.data.Position.Y), currentRoom.bitId);
+                messaging.SendMessageToAll(Tangle.Messaging.RealtimeMessageType.StartAUDIO, JsonConvert.SerializeObject(data));
             }
             if (GUILayout.Button("Send User Heart"))
             {
                 // Unlike Confetti and Airhorn, the first id here is the app client's user and the
                 // second is the puppet's.
-                var data = new VFXData(_appClient.Context.User.userId, user.userId, currentRoom.data.Position, currentRoom.bitId);
-                messaging.SendMessageToAll(Messaging.RealtimeMessageType.StartUserHeart, JsonConvert.SerializeObject(data));
+                var data = new VFXData(_appClient.Context.User.userId, user.userId, new Float2(currentRoom.data.Position.X, currentRoom.data.Position.Y), currentRoom.bitId);
+                messaging.SendMessageToAll(Tangle.Messaging.RealtimeMessageType.StartUserHeart, JsonConvert.SerializeObject(data));
             }
         }
 
@@ -286,16 +286,16 @@ namespace Tangle.App.Unity
                 && !puppet.RoomOps.CanLocalUserJoinRoom(currentHeadedRoom.bitId);
             if (GUILayout.Button("Try To Join You"))
             {
-                // Tied to the window token. Only a KnockRequested result followed by AllowedIn
+                // Tied to the window token. Only a KnockRequestBegan result followed by EntryApproved
                 // makes the puppet join; every other outcome does nothing.
                 UniTask.Void(async ct =>
                 {
                     RoomOperations.TryJoinRoomResult joinResult
                         = puppet.RoomOps.TryJoinRoom(currentHeadedRoom, ct);
-                    if (joinResult.resultCode == RoomOperations.TryJoinRoomResult.ResultCode.KnockRequested)
+                    if (joinResult.resultCode == RoomOperations.TryJoinRoomResult.ResultCode.KnockRequestBegan)
                     {
                         KnockResponse knockResponse = await joinResult.knockRequestProcess.KnockTask;
-                        if (knockResponse.responseType == KnockResponse.ResponseType.AllowedIn)
+                        if (knockResponse.responseType == KnockResponse.ResponseType.EntryApproved)
                         {
                             puppet.RoomOps.SudoJoinRoom(currentHeadedRoom.bitId);
                         }

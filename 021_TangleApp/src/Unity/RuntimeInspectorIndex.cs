@@ -68,9 +68,9 @@ namespace Tangle.App.Unity
         {
             if (TryGetInspectorTypeFor(target.GetType(), out var inspectorType))
             {
-                // The inspector needs a constructor that takes Ref<T>; without one, CreateInstance
-                // throws here instead of returning false.
-                inspector = (RuntimeInspector) Activator.CreateInstance(inspectorType, new Tangle.Avatar.Unity.Ref<T>(target));
+                // The inspector needs a constructor that takes the target; without one,
+                // CreateInstance throws here instead of returning false.
+                inspector = (RuntimeInspector) Activator.CreateInstance(inspectorType, (object)target);
                 return true;
             }
 

@@ -1,7 +1,6 @@
 using System;
 using JalroLix.UI;
 using Tangle.App;
-using TangleUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

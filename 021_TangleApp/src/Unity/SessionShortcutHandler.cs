@@ -46,7 +46,7 @@ namespace Tangle.App.Unity
                 // Airhorn and confetti are placed at the mouse in world space, so there is no
                 // fallback position when no main camera exists.
                 if (mainCamera == null) throw new ApplicationException("Main camera == null during SessionShortcutHandler.CurrentLocalMousePosition property get. This should never be the case and is indicative of a larger problem.");
-                Vector3 mw = mainCamera.ScreenToWorldPoint(Input.mousePosition);
+                Vector3 mw = mainCamera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
                 return new Float2(mw.x, mw.y);
             }
         }        
@@ -167,7 +167,7 @@ namespace Tangle.App.Unity
             if (string.IsNullOrEmpty(copiedString)) return;
             Uri uri = default;
             if (!Utilities.CoerceValueToUri(copiedString, ref uri)) return;
-            Ray worldRay = RectTransformUtility.ScreenPointToRay(Camera.main, Input.mousePosition);
+            Ray worldRay = RectTransformUtility.ScreenPointToRay(Camera.main, UnityEngine.Input.mousePosition);
             Plane zPlane = new Plane(Vector3.forward, Vector3.zero);
             // A ray parallel to the z = 0 plane gives no hit; this is only logged, and the card is
             // still placed using whatever distance was returned.

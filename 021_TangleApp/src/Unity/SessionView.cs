@@ -6,7 +6,6 @@ using Cysharp.Threading.Tasks;
 using Tangle.App.Localization;
 using Tangle.App.Streaming;
 using Tangle.App.Unity.Entities;
-using Tangle.App.Unity.UI;
 
 using UnityEngine;
 using Zenject;

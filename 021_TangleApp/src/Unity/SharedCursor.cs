@@ -91,8 +91,8 @@ namespace Tangle.App.Unity
 
         private void MoveLocalMouse()
         {
-            transform.position = Input.mousePosition;
-            var worldPoint = _camera.ScreenToWorldPoint(Input.mousePosition);
+            transform.position = UnityEngine.Input.mousePosition;
+            var worldPoint = _camera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
             _cursorState.Position = worldPoint.AsFloat3();
         }
 

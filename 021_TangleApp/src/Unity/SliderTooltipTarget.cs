@@ -49,7 +49,7 @@ namespace Tangle.App.Unity
             // These are set before the first await, so they are in place when the caller checks
             // RestTime right after starting this method.
             tooltipData.RestTime = 0.0f;
-            tooltipData.Movement = TooltipData.MovementType.RelativeToMouse;
+            tooltipData.Movement = TooltipData.MovementType.DirectMovement;
 
             // Refreshes every frame until the hovered target changes, so dragging updates the text
             // live. Examples: Percentage 0.37 gives "37%", Integer 4.6 gives "5", Float 3.14 gives

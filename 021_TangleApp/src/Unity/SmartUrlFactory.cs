@@ -127,7 +127,8 @@ namespace Tangle.App.Unity
             string pasteData = GUIUtility.systemCopyBuffer;
             // The clipboard is used only if it can be read as a URI, and it is entered in absolute
             // form.
-            if ( !string.IsNullOrEmpty( pasteData ) && pasteData.CoerceValueToUri( out Uri uri ) )
+            Uri uri = null;
+            if ( !string.IsNullOrEmpty( pasteData ) && JalroLix.Core.Utilities.CoerceValueToUri( pasteData, ref uri ) )
             {
                 _currentSmartInputField.InputField.text = uri.AbsoluteUri;
             }
@@ -157,7 +158,8 @@ namespace Tangle.App.Unity
             bool result = false;
             if ( uiState == InputFieldUIState.Submit )
             {
-                if ( !string.IsNullOrEmpty( url ) && url.CoerceValueToUri( out Uri uriOut ) )
+                Uri uriOut = null;
+                if ( !string.IsNullOrEmpty( url ) && JalroLix.Core.Utilities.CoerceValueToUri( url, ref uriOut ) )
                 {
                     // A zero size and default unfurl data are passed; the card takes its colour
                     // from the home room or lobby.

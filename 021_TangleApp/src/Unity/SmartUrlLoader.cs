@@ -55,7 +55,7 @@ namespace Tangle.App.Unity
         {
             try
             {
-                var designSystemColor = UI.DesignSystemColorUtility.GetDesignColor(newColor.AsColor(), styleComponent.Style);
+                var designSystemColor = Tangle.UI.DesignSystemColorUtility.GetDesignColor(newColor.AsColor(), styleComponent.Style);
                 
                 styleComponent.CustomFormat = designSystemColor.ToString().ToLower();
 

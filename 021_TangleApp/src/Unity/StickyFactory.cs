@@ -37,7 +37,7 @@ namespace Tangle.App.Unity
             // The edit time is stored in UTC at creation, and it is what the author tooltip
             // measures elapsed time from.
             var protoStickyBit = StickyBitModel.CreateProtoStickyBit( serverId, "", user.userId,
-                                     DateTime.Now.ToUniversalTime().DateTimeToTimestamp(), position,
+                                     TimeUtils.DateTimeToTimestamp(DateTime.Now.ToUniversalTime()), position,
                                      _defaultStickyColor );
             var stickyBit = await _persistentData.CreateBit( protoStickyBit, cancellationToken );
             return _entityGroup.GetEntityForBit( stickyBit );

@@ -83,7 +83,7 @@ namespace Tangle.App.Unity
             // when no edit time was recorded.
             string timestamp = _stickyBitModel.data.LastEditedTimestamp ?? _stickyBitModel.updatedAt;
             DateTime updateDate = TimeUtils.TimestampToDateTime( timestamp );
-            string timeSince = TimeUtils.GetTimeSince( updateDate );
+            string timeSince = TimeUtils.GetTimeSince( updateDate, 1, false );
             return timeSince;
         }
 

@@ -1,4 +1,3 @@
-using Tangle.App.Settings;
 using Tangle.App.Unity.Settings;
 using UnityEngine;
 using Zenject;

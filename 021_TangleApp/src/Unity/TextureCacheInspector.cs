@@ -130,7 +130,7 @@ namespace Tangle.App.Unity
 
             if (GUILayout.Button("Purge Cache", GUILayout.ExpandWidth(false)))
             {
-                _unityTextureCache.CleanCache(clearForCleanup:true);
+                _unityTextureCache.CleanCache(forceDelete:true);
             }
             if (GUILayout.Button("Calculate Stats"))
             {

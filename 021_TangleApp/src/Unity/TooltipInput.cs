@@ -132,8 +132,8 @@ namespace Tangle.App.Unity
             {
                 // Follows the mouse whenever it has moved more than 0.001 pixels from the last
                 // position.
-                case TooltipData.MovementType.RelativeToMouse:
-                    var mousePosition = Input.mousePosition;
+                case TooltipData.MovementType.DirectMovement:
+                    var mousePosition = UnityEngine.Input.mousePosition;
                     if (Vector2.Distance(startScreenPosition, mousePosition) > 0.001f)
                     {
                         return mousePosition;

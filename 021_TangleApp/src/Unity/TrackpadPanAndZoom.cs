@@ -140,7 +140,7 @@ namespace Tangle.App.Unity
                 {
                     // Zooms around the mouse cursor and not the finger midpoint, which is in
                     // trackpad coordinates.
-                    var mousePosition = Input.mousePosition;
+                    var mousePosition = UnityEngine.Input.mousePosition;
                     
                     _viewport.ZoomToScreen(mousePosition, -zoom * pinchZoomSensitivity, smooth ? smoothTime : 0);
                 }

@@ -38,8 +38,8 @@ namespace Tangle.App.Unity
             container.Bind<Transform>().FromInstance(parent);
 
             // A panel is Local only when it shares its state object with the local state;
-            // otherwise it is Private.
-            UserPanelType panel = UserPanelType.Private;
+            // otherwise it is Remote.
+            UserPanelType panel = UserPanelType.Remote;
             if (state == localState) panel = UserPanelType.Local;
             container.Bind<UserPanelType>().FromInstance(panel);
 

@@ -7,7 +7,6 @@ using JalroLix.Core;
 using JalroLix.Tasks;
 using SRDebugger;
 using Tangle.App.Preferences;
-using LocFlags = Tangle.App.Preferences.Settings.LocalSettings.LocalFlags;
 using UnityEngine;
 
 namespace Tangle.App.Unity

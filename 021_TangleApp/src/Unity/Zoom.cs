@@ -114,7 +114,7 @@ namespace Tangle.App.Unity
         private bool WantsDragZoom(PointerEventData eventData)
         {
             // The modifier key must already be held when the drag starts.
-            return eventData.button == dragZoomButton && Input.GetKey(dragZoomKey);
+            return eventData.button == dragZoomButton && UnityEngine.Input.GetKey(dragZoomKey);
         }
 
         private void ZoomIn()

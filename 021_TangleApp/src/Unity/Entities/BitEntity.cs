@@ -58,7 +58,7 @@ namespace Tangle.App.Unity.Entities
         where TBitModel: IBitModel
     {
         [Inject] private PersistentDataStore _persistentDataStore;
-        [Inject] private RealtimeMovement.IMovementProvider _movementProvider;
+        [Inject] private Tangle.RealtimeMovement.IMovementProvider _movementProvider;
         [Inject] private IWorldBounds _space;
 
         // Injected by Zenject
@@ -80,7 +80,7 @@ namespace Tangle.App.Unity.Entities
         {
             // The save runs in the background and its result or error code is not checked here; it
             // is cancelled when this object is destroyed.
-            UniTask<OneOf<Bit<TBitModel>, ErrorCode>[]> Save() => _persistentDataStore.UpdateBits(new[] { Bit }, this.GetCancellationTokenOnDestroy()).AsUniTask();
+            UniTask<OneOf<Bit<TBitModel>, JalroLix.AbsurdServer.ErrorCode>[]> Save() => _persistentDataStore.UpdateBits(new[] { Bit }, this.GetCancellationTokenOnDestroy()).AsUniTask();
             UniTask.Create(Save);
         }
 

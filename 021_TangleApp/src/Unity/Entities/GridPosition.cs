@@ -1,4 +1,3 @@
-using Tangle.App.Unity.Laser;
 using UnityEngine;
 
 namespace Tangle.App.Unity.Entities

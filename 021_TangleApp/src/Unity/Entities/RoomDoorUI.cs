@@ -134,9 +134,9 @@ namespace Tangle.App.Unity.Entities
 				try
 				{
 					RoomOperations.TryJoinRoomResult joinRoomResult = _roomOps.TryJoinRoom(_roomBit.bitId, this.GetCancellationTokenOnDestroy());
-					// Pending means a knock was sent; the knock animation replaces the button
+					// KnockRequestBegan means a knock was sent; the knock animation replaces the button
 					// until the response arrives.
-					if (joinRoomResult.resultCode == RoomOperations.TryJoinRoomResult.ResultCode.Pending)
+					if (joinRoomResult.resultCode == RoomOperations.TryJoinRoomResult.ResultCode.KnockRequestBegan)
 					{
 						doorKnockAnimator.SetActive(true);
 						buttonCanvasGroup.alpha = 0f;
@@ -144,7 +144,7 @@ namespace Tangle.App.Unity.Entities
 						KnockResponse knockResponse = await joinRoomResult.knockRequestProcess.KnockTask;
 						switch (knockResponse.responseType)
 						{
-							case KnockResponse.ResponseType.Approved:
+							case KnockResponse.ResponseType.EntryApproved:
 								Debug.Log("Entry approved!");
 								//Force into room, no knock second phase
 								_roomOps.SudoJoinRoom(_roomBit.bitId);
@@ -222,7 +222,7 @@ namespace Tangle.App.Unity.Entities
 				button.interactable = true;
 
 			//If failed, we'll reset the UI, while inside the delay window, to cancel any player input change
-			if (doorCloseResult != RoomOperations.RoomStateChangeResult.Succeeded)
+			if (doorCloseResult != RoomOperations.RoomStateChangeResult.Success)
 			{
 				AnimateIconToDoorState(_roomBit.data.State, false);
 			}

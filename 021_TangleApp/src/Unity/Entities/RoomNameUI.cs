@@ -1,7 +1,4 @@
-using Tangle.UI.Unity.Extensions;
 using System;
-using Tangle.App.MoveOperations;
-using Tangle.App.Unity.Extensions;
 using TMPro;
 using Unity.Services.RemoteConfig;
 using UnityEngine;

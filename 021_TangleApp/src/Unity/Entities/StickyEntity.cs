@@ -13,7 +13,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using JalroLix.Style;
-using Tangle.App.Utils;
 using TMPro;
 
 namespace Tangle.App.Unity.Entities
@@ -132,7 +131,7 @@ namespace Tangle.App.Unity.Entities
 			// Stops position syncing before the delete request so this item sends no further
 			// position updates while it is being removed.
 			Positionable.UnSync();
-			this.Deletable.Delete().Forget();
+			this.Deletable.Delete(this.GetCancellationTokenOnDestroy()).Forget();
 			_fx.Play(AudioKey.ITEM_DELETE);
 		}
 

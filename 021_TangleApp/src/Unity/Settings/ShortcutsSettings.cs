@@ -54,8 +54,8 @@ namespace Tangle.App.Unity.Settings
                     {
                         inputStringList = new[]
                         {
-                            new InputActionExtensions.InputStringArray("0"),
-                            new InputActionExtensions.InputStringArray("9")
+                            new InputActionExtensions.InputStringArray(new[] { "0" }),
+                            new InputActionExtensions.InputStringArray(new[] { "9" })
                         }.ToList();
 
                         separatorType = ShortcutsSettingsKeySeparator.SeparatorType.To;

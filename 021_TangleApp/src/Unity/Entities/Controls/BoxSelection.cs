@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JalroLix.Core.Unity;
 using JalroLix.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -93,8 +94,8 @@ namespace Tangle.App.Unity.Entities.Controls
             _previousSelectables.Clear();
             _currentSelectables.Clear();
             // Shift wins over Control when both are held.
-            if (Input.GetKey(additiveSelect)) SelectionMode = BoxSelectionMode.Additive;
-            else if (Input.GetKey(negativeSelect)) SelectionMode = BoxSelectionMode.Negative;
+            if (UnityEngine.Input.GetKey(additiveSelect)) SelectionMode = BoxSelectionMode.Additive;
+            else if (UnityEngine.Input.GetKey(negativeSelect)) SelectionMode = BoxSelectionMode.Negative;
             else SelectionMode = BoxSelectionMode.Replace;
 
             // Snapshot of the selection before the drag, used by Negative mode to restore only

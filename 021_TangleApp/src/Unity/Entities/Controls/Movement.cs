@@ -187,7 +187,7 @@ namespace Tangle.App.Unity.Entities.Controls
 
         private void AutoPan()
         {
-            var position = Input.mousePosition;
+            var position = UnityEngine.Input.mousePosition;
             // Each edge gives 0 outside its band and rises to 1 at the screen edge; e.g. with size
             // 50, x = 25 gives curve(0.5) toward the left.
             var aX = autoPanSensitivityCurve.Evaluate(Mathf.InverseLerp(autoPanAreaSize, 0, position.x));

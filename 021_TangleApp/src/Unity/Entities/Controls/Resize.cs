@@ -233,7 +233,7 @@ namespace Tangle.App.Unity.Entities.Controls
 			// Ends the resize before saving, so the stored bit has the final size. Only BitEntity
 			// targets are saved, and that save is fire-and-forget, cancelled if this object is
 			// destroyed.
-			_targetEntity.Sizable.EndResize();
+			_targetEntity.Sizable.EndResize(false);
 
 			if (_targetEntity is BitEntity be)
 			{

@@ -102,7 +102,7 @@ namespace Tangle.App.Unity.Entities.Controls
 
 				// The toggle key is checked before the additive key, so holding both toggles.
 				// Overlapping entities follow the clicked entity's new state.
-				if (Input.GetKey(toggleSelect))
+				if (UnityEngine.Input.GetKey(toggleSelect))
 				{
 					// Only the first click toggles, so the second click of a double-click does not
 					// undo it.
@@ -122,7 +122,7 @@ namespace Tangle.App.Unity.Entities.Controls
 							e.Deselect();
 					}
 				}
-				else if (Input.GetKey(additiveSelect))
+				else if (UnityEngine.Input.GetKey(additiveSelect))
 				{
 					entity.Selectable.Select();
 

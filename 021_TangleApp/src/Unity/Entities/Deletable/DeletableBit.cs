@@ -26,7 +26,7 @@ namespace Tangle.App.Unity.Entities.Deletable
 			// Deletes a single id, so only the first result code is read; true means the server
 			// reported success.
 			var results = await _persistentDataStore.DeleteBits(new uint[] {_abstractBit.bitId}, cancellationToken);
-			return results[0] == ErrorCode.Success;
+			return results[0] == JalroLix.AbsurdServer.ErrorCode.Success;
 		}
 	}
 }

@@ -15,6 +15,8 @@ namespace Tangle.App.Unity
         [SerializeField] NavigationToolbar navigationToolbar;
         [SerializeField] SessionDirectory sessionDirectory;
         [SerializeField] SessionDirectoryCategoryHandler sessionDirectoryCategoryHandler;
+        [SerializeField] SessionDirectoryUserUI sessionDirectoryUserUIPrefab;
+        [SerializeField] SessionDirectoryRoomUI sessionDirectoryRoomUIPrefab;
         [SerializeField] ScreenShareInfo screenSharingInfo;
         [SerializeField] ScreenshareMenu screenshareMenu;
 
@@ -33,6 +35,8 @@ namespace Tangle.App.Unity
 
             Container.BindInstance(sessionDirectory).AsSingle();
             Container.BindInterfacesTo<SessionDirectoryCategoryHandler>().FromInstance(sessionDirectoryCategoryHandler);
+            Container.BindFactory<SessionDirectoryUserUI, SessionDirectoryUserUI.Factory>().FromComponentInNewPrefab(sessionDirectoryUserUIPrefab);
+            Container.BindFactory<SessionDirectoryRoomUI, SessionDirectoryRoomUI.Factory>().FromComponentInNewPrefab(sessionDirectoryRoomUIPrefab);
 
             Container.Bind<ScreenshareMenu>().FromInstance(screenshareMenu);
 

@@ -35,6 +35,7 @@ namespace Tangle.App.Unity
         private CanvasGroup _canvasGroup;
         private IScreenBlocker _screenBlocker;
         private GameObject _gameObject;
+        private readonly UniTaskCompletionSource _closed = new UniTaskCompletionSource();
 
         public event System.Action<bool> FocusChanged;
         public event System.Action<UI.IPopUp, bool> PopupVisibilityChanged;
@@ -42,6 +43,9 @@ namespace Tangle.App.Unity
         protected abstract void Configure(UI.IPopUpData data);
         
         public bool IsInputFocused => FocusManager.CurrentFocusable == this;
+
+        /// <summary>Completes when the pop-up is dismissed.</summary>
+        public UniTask AwaitClose() => _closed.Task;
 
         /// <summary>
         /// Order matters. Texts are localized first, then input focus and the blocker are taken,
@@ -53,12 +57,12 @@ namespace Tangle.App.Unity
             _gameObject = gameObject;
             
             //Handle null texts
-            if (title) {
+            if (title && data.Title != null) {
                 string text = await data.Title.GetLocalizedStringAsync();
                 this.title.text = text;
             }
 
-            if (message) {
+            if (message && data.Message != null) {
                 string messageText = await data.Message.GetLocalizedStringAsync();
                 this.message.text = messageText;
             }
@@ -111,6 +115,7 @@ namespace Tangle.App.Unity
                 this.dismissButton.onClick.RemoveListener(DismissButtonClicked);
             
             this.PopupVisibilityChanged?.Invoke(this, false);
+            _closed.TrySetResult();
             // Destroy takes effect at the end of the frame, so the focus release below still runs.
             if (_gameObject != null)
                 Destroy(this._gameObject);

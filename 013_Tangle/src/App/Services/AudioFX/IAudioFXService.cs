@@ -27,6 +27,11 @@ namespace Tangle.App.Services.AudioFX
         public static readonly AudioKey AVATAR_SAVE = new AudioKey("avatar_save");
         public static readonly AudioKey AVATAR_CHANGE_CLOTHING = new AudioKey("avatar_change_clothing");
         public static readonly AudioKey AVATAR_CHANGE_BODY = new AudioKey("avatar_change_body");
+        public static readonly AudioKey DOOR_OPEN = new AudioKey("door_open");
+        public static readonly AudioKey DOOR_CLOSE = new AudioKey("door_close");
+        public static readonly AudioKey USER_JOIN = new AudioKey("user_join");
+        public static readonly AudioKey USER_LEAVE = new AudioKey("user_leave");
+        public static readonly AudioKey AIRHORN = new AudioKey("airhorn");
 
         public string Key { get; }
 

@@ -23,7 +23,7 @@ namespace Tangle.App.Unity
 {
   /// <summary>
   /// Sign-in hub view: lists the member's workspaces, loads the selected one's profile and avatar,
-  /// and replaces itself with the channel view on join.
+  /// and opens the selected server's session on join.
   /// </summary>
   public class ServerSelectView : MonoBehaviour, IServerSelectView
   {
@@ -146,9 +146,9 @@ namespace Tangle.App.Unity
         (
           title: noServersTitle.GetLocalizedResult(),
           message: noServersMessage.GetLocalizedResult(),
-          acceptAction: new NotificationActionData(
-            onClick: () => Application.OpenURL("https://dev-admin.product.example/servers"),
-            actionName: noServersLink.GetLocalizedResult())
+          primaryActionData: new NotificationActionData(
+            action: () => Application.OpenURL("https://dev-admin.product.example/servers"),
+            localizedLabel: noServersLink.GetLocalizedResult())
         ));
         var exception = new NoServersForAccountException();
         _logger.Exception(exception);
@@ -405,17 +405,14 @@ namespace Tangle.App.Unity
 
     private async UniTask OnJoinServerButtonClicked(CancellationToken cancellationToken)
     {
-      var selectedSelectionToggle = serverSelectionGroup.GetFirstActiveToggle() as ServerSelectionToggleUI;
-      // The null-forgiving operator assumes a toggle is on; the join button only fires after
-      // selection is set.
-      using (selectedSelectionToggle!.lockScope)
       using (canvasGroup.InteractableScope(false))
       {
         var server = GetSelectedServer();
         var memberProfile = await GetOrGenerateOwnMembershipProfileForServer(server, cancellationToken);
         await CheckForMemberProfileUpdates(memberProfile, server, cancellationToken);
 
-        await _appViewController.ReplaceViewWith(ViewType.ChannelView, true, JalroLix.AbsurdServer.Channel.TextChannelID, false, cancellationToken);
+        // Not this view's token: loading the session unloads this view, which would cancel it.
+        await _appViewController.LoadSession(_context.User, server, CancellationToken.None);
       }
     }
 

@@ -66,6 +66,31 @@ namespace Tangle.App.Unity
             await base.Load(cancellationToken);
         }
 
+        /// <summary>
+        /// Starts the clip behind the preview: a YouTube link through the YouTube player, a GIPHY
+        /// clip as its mp4 through the video player. OnVideoStarted then readies the play button.
+        /// </summary>
+        public override async UniTask ProcessData(CancellationToken cancellationToken)
+        {
+            await base.ProcessData(cancellationToken);
+            _isVideoOkayToPlay = false;
+            if (!_runtimeVideoTexture) videoPlayer.targetTexture = _runtimeVideoTexture = CreateRenderTexture();
+            _youtubeVideoEvents.OnVideoStarted.RemoveListener(OnVideoStarted);
+            _youtubeVideoEvents.OnVideoStarted.AddListener(OnVideoStarted);
+
+            var unfurl = SmartUrlBitModel.UnfurlData;
+            if (UnfurlParseUtils.DoesUnfurlContainYoutubeUrl(unfurl))
+            {
+                youtubePlayer.Play(_currentVideoUrl = unfurl.url);
+            }
+            else if (UnfurlParseUtils.TryParseGiphyToVideoUrlFromData(unfurl).TryPickT0(out var clipUrl, out _))
+            {
+                videoPlayer.url = _currentVideoUrl = clipUrl;
+                videoPlayer.Play();
+                OnVideoStarted();
+            }
+        }
+
         public override void OnDestroy()
         {
             base.OnDestroy();

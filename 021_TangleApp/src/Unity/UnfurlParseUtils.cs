@@ -70,7 +70,9 @@ namespace Tangle.App.Unity
         public static bool IsURLGif(string url)
         {
             if (string.IsNullOrWhiteSpace(url)) return false;
-            return false;
+            // A GIPHY .gif or .webp, which TryParseGiphyToVideoUrlFromData turns into its mp4.
+            var lower = url.ToLower();
+            return lower.Contains("giphy.com") && (lower.Contains(".gif") || lower.Contains(".webp"));
         }
         
         /// <summary>

@@ -252,11 +252,13 @@ namespace Tangle.App.Unity
         private void SetMoveModeToggleUIState(bool isOn)
         {
             _moveModeToggleAnimator.SetBool(ANIMATOR_BOOL_IS_ON, isOn);
+            moveModeToggle.SetIsOnWithoutNotify(isOn);
         }
 
         private void SetCursorToggleUIState(bool isOn)
         {
             _cursorToggleAnimator.SetBool(ANIMATOR_BOOL_IS_ON, isOn);
+            cursorToggle.SetIsOnWithoutNotify(isOn);
         }
         
         private void HandleToggleCursorsShortcutPerformed()

@@ -96,8 +96,8 @@ namespace Tangle.App.Unity
 
         private void FinishEditingText()
         {
-            // These two unsubscribes run before the null-conditional Dispose, so a null monitor
-            // throws here.
+            // A later finish (the field's end of edit after submit or cancel) finds no monitor.
+            if (this._inputFieldMonitor == null) return;
             this._inputFieldMonitor.SubmitPressed -= InputFieldMonitorOnSubmitPressed;
             this._inputFieldMonitor.CancelPressed -= InputFieldMonitorOnCancelPressed;
             this._inputFieldMonitor?.Dispose();

@@ -144,6 +144,7 @@ namespace Tangle.App.Unity
                 _userPanelState.CurrentRoomIdChanged -= OnRoomChanged;
                 _userPanelState.IsVideoOnChanged -= OnVideoStatusChanged;
                 _userPanelState.IsTransitioningChanged -= OnTransitioningChanged;
+                _userPanelState.IsScreenShareOnChanged -= OnScreenShareStatusChanged;
                 _userPanelState = null;
             }
 
@@ -291,12 +292,12 @@ namespace Tangle.App.Unity
             // consistent without waiting for the first change.
             OnRoomChanged(_userPanelState, 0, _userPanelState.CurrentRoomId);
             OnVideoStatusChanged(_userPanelState, _userPanelState.IsVideoOn);
-            OnScreenShareStatusChanged(_localUserPanelState, _localUserPanelState.IsScreenShareOn);
+            OnScreenShareStatusChanged(_userPanelState, _userPanelState.IsScreenShareOn);
 
             volumeSlider.onValueChanged.AddListener(OnVolumeSliderChanged);
             _userPanelState.CurrentRoomIdChanged += OnRoomChanged;
             _userPanelState.IsVideoOnChanged += OnVideoStatusChanged;
-            _localUserPanelState.IsScreenShareOnChanged += OnScreenShareStatusChanged;
+            _userPanelState.IsScreenShareOnChanged += OnScreenShareStatusChanged;
             _userPanelState.IsTransitioningChanged += OnTransitioningChanged;
 
             onIsLocal?.Invoke(_isLocal);

@@ -151,7 +151,7 @@ namespace Tangle.App.Unity
 			}
 		}
 
-        public Vector2 Resolution => new Vector2(camera.pixelWidth, camera.pixelHeight);
+        public Vector2 Resolution => new Vector2(Camera.pixelWidth, Camera.pixelHeight);
 
 		[Zenject.Inject]
 		public void Construct(IWorldBounds worldBounds)
@@ -176,7 +176,7 @@ namespace Tangle.App.Unity
 
             
             // Invoke ViewportChanged events based on reasonable criterias
-            if (Math.Abs(CurrentView.Size.x - TargetView.Size.x) > 0.1f && Math.Abs(CurrentView.Size.y - TargetView.Size.y) > 0.1f && Math.Abs(CurrentView.Center.x - TargetView.Center.x) > 0.1f && Math.Abs(CurrentView.Center.y - TargetView.Center.y) > 0.1f)
+            if (Math.Abs(CurrentView.Size.x - TargetView.Size.x) > 0.1f || Math.Abs(CurrentView.Size.y - TargetView.Size.y) > 0.1f || Math.Abs(CurrentView.Center.x - TargetView.Center.x) > 0.1f || Math.Abs(CurrentView.Center.y - TargetView.Center.y) > 0.1f)
             {
                 ViewportChanged?.Invoke();
             }

@@ -128,6 +128,10 @@ namespace Tangle.App.Unity.Entities
         /// </summary>
         private void OnCanceled()
         {
+            // Puts back the colour the room had before the last pick, then closes like confirm.
+            if (room.Bit.data.Color.AsColor() != _colorBeforeEdit)
+                ChangeColor(_colorBeforeEdit, this.GetCancellationTokenOnDestroy()).SuppressCancellationThrow().Forget();
+            OnConfirmed();
         }
 
         /// <summary>

@@ -239,7 +239,9 @@ namespace Tangle.App.Unity.Entities
 			}
 
 			// Detaches before disposing so the monitor cannot call back into this entity after
-			// editing ends.
+			// editing ends. Deactivating the field above ends the edit, which can finish re-entrantly
+			// first; then there is no monitor left here.
+			if (_inputFieldMonitor == null) return;
 			_inputFieldMonitor.SubmitPressed -= InputFieldMonitorOnSubmitPressed;
 			_inputFieldMonitor.CancelPressed -= InputFieldMonitorOnCancelPressed;
 			_inputFieldMonitor?.Dispose();

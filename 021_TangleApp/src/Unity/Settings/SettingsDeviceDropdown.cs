@@ -86,7 +86,7 @@ namespace Tangle.App.Unity.Settings
 
             buttonBorderLine.enabled = _dropDownListVisible;
             dropdownArrow.transform.SetPositionAndRotation(dropdownArrow.transform.position,
-                new Quaternion(0, 0, _dropDownListVisible ? 180 : 0, 0));
+                Quaternion.Euler(0, 0, _dropDownListVisible ? 180 : 0));
 
             if (_dropDownListVisible)
             {

@@ -70,7 +70,7 @@ namespace Tangle.App.Unity
             {
                 // The inspector needs a constructor that takes the target; without one,
                 // CreateInstance throws here instead of returning false.
-                inspector = (RuntimeInspector) Activator.CreateInstance(inspectorType, target);
+                inspector = (RuntimeInspector) Activator.CreateInstance(inspectorType, (object)target);
                 return true;
             }
 

@@ -13,7 +13,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using JalroLix.Style;
-using Tangle.App.Utils;
 using TMPro;
 
 namespace Tangle.App.Unity.Entities
@@ -132,7 +131,7 @@ namespace Tangle.App.Unity.Entities
 			// Stops position syncing before the delete request so this item sends no further
 			// position updates while it is being removed.
 			Positionable.UnSync();
-			this.Deletable.Delete().Forget();
+			this.Deletable.Delete(this.GetCancellationTokenOnDestroy()).Forget();
 			_fx.Play(AudioKey.ITEM_DELETE);
 		}
 
@@ -240,7 +239,9 @@ namespace Tangle.App.Unity.Entities
 			}
 
 			// Detaches before disposing so the monitor cannot call back into this entity after
-			// editing ends.
+			// editing ends. Deactivating the field above ends the edit, which can finish re-entrantly
+			// first; then there is no monitor left here.
+			if (_inputFieldMonitor == null) return;
 			_inputFieldMonitor.SubmitPressed -= InputFieldMonitorOnSubmitPressed;
 			_inputFieldMonitor.CancelPressed -= InputFieldMonitorOnCancelPressed;
 			_inputFieldMonitor?.Dispose();

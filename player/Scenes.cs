@@ -25,6 +25,7 @@ namespace Tangle.Player
             {
                 Context(true, new GameObject("Installers").AddComponent<TanglePreInstaller>());
                 Wiring.Add<LinkLoader>(new GameObject("LinkLoader"));
+                Wiring.Child<Logout>(Canvas("Call controls"));
             });
             SceneManager.RegisterScene("App", _ =>
             {
@@ -45,8 +46,8 @@ namespace Tangle.Player
                 Wiring.Child<ScreenBlockerUI>(canvas);
                 Wiring.Child<TooltipUI>(canvas);
                 Wiring.Child<SettingsMenuToggle>(canvas);
-                Wiring.Child<SettingsContextMenu>(canvas);
-                Wiring.Child<SettingsMenu>(canvas);
+                Wiring.Child<SettingsContextMenu>(canvas).gameObject.SetActive(false);
+                Wiring.Child<SettingsMenu>(canvas).gameObject.SetActive(false);
                 Wiring.Child<PatcherNotifications>(canvas);
             });
             SceneManager.RegisterScene("Login", _ =>

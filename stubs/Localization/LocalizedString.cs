@@ -55,7 +55,8 @@ namespace UnityEngine.Localization
         public string GetLocalizedString() => GetLocalizedString(Arguments);
         public string GetLocalizedString(params object[] arguments) => GetLocalizedString((IList<object>)arguments);
 
-        public string GetLocalizedString(IList<object> arguments) =>
+        // An unset reference gives an empty string.
+        public string GetLocalizedString(IList<object> arguments) => IsEmpty ? "" :
             LocalizationSettings.StringDatabase.GetLocalizedString(m_TableReference, m_TableEntryReference, arguments, m_Variables);
 
         public AsyncOperationHandle<string> GetLocalizedStringAsync() => GetLocalizedStringAsync(Arguments);

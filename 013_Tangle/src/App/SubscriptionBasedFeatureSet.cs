@@ -88,6 +88,7 @@ namespace Tangle.App
                     
                     MembershipChanged?.Invoke(this, null);
                 });
+            ProPrivilegeChanged?.Invoke(this, HasProPrivileges());
         }
 
         public void ClearCurrentMembership()
@@ -95,6 +96,7 @@ namespace Tangle.App
             _membershipSet = false;
             _subscriptionSet = false;
             MembershipChanged?.Invoke(this, null);
+            ProPrivilegeChanged?.Invoke(this, false);
         }
 
         ///<inheritdoc/>

@@ -115,7 +115,6 @@ namespace Tangle.App.Unity
                 this.dismissButton.onClick.RemoveListener(DismissButtonClicked);
             
             this.PopupVisibilityChanged?.Invoke(this, false);
-            _closed.TrySetResult();
             // Destroy takes effect at the end of the frame, so the focus release below still runs.
             if (_gameObject != null)
                 Destroy(this._gameObject);

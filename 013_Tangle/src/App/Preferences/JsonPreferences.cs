@@ -55,10 +55,9 @@ namespace Tangle.App.Preferences
 
         private void SaveObjectToJson(string key, JObject jObject)
         {
-            // The add branch stores the JObject as given, without the key; only the overwrite
-            // branch receives the key.
+            // Both branches store the JObject under its key.
             Storage.jsonArray = JsonUtilities.GetObjectFromArray(Storage.jsonArray, key) == null
-                ? JsonUtilities.AddObjectToJson(Storage.jsonArray, jObject) // If no token exists with key, create one.
+                ? JsonUtilities.AddTokenToJson(Storage.jsonArray, key, jObject) // If no token exists with key, create one.
                 : JsonUtilities.OverwriteObjectInJson(Storage.jsonArray, key, jObject); // Token exists with key already, so simply overwrite it.
         }
 

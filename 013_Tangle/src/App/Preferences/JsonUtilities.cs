@@ -28,12 +28,6 @@ namespace Tangle.App.Preferences
             return array;
         }
 
-        public static JArray AddObjectToJson(JArray array, JObject jObject)
-        {
-            array.Add(jObject);
-            return array;
-        }
-
         public static JArray OverwriteObjectInJson(JArray array, string key, JObject jObject)
         {
             GetObjectFromArray(array, key)[key] = jObject;

@@ -49,7 +49,7 @@ namespace Normal.Realtime
         }
 
         public Room room { get; private set; }
-        // True while the model holds only what this client made; false once its state came from the room.
+        // True while the model holds only what this client made and the room has not taken; false once the room holds it.
         public bool isFreshModel { get; private set; } = true;
 
         public int ownerIDSelf => _meta?.ownerID ?? -1;

@@ -161,7 +161,8 @@ namespace Normal.Realtime
             if (_state == null && _joining.Count == 0) s_Rooms.Remove(name);
         }
 
-        // The first client's models seed the room; a later one gets the room's state without insert events.
+        // The first client's models seed the room; a later one gets the room's state without insert events. Either way the
+        // client's models now hold what the room holds.
         void Admit(Room room)
         {
             room.clientID = _nextClientID++;
@@ -171,11 +172,8 @@ namespace Normal.Realtime
                 _state = new Datastore(room.datastore.root == null ? null : (RealtimeModel)Activator.CreateInstance(room.datastore.root.GetType()));
                 _state.ReadFrom(local, new StreamContext { fullModel = true, server = true });
             }
-            else
-            {
-                room.datastore.ReadFrom(_state.WriteTo(new StreamContext { fullModel = true }), new StreamContext { fullModel = true });
-                room.datastore.MarkReceived();
-            }
+            else room.datastore.ReadFrom(_state.WriteTo(new StreamContext { fullModel = true }), new StreamContext { fullModel = true });
+            room.datastore.MarkReceived();
             _clients.Add(room);
             room.datastore.Attach(room);
             room.SetState(Room.ConnectionState.Ready);

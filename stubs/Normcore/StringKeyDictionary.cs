@@ -168,7 +168,8 @@ namespace Normal.Realtime.Collections
                 if (accepted && _entries.ContainsKey(op.key)) Drop(op.key, true, false);
                 return;
             }
-            if (!accepted && _entries.TryGetValue(op.key, out var local) && local == op.model)
+            if (accepted) op.model.MarkReceived();
+            else if (_entries.TryGetValue(op.key, out var local) && local == op.model)
             {
                 Drop(op.key, false, false);
                 if (served != null) FireInsert(op.key, Create(op.key, served.WriteTo(new StreamContext { fullModel = true }), new StreamContext()), true);

@@ -1,0 +1,56 @@
+// The assets the realtime and avatar code loads by name that a build would carry: the Resources
+// RealtimeLoadData_* each provider loads (the Realtime root prefab it instantiates into its feature
+// scene, and the app settings given to it), and blank art for every address the shipped avatar data
+// names (025_TangleAvatarUnity/Addressables/*.json); the layers that data leaves empty need none.
+using Normal.Realtime;
+using Tangle.Avatar.Unity;
+using Tangle.CommonRealtime;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Object = UnityEngine.Object;
+
+namespace Tangle.Player
+{
+    public static class RealtimeAssets
+    {
+        static readonly string[] Features = { "CursorState", "Messages", "Movement", "OnlineUserCount", "UserPanelState", "AvatarStates" };
+
+        static readonly string[] Sprites =
+        {
+            "Background/Background_01.png", "Fingies/Atlas_Fingies.png[Fill]", "Fingies/Atlas_Fingies.png[Outline]",
+            "Fingies/Atlas_Fingies.png[Dropshadow]", "Hair/Atlas_Hair_01.png[Hair_01_Main]", "Icons/Category_Body.png", "Icons/Category_Clothes.png",
+        };
+
+        public static void Register()
+        {
+            // Prefabs live active under an inactive holder that outlives the scenes.
+            var prefabs = new GameObject("Realtime and avatar prefabs");
+            prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(prefabs);
+            GameObject Prefab(string name)
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(prefabs.transform, false);
+                return go;
+            }
+
+            foreach (var feature in Features)
+            {
+                var loadData = ScriptableObject.CreateInstance<RealtimeLoadDataScriptableObject>();
+                loadData.realtimeRootPrefab = Prefab("Realtime_" + feature).AddComponent<Realtime>();
+                loadData.normalAppSettings = ScriptableObject.CreateInstance<NormcoreAppSettings>();
+                Resources.Register("RealtimeLoadData_" + feature, loadData);
+            }
+
+            Addressables.Register("Body/Body_03.prefab", Prefab("Body_03"));
+            Addressables.Register("Head/HeadShape_01.prefab", Prefab("HeadShape_01"));
+            Addressables.Register("SkinColorPalette/SkinColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarSkintonePalette>());
+            Addressables.Register("HairColorPalette/HairColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarHairtonePalette>());
+            Addressables.Register("EyeColorPalette/EyeColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarColorSelectionPalette>());
+            Addressables.Register("BgColorPalette/BgColorPalette_00.asset", ScriptableObject.CreateInstance<AvatarBgColorPalette>());
+            Addressables.Register("ApparelColorPalette/ApparelColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarApparelColorPalette>());
+            var blank = Sprite.Create(new Texture2D(4, 4, TextureFormat.RGBA32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            foreach (var address in Sprites) Addressables.Register(address, blank);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using Tangle;
+using TangleDarkRiftCommon;
+using Xunit;
+
+public class SharedCursorTests
+{
+    [Theory]
+    [InlineData(NetworkFlavour.Normcore)]
+    [InlineData(NetworkFlavour.DarkRift)]
+    public void SecondClientsCursorAppearsMovesHidesAndLeaves(NetworkFlavour flavour)
+    {
+        RealtimeClient.Reset(flavour);
+        var alice = RealtimeClient.Join("alice", flavour);
+        var bob = RealtimeClient.Join("bob", flavour);
+        var cursors = alice.Get<ICursorStatesProvider>();
+        ICursorState Bobs() => cursors.CursorStates.TryGetValue(bob.User.userId, out var state) ? state : null;
+        Frames.Until(() => Bobs() != null, "bob's cursor appears");
+
+        var local = bob.Get<ICursorStatesProvider>().LocalCursorState;
+        local.Position = new Float3(10, 20);
+        local.IsVisible = true;
+        Frames.Until(() => Bobs().IsVisible && Bobs().Position.Y == 20, "shown where bob put it");
+        local.Position = new Float3(30, 40);
+        Frames.Until(() => Bobs().Position.X == 30, "moves");
+        local.IsVisible = false;
+        Frames.Until(() => !Bobs().IsVisible, "hides");
+
+        bob.Leave();
+        Frames.Until(() => Bobs() == null, "leaves with bob");
+    }
+}

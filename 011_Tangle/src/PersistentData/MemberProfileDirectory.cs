@@ -167,8 +167,9 @@ namespace Tangle.PersistentData
         /// </summary>
         private async void HandleMemberProfileAlert(IMemberProfileAlertProvider provider, Tangle.Messaging.MemberProfileAlert alert)
         {
-            // Because this is async void, this exception cannot reach the provider's caller.
-            if (!IsConnected) throw new System.ApplicationException($"MemberProfileDirectory.HandleMemberProfileAlert called but this server is not Connected...? Something has occured out of order...");
+            // Subscribed once the cache is filled in prepare, so an alert while the session is still
+            // connecting is handled too; none is left once disconnected.
+            if (LifecycleCancellationTokenSource == null) return;
 
             var profileUserIdsThatNeedUpdating = alert.UpdatedProfileUserIdsAndTimestamps.Where(alertKvp =>
              {

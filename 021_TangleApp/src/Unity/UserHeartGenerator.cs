@@ -93,8 +93,8 @@ namespace Tangle.App.Unity
         private Color GetUserHomeroomColor(uint userId)
         {
             var userHomeroom = _roomOperations.GetHomeroomOrDefaultForUser(userId);
-            // Falls back to the default homeroom's colour when the sender has none.
-            return userHomeroom.data.Color.AsColor();
+            // A sender without a home room gets a white heart.
+            return userHomeroom?.data.Color.AsColor() ?? Color.white;
         }
     }
 

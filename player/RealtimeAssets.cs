@@ -1,7 +1,8 @@
 // The assets the realtime and avatar code loads by name that a build would carry: the Resources
 // RealtimeLoadData_* each provider loads (the Realtime root prefab it instantiates into its feature
 // scene, and the app settings given to it), and blank art for every address the shipped avatar data
-// names (025_TangleAvatarUnity/Addressables/*.json); the layers that data leaves empty need none.
+// (025_TangleAvatarUnity/Addressables/*.json) or the avatar code's defaults name; the layers they leave
+// empty need none.
 using Normal.Realtime;
 using Tangle.Avatar.Unity;
 using Tangle.CommonRealtime;
@@ -15,10 +16,13 @@ namespace Tangle.Player
     {
         static readonly string[] Features = { "CursorState", "Messages", "Movement", "OnlineUserCount", "UserPanelState", "AvatarStates" };
 
+        // Those of the data, then those the avatar code itself defaults to.
         static readonly string[] Sprites =
         {
             "Background/Background_01.png", "Fingies/Atlas_Fingies.png[Fill]", "Fingies/Atlas_Fingies.png[Outline]",
             "Fingies/Atlas_Fingies.png[Dropshadow]", "Hair/Atlas_Hair_01.png[Hair_01_Main]", "Icons/Category_Body.png", "Icons/Category_Clothes.png",
+            "Apparel/Atlas_Apparel_01.png[Apparel_01_Scalable_Color]", "Apparel/Atlas_Apparel_01.png[Apparel_01_Arm1_Color]",
+            "Apparel/Atlas_Apparel_01.png[Apparel_01_Arm2_Color]", "Eyebrows/Atlas_Eyebrow_03.png[Eyebrow_03]", "Eyes/Atlas_Eyes_01.png[Eyes_01_Iris]",
         };
 
         public static void Register()

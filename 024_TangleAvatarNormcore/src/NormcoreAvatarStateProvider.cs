@@ -217,9 +217,14 @@ namespace Tangle.Avatar.Normcore
             // placeholder. It is rebound to the model instead of being added again.
             if (ContainsKey(userId))
             {
-                if (!remote) _logger.Error("Local avatar state is already assigned.");
-
                 var localAvatarStateToUpdate = GetOrGenerateAvatarState(userId) as NormcoreAvatarState;
+                // The local user's placeholder (asked for before prepare) gives way to the writable
+                // local state; whoever holds the placeholder still follows the same model.
+                if (!remote)
+                {
+                    RemoveAvatarState(userId);
+                    AddAvatarState(userId, new NormcoreLocalAvatarState(model, _logger));
+                }
                 localAvatarStateToUpdate?.Bind(model);
                 localAvatarStateToUpdate?.RaiseCurrentValues();
 

@@ -83,6 +83,13 @@ public sealed class RealtimeClient
         return task.GetAwaiter().GetResult();
     }
 
+    public static void Await(Cysharp.Threading.Tasks.UniTask task)
+    {
+        var awaiter = task.GetAwaiter();
+        Frames.Until(() => awaiter.IsCompleted, "the call completes");
+        awaiter.GetResult();
+    }
+
     public static void Await(Task task) => Await(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return 0; }, TaskScheduler.Default));
 }
 

@@ -1,6 +1,9 @@
+using Moq;
 using Tangle;
+using Tangle.App.Services.AudioFX;
 using TangleDarkRiftCommon;
 using Xunit;
+using Zenject;
 
 public class SharedCursorTests
 {
@@ -27,5 +30,23 @@ public class SharedCursorTests
 
         bob.Leave();
         Frames.Until(() => Bobs() == null, "leaves with bob");
+    }
+
+    [Fact]
+    public void CursorSoundLetsGoOfTheLocalCursorWhenTheSessionEnds()
+    {
+        RealtimeClient.Reset();
+        var alice = RealtimeClient.Create("alice");
+        var fx = new Mock<IAudioFXService>();
+        var listeners = new DiContainer(new[] { alice.Container });
+        listeners.BindInstance(fx.Object);
+        listeners.Instantiate<CursorAudio>();
+        var cursor = alice.Connect().Get<ICursorStatesProvider>().LocalCursorState;
+        cursor.IsVisible = true;
+        Assert.Single(fx.Invocations);
+
+        alice.Leave();
+        cursor.IsVisible = false;
+        Assert.Single(fx.Invocations);
     }
 }

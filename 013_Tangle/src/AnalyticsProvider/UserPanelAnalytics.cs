@@ -6,6 +6,9 @@ namespace Tangle.AnalyticsProvider
     {
         private readonly IUserPanelStateProvider _userPanels;
         private readonly IAnalyticsProvider _analytics;
+        // The panel subscribed on connect; the provider drops its own reference before it reports
+        // the disconnect.
+        private IUserPanelState _localPanel;
 
         public UserPanelAnalytics(IUserPanelStateProvider userPanels, IAnalyticsProvider analytics)
         {
@@ -28,22 +31,24 @@ namespace Tangle.AnalyticsProvider
         /// </summary>
         private void OnUserPanelsServiceConnected(Service _)
         {
-            _userPanels.LocalUserPanel.CurrentRoomIdChanged += OnLocalUserPanelRoomChanged;
-            _userPanels.LocalUserPanel.OverlayChanged += OnLocalUserPanelOverlayChanged;
-            _userPanels.LocalUserPanel.FingieStateChanged += OnLocalUserPanelFingieLevelChanged;
-            _userPanels.LocalUserPanel.UserStatusChanged += OnLocalUserPanelStatusChanged;
+            _localPanel = _userPanels.LocalUserPanel;
+            _localPanel.CurrentRoomIdChanged += OnLocalUserPanelRoomChanged;
+            _localPanel.OverlayChanged += OnLocalUserPanelOverlayChanged;
+            _localPanel.FingieStateChanged += OnLocalUserPanelFingieLevelChanged;
+            _localPanel.UserStatusChanged += OnLocalUserPanelStatusChanged;
         }
 
         private void OnUserPanelsServiceDisconnected(Service _, ServiceDisconnectReason reason)
         {
             // Without a local panel there is nothing to detach.
-            if (_userPanels?.LocalUserPanel == null)
+            if (_localPanel == null)
                 return;
 			
-            _userPanels.LocalUserPanel.CurrentRoomIdChanged -= OnLocalUserPanelRoomChanged;
-            _userPanels.LocalUserPanel.OverlayChanged -= OnLocalUserPanelOverlayChanged;
-            _userPanels.LocalUserPanel.FingieStateChanged -= OnLocalUserPanelFingieLevelChanged;
-            _userPanels.LocalUserPanel.UserStatusChanged -= OnLocalUserPanelStatusChanged;
+            _localPanel.CurrentRoomIdChanged -= OnLocalUserPanelRoomChanged;
+            _localPanel.OverlayChanged -= OnLocalUserPanelOverlayChanged;
+            _localPanel.FingieStateChanged -= OnLocalUserPanelFingieLevelChanged;
+            _localPanel.UserStatusChanged -= OnLocalUserPanelStatusChanged;
+            _localPanel = null;
         }
 
         private void OnLocalUserPanelRoomChanged(IUserPanelState userPanel, uint oldRoomId, uint newRoomId)

@@ -11,6 +11,9 @@ namespace Tangle.App.Services.AudioFX
         private readonly ICursorStatesProvider _cursors;
         private readonly IAudioFXService _fx;
         private readonly ITangleLogger _logger;
+        // The state subscribed on connect; the provider drops its own reference before it reports
+        // the disconnect.
+        private ICursorState _localCursor;
 
         public CursorAudio(ICursorStatesProvider cursors, IAudioFXService fx, ITangleLogger logger)
         {
@@ -37,19 +40,15 @@ namespace Tangle.App.Services.AudioFX
                 _logger.Error("Service connected but LocalCursorState == null");
                 return;
             }
-            _cursors.LocalCursorState.IsVisibleChanged += OnVisibilityChanged;
+            _localCursor = _cursors.LocalCursorState;
+            _localCursor.IsVisibleChanged += OnVisibilityChanged;
         }
 
         private void OnServiceDisconnected(Service service, ServiceDisconnectReason reason)
         {
-            // If the cursor state is already gone, the handler attached on connect cannot be
-            // detached here.
-            if (_cursors.LocalCursorState == null)
-            {
-                _logger.Warning("OnServiceDisconnected but LocalCursorState == null. Potential order-of-operations problem.");
-                return;
-            }
-            _cursors.LocalCursorState.IsVisibleChanged -= OnVisibilityChanged;
+            if (_localCursor == null) return;
+            _localCursor.IsVisibleChanged -= OnVisibilityChanged;
+            _localCursor = null;
         }
 
         private void OnVisibilityChanged(ICursorState cursor, bool visible)

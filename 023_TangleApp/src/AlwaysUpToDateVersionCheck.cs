@@ -15,5 +15,15 @@ namespace Tangle.App
         /// </summary>
         public override Task<VersionCheckResult> CheckVersion(CancellationToken cancellationToken)
             => Task.FromResult(VersionCheckResult.UpToDate);
+
+        /// <summary>
+        /// Reports UpToDate through Checked when the client connects, as the polling checks do,
+        /// so the notifications that follow an update still run.
+        /// </summary>
+        protected override Task<ServiceConnectionResult> ConnectInternal(CancellationToken cancellationToken)
+        {
+            InvokeCheckedEvent(VersionCheckResult.UpToDate);
+            return base.ConnectInternal(cancellationToken);
+        }
     }
 }

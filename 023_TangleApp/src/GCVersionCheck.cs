@@ -47,8 +47,9 @@ namespace Tangle.App
             InvokeCheckedEvent(result);
 
             // Polling starts even when this first check failed or asked for a forced update; it
-            // stops only through the caller's token.
-            _pollingTask = PollVersionCheckUntilDisconnect(TimeSpan.FromMinutes(5), cancellationToken);
+            // follows the lifecycle token (the connect token is disposed once Connect returns),
+            // so it ends on disconnect.
+            _pollingTask = PollVersionCheckUntilDisconnect(TimeSpan.FromMinutes(5), LifecycleCancellationTokenSource.Token);
 
             switch (result)
             {
@@ -67,8 +68,8 @@ namespace Tangle.App
 
         protected override async Task DisconnectInternal(ServiceDisconnectReason reason)
         {
-            // Waits for the poll loop to end, which happens only when the connect token is
-            // cancelled; without that this await does not return.
+            // Waits for the poll loop to end, which the disconnect's cancelling of the lifecycle
+            // token brings about.
             if (_pollingTask != null) await _pollingTask;
         }
 

@@ -36,10 +36,12 @@ namespace Tangle.App.Unity
         public async Task<OneOf<OneOf.Types.Success, InternetUnreachable, ConnectionFailed, UnexpectedError>> Load(CancellationToken cancellationToken)
         {
             // The URLs come from LinkLoader, so loading waits until it has finished; if its
-            // download failed, the load fails as a failed connection.
-            while (!_linkLoader.IsLoaded)
+            // download failed, the load fails as a failed connection. A reloaded scene's copy
+            // destroys itself and the first instance keeps the links, so that one is waited on.
+            var linkLoader = LinkLoader.instance != null ? LinkLoader.instance : _linkLoader;
+            while (!linkLoader.IsLoaded)
             {
-                if (_linkLoader.LoadFailed) return new ConnectionFailed();
+                if (linkLoader.LoadFailed) return new ConnectionFailed();
                 await Task.Yield();
             }
 

@@ -256,7 +256,7 @@ namespace Tangle.App.Update
                 }
 
                 Debug.Log("Running: " + exeFullPath + " " + commandLineArguments + targetDir + arguments);
-                myProcess.StartInfo.FileName = "\"" + exeFullPath + "\"";
+                myProcess.StartInfo.FileName = exeFullPath; // not parsed by a shell: quotes would be part of the name
                 myProcess.StartInfo.WorkingDirectory = exePath;
 
                 //Dont hide when asking for admin
@@ -264,7 +264,7 @@ namespace Tangle.App.Update
                 {
                     myProcess.StartInfo.Arguments = targetDir + arguments;
                     myProcess.StartInfo.UseShellExecute = true;
-                    if (runAsAdmin == true)
+                    if (runAsAdmin == true && RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) // elevation verb of Windows only
                     {
                         myProcess.StartInfo.Verb = "runas";
                     }
@@ -297,6 +297,9 @@ namespace Tangle.App.Update
                 if (waitForCompletion == true)
                 {
                     await myProcess.WaitForExitAsync();
+                    // The output handlers append to the result once back on the main thread's
+                    // update; yielding once lets those queued before this point run first.
+                    await UniTask.Yield();
                 }
             }
 

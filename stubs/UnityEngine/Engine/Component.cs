@@ -81,7 +81,7 @@ namespace UnityEngine
             if (m_Awoken) EngineLoop.Call(this, "OnDestroy");
             Coroutine.StopAll(this);
             m_DestroyCts?.Cancel();
-            m_GameObject.m_Components.Remove(this);
+            m_GameObject?.m_Components.Remove(this); // none for a component made with new
             if (this is MonoBehaviour mb) { EngineLoop.s_Behaviours.Remove(mb); EngineLoop.s_PendingStart.Remove(mb); }
             MarkDestroyed();
         }

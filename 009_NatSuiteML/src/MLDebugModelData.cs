@@ -76,12 +76,11 @@ namespace NatSuite.ML {
                 };
                 case RuntimePlatform.IPhonePlayer: return new Dictionary<string, NMLHubFlags[]> {
                     ["optimization"] = new [] { (NMLHubFlags)0, NMLHubFlags.BasicOptimizations, NMLHubFlags.ExtendedOptimizations, NMLHubFlags.AllOptimizations },
-                    ["execition"] = new [] { (NMLHubFlags)0, NMLHubFlags.ParallelExecution },
+                    ["execution"] = new [] { (NMLHubFlags)0, NMLHubFlags.ParallelExecution },
                     ["provider"] = new [] { (NMLHubFlags)0, NMLHubFlags.CoreML },
                     ["partitioning"] = new [] { (NMLHubFlags)0, NMLHubFlags.SubgraphPartitioning },
                 };
-                // The macOS editor and player share one table, matching iOS apart from the group
-                // keys.
+                // The macOS editor and player share one table, the same as iOS's.
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.OSXPlayer: return new Dictionary<string, NMLHubFlags[]> {
                     ["optimization"] = new [] { (NMLHubFlags)0, NMLHubFlags.BasicOptimizations, NMLHubFlags.ExtendedOptimizations, NMLHubFlags.AllOptimizations },

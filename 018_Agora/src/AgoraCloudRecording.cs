@@ -17,6 +17,8 @@ using UnityEngine.UI;
 public class AgoraCloudRecording : MonoBehaviour
 {
     public string strToken;
+    // The cloud recording REST service (scheme and host) that the four calls go to.
+    public string restHost = "https://api.agora.io";
     string resourceId;
     string sid;
     
@@ -135,7 +137,7 @@ public class AgoraCloudRecording : MonoBehaviour
 
     async Task<string> AcquireResourceAsync(string channelName, uint uid)
     {
-        string requestUri = $"https://api.agora.io/v1/apps/{appId}/cloud_recording/acquire";
+        string requestUri = $"{restHost}/v1/apps/{appId}/cloud_recording/acquire";
         // The uid sent here is the fixed "3131", not the uid parameter; start and stop send the
         // same value.
         var requestBody = new
@@ -169,7 +171,7 @@ public class AgoraCloudRecording : MonoBehaviour
         Debug.Log("token ===========" + (string.IsNullOrEmpty(ch_Token) ? "missing" : "present"));
         string remoteuserid= PlayerPrefs.GetString("remoteUserUID");
         // The mode segment "mix" must match the one used in the stop and query URLs.
-        string requestUri = $"https://api.agora.io/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/mode/mix/start";
+        string requestUri = $"{restHost}/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/mode/mix/start";
         var requestBody = new
         {
             cname = channelName,
@@ -232,7 +234,7 @@ public class AgoraCloudRecording : MonoBehaviour
     async Task StopRecordingAsync(string resourceId, string sid, string channelName, uint uid)
     {
         // The stop URL carries both the resourceId from acquire and the sid from start.
-        string requestUri = $"https://api.agora.io/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/sid/{sid}/mode/mix/stop";
+        string requestUri = $"{restHost}/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/sid/{sid}/mode/mix/stop";
         var requestBody = new
         {
             cname = channelName,
@@ -250,7 +252,7 @@ public class AgoraCloudRecording : MonoBehaviour
        Debug.Log("Recording Stopped: " + responseString);
         // Query is sent after stop with a separate short-lived client; its response is read but
         // not used.
-        string url = $"https://api.agora.io/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/sid/{sid}/mode/mix/query";
+        string url = $"{restHost}/v1/apps/{appId}/cloud_recording/resourceid/{resourceId}/sid/{sid}/mode/mix/query";
 
     // Create an HTTP client
         using (HttpClient client = new HttpClient())

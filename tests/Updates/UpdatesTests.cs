@@ -26,16 +26,11 @@ public class UpdatesTests
         return install;
     }
 
-    // The version service's answer: the shipped data with another VersionNumber.json, served where the app looks.
+    // The remote configuration with another VersionNumber.json, served where the app looks for it.
     static void ServeVersions(string json)
     {
         var data = ToolsSupport.NewFolder();
-        foreach (var file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
-        {
-            var to = Path.Combine(data, Path.GetRelativePath(Application.streamingAssetsPath, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(file, to);
-        }
+        File.Copy(Path.Combine(Application.streamingAssetsPath, "ServicesConfig.json"), Path.Combine(data, "ServicesConfig.json"));
         File.WriteAllText(Path.Combine(data, "VersionNumber.json"), json);
         UnityWebRequest.HostOverrides["downloads.example"] = DataServer.Start(data);
     }

@@ -2,8 +2,11 @@
 // SceneContext with the scene's installers and the components the installers and the view controller
 // look for, with their serialized references filled (see Wiring).
 using System.Linq;
+using JalroLix.Core.Unity;
+using Tangle.App.Streaming;
 using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
+using Tangle.App.Unity.Entities;
 using Tangle.App.Unity.Settings;
 using Tangle.App.Update;
 using UnityEngine;
@@ -19,15 +22,22 @@ namespace Tangle.Player
     {
         public const string First = "Preloader";
 
+        // A scene built by name as it loads; its objects then get what their prefabs lay out (Complete).
+        static void Scene(string name, System.Action build) => SceneManager.RegisterScene(name, scene =>
+        {
+            build();
+            foreach (var root in scene.GetRootGameObjects()) Complete(root);
+        });
+
         public static void Register()
         {
-            SceneManager.RegisterScene(First, _ =>
+            Scene(First, () =>
             {
                 Context(true, new GameObject("Installers").AddComponent<TanglePreInstaller>());
                 Wiring.Add<LinkLoader>(new GameObject("LinkLoader"));
                 Wiring.Child<Logout>(Canvas("Call controls"));
             });
-            SceneManager.RegisterScene("App", _ =>
+            Scene("App", () =>
             {
                 var camera = Wiring.Add<Camera>(new GameObject("Main Camera") { tag = "MainCamera" });
                 camera.orthographic = true;
@@ -40,7 +50,7 @@ namespace Tangle.Player
                 Wiring.Set(installer, "splash", splash);
                 Context(true, installer);
                 Wiring.Child<TransitionUI>(canvas);
-                Wiring.Child<NotificationUI>(canvas);
+                NotificationLayer.Build(canvas);
                 Wiring.Child<ExitFlowPopupNotifications>(canvas);
                 Wiring.Child<ContextMenuUI>(canvas);
                 Wiring.Child<ScreenBlockerUI>(canvas);
@@ -49,24 +59,77 @@ namespace Tangle.Player
                 Wiring.Child<SettingsContextMenu>(canvas).gameObject.SetActive(false);
                 Wiring.Child<SettingsMenu>(canvas).gameObject.SetActive(false);
                 Wiring.Child<PatcherNotifications>(canvas);
+                Wiring.Add<StartLog>(new GameObject("Start log"));
             });
-            SceneManager.RegisterScene("Login", _ =>
+            Scene("Login", () =>
             {
                 Context(false, new GameObject("Installers").AddComponent<LoginInstaller>());
                 Wiring.Child<LoginView>(Canvas("Login"));
             });
-            SceneManager.RegisterScene("Server Select", _ =>
+            Scene("Server Select", () =>
             {
                 Context(false, new GameObject("Installers").AddComponent<ServerSelectViewInstaller>());
-                Wiring.Child<ServerSelectView>(Canvas("Server Select"));
+                var view = Wiring.Child<ServerSelectView>(Canvas("Server Select"));
+                // The server tiles are toggles of one group.
+                ((Toggle)Wiring.Get(view, "serverSelectionToggleUISeed")).group = (ToggleGroup)Wiring.Get(view, "serverSelectionGroup");
             });
-            SceneManager.RegisterScene("Session", _ =>
+            Scene("Session", () =>
             {
-                var installers = new GameObject("Installers");
-                Context(false, installers.AddComponent<SessionViewInstaller>(), installers.AddComponent<SessionScreenInstaller>(),
-                    installers.AddComponent<WorldInstaller>(), installers.AddComponent<ViewportInstaller>(), installers.AddComponent<UserPanelSystemInstaller>());
-                Wiring.Child<SessionView>(Canvas("Session"));
+                var view = new GameObject("Installers").AddComponent<SessionViewInstaller>();
+                Context(false, new MonoInstaller[] { view }.Concat(SessionWorld()).Concat(SessionScreen()).ToArray());
             });
+        }
+
+        // The Session scene's world: a root holding the entities, their factories, the background and the
+        // viewport. Returns its installers; their references not set here fill themselves beneath it (Wiring).
+        public static MonoInstaller[] SessionWorld()
+        {
+            var world = new GameObject("World");
+            var installer = world.AddComponent<WorldInstaller>();
+            Wiring.Set(installer, "roomEntityPrefab", RoomEntityPrefab());
+            return new MonoInstaller[] { installer, world.AddComponent<SmartUrlFactoryInstaller>(), world.AddComponent<ViewportInstaller>() };
+        }
+
+        // The room entity prefab: the parts that take the room's name UI, colour and selection sit in a
+        // nested context whose RoomInstaller binds them.
+        public static RoomEntity RoomEntityPrefab()
+        {
+            var root = Wiring.Prefab<RectTransform>("RoomEntity");
+            var room = Wiring.Child<RoomInstaller>(root, "Room");
+            room.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { room };
+            var entity = root.gameObject.AddComponent<RoomEntity>();
+            Wiring.Set(entity, "roomEdit", Wiring.Child<RoomEdit>(room.transform));
+            Wiring.Set(entity, "roomDoorUI", Wiring.Child<RoomDoorUI>(room.transform));
+            return Wiring.Add<RoomEntity>(root.gameObject);
+        }
+
+        // The Session scene's screen UI: a canvas holding the session view, toolbar, directory and user panels.
+        public static MonoInstaller[] SessionScreen()
+        {
+            var canvas = Canvas("Session");
+            Wiring.Child<SessionView>(canvas);
+            var go = canvas.gameObject;
+            // A user panel holds its video target, raised hand, heart generator and status line.
+            var panels = go.AddComponent<UserPanelSystemInstaller>();
+            var panel = Wiring.Prefab<UserPanelUI>("UserPanel");
+            ((Ref<IVideoRenderTarget>)Wiring.Get(panel, "renderTarget")).Value = Wiring.Child<UserPanelVideo>(panel.transform);
+            Wiring.Child<FingieUI>(panel.transform);
+            Wiring.Child<UserHeartGenerator>(panel.transform);
+            Wiring.Child<UserPanelStatus>(panel.transform);
+            ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
+            Wiring.Set(panels, "prefab", panel);
+            // The navigation toolbar's toggles animate their state.
+            var screen = Wiring.Add<SessionScreenInstaller>(go);
+            foreach (var toggle in new[] { "cursorToggle", "moveModeToggle" })
+                ((Component)Wiring.Get(Wiring.Get(screen, "navigationToolbar"), toggle)).gameObject.AddComponent<Animator>();
+            return new MonoInstaller[] { screen, go.AddComponent<ScreenshareMenuInstaller>(), panels };
+        }
+
+        // What the prefabs lay out beyond serialized references: a scroll view's content.
+        static void Complete(GameObject root)
+        {
+            foreach (var scroll in root.GetComponentsInChildren<ScrollRect>(true))
+                if (!scroll.content) scroll.content = Wiring.Child<RectTransform>(scroll.transform, "Content");
         }
 
         // A screen-space canvas that receives pointer events.

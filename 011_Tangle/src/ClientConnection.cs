@@ -49,7 +49,7 @@ namespace Tangle
             ConnectionState = ClientConnectionState.Connecting;
             foreach (var service in _services)
             {
-                var result = await ServiceStep.Run(() => service.Connect(context, cancellationToken));
+                var result = await ServiceStep.Run(() => service.Connect(context, cancellationToken), _logger);
                 if (result.IsT0) continue;
 
                 await DisconnectServices(result.IsT1 ? (ServiceDisconnectReason)result.AsT1 : result.AsT2);

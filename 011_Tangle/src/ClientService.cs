@@ -38,7 +38,7 @@ namespace Tangle
             try
             {
                 // A throw counts as a failed result, so the clean-up below still runs.
-                ServiceConnectionResult connectInternalResult = await ServiceStep.Run(() => ConnectInternal(linkedCancellation.Token));
+                ServiceConnectionResult connectInternalResult = await ServiceStep.Run(() => ConnectInternal(linkedCancellation.Token), _logger);
                 return await connectInternalResult.Match<Task<ServiceConnectionResult>>(success =>
                     {
                         ConnectTaskCompletionSource.SetResult(connectInternalResult);

@@ -7,9 +7,9 @@ namespace Tangle
     {
         /// <summary>
         /// Runs one step of connecting a service; a throw becomes the failed result it stands for
-        /// (Cancelled, or an UnhandledError), so the caller's clean-up still runs.
+        /// (Cancelled, or an UnhandledError, its exception logged), so the caller's clean-up still runs.
         /// </summary>
-        public static async Task<ServiceConnectionResult> Run(Func<Task<ServiceConnectionResult>> step)
+        public static async Task<ServiceConnectionResult> Run(Func<Task<ServiceConnectionResult>> step, ITangleLogger logger)
         {
             try
             {
@@ -21,6 +21,7 @@ namespace Tangle
             }
             catch (Exception e)
             {
+                logger?.Exception(e);
                 return new ServiceConnectionError(new UnhandledError(e));
             }
         }

@@ -115,7 +115,7 @@ namespace Tangle
                 foreach (var service in _services)
                 {
                     var result = cancellationToken.IsCancellationRequested ? new Cancelled()
-                        : await ServiceStep.Run(() => initializing ? service.Initialize(cancellationToken) : service.Prepare(context, cancellationToken));
+                        : await ServiceStep.Run(() => initializing ? service.Initialize(cancellationToken) : service.Prepare(context, cancellationToken), _logger);
                     if (!result.IsT0) return (service, result);
                 }
             }

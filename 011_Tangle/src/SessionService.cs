@@ -123,7 +123,7 @@ namespace Tangle
 			// Immediate Operations
 
 			// Step 1: Prepare. A throw counts as a failed result, so the steps below still run.
-			ServiceConnectionResult prepareInternalResult = await ServiceStep.Run(() => PrepareInternal(context, linkedCancellation.Token));
+			ServiceConnectionResult prepareInternalResult = await ServiceStep.Run(() => PrepareInternal(context, linkedCancellation.Token), _logger);
 
 			// Any non-success result completes the connect task first, so the Disconnect awaited
 			// next does not wait on it forever.
@@ -168,7 +168,7 @@ namespace Tangle
 				// Immediate Operations
 				
 				// Step 3: Initialize (optional). A throw counts as a failed result.
-				ServiceConnectionResult initializeResult = await ServiceStep.Run(() => InitializeInternal(linkedCancellation.Token));
+				ServiceConnectionResult initializeResult = await ServiceStep.Run(() => InitializeInternal(linkedCancellation.Token), _logger);
 				return await initializeResult.Match<Task<ServiceConnectionResult>>(
 					async initializeSuccess =>
 					{

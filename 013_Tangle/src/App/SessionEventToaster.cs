@@ -137,6 +137,7 @@ namespace Tangle.App
             // Days truncates, so 5.5 days is reported as 5, one less than the rounded-up value
             // used for the check above.
             ILocalizedResult renewMessage = _localization.GetLocalizedResult(LocalizedTableName.Session, "TOAST_RENEW_SUBSCRIPTION", billingTimeSpan.Days);
+            _notifications.QueueToast(new ActionableToastData(renewMessage, primaryActionData, secondaryActionData));
         }
 
         void OnSessionDisconnected(SessionDisconnectReason sessionDisconnect)

@@ -230,6 +230,16 @@ namespace Tangle.App.Unity
 
                 ViewClosing?.Invoke(CurrentView);
 
+                // Opened straight from sign-in (a --server start) the client is not connected yet;
+                // as for server select, a client that cannot connect sends the flow to login.
+                if (_client.ConnectionState == ClientConnectionState.Disconnected
+                    && (await _client.Connect(new ClientContext(user, _tangleEnvironmentSettings), linkedCts.Token)).TryPickT4(out var clientError, out _))
+                {
+                    _logger.Info(clientError);
+                    await LoadLogin(cancellationToken);
+                    return;
+                }
+
                 SessionView sessionView;
                 try
                 {

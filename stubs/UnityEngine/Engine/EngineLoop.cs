@@ -96,13 +96,14 @@ namespace UnityEngine
         public static void RunForever(Func<bool> stop = null)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            long frame = 0;
+            var next = TimeSpan.Zero;
             while (!QuitRequested && (stop == null || !stop()))
             {
                 RunFrame();
-                frame++;
+                // Each frame is due one frame time (at the rate now set) after the one before.
                 int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
-                var wait = TimeSpan.FromSeconds(frame / (double)rate) - clock.Elapsed;
+                next += TimeSpan.FromSeconds(1.0 / rate);
+                var wait = next - clock.Elapsed;
                 if (wait > TimeSpan.Zero) s_Context.WaitForWork((int)wait.TotalMilliseconds);
             }
         }

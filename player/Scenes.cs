@@ -70,8 +70,11 @@ namespace Tangle.Player
             {
                 Context(false, new GameObject("Installers").AddComponent<ServerSelectViewInstaller>());
                 var view = Wiring.Child<ServerSelectView>(Canvas("Server Select"));
-                // The server tiles are toggles of one group.
-                ((Toggle)Wiring.Get(view, "serverSelectionToggleUISeed")).group = (ToggleGroup)Wiring.Get(view, "serverSelectionGroup");
+                // The server tiles are toggles of one group, copied from the inactive seed into its own list.
+                var seed = (Component)Wiring.Get(view, "serverSelectionToggleUISeed");
+                Wiring.Set(seed, "m_Group", Wiring.Get(view, "serverSelectionGroup"));
+                seed.transform.SetParent(Wiring.Child<RectTransform>(view.transform, "Servers"), false);
+                seed.gameObject.SetActive(false);
             });
             Scene("Session", () =>
             {

@@ -1,0 +1,46 @@
+// Job 3: server select lists the memberships with their online counts, joins one, logs out.
+using System.Linq;
+using Tangle;
+using Tangle.App.Unity;
+using Tangle.App.UI.Unity;
+using Tangle.Player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ServerSelectTests
+{
+    [Fact]
+    public void TheMembershipsAreListedWithOnlineCountsAndChoosingOneOpensItsSession()
+    {
+        AppHarness.Boot();
+        RealtimeClient.Join("bob");
+        // An unknown --server leaves the choice to server select.
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Nowhere");
+        var view = (ServerSelectView)AppHarness.View;
+        Assert.Equal(new[] { "Commons", "Workshop" }, AppHarness.Tiles);
+        var online = (TMP_Text)Wiring.Get(Wiring.Get(view, "userCountView"), "onlineUserCount");
+        AppHarness.ChooseServer("Workshop");
+        Assert.Equal("0", online.text);
+        AppHarness.ChooseServer("Commons");
+        Assert.Equal("1", online.text);
+
+        AppHarness.OpenSession("Commons");
+        Assert.Equal("Commons", AppHarness.Get<Session>().Context.ServerInfo.name);
+    }
+
+    [Fact]
+    public void LoggingOutReturnsToLogin()
+    {
+        AppHarness.Boot();
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1");
+        AppHarness.Click((Button)Wiring.Get(AppHarness.View, "logoutButton"));
+        Component confirm = null;
+        Frames.Until(() => Object.FindAnyObjectByType<ActionablePopUp>() is ActionablePopUp popUp
+            && Wiring.Get(confirm = (Component)Wiring.Get(popUp, "primaryActionButton"), "_popUp") != null, "the log out pop-up is ready");
+        AppHarness.Click(confirm);
+        Frames.Until(() => AppHarness.View is LoginView, "login opens");
+        Assert.Equal(ClientConnectionState.Disconnected, AppHarness.Get<IClient>().ConnectionState);
+    }
+}

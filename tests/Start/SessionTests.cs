@@ -1,0 +1,44 @@
+// Job 4: the session connects every service in order and opens its view; a server-side revocation ends it.
+using System.Collections.Generic;
+using System.Linq;
+using Tangle;
+using Tangle.App.Unity;
+using UnityEngine;
+using Xunit;
+
+public class SessionTests
+{
+    [Fact]
+    public void SigningInWithAServerConnectsEveryServiceAfterThoseItTakesAndOpensTheSessionView()
+    {
+        AppHarness.Boot();
+        var services = AppHarness.Get<List<ISessionService>>().Distinct().ToList();
+        var connected = new List<Service>();
+        foreach (var service in services) service.ServiceConnected += connected.Add;
+
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        Assert.IsType<SessionView>(AppHarness.View);
+        Assert.Equal(services.Count, connected.Count);
+        for (int i = 0; i < connected.Count; i++)
+            foreach (var parameter in connected[i].GetType().GetConstructors().SelectMany(c => c.GetParameters()))
+                Assert.DoesNotContain(connected.Skip(i + 1), later => parameter.ParameterType.IsInstanceOfType(later));
+    }
+
+    [Fact]
+    public void ALostMembershipReturnsToServerSelectAndARevokedTokenToLogin()
+    {
+        AppHarness.Boot();
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var user = AppHarness.Get<IClient>().Context.User;
+        AppHarness.Backend.RemoveMembership(user.userId, 1);
+        // The session checks its authorization once a minute.
+        Time.Skip(61);
+        Frames.Until(() => AppHarness.Tiles.Length > 0, "server select opens");
+        Assert.Equal(new[] { "Workshop" }, AppHarness.Tiles);
+
+        AppHarness.OpenSession("Workshop");
+        AppHarness.Backend.RevokeToken(user.authToken);
+        Time.Skip(61);
+        Frames.Until(() => AppHarness.View is LoginView, "login opens");
+    }
+}

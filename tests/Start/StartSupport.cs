@@ -1,0 +1,99 @@
+// The app as the program starts it (player/: Program.Launch with its scenes and assets) on the stand-in
+// backend, for the job tests: Boot, then SignIn as `--login` does, then OpenSession as a user on Server
+// Select does; each returns the container of the scene holding what it opened.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using JalroLix.AbsurdServer;
+using Tangle;
+using Tangle.App;
+using Tangle.App.UI;
+using Tangle.App.UI.Unity;
+using Tangle.App.Unity;
+using Tangle.Player;
+using Tangle.Unity;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Zenject;
+
+public static class AppHarness
+{
+    static string s_DataFolder;
+
+    public static ServerStore Backend => AbsurdServer.Store(AbsurdServerUris.Development);
+    public static DiContainer App => SceneManager.GetSceneByName("App").FindObjectOfTypeInScene<SceneContext>().Container;
+    public static T Get<T>() => App.Resolve<T>();
+    // The view last opened (IAppViewController.ViewOpened: loaded and set up).
+    public static IView View { get; private set; }
+    // The container of the scene holding the current view (Login, Server Select or Session).
+    public static DiContainer ViewContainer => ((Component)View).gameObject.scene.FindObjectOfTypeInScene<SceneContext>().Container;
+    // The server tiles Server Select lists.
+    public static string[] Tiles => View is ServerSelectView view ? view.GetComponentsInChildren<ServerSelectionToggleUI>().Select(t => t.Server.name).ToArray() : new string[0];
+    public static IEnumerable<string> Toasts => ((Component)Get<INotificationService>()).GetComponentsInChildren<Toast>().Select(t => t.message.text);
+
+    // Launches the program on a reset backend with a new persistent data folder (or, restarting, the same
+    // backend and folder), without running a frame.
+    public static void Launch(bool restart = false)
+    {
+        if (!restart)
+        {
+            Backend.Reset();
+            s_DataFolder = Path.Combine(Path.GetTempPath(), "tangle-start", Guid.NewGuid().ToString("N"));
+        }
+        Program.Launch(new[] { "--persistentdatapath", s_DataFolder });
+    }
+
+    // Launches and runs frames until AppLoader has opened the first view (the test host's command line has
+    // no --login); returns the App scene's container.
+    public static DiContainer Boot(bool restart = false)
+    {
+        Launch(restart);
+        View = null;
+        Frames.Until(() => SceneManager.GetSceneByName("App").isLoaded, "the App scene loads");
+        Get<IAppViewController>().ViewOpened += view => View = view;
+        Frames.Until(() => View != null, "the first view opens");
+        return App;
+    }
+
+    // Signs in as `--login EMAIL PASSWORD [--server NAME]` does (TangleApp.Open, run to its end); returns the
+    // container of the view it leaves open.
+    public static DiContainer SignIn(string email, string password, string server = null)
+    {
+        var app = Get<TangleApp>();
+        app.Close();
+        Await(app.Open(email, password, null, server));
+        return ViewContainer;
+    }
+
+    // On Server Select, picks the server's tile as a user would, until its profile is loaded.
+    public static void ChooseServer(string serverName)
+    {
+        Click(((Component)View).GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.Server.name == serverName));
+        var join = (Button)Wiring.Get(View, "joinServerButton");
+        var header = (Tangle.Unity.UI.Text.Text)Wiring.Get(View, "serverNameHeader");
+        Frames.Until(() => header.text == serverName && join.IsInteractable(), "the tile's profile loads");
+    }
+
+    // Chooses the server and joins it; returns the Session scene's container once the session view is open.
+    public static DiContainer OpenSession(string serverName)
+    {
+        ChooseServer(serverName);
+        Click((Button)Wiring.Get(View, "joinServerButton"));
+        Frames.Until(() => View is SessionView, "the session opens");
+        return ViewContainer;
+    }
+
+    public static void Click(Component target) =>
+        ((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+
+    public static void Await(UniTask task)
+    {
+        var awaiter = task.GetAwaiter();
+        Frames.Until(() => awaiter.IsCompleted, "the call completes");
+        awaiter.GetResult();
+    }
+}

@@ -22,6 +22,7 @@ using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.CommonRealtime;
 using Tangle.Player;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
@@ -36,6 +37,7 @@ sealed class AVClient
     public readonly Session Session;
     public SessionContext Context { get; private set; }
     public AVStreamHandler Handler { get; private set; }
+    public ControlBar Bar { get; private set; }
     public int Toasts;
     // Whether each remote user is heard, as their panel learns it.
     public readonly Dictionary<uint, bool> Talking = new Dictionary<uint, bool>();
@@ -120,7 +122,8 @@ sealed class AVClient
     }
 
     // The session scene: SessionViewInstaller's bindings, the viewport over a world, the screen share menu (bound as
-    // ViewportInstaller and SessionScreenInstaller bind them) and AVStreamHandler; then the view's set-up.
+    // ViewportInstaller and SessionScreenInstaller bind them), AVStreamHandler and the control bar; then the view's
+    // set-up.
     public AVStreamHandler OpenSession()
     {
         View = new DiContainer(new[] { App });
@@ -138,6 +141,10 @@ sealed class AVClient
             View.BindInterfacesAndSelfTo<ViewportSystem>().FromInstance(Wiring.Child<ViewportSystem>(_scene.transform));
             View.Bind<ScreenshareMenu>().FromInstance(Wiring.Child<ScreenshareMenu>(_scene.transform));
             Handler = Wiring.Child<AVStreamHandler>(_scene.transform);
+            Bar = Wiring.Child<ControlBar>(_scene.transform);
+            foreach (var toggle in Bar.GetComponentsInChildren<Toggle>(true)) toggle.gameObject.AddComponent<Animator>();
+            foreach (var list in Bar.GetComponentsInChildren<DeviceSelectionSubmenu>(true)) list.gameObject.SetActive(false);
+            foreach (var row in Bar.GetComponentsInChildren<DeviceSelectionItem>(true)) Wiring.Set(row, "label", Wiring.Child<TextMeshProUGUI>(row.transform));
         });
         EngineLoop.RunFrame();
         View.Resolve<ISubscriptionManager>().OnConnected();
@@ -172,6 +179,14 @@ sealed class AVClient
         video.IsVisible = true;
         View.Resolve<ISubscriptionManager>().RecalculateSubscription(other.Id);
         return panel;
+    }
+
+    // Clicks a toggle (a control bar button, a menu row), then lets a frame pass as between two clicks.
+    public static void Click(object owner, string field = null)
+    {
+        var toggle = field == null ? ((Component)owner).GetComponentInChildren<Toggle>(true) : (Toggle)Wiring.Get(owner, field);
+        toggle.isOn = !toggle.isOn;
+        EngineLoop.RunFrame();
     }
 
     // The colour a panel's picture shows, once it shows one.

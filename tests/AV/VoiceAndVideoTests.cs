@@ -1,8 +1,14 @@
 // Job 19: voice and video through the app's bindings (AVClient), two clients in one channel.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Tangle.App.DeviceManagement;
 using Tangle.App.Preferences;
+using Tangle.App.Unity;
+using Tangle.Player;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class VoiceAndVideoTests
@@ -33,5 +39,66 @@ public class VoiceAndVideoTests
         Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
         AVClient.Until(() => bob.Talking.GetValueOrDefault(alice.Id), "alice heard");
         Assert.False(alice.Talking.GetValueOrDefault(bob.Id));
+    }
+
+    // The rows of a control bar device list, opened: the system default first, then each device.
+    static DeviceSelectionItem[] Rows(AVClient client, string list)
+    {
+        var menu = (DeviceSelectionSubmenu)Wiring.Get(client.Bar, list);
+        menu.gameObject.SetActive(true);
+        return menu.DeviceContainer.GetComponentsInChildren<DeviceSelectionItem>();
+    }
+
+    [Fact]
+    public void TheStoredCameraAppliesAtStartAndAControlBarChoiceReachesTheSupplier()
+    {
+        AVClient.Reset();
+        var alice = new AVClient("alice", null, p => { MicAndCamera(p, true); p.VideoDeviceId.SetValue("standin-camera-2"); });
+        var bob = new AVClient("bob", null, p => MicAndCamera(p, false));
+        alice.OpenSession();
+        bob.OpenSession();
+        var panel = bob.Panel(alice);
+        Assert.False(Camera1(AVClient.Shows(panel)));
+
+        AVClient.Click(Rows(alice, "videoOutput")[0]);
+        Assert.Equal("", alice.Prefs.VideoDeviceId.GetValue());
+        Assert.True(Camera1(AVClient.Shows(panel, Camera1)));
+
+        AVClient.Click(Rows(alice, "audioInput")[2]);
+        var devices = alice.App.Resolve<DeviceManager>();
+        Assert.Equal("Stand-in Microphone 2", devices.AudioRecording.GetCurrentDevice().DeviceName);
+        Assert.Equal(devices.AudioRecording.GetCurrentDevice().DeviceId, alice.Prefs.AudioRecordingDeviceId.GetValue());
+    }
+
+    static bool Display(Color32 c) => c.r < 60 && c.g < 60 && c.b < 60;
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("tencent")]
+    public void ScreenShareStartsFromTheMenusChoiceAndStops(string av)
+    {
+        AVClient.Reset();
+        var alice = new AVClient("alice", av, p => MicAndCamera(p, true));
+        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
+        alice.OpenSession();
+        bob.OpenSession();
+        var panel = bob.Panel(alice);
+        Assert.True(Camera1(AVClient.Shows(panel)));
+
+        AVClient.Click(alice.Bar, "screenShareToggle");
+        var menu = alice.View.Resolve<ScreenshareMenu>();
+        menu.GetComponentsInChildren<ScreenshareCategoryToggle>().First(t => t.name == "screenToggle").OnPointerClick(new PointerEventData(null));
+        EngineLoop.RunFrame();
+        AVClient.Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single());
+        ((Button)Wiring.Get(menu, "confirmButton")).onClick.Invoke();
+        Assert.True(Display(AVClient.Shows(panel, Display)));
+        Assert.Equal(1, alice.Toasts);
+        Assert.False(((GameObject)Wiring.Get(menu, "panel")).activeSelf);
+        var alicePanel = bob.App.Resolve<Tangle.IUserPanelStateProvider>().UserPanelStates[alice.Id];
+        AVClient.Until(() => alicePanel.IsScreenShareOn, "screen share seen");
+
+        AVClient.Click(alice.Bar, "screenShareToggle");
+        Assert.True(Camera1(AVClient.Shows(panel, Camera1)));
+        AVClient.Until(() => !alicePanel.IsScreenShareOn, "screen share end seen");
     }
 }

@@ -150,7 +150,7 @@ public class UserPanelVideo : MonoBehaviour, IVideoRenderTarget
         _textureSet = false;
 
         fsdt = FindAnyObjectByType<Tangle.App.Unity.FullScreenToggleDebug>();
-        fsdt.DisableFullScreen();
+        if (fsdt) fsdt.DisableFullScreen();
     }
 
  

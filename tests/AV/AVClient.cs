@@ -70,7 +70,7 @@ sealed class AVClient
     }
 
     // Signs in (alice or bob) with its own preferences file, sets the preferences, and joins "Commons".
-    public AVClient(string name, string av = null, Action<IPreferencesProvider> prefs = null)
+    public AVClient(string name, string av = null, Action<IPreferencesProvider> prefs = null, bool join = true)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "tangle-av", name);
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
@@ -104,7 +104,7 @@ sealed class AVClient
         };
         Session = new Session(new List<ISessionService> { App.Resolve<PersistentDataStore>(), App.Resolve<RoomOperations>(),
             App.Resolve<IUserPanelStateProvider>(), Connection }, App.Resolve<ITangleLogger>());
-        Connect();
+        if (join) Connect();
     }
 
     public void Connect()
@@ -165,6 +165,22 @@ sealed class AVClient
         foreach (var behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             container.Inject(behaviour);
         root.SetActive(true);
+    }
+
+    // The settings menu's audio and video page (App scene), its preview showing on a panel video, loaded as the
+    // menu loads it.
+    public AudioVideoSettings Settings()
+    {
+        var root = Scenes.Canvas("Settings " + Id).gameObject;
+        AudioVideoSettings page = null;
+        Load(App, root, () =>
+        {
+            page = Wiring.Child<AudioVideoSettings>(root.transform);
+            var preview = (JalroLix.Core.Unity.Ref<IVideoRenderTarget>)Wiring.Get(Wiring.Get(page, "avPreviewHandler"), "previewVideo");
+            preview.Value = Wiring.Child<UserPanelVideo>(root.transform);
+        });
+        page.Load();
+        return page;
     }
 
     // What a user panel of the other user does with their stream when it shows: bind its video and let the

@@ -22,21 +22,28 @@ public class VoiceAndVideoTests
         prefs.VideoEnabled.SetValue(on);
     }
 
+    // alice (mic and camera on) and bob (both off) in one session, and bob's panel of alice.
+    static (AVClient, AVClient, UserPanelVideo) Meet(string av, Action<IPreferencesProvider> alicePrefs = null)
+    {
+        AVClient.Reset();
+        var alice = new AVClient("alice", av, p => { MicAndCamera(p, true); alicePrefs?.Invoke(p); });
+        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
+        alice.OpenSession();
+        bob.OpenSession();
+        return (alice, bob, bob.Panel(alice));
+    }
+
     [Theory]
     [InlineData(null, "Agora")]
     [InlineData("tencent", "Tencent")]
     public void JoiningPublishesPerPreferencesAndTheOtherClientReceives(string av, string provider)
     {
-        AVClient.Reset();
-        var alice = new AVClient("alice", av, p => MicAndCamera(p, true));
-        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
-        alice.OpenSession();
-        bob.OpenSession();
+        var (alice, bob, panel) = Meet(av);
         Assert.StartsWith(provider, alice.Connection.GetType().Name);
         Assert.True(alice.Connection.OutgoingAudioStream().IsPublished() && alice.Connection.OutgoingVideoStream().IsPublished());
         Assert.False(bob.Connection.OutgoingAudioStream().IsPublished() || bob.Connection.OutgoingVideoStream().IsPublished());
 
-        Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
+        Assert.True(Camera1(AVClient.Shows(panel)));
         AVClient.Until(() => bob.Talking.GetValueOrDefault(alice.Id), "alice heard");
         Assert.False(alice.Talking.GetValueOrDefault(bob.Id));
     }
@@ -52,12 +59,7 @@ public class VoiceAndVideoTests
     [Fact]
     public void TheStoredCameraAppliesAtStartAndAControlBarChoiceReachesTheSupplier()
     {
-        AVClient.Reset();
-        var alice = new AVClient("alice", null, p => { MicAndCamera(p, true); p.VideoDeviceId.SetValue("standin-camera-2"); });
-        var bob = new AVClient("bob", null, p => MicAndCamera(p, false));
-        alice.OpenSession();
-        bob.OpenSession();
-        var panel = bob.Panel(alice);
+        var (alice, bob, panel) = Meet(null, p => p.VideoDeviceId.SetValue("standin-camera-2"));
         Assert.False(Camera1(AVClient.Shows(panel)));
 
         AVClient.Click(Rows(alice, "videoOutput")[0]);
@@ -77,12 +79,7 @@ public class VoiceAndVideoTests
     [InlineData("tencent")]
     public void ScreenShareStartsFromTheMenusChoiceAndStops(string av)
     {
-        AVClient.Reset();
-        var alice = new AVClient("alice", av, p => MicAndCamera(p, true));
-        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
-        alice.OpenSession();
-        bob.OpenSession();
-        var panel = bob.Panel(alice);
+        var (alice, bob, panel) = Meet(av);
         Assert.True(Camera1(AVClient.Shows(panel)));
 
         AVClient.Click(alice.Bar, "screenShareToggle");
@@ -100,5 +97,55 @@ public class VoiceAndVideoTests
         AVClient.Click(alice.Bar, "screenShareToggle");
         Assert.True(Camera1(AVClient.Shows(panel, Camera1)));
         AVClient.Until(() => !alicePanel.IsScreenShareOn, "screen share end seen");
+    }
+
+    static UserPanelVideo Preview(AudioVideoSettings settings) => settings.transform.parent.GetComponentInChildren<UserPanelVideo>(true);
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("tencent")]
+    public void ThePreviewShowsTheCameraBeforeAndInASessionWithoutBreakingThePublishedStream(string av)
+    {
+        AVClient.Reset();
+        var alice = new AVClient("alice", av, p => MicAndCamera(p, true), join: false);
+        var settings = alice.Settings();
+        Assert.True(Camera1(AVClient.Shows(Preview(settings))));
+        AVClient.Click(settings, "previewCameraDevice");
+        AVClient.Click(settings, "previewCameraDevice");
+        Assert.False(Preview(settings).gameObject.activeSelf || alice.Connection.OutgoingVideoStream().Streaming());
+        UnityEngine.Object.Destroy(settings.transform.root.gameObject);
+
+        alice.Connect();
+        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
+        alice.OpenSession();
+        bob.OpenSession();
+        Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
+        settings = alice.Settings();
+        AVClient.Click(settings, "previewCameraDevice");
+        Assert.True(Camera1(AVClient.Shows(Preview(settings))));
+        UnityEngine.Object.Destroy(settings.transform.root.gameObject);
+        EngineLoop.RunFrame();
+
+        int frames = 0;
+        bob.Connection.AvailableIncomingVideoStreams()[alice.Id].VideoFrameDataReceived += _ => frames++;
+        AVClient.Until(() => frames > 2, "alice still streams");
+        Assert.True(alice.Connection.OutgoingVideoStream().IsPublished());
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("tencent")]
+    public void ASecondSessionAfterTheFirstStillStreams(string av)
+    {
+        var (alice, bob, panel) = Meet(av);
+        Assert.True(Camera1(AVClient.Shows(panel)));
+
+        alice.Disconnect();
+        AVClient.Until(() => !bob.Connection.AvailableIncomingVideoStreams().ContainsKey(alice.Id) && !bob.Talking[alice.Id], "alice gone");
+        Assert.Null(alice.Connection.OutgoingVideoStream());
+        alice.Connect();
+        alice.OpenSession();
+        Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
+        AVClient.Until(() => bob.Talking[alice.Id], "alice heard again");
     }
 }

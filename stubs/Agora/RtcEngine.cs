@@ -3,7 +3,8 @@
 // OnJoinChannelSuccess; the other members of the channel raise OnUserJoined/OnUserOffline. A published stand-in
 // microphone reaches the others as remote audio state and volume indications; a published camera or screen share
 // as remote video state and one 16x16 I420 picture per frame through the registered IVideoFrameObserver, which
-// also gets the local captured pictures. Callbacks run on the main thread, from the engine loop, as the app's
+// also gets the local captured pictures; a camera asked for as the low stream of a sender in dual stream mode
+// comes at half that size. Callbacks run on the main thread, from the engine loop, as the app's
 // handler would re-post them there. Methods return 0 or a negated ERROR_CODE_TYPE, as the SDK does.
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace Agora.Rtc
         IVideoFrameObserver _observer;
         IAudioDeviceManager _audioDevices;
         IVideoDeviceManager _videoDevices;
-        bool _initialized, _audio = true, _video, _localAudio = true, _localVideo = true, _muteAudio, _muteVideo, _preview;
+        bool _initialized, _dualStream, _audio = true, _video, _localAudio = true, _localVideo = true, _muteAudio, _muteVideo, _preview;
         bool _publishCamera = true, _publishMicrophone = true, _publishScreen;
         CHANNEL_PROFILE_TYPE _profile;
         CLIENT_ROLE_TYPE? _role;
@@ -40,7 +41,7 @@ namespace Agora.Rtc
         int _recordingVolume = 100, _volumeInterval;
         float _nextVolumeAt;
         StandInScreen _screen;
-        readonly HashSet<uint> _mutedAudio = new HashSet<uint>(), _mutedVideo = new HashSet<uint>();
+        readonly HashSet<uint> _mutedAudio = new HashSet<uint>(), _mutedVideo = new HashSet<uint>(), _lowStreams = new HashSet<uint>();
         LOCAL_AUDIO_STREAM_STATE _micState;
         LOCAL_VIDEO_STREAM_STATE _cameraState, _screenState;
 
@@ -163,10 +164,15 @@ namespace Agora.Rtc
             return Ok;
         }
 
-        // Pictures keep their fixed stand-in size, so the encoder, stream and profile settings only get checked.
+        // Pictures keep their fixed stand-in size, so the encoder and profile settings only get checked.
         public int SetVideoEncoderConfiguration(VideoEncoderConfiguration config) => config == null ? InvalidArgument : Ok;
-        public int EnableDualStreamMode(bool enabled, SimulcastStreamConfig streamConfig) => Ok;
-        public int SetRemoteVideoStreamType(uint uid, VIDEO_STREAM_TYPE streamType) => Ok;
+        public int EnableDualStreamMode(bool enabled, SimulcastStreamConfig streamConfig) { _dualStream = enabled; return Ok; }
+        public int SetRemoteVideoStreamType(uint uid, VIDEO_STREAM_TYPE streamType)
+        {
+            if (streamType == VIDEO_STREAM_TYPE.VIDEO_STREAM_LOW) _lowStreams.Add(uid);
+            else _lowStreams.Remove(uid);
+            return Ok;
+        }
         public int SetAudioProfile(AUDIO_PROFILE_TYPE profile, AUDIO_SCENARIO_TYPE scenario = AUDIO_SCENARIO_TYPE.AUDIO_SCENARIO_DEFAULT) => Ok;
         public int AdjustUserPlaybackSignalVolume(uint uid, int volume) => volume < 0 || volume > 100 ? InvalidArgument : Ok;
 
@@ -292,7 +298,8 @@ namespace Agora.Rtc
                 foreach (var remote in others.Where(r => _peer.IsOn(r, VideoTrack)))
                 {
                     var picture = remote.Client.Screen ?? remote.Client.Camera;
-                    if (picture != null) EngineLoop.Guard(() => _observer?.OnRenderVideoFrame(_peer.Room, Uid(remote), Picture(picture.Value)));
+                    bool low = remote.Client.Screen == null && _lowStreams.Contains(Uid(remote)) && ((IRtcEngine)remote.Client)._dualStream;
+                    if (picture != null) EngineLoop.Guard(() => _observer?.OnRenderVideoFrame(_peer.Room, Uid(remote), Picture(picture.Value, low ? 2 : 1)));
                 }
             }
 
@@ -331,9 +338,9 @@ namespace Agora.Rtc
         void Capture(Color32 picture, VIDEO_SOURCE_TYPE source) =>
             EngineLoop.Guard(() => _observer?.OnCaptureVideoFrame(Picture(picture), new VideoFrameBufferConfig { type = source }));
 
-        static VideoFrame Picture(Color32 colour)
+        static VideoFrame Picture(Color32 colour, int divisor = 1)
         {
-            int size = StandInDevices.FrameSize;
+            int size = StandInDevices.FrameSize / divisor;
             var (y, u, v) = StandInDevices.I420(colour, size, size);
             return new VideoFrame { width = size, height = size, yBuffer = y, uBuffer = u, vBuffer = v };
         }

@@ -205,12 +205,13 @@ sealed class AVClient
         EngineLoop.RunFrame();
     }
 
-    // The colour a panel's picture shows, once it shows one.
+    // The picture a panel shows, once it shows one, and its colour.
+    public static Texture2D Picture(UserPanelVideo panel) => ((RawImage)Wiring.Get(panel, "streamGraphic")).texture as Texture2D;
+
     public static Color32 Shows(UserPanelVideo panel, Func<Color32, bool> until = null)
     {
-        var graphic = (RawImage)Wiring.Get(panel, "streamGraphic");
-        Color32 Seen() => ((Texture2D)graphic.texture).GetPixels(0, 0, 1, 1)[0];
-        Until(() => graphic.texture is Texture2D && (until == null || until(Seen())), "shown");
+        Color32 Seen() => Picture(panel).GetPixels(0, 0, 1, 1)[0];
+        Until(() => Picture(panel) != null && (until == null || until(Seen())), "shown");
         return Seen();
     }
 

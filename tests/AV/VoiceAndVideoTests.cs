@@ -148,4 +148,17 @@ public class VoiceAndVideoTests
         Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
         AVClient.Until(() => bob.Talking[alice.Id], "alice heard again");
     }
+
+    [Fact]
+    public void ZoomingFarOutSwitchesTheReceivedVideoToTheLowStreamAndBack()
+    {
+        var (alice, bob, panel) = Meet(null);
+        AVClient.Shows(panel);
+        int full = AVClient.Picture(panel).width;
+        var viewport = bob.View.Resolve<ViewportSystem>().Viewport;
+        viewport.Size(20000, 0.1f);
+        AVClient.Until(() => AVClient.Picture(panel).width == full / 2, "low stream");
+        viewport.Size(2000, 0.1f);
+        AVClient.Until(() => AVClient.Picture(panel).width == full, "high stream");
+    }
 }

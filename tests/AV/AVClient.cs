@@ -36,7 +36,6 @@ sealed class AVClient
     public DiContainer View { get; private set; }
     public readonly Session Session;
     public SessionContext Context { get; private set; }
-    public AVStreamHandler Handler { get; private set; }
     public ControlBar Bar { get; private set; }
     public int Toasts;
     // Whether each remote user is heard, as their panel learns it.
@@ -72,7 +71,7 @@ sealed class AVClient
     // Signs in (alice or bob) with its own preferences file, sets the preferences, and joins "Commons".
     public AVClient(string name, string av = null, Action<IPreferencesProvider> prefs = null, bool join = true)
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "tangle-av", name);
+        Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent-av", name);
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
         var config = new Config();
         if (av != null) config.AppAttributes.ServicesConfig["av"] = av;
@@ -124,7 +123,7 @@ sealed class AVClient
     // The session scene: SessionViewInstaller's bindings, the viewport over a world, the screen share menu (bound as
     // ViewportInstaller and SessionScreenInstaller bind them), AVStreamHandler and the control bar; then the view's
     // set-up.
-    public AVStreamHandler OpenSession()
+    public void OpenSession()
     {
         View = new DiContainer(new[] { App });
         View.BindInstance(Context);
@@ -140,7 +139,7 @@ sealed class AVClient
             View.BindInterfacesTo<WorldBackground>().FromInstance(world);
             View.BindInterfacesAndSelfTo<ViewportSystem>().FromInstance(Wiring.Child<ViewportSystem>(_scene.transform));
             View.Bind<ScreenshareMenu>().FromInstance(Wiring.Child<ScreenshareMenu>(_scene.transform));
-            Handler = Wiring.Child<AVStreamHandler>(_scene.transform);
+            Wiring.Child<AVStreamHandler>(_scene.transform);
             Bar = Wiring.Child<ControlBar>(_scene.transform);
             foreach (var toggle in Bar.GetComponentsInChildren<Toggle>(true)) toggle.gameObject.AddComponent<Animator>();
             foreach (var list in Bar.GetComponentsInChildren<DeviceSelectionSubmenu>(true)) list.gameObject.SetActive(false);
@@ -148,7 +147,6 @@ sealed class AVClient
         });
         EngineLoop.RunFrame();
         View.Resolve<ISubscriptionManager>().OnConnected();
-        return Handler;
     }
 
     void Install(MonoInstaller installer)

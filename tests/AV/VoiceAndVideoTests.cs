@@ -36,6 +36,7 @@ public class VoiceAndVideoTests
     [Theory]
     [InlineData(null, "Agora")]
     [InlineData("tencent", "Tencent")]
+    [InlineData("other", "Agora")]
     public void JoiningPublishesPerPreferencesAndTheOtherClientReceives(string av, string provider)
     {
         var (alice, bob, panel) = Meet(av);
@@ -56,10 +57,12 @@ public class VoiceAndVideoTests
         return menu.DeviceContainer.GetComponentsInChildren<DeviceSelectionItem>();
     }
 
-    [Fact]
-    public void TheStoredCameraAppliesAtStartAndAControlBarChoiceReachesTheSupplier()
+    [Theory]
+    [InlineData(null)]
+    [InlineData("tencent")]
+    public void TheStoredCameraAppliesAtStartAndAControlBarChoiceReachesTheSupplier(string av)
     {
-        var (alice, bob, panel) = Meet(null, p => p.VideoDeviceId.SetValue("standin-camera-2"));
+        var (alice, bob, panel) = Meet(av, p => p.VideoDeviceId.SetValue("standin-camera-2"));
         Assert.False(Camera1(AVClient.Shows(panel)));
 
         AVClient.Click(Rows(alice, "videoOutput")[0]);

@@ -155,7 +155,7 @@ public class VoiceAndVideoTests
     [Fact]
     public void ZoomingFarOutSwitchesTheReceivedVideoToTheLowStreamAndBack()
     {
-        var (alice, bob, panel) = Meet(null);
+        var (_, bob, panel) = Meet(null);
         AVClient.Shows(panel);
         int full = AVClient.Picture(panel).width;
         var viewport = bob.View.Resolve<ViewportSystem>().Viewport;

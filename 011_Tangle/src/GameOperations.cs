@@ -40,6 +40,8 @@ namespace Tangle
         private readonly PersistentDataStore _persistentDataStore;
         private readonly IUserPanelStateProvider _userPanelStateProvider;
         private readonly IKnockService _knockService;
+        // Each cached room's last seen state, so an update from any client raises RoomStateChanged once.
+        private readonly System.Collections.Generic.Dictionary<uint, RoomBitModel.RoomState> _roomStates = new System.Collections.Generic.Dictionary<uint, RoomBitModel.RoomState>();
 
         /// <summary>
         /// Holds a knock process only when resultCode is KnockRequestBegan; disposing the result
@@ -100,6 +102,7 @@ namespace Tangle
             // Subscribed here and removed in DisconnectInternal, so room events only fire while
             // the service is connected.
             _persistentDataStore.BitCache.CollectionChanged += BitCacheOnCollectionChanged;
+            foreach (var room in _persistentDataStore.BitCache.GetBits<RoomBitModel>()) _roomStates[room.bitId] = room.data.State;
             return System.Threading.Tasks.Task.FromResult<ServiceConnectionResult>(new Success());
         }
 
@@ -129,6 +132,13 @@ namespace Tangle
                         _logger.Exception);
                 }
             }
+
+            foreach (var room in (args.updatedBits ?? new JalroLix.AbsurdServer.AbstractBit[0]).OfType<JalroLix.AbsurdServer.Bit<RoomBitModel>>())
+            {
+                if (_roomStates.TryGetValue(room.bitId, out var state) && state != room.data.State)
+                    RoomStateChanged?.SafeInvoke(room, room.data.State, _logger.Exception);
+            }
+            foreach (var room in bitCache.GetBits<RoomBitModel>()) _roomStates[room.bitId] = room.data.State;
 
             if (args.removedBits != null)
             {
@@ -262,11 +272,11 @@ namespace Tangle
             {
                 await _persistentDataStore.UpdateBits(new[] { cloneBit }, cancellationToken);
 
-                // Success is judged by the cached bit after the update; if the store did not write
-                // the new state back into it, the result is Failure.
+                // Success is judged by the cached bit after the update (whose cache change raised
+                // RoomStateChanged); if the store did not write the new state back into it, the
+                // result is Failure.
                 if (roomBit.data.State == targetState)
                 {
-                    RoomStateChanged?.Invoke(roomBit, targetState);
                     return RoomStateChangeResult.Success;
                 }
 
@@ -514,8 +524,9 @@ namespace Tangle
         {
             var roomBit = GetLocalUserHomeroomOrLobby();
             var userPanel = _userPanelStateProvider.LocalUserPanel;
-            // Skips the set when already there, so no change is raised needlessly.
-            if (userPanel.CurrentRoomId != roomBit.bitId)
+            // Skips the set when already there, so no change is raised needlessly; with neither a
+            // home room nor a lobby there is nowhere to go.
+            if (roomBit != null && userPanel.CurrentRoomId != roomBit.bitId)
             {
                 userPanel.SetCurrentRoomIdTo(roomBit.bitId);
             }

@@ -50,6 +50,14 @@ namespace Tangle.App.Unity
             container.Bind<Bit<TBitModel>>().FromInstance(bit);
             container.BindInterfacesAndSelfTo<TEntity>()
                 .FromComponentOn(parentGameObject).AsSingle();
+
+            // An installer beside the entity on the copy's root (SmartURLEntityInstaller) adds what
+            // the entity itself injects, so it installs here, in the entity's own sub-container.
+            foreach (var installer in parentGameObject.GetComponents<MonoInstaller>())
+            {
+                container.Inject(installer);
+                installer.InstallBindings();
+            }
         }
     }
 }

@@ -1,0 +1,167 @@
+// Clients for the world jobs (8-13, 29): per client, the App scene's container as TangleInstaller fills it
+// (UnityClientInstaller with the session services, input, preferences, notifications, sound, texture cache),
+// signed in on the stand-in backend with its session connected to "Commons", then the Session scene's world
+// (player/SessionWorld, the viewport, a knock toast controller) loaded under it as LoadSession loads its view
+// and set up as SessionView.Load sets it up. Two clients share the backend (a loopback store, so it serves
+// uploaded files) and the stand-in rooms.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
+using JalroLix.AbsurdServer;
+using Moq;
+using Normal.Realtime;
+using Tangle;
+using Tangle.App;
+using Tangle.App.Input;
+using Tangle.App.Services.AudioFX;
+using Tangle.App.Streaming.Agora;
+using Tangle.App.Unity;
+using Tangle.App.Unity.Entities;
+using Tangle.App.Unity.Localization;
+using Tangle.CommonRealtime;
+using Tangle.Player;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+public sealed class WorldClient
+{
+    public static readonly Uri Backend = Listen(null);
+    public DiContainer App, Scene;
+    public User User;
+    public Server Server;
+
+    public T Get<T>() => Scene.Resolve<T>();
+    public PersistentDataStore Store => Get<PersistentDataStore>();
+    public EntityGroup Entities => Get<EntityGroup>();
+
+    // A fresh engine, backend, camera and assets.
+    public static void Reset()
+    {
+        AppSupport.Reset();
+        AbsurdServer.Store(Backend).Reset();
+        Assets.Register();
+        foreach (var feature in new[] { "CursorState", "Messages", "Movement", "UserPanelState", "AvatarStates", "OnlineUserCount" })
+        {
+            var data = ScriptableObject.CreateInstance<RealtimeLoadDataScriptableObject>();
+            data.realtimeRootPrefab = new GameObject("Realtime").AddComponent<Realtime>();
+            data.realtimeRootPrefab.gameObject.SetActive(false);
+            data.normalAppSettings = ScriptableObject.CreateInstance<NormcoreAppSettings>();
+            Resources.Register("RealtimeLoadData_" + feature, data);
+        }
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 540;
+        camera.transform.position = new Vector3(0, 0, -10);
+    }
+
+    public static WorldClient Join(string name)
+    {
+        var client = new WorldClient();
+        var settings = new TangleEnvironmentSettings(EnvironmentType.Development, NetworkFlavour.Normcore, Backend, null);
+        var c = client.App = new DiContainer();
+        c.Bind<IRemoteConfiguration>().FromInstance(Mock.Of<IRemoteConfiguration>(r => r.AppAttributes == new AppAttributes { ServicesConfig = new() }));
+        c.BindInstance(settings);
+        c.BindInterfacesTo<UnityLoggerWrapper>().FromInstance(new UnityLoggerWrapper(null));
+        c.BindInterfacesTo<TangleBackendProvider>().AsSingle();
+        c.BindInterfacesTo<UnityLocalizationProvider>().AsSingle();
+        c.BindInterfacesTo<AlwaysProFeatureSet>().AsSingle();
+        c.Install<PreferencesInstaller>();
+        typeof(DiContainer).GetMethod(nameof(DiContainer.Install)).MakeGenericMethod(typeof(PreferencesInstaller).Assembly.GetType("Tangle.App.Unity.InputInstaller")).Invoke(c, null);
+        c.Install<UnityClientInstaller>();
+        c.UnbindInterfacesTo<AgoraStreamingConnection>(); // as for the app's own second client (Puppet)
+        c.BindInterfacesTo<BrisafenAudioFXService>().AsSingle();
+        c.BindInterfacesAndSelfTo<UnityTextureCache>().AsSingle();
+        AppSupport.Notifications(c);
+        c.ResolveRoots();
+        client.User = Await(AbsurdServer.Login(Backend, $"{name}@tangle.test", name == "alice" ? "alice-pass-1" : "bob-pass-2"));
+        client.Server = Await(c.Resolve<ITangleBackendProvider>().GetAllOwnMemberships(client.User.authToken, default))
+            .Select(m => m.ExtractServerInfo()).First(s => s.name == "Commons");
+        var id = Guid.NewGuid();
+        var result = Await(c.Resolve<Session>().Connect(new SessionContext(client.User, client.Server, settings, id), default));
+        Assert.True(result.IsT0, result.Value?.ToString());
+
+        SceneManager.RegisterScene("Session " + name, _ =>
+        {
+            var root = new GameObject("Session", typeof(RectTransform)).transform;
+            var viewport = Wiring.Add<ViewportInstaller>(root.gameObject);
+            Wiring.Set(Wiring.Get(Wiring.Get(viewport, "viewportSystem"), "viewport"), "camera", Camera.main);
+            Wiring.Child<KnockToastController>(root);
+            root.gameObject.AddComponent<SceneContext>().AutoRun = false;
+            root.GetComponent<SceneContext>().Installers = Tangle.Player.SessionWorld.Build(root).Append(viewport);
+        });
+        SceneContext.ParentContainers = new[] { c };
+        SceneContext.ExtraBindingsInstallMethod = s =>
+        {
+            s.BindInstance(client.User);
+            s.BindInstance(client.Server);
+            s.Bind<Guid>().FromInstance(id);
+            s.Bind<SessionContext>().AsSingle();
+            s.Bind<SessionFocusable>().AsSingle(); // bound by SessionViewInstaller
+        };
+        SceneManager.LoadScene("Session " + name, LoadSceneMode.Additive);
+        var context = SceneManager.GetSceneAt(SceneManager.sceneCount - 1).GetRootGameObjects()[0].GetComponent<SceneContext>();
+        context.Run();
+        client.Scene = context.Container;
+        AppSupport.Wait(client.Get<EntitySystem>().Setup(default));
+        return client;
+    }
+
+    public BitEntity<T> Entity<T>(Bit<T> bit) where T : IBitModel => Entities.GetEntityForBit(bit);
+
+    // Runs frames until the condition holds; fails the test if it never does.
+    public static void Until(Func<bool> condition, string what) => Assert.True(EngineLoop.RunUntil(condition, 20), what);
+
+    public static T Await<T>(Task<T> task)
+    {
+        Until(() => task.IsCompleted, "task completes");
+        return task.GetAwaiter().GetResult();
+    }
+
+    public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAYAAAB/qH1jAAAAEklEQVR42mP4z8DwHxkzoAsAAA8hD/H+RRRjAAAAAElFTkSuQmCC"); // 4x2
+
+    public static void Click(Component target) => Click(target.gameObject);
+    public static void Click(GameObject target) =>
+        ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+
+    // A pointer event at a world point over the target, as the event system would send it.
+    public static PointerEventData Pointer(GameObject target, Vector3 world)
+    {
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(world);
+        return new PointerEventData(EventSystem.current)
+        {
+            position = screen, pressPosition = screen, button = PointerEventData.InputButton.Left, clickCount = 1,
+            pointerCurrentRaycast = new RaycastResult { gameObject = target }, pointerPressRaycast = new RaycastResult { gameObject = target },
+        };
+    }
+
+    public static async Task Respond(HttpListenerContext context, (string type, byte[] body) content)
+    {
+        context.Response.ContentType = content.type;
+        await context.Response.OutputStream.WriteAsync(content.body);
+        context.Response.Close();
+    }
+
+    // An HTTP server on a free loopback port (none when the handler is null; the port is then reserved only).
+    public static Uri Listen(Func<HttpListenerContext, Task> handle)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+        probe.Stop();
+        if (handle == null) return uri;
+        var listener = new HttpListener();
+        listener.Prefixes.Add(uri.ToString());
+        listener.Start();
+        Task.Run(async () =>
+        {
+            while (listener.IsListening) _ = handle(await listener.GetContextAsync());
+        });
+        return uri;
+    }
+}

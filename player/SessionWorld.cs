@@ -91,7 +91,7 @@ namespace Tangle.Player
         static ImageEntity Image()
         {
             var image = Prefab<ImageEntity>("Image");
-            image.gameObject.AddComponent<BoxCollider2D>();
+            image.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(600, 600); // ImageFactory's size for a picked file
             return image;
         }
 

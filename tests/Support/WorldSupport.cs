@@ -16,6 +16,8 @@ using Normal.Realtime;
 using Tangle;
 using Tangle.App;
 using Tangle.App.Input;
+using Tangle.App.UI;
+using Tangle.App.UI.Unity;
 using Tangle.App.Services.AudioFX;
 using Tangle.App.Streaming.Agora;
 using Tangle.App.Unity;
@@ -57,7 +59,7 @@ public sealed class WorldClient
         var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         camera.orthographic = true;
         camera.orthographicSize = 540;
-        camera.transform.position = new Vector3(0, 0, -10);
+        camera.nearClipPlane = -1000; // the viewport puts the camera on the world's plane (z = 0)
     }
 
     public static WorldClient Join(string name)
@@ -112,6 +114,10 @@ public sealed class WorldClient
         return client;
     }
 
+    // The toasts showing in this client's notification layer, newest first.
+    public Toast[] Toasts => ((Transform)Wiring.Get(App.Resolve<INotificationService>(), "toastParent")).Cast<Transform>()
+        .Select(t => t.GetComponent<Toast>()).Where(t => t.isActiveAndEnabled && !t.Deactivated).ToArray();
+
     public BitEntity<T> Entity<T>(Bit<T> bit) where T : IBitModel => Entities.GetEntityForBit(bit);
 
     // Runs frames until the condition holds; fails the test if it never does.
@@ -119,8 +125,14 @@ public sealed class WorldClient
 
     public static T Await<T>(Task<T> task)
     {
-        Until(() => task.IsCompleted, "task completes");
-        return task.GetAwaiter().GetResult();
+        Await((Task)task);
+        return task.Result;
+    }
+
+    public static void Await(Task task)
+    {
+        Until(() => task.IsCompleted, "the task completes");
+        task.GetAwaiter().GetResult();
     }
 
     public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAYAAAB/qH1jAAAAEklEQVR42mP4z8DwHxkzoAsAAA8hD/H+RRRjAAAAAElFTkSuQmCC"); // 4x2

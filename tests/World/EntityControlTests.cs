@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using Crosstales.FB;
+using Newtonsoft.Json.Linq;
+using Tangle;
+using Tangle.App.Unity;
+using Tangle.App.Unity.Entities;
+using Tangle.App.Unity.Entities.Controls;
+using Tangle.Player;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static WorldClient;
+
+// Job 13: the EntitySystem's controls on an image, driven as the event system drives them: a click selects it
+// (Selection), a drag moves it (Movement; the second client sees it move through the movement provider), and
+// hovering its edge raises the resize blocker, on which a drag resizes it (Resize); both are saved.
+public class EntityControlTests
+{
+    [Fact]
+    public void AnImageIsSelectedMovedAndResizedSeenByTheOtherClientAndSaved()
+    {
+        Reset();
+        var alice = Join("alice");
+        var bob = Join("bob");
+        FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
+        File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
+        Assert.True(AppSupport.Wait(alice.Get<ImageFactory>().TryCreateFromFileSelection(new Float3(0, 0, 0), default)));
+        var image = alice.Entities.OfType<ImageEntity>().Single();
+        Until(() => image.Sizable != null && bob.Entities.OfType<ImageEntity>().Any(), "the image shows at both");
+        var seen = bob.Entities.OfType<ImageEntity>().Single();
+        var picture = ((RawImage)Wiring.Get(image, "image")).gameObject;
+
+        ExecuteEvents.ExecuteHierarchy(picture, Pointer(picture, Vector3.zero), ExecuteEvents.pointerClickHandler);
+        Assert.True(image.Selectable.Selected);
+
+        Drag(picture, Vector3.zero, new Vector3(200, 100, 0));
+        Until(() => seen.transform.position == new Vector3(200, 100, 0), "bob sees the image move");
+
+        var blocker = (GameObject)Wiring.Get(alice.Get<EntitySystem>().GetComponent<Resize>(), "resizingInputBlocker");
+        Mouse.current.position.Simulate(Camera.main.WorldToScreenPoint(new Vector3(500, 100, 0))); // the right edge
+        EngineLoop.RunFrame();
+        Assert.True(blocker.activeSelf);
+        Drag(blocker, new Vector3(500, 100, 0), new Vector3(650, 100, 0));
+        Until(() => ((RectTransform)seen.transform).rect.size == new Vector2(900, 900), "bob sees the image resized");
+
+        var stored = Await(alice.App.Resolve<ITangleBackendProvider>().GetAllServerBits(alice.User.authToken, alice.Server.serverId, "image", null, default)).AsT0.Single().data;
+        Assert.Equal(new[] { 200f, 100f, 900f, 900f }, new[] { stored["position"]["X"], stored["position"]["Y"], stored["size"]["X"], stored["size"]["Y"] }.Select(v => (float)v));
+    }
+
+    static void Drag(GameObject target, Vector3 from, Vector3 to)
+    {
+        var drag = Pointer(target, from);
+        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.initializePotentialDrag);
+        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.beginDragHandler);
+        drag.position = Camera.main.WorldToScreenPoint(to);
+        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.dragHandler);
+        EngineLoop.RunFrames(2); // the drag lasts a few frames
+        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.endDragHandler);
+    }
+}

@@ -494,12 +494,12 @@ namespace Tangle
                     jObjectBatchRequests = await AbsurdServer.AbsurdServer.CreateBits(_absurdServerUri, authToken, protoBits, cancellationToken);
                 }, cancellationToken);
                 // Each batch entry's body is converted through BitUtils with the logger, keeping
-                // each entry's path and error.
+                // each entry's path and error; a failed entry has no body.
                 IEnumerable<BatchRequest<AbstractBit>> abstractBitBatchRequests = jObjectBatchRequests.Select(jObjectBatchRequest => new BatchRequest<AbstractBit>
                 {
                     path = jObjectBatchRequest.path,
                     error = jObjectBatchRequest.error,
-                    body = BitUtils.ConvertJObjectBitToGenericBit(jObjectBatchRequest.body, _logger)
+                    body = jObjectBatchRequest.body != null ? BitUtils.ConvertJObjectBitToGenericBit(jObjectBatchRequest.body, _logger) : null
                 });
                 return abstractBitBatchRequests.ToArray();
             }

@@ -18,7 +18,6 @@ namespace Tangle
 		/// </summary>
 		private List<T> _queuedRequests;
 		private List<T> _sentRequests;
-		private Task _queueTask = null;
 		protected ITangleLogger _logger;
 
 		public Action<T> OnRequestQueued;
@@ -31,7 +30,8 @@ namespace Tangle
 		public uint NumSent => (uint)_sentRequests.Count;
 		public float Capacity => (float)_sentRequests.Count / (float)MaxConcurrent;
 		
-		public bool IsQueueRunning => !(_queueTask == null);
+		// Running while any request waits or is in flight.
+		public bool IsQueueRunning => (_queuedRequests?.Count ?? 0) + (_sentRequests?.Count ?? 0) > 0;
 		/// <summary>
 		/// A MaxConcurrent of zero means no limit; a disposed queue never reports capacity.
 		/// </summary>

@@ -1,8 +1,9 @@
 // The Session scene's world as its objects and prefabs hold it: the entity system with its controls, the
 // entity and effect containers, the background, the four entity prefabs with their factories, and the smart
 // URL input field. Wiring fills the references; on top of that each part gets what the code finds by itself:
-// an entity's own installers (on the root, or on a child context for a room's parts), the design colours
-// every style maps to, style sizes, texts where the field's type is abstract, and box colliders for the resize hit test.
+// an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
+// toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
+// and the image's box collider for the resize hit test.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -104,7 +105,6 @@ namespace Tangle.Player
             player.gameObject.AddComponent<LightShaft.Scripts.YoutubeVideoEvents>();
             var entity = Add<SmartUrlEntity>(Prefab<RectTransform>("SmartUrl").gameObject, ("smartUrlLinkPrefab", Prefab<SmartUrlLink>("SmartUrlLink")),
                 ("smartUrlVideoPrefab", video), ("smartUrlImagePrefab", Prefab<SmartUrlImage>("SmartUrlImage")));
-            entity.gameObject.AddComponent<BoxCollider2D>();
             Wiring.Add<SmartURLEntityInstaller>(entity.gameObject);
             return entity;
         }

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using Cysharp.Threading.Tasks;
 using JalroLix.AbsurdServer;
 using Moq;
 using Normal.Realtime;
@@ -42,7 +41,7 @@ public sealed class WorldClient
     public PersistentDataStore Store => Get<PersistentDataStore>();
     public EntityGroup Entities => Get<EntityGroup>();
 
-    // A fresh engine, backend, camera and assets.
+    // A fresh engine, backend, camera and assets (with each realtime feature's load data: a Realtime root).
     public static void Reset()
     {
         AppSupport.Reset();
@@ -159,7 +158,7 @@ public sealed class WorldClient
         context.Response.Close();
     }
 
-    // An HTTP server on a free loopback port (none when the handler is null; the port is then reserved only).
+    // An HTTP server on a free loopback port (with no handler, only the address of a free port).
     public static Uri Listen(Func<HttpListenerContext, Task> handle)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Crosstales.FB;
-using Newtonsoft.Json.Linq;
 using Tangle;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Entities;

@@ -1,7 +1,5 @@
 using System.Linq;
-using JalroLix.AbsurdServer;
 using Tangle;
-using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Entities;
 using Tangle.Player;

@@ -169,6 +169,7 @@ namespace UnityEngine.SceneManagement
         internal static void ResetScenes()
         {
             s_Scenes.Clear();
+            s_Builders.Clear();
             s_DontDestroy = s_Active = s_Building = null;
         }
     }

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Transform and RectTransform (Unity engine): the hierarchy with sibling order,
-// local and world position/rotation/scale, and a RectTransform whose rect follows its anchors, pivot and
-// size inside the parent's rect as Unity lays it out.
+// Stand-in for UnityEngine.Transform and RectTransform (Unity engine): the hierarchy with sibling order (a
+// parent change tells the awake, enabled scripts on the old and new parents OnTransformChildrenChanged), local
+// and world position/rotation/scale, and a RectTransform whose rect follows its anchors, pivot and size inside
+// the parent's rect as Unity lays it out.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -112,6 +113,7 @@ namespace UnityEngine
             if (parent != null && parent.IsChildOf(this)) throw new InvalidOperationException("Can't parent a transform under its own child");
             Vector3 p = position; Quaternion r = rotation; Vector3 s = lossyScale;
             var scene = gameObject.scene;
+            var old = m_Parent;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             else SceneManager.RemoveRoot(gameObject);
             m_Parent = parent;
@@ -127,6 +129,8 @@ namespace UnityEngine
             Changed();
             gameObject.RefreshTree();
             foreach (var mb in gameObject.GetComponents<MonoBehaviour>()) EngineLoop.Call(mb, "OnTransformParentChanged");
+            foreach (var t in new[] { old, parent })
+                if (t != null) foreach (var mb in t.gameObject.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) EngineLoop.Call(mb, "OnTransformChildrenChanged");
         }
 
         public void DetachChildren()

@@ -1,0 +1,164 @@
+// The app as the screen jobs (20-22) meet it: the program started (its App scene with the menus of
+// player/AppLayers) and alice signed in, then on demand server select, or the "Commons" session connected with
+// a Session scene under the App scene's container as LoadSession loads one: the world (player/SessionWorld), the
+// viewport and the screen (player/SessionScreen) with SessionViewInstaller, set up as the session view sets them
+// up (its user panels aside). Until player/Scenes.cs builds the App scene with AppLayers, it is registered here.
+// Input goes through the stand-in mouse and keys and the scene's UI input module.
+using System;
+using System.IO;
+using System.Linq;
+using JalroLix.AbsurdServer;
+using Tangle;
+using Tangle.App;
+using Tangle.App.Input;
+using Tangle.App.Unity;
+using Tangle.App.Unity.Entities;
+using Tangle.Player;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.Localization.Settings;
+using UnityEngine.Localization.Tables;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+static class ScreenSupport
+{
+    public static User User;
+    public static DiContainer AppScene => Context("App").Container;
+    public static DiContainer SessionScene => Context("Screen session").Container;
+    public static IAppViewController Views => AppScene.Resolve<IAppViewController>();
+
+    public static void Launch()
+    {
+        AbsurdServer.Store(AbsurdServerUris.Development).Reset();
+        Program.Launch(new[] { "--persistentdatapath", Path.Combine(Path.GetTempPath(), "tangle-tests", Guid.NewGuid().ToString("N")) });
+        SceneManager.RegisterScene("App", _ =>
+        {
+            var events = new GameObject("EventSystem");
+            Wiring.Add<EventSystem>(events);
+            var module = Wiring.Add<InputSystemUIInputModule>(events);
+            var canvas = Scenes.Canvas("App UI");
+            var installer = new GameObject("Installers").AddComponent<TangleInstaller>();
+            Wiring.Set(installer, "splash", Wiring.Child<Splash>(canvas));
+            Wiring.Add<TangleInstaller>(installer.gameObject);
+            installer.gameObject.AddComponent<SceneContext>().Installers = new MonoInstaller[] { installer };
+            Wiring.Child<TransitionUI>(canvas);
+            NotificationLayer.Build(canvas);
+            Wiring.Child<ExitFlowPopupNotifications>(canvas);
+            Wiring.Child<ScreenBlockerUI>(canvas);
+            Wiring.Child<Tangle.App.Update.PatcherNotifications>(canvas);
+            AppLayers.Build(canvas, module);
+        });
+        SceneManager.RegisterScene("Screen session", _ =>
+        {
+            var root = new GameObject("Session", typeof(RectTransform)).transform;
+            var installers = Tangle.Player.SessionWorld.Build(root);
+            var background = (RectTransform)((Component)Wiring.Get(installers[0], "worldBackground")).transform;
+            var context = root.gameObject.AddComponent<SceneContext>();
+            context.AutoRun = false;
+            context.Installers = installers.Append(SessionScreen.Viewport(root, background)).Concat(SessionScreen.Build(Scenes.Canvas("Session")))
+                .Append(Wiring.Add<SessionViewInstaller>(root.gameObject));
+        });
+        Until(() => SceneManager.GetSceneByName("App").IsValid() && Views.CurrentView is LoginView, "login opens");
+        var login = AppScene.Resolve<ITangleBackendProvider>().Login("alice@tangle.test", "alice-pass-1", default);
+        Until(() => login.IsCompleted, "alice signs in");
+        User = login.Result;
+    }
+
+    // As TangleApp.Open goes on after a sign-in.
+    public static void OpenServerSelect()
+    {
+        AppSupport.Wait(Views.LoadServerSelect(User, default));
+        Assert.IsAssignableFrom<IServerSelectView>(Views.CurrentView);
+    }
+
+    public static void OpenSession()
+    {
+        var settings = AppScene.Resolve<TangleEnvironmentSettings>();
+        var client = AppScene.Resolve<IClient>().Connect(new ClientContext(User, settings), default); // as server select has it
+        Until(() => client.IsCompleted, "the client connects");
+        var memberships = AppScene.Resolve<ITangleBackendProvider>().GetAllOwnMemberships(User.authToken, default);
+        Until(() => memberships.IsCompleted, "memberships load");
+        var server = memberships.Result.Select(m => m.ExtractServerInfo()).First(s => s.name == "Commons");
+        var context = new SessionContext(User, server, settings, Guid.NewGuid());
+        var session = AppScene.Resolve<Session>().Connect(context, default);
+        Until(() => session.IsCompleted, "the session connects");
+        Assert.True(session.Result.IsT0, session.Result.Value?.ToString());
+        SceneContext.ParentContainers = new[] { AppScene };
+        SceneContext.ExtraBindingsInstallMethod = c =>
+        {
+            c.BindInstance(User);
+            c.BindInstance(server);
+            c.Bind<Guid>().FromInstance(context.SessionId);
+            c.Bind<SessionContext>().AsSingle();
+        };
+        SceneManager.LoadScene("Screen session", LoadSceneMode.Additive);
+        Context("Screen session").Run();
+        AppSupport.Wait(SessionScene.Resolve<EntitySystem>().Setup(default));
+        AppScene.Resolve<IFocusManager>().GetInputFocus(SessionScene.Resolve<SessionFocusable>());
+        EngineLoop.RunFrames(2);
+    }
+
+    static SceneContext Context(string scene) =>
+        SceneManager.GetSceneByName(scene).GetRootGameObjects().Select(r => r.GetComponent<SceneContext>()).First(c => c != null);
+
+    // Runs frames until the condition holds; fails the test if it never does.
+    public static void Until(Func<bool> condition, string what) => Assert.True(EngineLoop.RunUntil(condition, 20), what);
+
+    // The app's input actions (InputInstaller's), and a key press on one of them.
+    public static TangleActions Actions => (TangleActions)Wiring.Get(AppScene.Resolve<IInputSystem>(), "_tangleInputActions");
+
+    public static void Press(InputAction action)
+    {
+        action.Simulate(true);
+        action.Simulate(false);
+        EngineLoop.RunFrame();
+    }
+
+    // A string table for the strings the builders key by name.
+    public static void Strings(string table, params (string key, string text)[] entries)
+    {
+        var strings = ScriptableObject.CreateInstance<StringTable>();
+        strings.TableCollectionName = table;
+        foreach (var (key, text) in entries) strings.AddEntry(key, text);
+        LocalizationSettings.StringDatabase.AddTable(strings);
+    }
+
+    // The mouse over a screen point, and over an object on a screen-space canvas or in the world.
+    public static void Point(Vector2 screen)
+    {
+        Mouse.current.position.Simulate(screen);
+        EngineLoop.RunFrame();
+    }
+
+    public static Vector2 ScreenOf(Component c) =>
+        c.GetComponentInParent<Canvas>().rootCanvas.renderMode == RenderMode.WorldSpace ? (Vector2)Camera.main.WorldToScreenPoint(c.transform.position) : (Vector2)c.transform.position;
+
+    // A click (press and release in place) with the left or right button.
+    public static void Click(Vector2 screen, bool right = false)
+    {
+        var button = right ? Mouse.current.rightButton : Mouse.current.leftButton;
+        Point(screen);
+        button.Simulate(1);
+        EngineLoop.RunFrame();
+        button.Simulate(0);
+        EngineLoop.RunFrames(2);
+    }
+
+    public static void Click(Component c) => Click(ScreenOf(c));
+
+    // A drag from one screen point to another in steps, with the given button held.
+    public static void Drag(Vector2 from, Vector2 to, ButtonControl button)
+    {
+        Point(from);
+        button.Simulate(1);
+        EngineLoop.RunFrame();
+        for (int i = 1; i <= 4; i++) Point(from + (to - from) * (i / 4f));
+        button.Simulate(0);
+        EngineLoop.RunFrames(2);
+    }
+}

@@ -100,11 +100,13 @@ namespace UnityEngine
             while (!QuitRequested && (stop == null || !stop()))
             {
                 RunFrame();
-                // Each frame is due one frame time (at the rate now set) after the one before.
+                // Each frame is due one frame time (at the rate now set) after the one before, whatever work
+                // is queued; a late frame does not make the next ones run early to catch up.
                 int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
                 next += TimeSpan.FromSeconds(1.0 / rate);
-                var wait = next - clock.Elapsed;
-                if (wait > TimeSpan.Zero) s_Context.WaitForWork((int)wait.TotalMilliseconds);
+                if (next < clock.Elapsed) next = clock.Elapsed;
+                Thread.Sleep(next - clock.Elapsed);
+                s_Context.WaitForWork(0);
             }
         }
 

@@ -6,7 +6,6 @@ using JalroLix.Core.Unity;
 using Tangle.App.Streaming;
 using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
-using Tangle.App.Unity.Entities;
 using Tangle.App.Unity.Settings;
 using Tangle.App.Update;
 using UnityEngine;
@@ -39,11 +38,9 @@ namespace Tangle.Player
             });
             Scene("App", () =>
             {
-                var camera = Wiring.Add<Camera>(new GameObject("Main Camera") { tag = "MainCamera" });
-                camera.orthographic = true;
                 var events = new GameObject("EventSystem");
                 Wiring.Add<EventSystem>(events);
-                Wiring.Add<InputSystemUIInputModule>(events);
+                var module = Wiring.Add<InputSystemUIInputModule>(events);
                 var canvas = Canvas("App UI");
                 var splash = Wiring.Child<Splash>(canvas);
                 var installer = new GameObject("Installers").AddComponent<TangleInstaller>();
@@ -52,13 +49,9 @@ namespace Tangle.Player
                 Wiring.Child<TransitionUI>(canvas);
                 NotificationLayer.Build(canvas);
                 Wiring.Child<ExitFlowPopupNotifications>(canvas);
-                Wiring.Child<ContextMenuUI>(canvas);
                 Wiring.Child<ScreenBlockerUI>(canvas);
-                Wiring.Child<TooltipUI>(canvas);
-                Wiring.Child<SettingsMenuToggle>(canvas);
-                Wiring.Child<SettingsContextMenu>(canvas).gameObject.SetActive(false);
-                Wiring.Child<SettingsMenu>(canvas).gameObject.SetActive(false);
                 Wiring.Child<PatcherNotifications>(canvas);
+                AppLayers.Build(canvas, module);
                 Wiring.Add<StartLog>(new GameObject("Start log"));
             });
             Scene("Login", () =>
@@ -76,56 +69,33 @@ namespace Tangle.Player
                 seed.transform.SetParent(Wiring.Child<RectTransform>(view.transform, "Servers"), false);
                 seed.gameObject.SetActive(false);
             });
+            // The world (SessionWorld) with the viewport over it, and on its canvas the screen (SessionScreen), the
+            // session view and the user panels.
             Scene("Session", () =>
             {
-                var view = new GameObject("Installers").AddComponent<SessionViewInstaller>();
-                Context(false, new MonoInstaller[] { view }.Concat(SessionWorld()).Concat(SessionScreen()).ToArray());
+                var root = new GameObject("Session", typeof(RectTransform)).transform;
+                var world = SessionWorld.Build(root);
+                var background = (RectTransform)((Component)Wiring.Get(world[0], "worldBackground")).transform;
+                var canvas = Canvas("Session");
+                Wiring.Child<SessionView>(canvas);
+                Context(false, new MonoInstaller[] { root.gameObject.AddComponent<SessionViewInstaller>() }.Concat(world)
+                    .Append(SessionScreen.Viewport(root, background)).Concat(SessionScreen.Build(canvas)).Append(UserPanels(canvas)).ToArray());
             });
         }
 
-        // The Session scene's world: a root holding the entities, their factories, the background and the
-        // viewport. Returns its installers; their references not set here fill themselves beneath it (Wiring).
-        public static MonoInstaller[] SessionWorld()
+        // The user panels on the session canvas; a panel holds its video target, raised hand, heart generator,
+        // status line and voice wave image.
+        static UserPanelSystemInstaller UserPanels(Transform canvas)
         {
-            var world = new GameObject("World");
-            var installer = world.AddComponent<WorldInstaller>();
-            Wiring.Set(installer, "roomEntityPrefab", RoomEntityPrefab());
-            return new MonoInstaller[] { installer, world.AddComponent<SmartUrlFactoryInstaller>(), world.AddComponent<ViewportInstaller>() };
-        }
-
-        // The room entity prefab: the parts that take the room's name UI, colour and selection sit in a
-        // nested context whose RoomInstaller binds them.
-        public static RoomEntity RoomEntityPrefab()
-        {
-            var root = Wiring.Prefab<RectTransform>("RoomEntity");
-            var room = Wiring.Child<RoomInstaller>(root, "Room");
-            room.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { room };
-            var entity = root.gameObject.AddComponent<RoomEntity>();
-            Wiring.Set(entity, "roomEdit", Wiring.Child<RoomEdit>(room.transform));
-            Wiring.Set(entity, "roomDoorUI", Wiring.Child<RoomDoorUI>(room.transform));
-            return Wiring.Add<RoomEntity>(root.gameObject);
-        }
-
-        // The Session scene's screen UI: a canvas holding the session view, toolbar, directory and user panels.
-        public static MonoInstaller[] SessionScreen()
-        {
-            var canvas = Canvas("Session");
-            Wiring.Child<SessionView>(canvas);
-            var go = canvas.gameObject;
-            // A user panel holds its video target, raised hand, heart generator and status line.
-            var panels = go.AddComponent<UserPanelSystemInstaller>();
+            var installer = canvas.gameObject.AddComponent<UserPanelSystemInstaller>();
             var panel = Wiring.Prefab<UserPanelUI>("UserPanel");
             ((Ref<IVideoRenderTarget>)Wiring.Get(panel, "renderTarget")).Value = Wiring.Child<UserPanelVideo>(panel.transform);
             Wiring.Child<FingieUI>(panel.transform);
             Wiring.Child<UserHeartGenerator>(panel.transform);
             Wiring.Child<UserPanelStatus>(panel.transform);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
-            Wiring.Set(panels, "prefab", panel);
-            // The navigation toolbar's toggles animate their state.
-            var screen = Wiring.Add<SessionScreenInstaller>(go);
-            foreach (var toggle in new[] { "cursorToggle", "moveModeToggle" })
-                ((Component)Wiring.Get(Wiring.Get(screen, "navigationToolbar"), toggle)).gameObject.AddComponent<Animator>();
-            return new MonoInstaller[] { screen, go.AddComponent<ScreenshareMenuInstaller>(), panels };
+            Wiring.Set(installer, "prefab", panel);
+            return installer;
         }
 
         // What the prefabs lay out beyond serialized references: a scroll view's content.

@@ -2,7 +2,7 @@
 // player/AppLayers) and alice signed in, then on demand server select, or the "Commons" session connected with
 // a Session scene under the App scene's container as LoadSession loads one: the world (player/SessionWorld), the
 // viewport and the screen (player/SessionScreen) with SessionViewInstaller, set up as the session view sets them
-// up (its user panels aside). Until player/Scenes.cs builds the App scene with AppLayers, it is registered here.
+// up (its user panels aside).
 // Input goes through the stand-in mouse and keys and the scene's UI input module.
 using System;
 using System.IO;
@@ -36,23 +36,6 @@ static class ScreenSupport
     {
         AbsurdServer.Store(AbsurdServerUris.Development).Reset();
         Program.Launch(new[] { "--persistentdatapath", Path.Combine(Path.GetTempPath(), "tangle-tests", Guid.NewGuid().ToString("N")) });
-        SceneManager.RegisterScene("App", _ =>
-        {
-            var events = new GameObject("EventSystem");
-            Wiring.Add<EventSystem>(events);
-            var module = Wiring.Add<InputSystemUIInputModule>(events);
-            var canvas = Scenes.Canvas("App UI");
-            var installer = new GameObject("Installers").AddComponent<TangleInstaller>();
-            Wiring.Set(installer, "splash", Wiring.Child<Splash>(canvas));
-            Wiring.Add<TangleInstaller>(installer.gameObject);
-            installer.gameObject.AddComponent<SceneContext>().Installers = new MonoInstaller[] { installer };
-            Wiring.Child<TransitionUI>(canvas);
-            NotificationLayer.Build(canvas);
-            Wiring.Child<ExitFlowPopupNotifications>(canvas);
-            Wiring.Child<ScreenBlockerUI>(canvas);
-            Wiring.Child<Tangle.App.Update.PatcherNotifications>(canvas);
-            AppLayers.Build(canvas, module);
-        });
         SceneManager.RegisterScene("Screen session", _ =>
         {
             var root = new GameObject("Session", typeof(RectTransform)).transform;

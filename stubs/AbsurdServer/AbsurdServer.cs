@@ -90,7 +90,7 @@ namespace JalroLix.AbsurdServer
             Call(baseUri, authToken, cancellationToken, (s, a) =>
             {
                 s.RequireMember(a, serverId);
-                return new Subscription { remoteStatus = SubscriptionRemoteStatus.VALID };
+                return s.Subscriptions.TryGetValue(serverId, out var paid) ? paid : new Subscription { remoteStatus = SubscriptionRemoteStatus.NONE };
             });
 
         #endregion

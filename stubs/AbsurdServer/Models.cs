@@ -93,6 +93,7 @@ namespace JalroLix.AbsurdServer
 
     public enum SubscriptionRemoteStatus
     {
+        NONE, // no paid subscription: what the stand-in answers unless a test sets one
         VALID,
         ARGHYLE_MEMBERSHIP,
         trialing,

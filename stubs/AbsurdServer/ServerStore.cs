@@ -58,6 +58,7 @@ namespace JalroLix.AbsurdServer
         internal SortedDictionary<uint, Bit<JObject>> Bits;
         internal SortedDictionary<uint, StoredUpload> Uploads;
         internal Dictionary<string, byte[]> Files;
+        internal Dictionary<uint, Subscription> Subscriptions;
         internal uint LastBitId, LastUploadId;
 
         private ServerStore(Uri baseUri)
@@ -97,8 +98,15 @@ namespace JalroLix.AbsurdServer
                 Bits = new SortedDictionary<uint, Bit<JObject>>();
                 Uploads = new SortedDictionary<uint, StoredUpload>();
                 Files = new Dictionary<string, byte[]>();
+                Subscriptions = new Dictionary<uint, Subscription>();
                 LastBitId = LastUploadId = 0;
             }
+        }
+
+        // Billing belongs to the host: servers are unpaid unless a test's own call sets a subscription.
+        public void SetSubscription(uint serverId, Subscription subscription)
+        {
+            lock (this) Subscriptions[serverId] = subscription;
         }
 
         public void RevokeToken(string token)

@@ -82,7 +82,9 @@ namespace JalroLix.UI {
     /// (a drag trigger would otherwise catch drags meant for a parent such as a scroll view).
     /// </summary>
     public abstract class PointerTrigger : MonoBehaviour {
-        internal Action<PointerEventData> Handlers;
+        Action<PointerEventData> _handlers;
+        // A trigger left without handlers is disabled, so it no longer takes the event from the objects above it.
+        internal Action<PointerEventData> Handlers { get => _handlers; set => enabled = (_handlers = value) != null; }
         protected void Raise(PointerEventData eventData) => Handlers?.Invoke(eventData);
     }
 

@@ -1,8 +1,11 @@
+using System.Linq;
+using Tangle.App;
 using Tangle.App.Preferences;
 using Tangle.App.Services.AudioFX;
 using Tangle.App.Unity;
 using Tangle.Player;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 25 through IAudioFXService as UnityAppViewInstaller binds it, with PreferenceAudio applying the sound
@@ -33,5 +36,21 @@ public class AudioFXServiceTests
         fx.Play(AudioKey.CLICK);
         EngineLoop.RunFrame();
         Assert.Empty(AudioManager.Instance.AudioPool.PlayingSources);
+    }
+
+    // In the player's session, CursorAudio (bound by SessionViewInstaller once the session has connected) sounds
+    // the cursor being shown and hidden from the navigation toolbar.
+    [Fact]
+    public void TurningTheCursorOnAndOffInASessionPlaysItsSounds()
+    {
+        AppHarness.Boot();
+        var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var cursor = (Toggle)Wiring.Get(session.Resolve<INavigationToolbar>(), "cursorToggle");
+        bool Playing(AudioKey key) => AudioManager.Instance.AudioPool.PlayingSources.Any(s => s.clip == ((SoundCue)AudioManager.Instance.GloablSoundBank.FindAsset(key.Key)).Clip);
+
+        ScreenSupport.Click(cursor);
+        Assert.True(Playing(AudioKey.MOVEMODECURSOR_ON));
+        ScreenSupport.Click(cursor);
+        Assert.True(Playing(AudioKey.MOVEMODECURSOR_OFF));
     }
 }

@@ -4,7 +4,8 @@ namespace Tangle.App.Services.AudioFX
 {
     /// <summary>
     /// Listens for the local cursor's visibility only while the cursor service is connected. It
-    /// subscribes on connect and unsubscribes on disconnect.
+    /// subscribes on connect (or at creation, when the service is already connected) and
+    /// unsubscribes on disconnect.
     /// </summary>
     public class CursorAudio : IDisposable
     {
@@ -23,6 +24,7 @@ namespace Tangle.App.Services.AudioFX
 
             _cursors.ServiceConnected += OnServiceConnected;
             _cursors.ServiceDisconnected += OnServiceDisconnected;
+            if (_cursors.IsConnected) OnServiceConnected(null);
         }
 
         public void Dispose()

@@ -200,7 +200,8 @@ namespace UnityEngine
             result = value;
             if (value == null) return typeof(Object).IsAssignableFrom(type) || byReference || type.IsArray || IsList(type) || type.IsDefined(typeof(SerializableAttribute), false);
             if (value is Object o) { result = map.TryGetValue(o, out var mapped) ? mapped : o; return true; }
-            if (value is Delegate) return true;
+            // A persistent listener calls its target's method, and a copy calls the copy of its target, as in Unity.
+            if (value is Delegate d) { if (d.Target is Object t && map.TryGetValue(t, out var target)) result = Delegate.CreateDelegate(d.GetType(), target, d.Method); return true; }
             var vt = value.GetType();
             if (vt.IsPrimitive || vt.IsEnum || value is string || value is decimal) return true;
             if (depth > 10) return false;

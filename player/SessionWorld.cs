@@ -3,7 +3,7 @@
 // URL input field. Wiring fills the references; on top of that each part gets what the code finds by itself:
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
-// and the image's box collider for the resize hit test.
+// each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -25,6 +25,7 @@ namespace Tangle.Player
         static readonly Color[] Colors = { new Color(1, 0, 0), new Color(1, 0.5f, 0), new Color(1, 1, 0), new Color(0, 1, 0),
             new Color(0, 0.5f, 0.5f), new Color(0, 0, 1), new Color(0.5f, 0, 1), new Color(1, 0.7f, 0.9f) }; // by DesignSystemColor
         static Transform s_Templates; // the prefabs of the world being built
+        const int ResizeLayer = 8; // the layer of the entities' edges, which Resize's layer mask hit-tests
 
         // Builds the world under the session root; returns its installers for the scene's context.
         public static MonoInstaller[] Build(Transform sessionRoot)
@@ -40,15 +41,18 @@ namespace Tangle.Player
             ((RectTransform)((Component)Wiring.Get(installer, "worldBackground")).transform).sizeDelta = new Vector2(20000, 20000);
             var entities = ((Transform)Wiring.Get(installer, "entityContainer")).gameObject;
             var background = ((Component)Wiring.Get(installer, "worldBackground")).gameObject;
+            background.transform.SetAsFirstSibling(); // drawn behind the entities
             var system = ((Component)Wiring.Get(installer, "entitySystem")).gameObject;
             var blocker = new GameObject("Resizing input blocker", typeof(RectTransform));
             blocker.transform.SetParent(world.transform, false);
+            ((RectTransform)blocker.transform).sizeDelta = new Vector2(20000, 20000); // over the whole world, to take the drag
+            blocker.AddComponent<UnityEngine.UI.Image>().color = Color.clear;
             blocker.SetActive(false);
             Add<Selection>(system, ("inputTarget", entities));
             Add<Movement>(system, ("inputTarget", entities));
             Add<BoxSelection>(system, ("backgroundInputTarget", background));
             Add<Deselection>(system, ("backgroundInputTarget", background));
-            Add<Resize>(system, ("inputTarget", blocker), ("resizingInputBlocker", blocker), ("layerMask", new LayerMask { value = -1 }));
+            Add<Resize>(system, ("inputTarget", blocker), ("resizingInputBlocker", blocker), ("layerMask", new LayerMask { value = 1 << ResizeLayer }));
             Wiring.Add<Tangle.App.Unity.SessionWorld>(world);
             var input = Prefab<SmartUrlInputField>("SmartUrlInputField");
             Wiring.Child<TMP_InputField>(input.transform);
@@ -59,14 +63,24 @@ namespace Tangle.Player
                 StylesAndTexts(root);
                 foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform));
                 foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true)) Wiring.Set(picker, "roomPaletteToggles", Palette(picker.transform));
+                foreach (var owner in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is StickyEntity || c is SmartUrlLoader || c is SmartUrlInputField))
+                    Stylables(owner);
             }
             return new MonoInstaller[] { installer, urls };
         }
 
+        // Its text field sits in the canvas group that keeps it from taking clicks until editing begins, with
+        // its text area as large as the sticky; the stylable's graphic is its background (see Stylables).
         static StickyEntity Sticky()
         {
             var sticky = Prefab<StickyEntity>("Sticky");
+            ((RectTransform)sticky.transform).sizeDelta = new Vector2(300, 300);
             Wiring.Child<StickyMetaDataUI>(sticky.transform);
+            var input = (TMP_InputField)Wiring.Get(sticky, "inputField");
+            input.transform.SetParent(((Component)Wiring.Get(sticky, "inputFieldCanvasGroup")).transform, false);
+            if (!input.textComponent) input.textComponent = Wiring.Child<TextMeshProUGUI>(input.transform);
+            for (var t = input.textComponent.transform; t != sticky.transform; t = t.parent) Stretch(t);
+            HitBox(sticky, false);
             return sticky;
         }
 
@@ -86,13 +100,17 @@ namespace Tangle.Player
             Wiring.Child<DeleteRoomUI>(editing);
             editing.gameObject.SetActive(false); // shown while editing
             Wiring.Child<RoomLayout>(context.transform);
+            var fill = ((UnityEngine.UI.Image[])Wiring.Get(room, "colorTargets"))[0]; // the room's coloured floor
+            Underlay(fill.transform);
+            HitBox(room, false);
             return room;
         }
 
         static ImageEntity Image()
         {
             var image = Prefab<ImageEntity>("Image");
-            image.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(600, 600); // ImageFactory's size for a picked file
+            Stretch(((Component)Wiring.Get(image, "image")).transform);
+            HitBox(image, true);
             return image;
         }
 
@@ -103,10 +121,70 @@ namespace Tangle.Player
             var player = (LightShaft.Scripts.YoutubePlayer)Wiring.Get(video, "youtubePlayer");
             Wiring.Set(player, "videoPlayer", Wiring.Get(video, "videoPlayer"));
             player.gameObject.AddComponent<LightShaft.Scripts.YoutubeVideoEvents>();
-            var entity = Add<SmartUrlEntity>(Prefab<RectTransform>("SmartUrl").gameObject, ("smartUrlLinkPrefab", Prefab<SmartUrlLink>("SmartUrlLink")),
-                ("smartUrlVideoPrefab", video), ("smartUrlImagePrefab", Prefab<SmartUrlImage>("SmartUrlImage")));
+            var entity = Add<SmartUrlEntity>(Prefab<RectTransform>("SmartUrl").gameObject, ("smartUrlLinkPrefab", Card(Prefab<SmartUrlLink>("SmartUrlLink"))),
+                ("smartUrlVideoPrefab", Card(video)), ("smartUrlImagePrefab", Card(Prefab<SmartUrlImage>("SmartUrlImage"))));
             Wiring.Add<SmartURLEntityInstaller>(entity.gameObject);
             return entity;
+        }
+
+        // A card a link shows as: its background, and colliders kept to the card's size (an image card's size
+        // can be changed).
+        static SmartUrlUI Card(SmartUrlUI card)
+        {
+            var background = Wiring.Child<UnityEngine.UI.Image>(card.transform, "Background");
+            Underlay(background.transform);
+            HitBox(card, card is SmartUrlImage);
+            return card;
+        }
+
+        // The object's collider kept to its rect (what BoxSelection overlaps), and for a sizable entity its four
+        // edges, each a collider kept to a line along the edge on the resize layer (what Resize hit-tests).
+        static void HitBox(Component entity, bool edges)
+        {
+            Wiring.Add<RectCollider>(entity.gameObject);
+            if (!edges) return;
+            foreach (var (min, max) in new[] { (Vector2.zero, new Vector2(0, 1)), (Vector2.right, Vector2.one), (Vector2.zero, Vector2.right), (new Vector2(0, 1), Vector2.one) })
+            {
+                var edge = Wiring.Child<RectCollider>(entity.transform, "Resize edge");
+                edge.gameObject.layer = ResizeLayer;
+                var rect = (RectTransform)edge.transform;
+                (rect.anchorMin, rect.anchorMax, rect.sizeDelta) = (min, max, Vector2.zero);
+            }
+        }
+
+        // Fills the parent.
+        static void Stretch(Transform t)
+        {
+            var rect = (RectTransform)t;
+            (rect.anchorMin, rect.anchorMax, rect.sizeDelta, rect.anchoredPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+        }
+
+        // Fills the parent, drawn behind the parent's other parts.
+        static void Underlay(Transform t)
+        {
+            Stretch(t);
+            t.SetAsFirstSibling();
+        }
+
+        // Each of the owner's stylables paints its graphic, a background under the owner's other parts, with the
+        // colour its style names "normal": its style has no properties of its own and looks it up in the owner's
+        // style component, which the code formats with the design colour ("blue-normal").
+        static void Stylables(Component owner)
+        {
+            foreach (var stylable in (Stylable[])Wiring.Get(owner, "stylables"))
+            {
+                var background = Wiring.Add<UnityEngine.UI.Image>(stylable.gameObject);
+                Underlay(background.transform);
+                var color = new UnityEngine.Events.UnityEvent<Color>();
+                color.AddPersistentListener(Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<Color>), background, typeof(UnityEngine.UI.Graphic).GetProperty("color").SetMethod));
+                var binding = new ColorBinding();
+                Wiring.Set(binding, "id", new PropertyID("normal"));
+                Wiring.Set(binding, "binding", color);
+                var style = Style();
+                ((Ref<IStyle>)Wiring.Get(style, "parent")).Value = (StyleComponent)Wiring.Get(owner, "styleComponent");
+                Wiring.Set(stylable, "style", style);
+                Wiring.Set(stylable, "bindings", new StyleBindings(new StyleBinding[] { binding }));
+            }
         }
 
         // A colour picker's toggles: one per design colour.
@@ -157,6 +235,21 @@ namespace Tangle.Player
             Wiring.Set(property, "id", new PropertyID(id));
             Wiring.Set(property, "value", value);
             return property;
+        }
+    }
+
+    // A box collider kept to its object's rect as the rect changes (a UI object's collider has no size of its own).
+    [RequireComponent(typeof(BoxCollider2D))]
+    public class RectCollider : MonoBehaviour
+    {
+        void OnEnable() => Fit();
+        void OnRectTransformDimensionsChange() => Fit();
+
+        void Fit()
+        {
+            var rect = ((RectTransform)transform).rect;
+            var box = GetComponent<BoxCollider2D>();
+            (box.size, box.offset) = (rect.size, rect.center);
         }
     }
 }

@@ -29,11 +29,13 @@ namespace JalroLix.AbsurdServer
             return ServerStore.For(baseUri);
         }
 
-        // Runs `call` under the store's lock for the account that holds `authToken`.
+        // Runs `call` under the store's lock for the account that holds `authToken`, and saves what it changed.
         private static async Task<T> Call<T>(Uri baseUri, string authToken, CancellationToken cancellationToken, Func<ServerStore, Account, T> call)
         {
             var store = await Enter(baseUri, cancellationToken);
-            lock (store) return call(store, store.Authorize(authToken));
+            lock (store)
+                try { return call(store, store.Authorize(authToken)); }
+                finally { store.Save(); }
         }
 
         private static Task Call(Uri baseUri, string authToken, CancellationToken cancellationToken, Action<ServerStore, Account> call) =>
@@ -45,7 +47,7 @@ namespace JalroLix.AbsurdServer
         {
             var store = await Enter(baseUri, cancellationToken);
             lock (store)
-                if (store.FindAccount(emailAddress) == null) throw ServerStore.Error(ErrorCode.UserAccountDoesNotExist, HttpStatusCode.NotFound);
+                if (store.FindAccount(emailAddress) == null) throw ServerStore.Error(ErrorCode.UserAccountUnknown, HttpStatusCode.NotFound);
         }
 
         public static async Task<User> Login(Uri baseUri, string emailAddress, string password, CancellationToken cancellationToken = default)

@@ -1,12 +1,16 @@
 // Stand-in for the backend server behind JalroLix.AbsurdServer: one in-process store per server
 // address, seeded from the embedded seed.json (accounts, servers, memberships), holding tokens,
-// profiles, bits and uploads, and serving uploaded files over HTTP at `/files/{hash}` when the
-// address is loopback. RevokeToken, RemoveMembership and Reset are what only an operator could do.
+// profiles, bits and uploads. A server outlives its clients: each store keeps its state in a file
+// (`{folder}/{host}-{port}/store.json`, uploads in `files/` beside it), saved as it changes and
+// loaded again when the program opens the folder at its next start. It serves the uploaded files
+// over HTTP at `/files/{hash}` on loopback (FileServer). RevokeToken, RemoveMembership and Reset are
+// what only an operator could do.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -36,18 +40,34 @@ namespace JalroLix.AbsurdServer
             public uint serverId;
         }
 
+        internal sealed class StoredProfile
+        {
+            public uint serverId;
+            public MembershipProfile<JObject> profile;
+        }
+
+        // The seed, and a saved store: the seed's fields and what the server has kept since.
         private sealed class Seed
         {
             public int pageSize;
             public List<Account> users;
             public List<ServerRecord> servers;
             public List<Membership> memberships;
+            public Dictionary<string, uint> tokens;
+            public List<StoredProfile> profiles;
+            public List<Bit<JObject>> bits;
+            public List<StoredUpload> uploads;
+            public uint lastBitId, lastUploadId;
         }
 
         private static readonly Dictionary<string, ServerStore> Stores = new Dictionary<string, ServerStore>();
+        private static readonly Dictionary<string, Uri> FileServers = new Dictionary<string, Uri>();
+        // Where the stores keep their files (the program names it; by default beside the program's data folder).
+        public static string Folder { get; private set; } = Path.Combine(AppContext.BaseDirectory, "Backend");
 
         private readonly Uri _baseUri;
-        private HttpListener _fileServer;
+        private readonly string _folder;
+        private string _saved;
 
         internal int PageSize;
         internal List<Account> Accounts;
@@ -57,14 +77,17 @@ namespace JalroLix.AbsurdServer
         internal Dictionary<(uint serverId, uint userId), MembershipProfile<JObject>> Profiles;
         internal SortedDictionary<uint, Bit<JObject>> Bits;
         internal SortedDictionary<uint, StoredUpload> Uploads;
-        internal Dictionary<string, byte[]> Files;
         internal Dictionary<uint, Subscription> Subscriptions;
         internal uint LastBitId, LastUploadId;
 
-        private ServerStore(Uri baseUri)
+        private ServerStore(Uri baseUri, string folder)
         {
             _baseUri = baseUri;
-            Reset();
+            _folder = Path.Combine(folder, $"{baseUri.Host}-{baseUri.Port}");
+            Subscriptions = new Dictionary<uint, Subscription>();
+            string saved = Path.Combine(_folder, "store.json");
+            if (File.Exists(saved)) Load(JsonConvert.DeserializeObject<Seed>(_saved = File.ReadAllText(saved)));
+            else Reset();
         }
 
         // One store per scheme, host and port; the base URI's path does not matter.
@@ -73,8 +96,19 @@ namespace JalroLix.AbsurdServer
             string key = baseUri.GetLeftPart(UriPartial.Authority);
             lock (Stores)
             {
-                if (!Stores.TryGetValue(key, out var store)) Stores.Add(key, store = new ServerStore(baseUri));
+                if (!Stores.TryGetValue(key, out var store)) Stores.Add(key, store = new ServerStore(baseUri, Folder));
                 return store;
+            }
+        }
+
+        // The server's start: every store is loaded anew from its file in `folder` (or the folder it had) at
+        // its next call. Subscriptions are the host's and are not kept.
+        public static void Open(string folder = null)
+        {
+            lock (Stores)
+            {
+                Folder = folder ?? Folder;
+                Stores.Clear();
             }
         }
 
@@ -87,21 +121,49 @@ namespace JalroLix.AbsurdServer
                 seed = JsonConvert.DeserializeObject<Seed>(reader.ReadToEnd());
             lock (this)
             {
-                PageSize = seed.pageSize;
-                Accounts = seed.users;
-                Servers = seed.servers;
-                Memberships = seed.memberships.Select(m => WithServer(m.userId, m.serverId, m.type)).ToList();
-                Tokens = new Dictionary<string, uint>();
-                Profiles = new Dictionary<(uint, uint), MembershipProfile<JObject>>();
-                foreach (var m in Memberships)
-                    SetProfile(m.serverId, m.userId, new JObject { ["DisplayName"] = Accounts.First(a => a.userId == m.userId).displayName });
-                Bits = new SortedDictionary<uint, Bit<JObject>>();
-                Uploads = new SortedDictionary<uint, StoredUpload>();
-                Files = new Dictionary<string, byte[]>();
-                Subscriptions = new Dictionary<uint, Subscription>();
-                LastBitId = LastUploadId = 0;
+                if (Directory.Exists(FilePath(""))) Directory.Delete(FilePath(""), true);
+                Load(seed);
+                Subscriptions.Clear();
+                Save();
             }
         }
+
+        private void Load(Seed seed)
+        {
+            PageSize = seed.pageSize;
+            Accounts = seed.users;
+            Servers = seed.servers;
+            Memberships = seed.memberships.Select(m => WithServer(m.userId, m.serverId, m.type)).ToList();
+            Tokens = seed.tokens ?? new Dictionary<string, uint>();
+            Profiles = new Dictionary<(uint, uint), MembershipProfile<JObject>>();
+            foreach (var p in seed.profiles ?? new List<StoredProfile>())
+                Profiles[(p.serverId, p.profile.userId)] = p.profile;
+            if (seed.profiles == null)
+                foreach (var m in Memberships)
+                    SetProfile(m.serverId, m.userId, new JObject { ["DisplayName"] = Accounts.First(a => a.userId == m.userId).displayName });
+            Bits = new SortedDictionary<uint, Bit<JObject>>((seed.bits ?? new List<Bit<JObject>>()).ToDictionary(b => b.bitId));
+            Uploads = new SortedDictionary<uint, StoredUpload>((seed.uploads ?? new List<StoredUpload>()).ToDictionary(u => u.upload.uploadId));
+            LastBitId = seed.lastBitId;
+            LastUploadId = seed.lastUploadId;
+        }
+
+        // Writes the store's file when its state has changed (each call ends here; a whole file replaces the last).
+        internal void Save()
+        {
+            string json = JsonConvert.SerializeObject(new Seed
+            {
+                pageSize = PageSize, users = Accounts, servers = Servers, memberships = Memberships, tokens = Tokens,
+                profiles = Profiles.Select(p => new StoredProfile { serverId = p.Key.serverId, profile = p.Value }).ToList(),
+                bits = Bits.Values.ToList(), uploads = Uploads.Values.ToList(), lastBitId = LastBitId, lastUploadId = LastUploadId,
+            }, Formatting.Indented);
+            if (json == _saved) return;
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "store.json.new"), json);
+            File.Move(Path.Combine(_folder, "store.json.new"), Path.Combine(_folder, "store.json"), true);
+            _saved = json;
+        }
+
+        private string FilePath(string hash) => Path.Combine(_folder, "files", hash);
 
         // Billing belongs to the host: servers are unpaid unless a test's own call sets a subscription.
         public void SetSubscription(uint serverId, Subscription subscription)
@@ -111,7 +173,11 @@ namespace JalroLix.AbsurdServer
 
         public void RevokeToken(string token)
         {
-            lock (this) Tokens.Remove(token);
+            lock (this)
+            {
+                Tokens.Remove(token);
+                Save();
+            }
         }
 
         public void RemoveMembership(uint userId, uint serverId)
@@ -120,6 +186,7 @@ namespace JalroLix.AbsurdServer
             {
                 Memberships.RemoveAll(m => m.userId == userId && m.serverId == serverId);
                 Profiles.Remove((serverId, userId));
+                Save();
             }
         }
 
@@ -144,6 +211,7 @@ namespace JalroLix.AbsurdServer
             RandomNumberGenerator.Fill(bytes);
             string token = Convert.ToHexString(bytes).ToLowerInvariant();
             Tokens.Add(token, account.userId);
+            Save();
             return new User { userId = account.userId, emailAddress = account.emailAddress, authToken = token };
         }
 
@@ -200,9 +268,10 @@ namespace JalroLix.AbsurdServer
         internal Upload AddUpload(Account account, uint serverId, string originalFilename, byte[] bytes)
         {
             RequireMember(account, serverId);
-            ServeFiles();
+            _ = FileServer;
             string hash = Convert.ToHexString(SHA256.HashData(bytes)).ToLowerInvariant();
-            Files[hash] = bytes;
+            Directory.CreateDirectory(FilePath(""));
+            File.WriteAllBytes(FilePath(hash), bytes);
             var upload = new Upload { uploadId = ++LastUploadId, hashedFilename = hash, originalFilename = originalFilename };
             Uploads.Add(upload.uploadId, new StoredUpload { upload = upload, serverId = serverId });
             return Copy(upload);
@@ -214,23 +283,40 @@ namespace JalroLix.AbsurdServer
             RequireMember(account, stored.serverId);
             Uploads.Remove(uploadId);
             string hash = stored.upload.hashedFilename;
-            if (!Uploads.Values.Any(u => u.upload.hashedFilename == hash)) Files.Remove(hash);
+            if (!Uploads.Values.Any(u => u.upload.hashedFilename == hash)) File.Delete(FilePath(hash));
         }
 
         internal static Upload Copy(Upload u) => new Upload { uploadId = u.uploadId, hashedFilename = u.hashedFilename, originalFilename = u.originalFilename };
 
-        // Starts, once, an HTTP listener on the base URI's loopback host and port.
-        private void ServeFiles()
+        // Where this server's uploads are served, started once a process: its own address when that is a
+        // loopback http address, else a free loopback port (the program points the server's host there).
+        public Uri FileServer
         {
-            if (_fileServer != null || !_baseUri.IsLoopback || _baseUri.Scheme != Uri.UriSchemeHttp) return;
-            _fileServer = new HttpListener();
-            _fileServer.Prefixes.Add($"http://{_baseUri.Authority}/");
-            _fileServer.Start();
-            var listener = _fileServer;
-            Task.Run(() => ServeLoop(listener));
+            get
+            {
+                string key = _baseUri.GetLeftPart(UriPartial.Authority);
+                lock (FileServers)
+                {
+                    if (FileServers.TryGetValue(key, out var served)) return served;
+                    var uri = new Uri($"http://{_baseUri.Authority}/");
+                    if (!_baseUri.IsLoopback || _baseUri.Scheme != Uri.UriSchemeHttp)
+                    {
+                        var probe = new TcpListener(IPAddress.Loopback, 0);
+                        probe.Start();
+                        uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+                        probe.Stop();
+                    }
+                    var listener = new HttpListener();
+                    listener.Prefixes.Add(uri.ToString());
+                    listener.Start();
+                    Task.Run(() => ServeLoop(_baseUri, listener));
+                    return FileServers[key] = uri;
+                }
+            }
         }
 
-        private async Task ServeLoop(HttpListener listener)
+        // Serves the files of the store the base URI has now (a restart loads a new one).
+        private static async Task ServeLoop(Uri baseUri, HttpListener listener)
         {
             while (true)
             {
@@ -242,11 +328,12 @@ namespace JalroLix.AbsurdServer
                     var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
                     byte[] bytes = null;
                     string name = null;
+                    var store = For(baseUri);
                     if (segments.Length >= 2 && segments[^2] == "files")
-                        lock (this)
+                        lock (store)
                         {
-                            Files.TryGetValue(segments[^1], out bytes);
-                            name = Uploads.Values.Select(u => u.upload).FirstOrDefault(u => u.hashedFilename == segments[^1])?.originalFilename;
+                            name = store.Uploads.Values.Select(u => u.upload).FirstOrDefault(u => u.hashedFilename == segments[^1])?.originalFilename;
+                            if (name != null) bytes = File.ReadAllBytes(store.FilePath(segments[^1]));
                         }
                     var response = context.Response;
                     if (bytes == null) response.StatusCode = 404;

@@ -1,10 +1,13 @@
 // Job 2: sign-in, through the login form and as the --login arguments do.
+using System.IO;
 using System.Linq;
+using JalroLix.AbsurdServer;
 using Tangle;
 using Tangle.App.Preferences;
 using Tangle.App.Unity;
 using Tangle.Player;
 using TMPro;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -26,15 +29,40 @@ public class SignInTests
         var token = AppHarness.Get<IClient>().Context.User.authToken;
         Assert.Equal(token, AppHarness.Get<IPreferencesProvider>().Authentication.GetValue());
 
+        // A restart loads the server's store anew from its file.
+        var before = AppHarness.Backend;
         AppHarness.Boot(restart: true);
+        Assert.NotSame(before, AppHarness.Backend);
         Assert.IsType<ServerSelectView>(AppHarness.View);
         Assert.Equal("alice@tangle.test", AppHarness.Get<IClient>().Context.User.emailAddress);
+
+        // A remembered token the server no longer knows is cleared.
+        AppHarness.Backend.RevokeToken(token);
+        AppHarness.Boot(restart: true);
+        Assert.IsType<LoginView>(AppHarness.View);
+        Assert.Equal("", AppHarness.Get<IPreferencesProvider>().Authentication.GetValue());
     }
 
     [Fact]
-    public void AWrongPasswordQueuesTheCredentialsToastAndClearsTheStoredToken()
+    public void AnUnknownEmailOrAWrongPasswordIsToldAndAWrongPasswordCountsTowardTheLockoutAndClearsTheStoredToken()
     {
         AppHarness.Boot();
+        var form = AppHarness.ViewContainer.Resolve<LoginForm>();
+        var login = (Button)Wiring.Get(form, "loginButton");
+        var email = (TMP_InputField)Wiring.Get(form, "emailInput");
+        email.text = "nobody@tangle.test";
+        AppHarness.Click(login);
+        Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectEmailMessage")).alpha == 1, "the unknown email is told");
+
+        email.text = "alice@tangle.test";
+        AppHarness.Click(login);
+        Frames.Until(() => !form.OnlyEmailFieldShown, "the password is asked for");
+        ((TMP_InputField)Wiring.Get(form, "passwordInput")).text = "not-the-password";
+        AppHarness.Click(login);
+        Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectPasswordMessage")).alpha == 1, "the wrong password is told");
+        Assert.Equal(1, Wiring.Get(AppHarness.ViewContainer.Resolve<LoginTimeout>(), "_incorrectLoginAttempts"));
+
+        // As --login signs in.
         AppHarness.Get<IPreferencesProvider>().Authentication.SetValue("an earlier token");
         AppHarness.SignIn("alice@tangle.test", "not-her-password");
         Assert.IsType<LoginView>(AppHarness.View);

@@ -2,8 +2,8 @@
 // (UnityClientInstaller with the session services, input, preferences, notifications, sound, texture cache),
 // signed in on the stand-in backend with its session connected to "Commons", then the Session scene's world
 // (player/SessionWorld, the viewport, a knock toast controller) loaded under it as LoadSession loads its view
-// and set up as SessionView.Load sets it up. Two clients share the backend (a loopback store, so it serves
-// uploaded files) and the stand-in rooms.
+// and set up as SessionView.Load sets it up. Two clients share the backend (at the default address, whose
+// uploaded files are served as the player serves them) and the stand-in rooms.
 using System;
 using System.Linq;
 using System.Net;
@@ -32,7 +32,7 @@ using Zenject;
 
 public sealed class WorldClient
 {
-    public static readonly Uri Backend = Listen(null);
+    public static readonly Uri Backend = AbsurdServerUris.Development;
     public DiContainer App, Scene;
     public User User;
     public Server Server;
@@ -46,6 +46,7 @@ public sealed class WorldClient
     {
         AppSupport.Reset();
         AbsurdServer.Store(Backend).Reset();
+        Program.ServeBackendFiles(Backend);
         Assets.Register();
         foreach (var feature in new[] { "CursorState", "Messages", "Movement", "UserPanelState", "AvatarStates", "OnlineUserCount" })
         {

@@ -99,7 +99,7 @@ namespace Tangle.App
                     // credentials.
                     _preferencesProvider.Authentication.SetValue(string.Empty);
                 }
-                else if (e.code == JalroLix.AbsurdServer.ErrorCode.AUTH_TOKEN_INVALID)
+                else if (e.code is JalroLix.AbsurdServer.ErrorCode.AUTH_TOKEN_INVALID or JalroLix.AbsurdServer.ErrorCode.NotAuthorized)
                 {
                     _notifications.QueueToast(new ErrorToastData(_localization.GetLocalizedResult(LocalizedTableName.LoginFlow, "AUTH_TOKEN_INVALID"), IToastData.ToastContext.UserWarning));
                     _preferencesProvider.Authentication.SetValue(string.Empty);

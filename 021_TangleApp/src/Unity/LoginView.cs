@@ -171,7 +171,7 @@ namespace Tangle.App.Unity
                     _prefs.Authentication.SetValue(string.Empty);
                     // Only wrong credentials count toward the lockout and show the password error.
                     // Other server errors are only logged.
-                    if (messageException.code != ErrorCode.UnauthorizedError)
+                    if (messageException.code != ErrorCode.INVALID_EMAIL_AND_PASSWORD)
                     {
                         _logger.Error(messageException);
                         return;

@@ -5,8 +5,11 @@
 // "*.suffix" for any host under suffix) goes to the mapped base instead: the base's scheme, host,
 // port and path prefix, then the original path and query. The program fills it from its settings, e.g.
 // HostOverrides["downloads.example"] = new Uri("http://127.0.0.1:8080/"); URLs in the code stay as written.
+// The map stands for the machine's name resolution: the process's HttpClient requests (the app's own
+// calls) follow it too, each mapped as it is sent (seen through the HTTP handler's diagnostic events).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -47,6 +50,8 @@ namespace UnityEngine.Networking
 
         public static readonly Dictionary<string, Uri> HostOverrides = new Dictionary<string, Uri>(StringComparer.OrdinalIgnoreCase);
         static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+
+        static UnityWebRequest() => DiagnosticListener.AllListeners.Subscribe(new HttpClientHostMap());
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         Dictionary<string, string> m_ResponseHeaders;
@@ -144,7 +149,7 @@ namespace UnityEngine.Networking
             m_Error = message;
         }
 
-        static Uri Map(Uri uri)
+        internal static Uri Map(Uri uri)
         {
             string host = uri.Host;
             if (!HostOverrides.TryGetValue(host, out var to))
@@ -166,5 +171,23 @@ namespace UnityEngine.Networking
             downloadHandler?.Dispose();
             uploadHandler?.Dispose();
         }
+    }
+
+    // Points each HttpClient request at the host map's address before it is sent.
+    sealed class HttpClientHostMap : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, name => name == "System.Net.Http.Request");
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is HttpRequestMessage request && request.RequestUri != null)
+                request.RequestUri = UnityWebRequest.Map(request.RequestUri);
+        }
+
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
     }
 }

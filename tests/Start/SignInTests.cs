@@ -1,4 +1,5 @@
-// Job 2: sign-in, through the login form and as the --login arguments do.
+// Job 2: sign-in, through the login form and as the --login arguments do; the form's posts land in the
+// stand-in user log.
 using System.IO;
 using System.Linq;
 using JalroLix.AbsurdServer;
@@ -17,6 +18,8 @@ public class SignInTests
     public void TheLoginFormSignsInToServerSelectAndARememberedUserIsSignedInOnTheNextStart()
     {
         AppHarness.Boot();
+        string log = Path.Combine(ServerStore.Folder, "UserLog", "userlog.jsonl");
+        File.Delete(log);
         var form = AppHarness.ViewContainer.Resolve<LoginForm>();
         var login = (Button)Wiring.Get(form, "loginButton");
         ((TMP_InputField)Wiring.Get(form, "emailInput")).text = "alice@tangle.test";
@@ -28,6 +31,7 @@ public class SignInTests
         Frames.Until(() => AppHarness.View is ServerSelectView, "server select opens");
         var token = AppHarness.Get<IClient>().Context.User.authToken;
         Assert.Equal(token, AppHarness.Get<IPreferencesProvider>().Authentication.GetValue());
+        Frames.Until(() => File.Exists(log) && File.ReadAllText(log).Contains("\"userEmail\":\"alice@tangle.test\""), "the sign-in time is in the user log");
 
         // A restart loads the server's store anew from its file.
         var before = AppHarness.Backend;
@@ -47,6 +51,7 @@ public class SignInTests
     public void AnUnknownEmailOrAWrongPasswordIsToldAndAWrongPasswordCountsTowardTheLockoutAndClearsTheStoredToken()
     {
         AppHarness.Boot();
+        RealtimeClient.Await(AbsurdServer.SignUp(AbsurdServerUris.Development, "support@tangle.test", "support-pass-3", ""));
         var form = AppHarness.ViewContainer.Resolve<LoginForm>();
         var login = (Button)Wiring.Get(form, "loginButton");
         var email = (TMP_InputField)Wiring.Get(form, "emailInput");
@@ -54,9 +59,12 @@ public class SignInTests
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectEmailMessage")).alpha == 1, "the unknown email is told");
 
-        email.text = "alice@tangle.test";
+        // A support user's sign-in status goes to the support user list.
+        email.text = "support@tangle.test";
         AppHarness.Click(login);
         Frames.Until(() => !form.OnlyEmailFieldShown, "the password is asked for");
+        string list = Path.Combine(ServerStore.Folder, "UserLog", "supportusers.json");
+        Frames.Until(() => File.Exists(list) && File.ReadAllText(list).Contains("\"support@tangle.test\": true"), "the support user is listed as signed in");
         ((TMP_InputField)Wiring.Get(form, "passwordInput")).text = "not-the-password";
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectPasswordMessage")).alpha == 1, "the wrong password is told");

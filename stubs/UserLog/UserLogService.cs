@@ -1,0 +1,73 @@
+// Stand-in for the user log web service the links "UserLog" and "updatesupportuserlistJsonAPI" name
+// (021_TangleApp/StreamingAssets/env/*.json): an HTTP server on loopback that keeps what is posted in
+// a folder a user can read. POST /log appends the posted JSON object (a sign-in or log-out time) as a
+// line to userlog.jsonl; POST /supportusers sets the posted {Email, LoginStatus} in supportusers.json
+// (each support user's address and whether they are signed in). A body that is no JSON object, or
+// another path or method, is refused.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UserLog
+{
+    public static class UserLogService
+    {
+        static readonly Dictionary<string, Uri> s_Served = new Dictionary<string, Uri>();
+
+        // One server per folder for the life of the process; returns its address.
+        public static Uri Start(string folder)
+        {
+            lock (s_Served)
+            {
+                if (s_Served.TryGetValue(folder, out var served)) return served;
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+                probe.Stop();
+                var listener = new HttpListener();
+                listener.Prefixes.Add(uri.ToString());
+                listener.Start();
+                Directory.CreateDirectory(folder);
+                Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = await listener.GetContextAsync();
+                        using var reader = new StreamReader(context.Request.InputStream);
+                        context.Response.StatusCode = Post(folder, context.Request.HttpMethod, context.Request.Url.AbsolutePath, await reader.ReadToEndAsync());
+                        context.Response.Close();
+                    }
+                });
+                return s_Served[folder] = uri;
+            }
+        }
+
+        static int Post(string folder, string method, string path, string body)
+        {
+            JObject posted;
+            try { posted = JObject.Parse(body); }
+            catch (JsonReaderException) { return 400; }
+            lock (s_Served)
+                switch (method, path)
+                {
+                    case ("POST", "/log"):
+                        File.AppendAllText(Path.Combine(folder, "userlog.jsonl"), posted.ToString(Formatting.None) + "\n");
+                        return 200;
+                    case ("POST", "/supportusers"):
+                        if (posted["Email"]?.Type != JTokenType.String || posted["LoginStatus"]?.Type != JTokenType.Boolean) return 400;
+                        string list = Path.Combine(folder, "supportusers.json");
+                        var users = File.Exists(list) ? JObject.Parse(File.ReadAllText(list)) : new JObject();
+                        users[(string)posted["Email"]] = posted["LoginStatus"];
+                        File.WriteAllText(list, users.ToString());
+                        return 200;
+                    default:
+                        return 404;
+                }
+        }
+    }
+}

@@ -131,6 +131,7 @@ namespace Tangle.Player
             ((Transform)Wiring.Get(item, "keyContainer")).gameObject.AddComponent<HorizontalLayoutGroup>();
             OwnTexts(((Component)Wiring.Get(item, "shortcutKeyPrefab")).gameObject);
             OwnTexts(((Component)Wiring.Get(item, "separatorPrefab")).gameObject);
+            Localize(((Component)Wiring.Get(item, "separatorPrefab")).gameObject, "Settings");
         }
 
         // An entry whose button runs the action, as its inspector event names it, with its label localized by

@@ -1,12 +1,18 @@
 // The assets the code loads by name (Resources, Addressables) that a build would carry. Missing art
-// and sound are blank placeholders; data files ship in the numbered folders and are loaded as text.
+// and sound are blank placeholders; data files ship in the numbered folders and are loaded as text. The string
+// tables (021_TangleApp/StringTables, one JSON object of key and English text per table) are registered as the
+// localization system would load them.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
 using Tangle.App.Services.AudioFX;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Localization.Settings;
+using UnityEngine.Localization.Tables;
 using Object = UnityEngine.Object;
 
 namespace Tangle.Player
@@ -20,6 +26,14 @@ namespace Tangle.Player
             if (Directory.Exists(folder))
                 foreach (var file in Directory.GetFiles(folder, "*.json"))
                     Addressables.Register(Path.GetFileNameWithoutExtension(file), new TextAsset(File.ReadAllText(file)));
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StringTables"), "*.json"))
+            {
+                var table = ScriptableObject.CreateInstance<StringTable>();
+                table.TableCollectionName = Path.GetFileNameWithoutExtension(file);
+                table.LocaleIdentifier = "en";
+                foreach (var entry in JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file))) table.AddEntry(entry.Key, entry.Value);
+                LocalizationSettings.StringDatabase.AddTable(table);
+            }
         }
 
         // One silent cue on the UI bus for every sound key the app plays.

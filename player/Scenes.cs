@@ -21,11 +21,13 @@ namespace Tangle.Player
     {
         public const string First = "Preloader";
 
-        // A scene built by name as it loads; its objects then get what their prefabs lay out (Complete).
-        static void Scene(string name, System.Action build) => SceneManager.RegisterScene(name, scene =>
+        // A scene built by name as it loads; its objects then get what their prefabs lay out (Complete), and
+        // their localized strings left empty are keyed in the scene's string table.
+        static void Scene(string name, System.Action build, string table = null) => SceneManager.RegisterScene(name, scene =>
         {
             build();
             foreach (var root in scene.GetRootGameObjects()) Complete(root);
+            if (table != null) foreach (var root in scene.GetRootGameObjects()) AppLayers.Localize(root, table);
         });
 
         public static void Register()
@@ -43,6 +45,7 @@ namespace Tangle.Player
                 var module = Wiring.Add<InputSystemUIInputModule>(events);
                 var canvas = Canvas("App UI");
                 var splash = Wiring.Child<Splash>(canvas);
+                Wiring.Set(Wiring.Get(splash, "_statusText"), "localizedText", new UnityEngine.Localization.LocalizedString("LoginFlow", "LOADING_TEXT"));
                 var installer = new GameObject("Installers").AddComponent<TangleInstaller>();
                 Wiring.Set(installer, "splash", splash);
                 Context(true, installer);
@@ -53,12 +56,12 @@ namespace Tangle.Player
                 Wiring.Child<PatcherNotifications>(canvas);
                 AppLayers.Build(canvas, module);
                 Wiring.Add<StartLog>(new GameObject("Start log"));
-            });
+            }, "Settings Menu");
             Scene("Login", () =>
             {
                 Context(false, new GameObject("Installers").AddComponent<LoginInstaller>());
                 Wiring.Child<LoginView>(Canvas("Login"));
-            });
+            }, "LoginFlow");
             Scene("Server Select", () =>
             {
                 Context(false, new GameObject("Installers").AddComponent<ServerSelectViewInstaller>());
@@ -68,7 +71,7 @@ namespace Tangle.Player
                 Wiring.Set(seed, "m_Group", Wiring.Get(view, "serverSelectionGroup"));
                 seed.transform.SetParent(Wiring.Child<RectTransform>(view.transform, "Servers"), false);
                 seed.gameObject.SetActive(false);
-            });
+            }, "Server Select");
             // The world (SessionWorld) with the viewport over it, and on its canvas the screen (SessionScreen), the
             // session view and the user panels.
             Scene("Session", () =>
@@ -80,7 +83,7 @@ namespace Tangle.Player
                 Wiring.Child<SessionView>(canvas);
                 Context(false, new MonoInstaller[] { root.gameObject.AddComponent<SessionViewInstaller>() }.Concat(world)
                     .Append(SessionScreen.Viewport(root, background)).Concat(SessionScreen.Build(canvas)).Append(UserPanels(canvas)).ToArray());
-            });
+            }, "Session");
         }
 
         // The user panels on the session canvas; a panel holds its video target, raised hand, heart generator,
@@ -95,6 +98,7 @@ namespace Tangle.Player
             Wiring.Child<UserPanelStatus>(panel.transform);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
             Wiring.Set(installer, "prefab", panel);
+            AppLayers.Localize(panel.gameObject, "Session");
             return installer;
         }
 

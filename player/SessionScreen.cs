@@ -37,8 +37,10 @@ namespace Tangle.Player
 
             var installer = AppLayers.Add<SessionScreenInstaller>(canvas.gameObject, ("navigationToolbar", navigation));
             var previews = Wiring.Add<ScreenshareMenuInstaller>(((Component)Wiring.Get(installer, "screenshareMenu")).gameObject);
+            AppLayers.Localize(previews.screensharePreviewPrefab.gameObject, "Session");
             foreach (var root in new[] { canvas, ((Component)Wiring.Get(installer, "sessionDirectoryUserUIPrefab")).transform,
                 ((Component)Wiring.Get(installer, "sessionDirectoryRoomUIPrefab")).transform }) AppLayers.OwnTexts(root.gameObject);
+            AppLayers.Localize(((Component)Wiring.Get(installer, "sessionDirectory")).gameObject, "Session Directory");
             AppLayers.Localize(canvas.gameObject, "Session");
             return new MonoInstaller[] { installer, previews };
         }

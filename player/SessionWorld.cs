@@ -57,6 +57,7 @@ namespace Tangle.Player
             foreach (var root in new[] { world, s_Templates.gameObject })
             {
                 StylesAndTexts(root);
+                AppLayers.Localize(root, "Session");
                 foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform));
                 foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true)) Wiring.Set(picker, "roomPaletteToggles", Palette(picker.transform));
             }

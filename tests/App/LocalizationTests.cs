@@ -4,7 +4,8 @@ using Tangle.App.Unity.Localization;
 using UnityEngine.Localization;
 using Xunit;
 
-// Job 28 through UnityLocalizationProvider as UnityAppInstaller binds it, over a registered string table.
+// Job 28 through UnityLocalizationProvider as UnityAppInstaller binds it: before and after it loads, and over the
+// string tables the program ships and registers at launch.
 public class LocalizationTests
 {
     static string Text(ILocalizedResult result) => AppSupport.Wait(result.GetLocalizedStringAsync());
@@ -14,14 +15,15 @@ public class LocalizationTests
     {
         AppSupport.Reset();
         var c = AppSupport.Container();
-        var early = c.Resolve<ILocalizationProvider>().GetLocalizedResult(LocalizedTableName.Debug, "Online");
-        Assert.Equal("Loc Failure (uninitialized): Debug.Online", Text(early));
+        var early = c.Resolve<ILocalizationProvider>().GetLocalizedResult(LocalizedTableName.LoginFlow, "UNKNOWN_ERROR");
+        Assert.Equal("Loc Failure (uninitialized): LoginFlow.UNKNOWN_ERROR", Text(early));
+        var bare = AppSupport.Localization(c);
+        Assert.Equal("Loc Failure (invalid table): Session.Online", Text(bare.GetLocalizedResult(LocalizedTableName.Session, "Online")));
+        Assert.False(bare.TryGetLocalizedResult(LocalizedTableName.Session, "Online", out _));
 
-        var localization = AppSupport.Localization(c, ("Online", "{0} of {1} online"));
-        Assert.Equal("3 of 12 online", Text(localization.GetLocalizedResult(LocalizedTableName.Debug, "Online", 3, 12)));
-        Assert.Equal("1 of 2 online", Text(new LocalizedString(LocalizedTableName.Debug.Name, "Online").GetLocalizedResult(1, 2)));
+        var localization = ToolsSupport.Start(ToolsSupport.NewFolder()).Resolve<ILocalizationProvider>();
+        Assert.Equal("An unknown error occurred: 503", Text(localization.GetLocalizedResult(LocalizedTableName.LoginFlow, "UNKNOWN_ERROR", 503)));
+        Assert.Equal("There are no public rooms yet.", Text(new LocalizedString(LocalizedTableName.SessionDirectory.Name, "noRoomsExistSubtitle").GetLocalizedResult("public rooms")));
         Assert.Equal("Loc Failure (invalid key): Debug.Offline", Text(localization.GetLocalizedResult(LocalizedTableName.Debug, "Offline")));
-        Assert.Equal("Loc Failure (invalid table): Session.Online", Text(localization.GetLocalizedResult(LocalizedTableName.Session, "Online")));
-        Assert.False(localization.TryGetLocalizedResult(LocalizedTableName.Session, "Online", out _));
     }
 }

@@ -38,7 +38,6 @@ public class ContextMenuTooltipsToolsTests
         Launch();
         OpenSession();
         var labels = new[] { "Create sticky", "Upload image", "Create room", "Create link", "Zoom in", "Zoom out" };
-        Strings("Session", new[] { "createSticky", "uploadImage", "createRoom", "createLink", "zoomIn", "zoomOut" }.Zip(labels).ToArray());
 
         Click(At, right: true);
         var menu = (ContextMenuUI)AppScene.Resolve<IContextMenu>();
@@ -58,7 +57,6 @@ public class ContextMenuTooltipsToolsTests
         Launch();
         OpenSession();
         var tooltip = (TooltipUI)AppScene.Resolve<ITooltip>();
-        Strings("Session", ("StickyToolItem", "Sticky note"));
         var tool = Object.FindObjectOfType<StickyToolItem>();
         Point(ScreenOf(tool));
         Time.Skip(0.3f);

@@ -24,8 +24,6 @@ public class SettingsMenuTests
     // At server select the toggle opens the menu of entries; an entry opens its page or runs its flow.
     static void Open(string entry)
     {
-        Strings("Settings", ("GeneralSettings", "General"), ("AudioVideoSettings", "Audio & video"), ("ShortcutsSettings", "Shortcuts"),
-            ("HelpAccountSettings", "Help & account"), ("TangleProSettings", "Tangle Pro"), ("logOutButton", "Log out"));
         OpenServerSelect();
         Click(Get<SettingsMenuToggle>());
         Assert.Equal("alice@tangle.test", Field<Text>(Get<SettingsContextMenu>(), "emailText").text);

@@ -38,7 +38,7 @@ public class SignInTests
         AppHarness.Get<IPreferencesProvider>().Authentication.SetValue("an earlier token");
         AppHarness.SignIn("alice@tangle.test", "not-her-password");
         Assert.IsType<LoginView>(AppHarness.View);
-        Frames.Until(() => AppHarness.Toasts.Any(t => t.Contains("CredentialsInvalid")), "the credentials toast shows");
+        Frames.Until(() => AppHarness.Toasts.Contains("The email or password is incorrect."), "the credentials toast shows");
         Assert.Equal("", AppHarness.Get<IPreferencesProvider>().Authentication.GetValue());
     }
 }

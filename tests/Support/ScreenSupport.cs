@@ -19,8 +19,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.UI;
-using UnityEngine.Localization.Settings;
-using UnityEngine.Localization.Tables;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Zenject;
@@ -100,15 +98,6 @@ static class ScreenSupport
         action.Simulate(true);
         action.Simulate(false);
         EngineLoop.RunFrame();
-    }
-
-    // A string table for the strings the builders key by name.
-    public static void Strings(string table, params (string key, string text)[] entries)
-    {
-        var strings = ScriptableObject.CreateInstance<StringTable>();
-        strings.TableCollectionName = table;
-        foreach (var (key, text) in entries) strings.AddEntry(key, text);
-        LocalizationSettings.StringDatabase.AddTable(strings);
     }
 
     // The mouse over a screen point, and over an object on a screen-space canvas or in the world.

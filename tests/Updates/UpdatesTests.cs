@@ -59,28 +59,39 @@ public class UpdatesTests
         ToolsSupport.Spawned<ActionablePopUp>().GetComponentsInChildren<PopUpActionButton>()[0].OnPointerClick(null);
     }
 
+    // The steps each call to the patcher in this folder ran (the two words after its target).
+    static string[] Steps(string folder) => File.ReadAllLines(Path.Combine(folder, "calls.log"))
+        .Select(call => string.Join(" ", call.Split(' ').SkipWhile(word => word != "-target").Skip(2).Take(2))).ToArray();
+
     [Fact]
-    public void RequiredUpdate_RestartPopUp_RunsTheUpdater_AndTheNewBuildShowsPatchNotes()
+    public void RequiredUpdate_RestartPopUp_UpdatesThePatcherAndTheApp_AndTheNewBuildShowsPatchNotes()
     {
         var install = Install();
         var persistent = ToolsSupport.NewFolder();
         var cwd = Directory.GetCurrentDirectory();
+        var applicationData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ToolsSupport.NewFolder()); // the patcher's staging folder is under it
         Directory.SetCurrentDirectory(install);
         try
         {
             var container = ToolsSupport.Start(persistent);
-            ServeVersions("{\"release\": \"2.0.0\"}");
+            ServeVersions("{\"release\": \"2.0.0\", \"debugpatcher\": \"1.0.104\"}");
             Assert.Equal(VersionCheckResult.RequiredUpdateAvailable, Check(BindUnityVersionCheck(container)));
             UpdateNowAndRestart();
 
-            // The restarted app runs the patcher: its own check, the app's check, download, apply; then it quits.
+            // The restarted app runs the patcher: its own check, and as its version differs from the one wanted, its
+            // download and, from the staging folder, its apply; then the app's check, download, apply; then it quits.
             Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 30));
             Assert.True(EngineLoop.RunUntil(() => File.ReadAllText(Path.Combine(install, "version.txt")) == "2.0.0"));
-            var steps = File.ReadAllLines(Path.Combine(install, "RepairOrUpdate", "calls.log"))
-                .Select(call => string.Join(" ", call.Split(' ').SkipWhile(word => word != "-target").Skip(2).Take(2)));
-            Assert.Equal(new[] { "-checkFilesOnline -patcher", "-checkFilesOnline", "-prepareZipUpdate", "-applyUpdate" }, steps);
+            Assert.Equal(new[] { "-checkFilesOnline -patcher", "-prepareZipUpdate -bucketFolder", "-checkFilesOnline", "-prepareZipUpdate", "-applyUpdate" },
+                Steps(Path.Combine(install, "RepairOrUpdate")));
+            Assert.Equal(new[] { "-applyUpdate -patcher" }, Steps(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "updateStagingFolder")));
         }
-        finally { Directory.SetCurrentDirectory(cwd); }
+        finally
+        {
+            Directory.SetCurrentDirectory(cwd);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", applicationData);
+        }
 
         // The installed 2.0.0 starts with the same data; signing in checks the version and shows the patch notes.
         Program.Launch(new[] { "--persistentdatapath", persistent });

@@ -22,6 +22,7 @@ namespace Tangle.Player
         public static void Register()
         {
             Resources.Register("audio config", AudioConfig());
+            Resources.Register("Sentry/SentryOptionsConfiguration", ScriptableObject.CreateInstance<SentryOptionsConfiguration>());
             var folder = Path.Combine(AppContext.BaseDirectory, "Addressables");
             if (Directory.Exists(folder))
                 foreach (var file in Directory.GetFiles(folder, "*.json"))

@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using mixpanel;
+using Newtonsoft.Json.Linq;
 using Sentry;
-using Sentry.Extensibility;
-using Sentry.Protocol.Envelopes;
 using Sentry.Unity;
 using Tangle;
 using Tangle.Player;
@@ -15,50 +12,47 @@ using Xunit;
 
 public class TelemetryTests
 {
-    // Sentry's transport for tests: envelopes go nowhere, so nothing leaves this machine.
-    class Nowhere : ITransport
+    // The program launched as a build of this version, with persistent data in a new folder; a build of another
+    // version than the program's runs Sentry's start again once its version is set.
+    static string Launch(string version)
     {
-        public Task SendEnvelopeAsync(Envelope envelope, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        var persistent = ToolsSupport.NewFolder();
+        Program.Launch(new[] { "--persistentdatapath", persistent });
+        if (version != Program.Version)
+        {
+            SentrySdk.Close();
+            Application.version = version;
+            SentryInitialization.Init();
+        }
+        Assert.True(EngineLoop.RunUntil(() => ToolsSupport.View() != null, 30));
+        return persistent;
     }
 
-    // The program's launch with Sentry started as its Unity layer does, from the project's options asset;
-    // returns what Sentry reports (events and transactions, as they go to the transport).
-    static ConcurrentQueue<object> Launch(string version)
+    // What Sentry reported, as its transport keeps it where a user reads it: each event and transaction a line.
+    static JObject[] Reported(string persistent)
     {
-        var reported = new ConcurrentQueue<object>();
-        Program.Launch(new[] { "--persistentdatapath", ToolsSupport.NewFolder() });
-        Application.version = version;
-        SentryUnity.Init(options =>
-        {
-            ScriptableObject.CreateInstance<SentryOptionsConfiguration>().Configure(options);
-            options.Dsn = "https://key@sentry.example/1";
-            options.Transport = new Nowhere();
-            options.TracesSampleRate = 1;
-            options.SetBeforeSend((e, _) => { reported.Enqueue(e); return e; });
-            options.SetBeforeSendTransaction((t, _) => { reported.Enqueue(t); return t; });
-        });
-        Assert.True(EngineLoop.RunUntil(() => ToolsSupport.View() != null, 30));
-        return reported;
+        var file = Path.Combine(persistent, "Sentry", "sent.jsonl");
+        var lines = File.Exists(file) ? File.ReadAllText(file).Split('\n') : new string[1];
+        return lines.Take(lines.Length - 1).Select(JObject.Parse).ToArray();
     }
 
     static string[] Tracked() => Mixpanel.Sent.Select(v => v["event"]?.ToString()).Where(e => e != null).ToArray();
 
     [Fact]
-    public void AppStartAndSignInAreTracked_ExceptionsAndTheLoginSpanAreReported()
+    public void AppStartAndSignInAreTracked_ALoggedErrorAndTheLoginSpanAreReported()
     {
-        var sentry = Launch(Program.Version);
+        var persistent = Launch(Program.Version);
         try
         {
             Assert.Contains("SessionStart", Tracked());
             ToolsSupport.SignIn();
             Assert.True(EngineLoop.RunUntil(() => Tracked().Contains("LoggedIn")));
 
-            var error = new InvalidOperationException("reported");
-            ToolsSupport.AppContainer().Resolve<ITangleLogger>().Exception(error);
-            Assert.True(EngineLoop.RunUntil(() => sentry.OfType<SentryEvent>().Any(e => e.Exception == error)));
+            ToolsSupport.AppContainer().Resolve<ITangleLogger>().Error("reported");
+            Assert.True(EngineLoop.RunUntil(() => Reported(persistent).Any(e => (string)e["logentry"]?["message"] == "reported")));
             // The login's span (the backend call, ended when the call completed) inside its sequence's transaction.
-            Assert.Contains(sentry.OfType<SentryTransaction>(), t => t.Name == "Login Sequence" &&
-                t.Spans.Any(s => s.Operation == "UnityClient.Login_Internal" && s.IsFinished));
+            Assert.Contains(Reported(persistent), t => (string)t["transaction"] == "Login Sequence" &&
+                t["spans"].Any(s => (string)s["op"] == "UnityClient.Login_Internal" && s["timestamp"] != null));
         }
         finally { SentrySdk.Close(); }
     }
@@ -66,10 +60,11 @@ public class TelemetryTests
     [Fact]
     public void ABuildWithoutRevisionNumber_TracksAndReportsNothing()
     {
-        var sentry = Launch("1.0.0");
+        var persistent = Launch("1.0.0");
         ToolsSupport.SignIn();
         ToolsSupport.AppContainer().Resolve<ITangleLogger>().Exception(new InvalidOperationException("kept"));
+        SentrySdk.Close();
         Assert.Empty(Mixpanel.Sent);
-        Assert.Empty(sentry);
+        Assert.Empty(Reported(persistent));
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using Cysharp.Threading.Tasks;
 using Tangle;
 using Tangle.App;
 using Tangle.App.UI.Unity;
@@ -13,13 +12,14 @@ using Xunit;
 
 public class DebugToolsTests
 {
-    // Presses the SRDebugger option with this display name, as its panel's button would.
+    // Presses the SRDebugger option with this display name, as its panel's button would (or turns its toggle on).
     static void Option(string name)
     {
-        var option = SRDebug.Instance.OptionContainers
-            .Select(c => (c, m: c.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == name)))
-            .Single(o => o.m != null);
-        option.m.Invoke(option.c, null);
+        var (container, member) = SRDebug.Instance.OptionContainers
+            .SelectMany(c => c.GetType().GetMembers().Where(m => m.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == name).Select(m => (c, m)))
+            .Single();
+        if (member is PropertyInfo toggle) toggle.SetValue(container, true);
+        else ((MethodInfo)member).Invoke(container, null);
     }
 
     [Fact]
@@ -46,32 +46,37 @@ public class DebugToolsTests
         Assert.Null(ToolsSupport.Spawned<DefaultToast>());
     }
 
-    // The index the program builds at launch: a target gets the inspector of its nearest registered base or interface.
+    // The index the program builds at launch gives a target the inspector of its nearest registered base or
+    // interface: the feature set's option opens a window with the inspector of IFeatureSet, until it is closed.
     [Fact]
-    public void RuntimeInspectors_AreFoundByTheNearestInspectedType()
+    public void RuntimeInspectors_AreFoundByTheNearestInspectedType_AndOpenInAWindow()
     {
         var featureSet = ToolsSupport.Start(ToolsSupport.NewFolder()).Resolve<IFeatureSet>();
-        Assert.True(RuntimeInspectorIndex.TryCreateInspectorFor(featureSet, out var inspector));
-        Assert.IsType<FeatureSetInspector>(inspector);
-        Assert.Same(featureSet, inspector.Target);
+        Option("Inspect Feature Set");
+        EngineLoop.RunFrames(2);
+        Assert.Contains(featureSet.GetType().Name, GUI.ShownWindows);
+        GUI.SimulateClick("X");
+        EngineLoop.RunFrames(2);
+        Assert.Empty(GUI.ShownWindows);
         Assert.True(RuntimeInspectorIndex.TryGetInspectorTypeFor(typeof(NormcoreUserPanelStatesProvider), out var type));
         Assert.Equal(typeof(UserPanelStatesProviderInspector), type);
         Assert.False(RuntimeInspectorIndex.TryGetInspectorTypeFor(typeof(Client), out _));
     }
 
+    // In a development build on the Development server "aj", the puppet controls add a puppet to a room: a second
+    // client with its own container, which signs up, joins the session and shows up in the user's session.
     [Fact]
-    public void Puppet_IsASecondClientWithItsOwnContainer()
+    public void PuppetControls_AddAPuppet_ThatJoinsTheSessionAndShowsUpForTheUser()
     {
-        var container = ToolsSupport.Start(ToolsSupport.NewFolder());
-        var settings = container.Resolve<TangleEnvironmentSettings>();
-        var create = Puppet.Create(settings, default).GetAwaiter();
-        Assert.True(EngineLoop.RunUntil(() => create.IsCompleted));
-        var puppet = create.GetResult();
-        var signUp = JalroLix.AbsurdServer.AbsurdServer.SignUp(settings.AbsurdServerUri, "puppet@puppet-test.example", "puppet-pass-1", "", default);
-        Assert.True(EngineLoop.RunUntil(() => signUp.IsCompleted));
-        var connect = puppet.Client.Connect(new ClientContext(signUp.Result, settings), default);
-        Assert.True(EngineLoop.RunUntil(() => connect.IsCompleted));
-        Assert.Equal(ClientConnectionState.Connected, puppet.Client.ConnectionState);
-        Assert.NotSame(container.Resolve<IClient>(), puppet.Client);
+        AppHarness.Boot(false, "--developmentbuild");
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "aj");
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<UserPanelUI>());
+        Option("Show Controls");
+        EngineLoop.RunFrame();
+        Assert.Contains("Puppet Controls", GUI.ShownWindows);
+
+        GUI.SimulateClick("Add"); // beside the lobby, the room the session opened in
+        Frames.Until(() => UnityEngine.Object.FindObjectsOfType<UserPanelUI>().Length == 2, "the puppet's panel shows");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<UserPanelUI>(), panel => !panel.name.Contains("Alice"));
     }
 }

@@ -89,17 +89,25 @@ public class SmallPartsTests
         Assert.All(c, call => Assert.StartsWith("Basic ", call.auth));
     }
 
+    // A model made of the stored graph and flags (one choice per Android group), a new one on each call.
     [Fact]
-    public void MLDebugModelData_ListsEachPlatformsOptionGroups_AndMakesAModelOfItsGraph()
+    public void MLDebugModelData_ListsEachPlatformsOptionGroups_AndMakesAModelOfItsGraphAndFlags()
     {
-        Assert.Equal(new[] { "optimization", "execution", "provider", "precision", "layout" }, MLDebugModelData.SupportedFlags(RuntimePlatform.Android).Keys);
+        var android = MLDebugModelData.SupportedFlags(RuntimePlatform.Android);
+        Assert.Equal(new[] { "optimization", "execution", "provider", "precision", "layout" }, android.Keys);
         Assert.Equal(new[] { "optimization", "execution", "provider", "partitioning" }, MLDebugModelData.SupportedFlags(RuntimePlatform.IPhonePlayer).Keys);
         Assert.Equal(NMLHubFlags.DirectML, MLDebugModelData.SupportedFlags(RuntimePlatform.WindowsPlayer)["provider"][1]);
         Assert.Empty(MLDebugModelData.SupportedFlags(RuntimePlatform.LinuxPlayer));
 
         var data = ScriptableObject.CreateInstance<MLDebugModelData>();
-        Wiring.Set(data, "graph", new byte[] { 1, 2, 3 });
-        Assert.IsType<MLEdgeModel>(data.Deserialize());
+        var graph = new byte[] { 1, 2, 3 };
+        var flags = android["optimization"][3] | android["precision"][1];
+        Wiring.Set(data, "graph", graph);
+        typeof(MLDebugModelData).GetProperty(nameof(MLDebugModelData.flags)).SetValue(data, flags);
+        var model = data.Deserialize();
+        Assert.Same(graph, Wiring.Get(model, "graph"));
+        Assert.Equal((int)(NMLHubFlags.AllOptimizations | NMLHubFlags.PrecisionFP16), Wiring.Get(model, "flags"));
+        Assert.NotSame(model, data.Deserialize());
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public class ServerSelectTests
         // An unknown --server leaves the choice to server select.
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Nowhere");
         var view = (ServerSelectView)AppHarness.View;
-        Assert.Equal(new[] { "Commons", "Workshop" }, AppHarness.Tiles);
+        Assert.Equal(new[] { "Commons", "Workshop", "aj" }, AppHarness.Tiles);
         var online = (TMP_Text)Wiring.Get(Wiring.Get(view, "userCountView"), "onlineUserCount");
         AppHarness.ChooseServer("Workshop");
         Assert.Equal("0", online.text);

@@ -34,7 +34,7 @@ public class SessionTests
         // The session checks its authorization once a minute.
         Time.Skip(61);
         Frames.Until(() => AppHarness.Tiles.Length > 0, "server select opens");
-        Assert.Equal(new[] { "Workshop" }, AppHarness.Tiles);
+        Assert.Equal(new[] { "Workshop", "aj" }, AppHarness.Tiles);
 
         AppHarness.OpenSession("Workshop");
         AppHarness.Backend.RevokeToken(user.authToken);

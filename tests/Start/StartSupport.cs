@@ -35,23 +35,23 @@ public static class AppHarness
     public static string[] Tiles => View is ServerSelectView view ? view.GetComponentsInChildren<ServerSelectionToggleUI>().Select(t => t.Server.name).ToArray() : new string[0];
     public static IEnumerable<string> Toasts => ((Component)Get<INotificationService>()).GetComponentsInChildren<Toast>().Select(t => t.message.text);
 
-    // Launches the program on a reset backend with a new persistent data folder (or, restarting, the same
-    // backend and folder), without running a frame.
-    public static void Launch(bool restart = false)
+    // Launches the program (with these arguments) on a reset backend with a new persistent data folder (or,
+    // restarting, the same backend and folder), without running a frame.
+    public static void Launch(bool restart = false, params string[] args)
     {
         if (!restart)
         {
             Backend.Reset();
             s_DataFolder = Path.Combine(Path.GetTempPath(), "tangle-start", Guid.NewGuid().ToString("N"));
         }
-        Program.Launch(new[] { "--persistentdatapath", s_DataFolder });
+        Program.Launch(args.Concat(new[] { "--persistentdatapath", s_DataFolder }).ToArray());
     }
 
     // Launches and runs frames until AppLoader has opened the first view (the test host's command line has
     // no --login); returns the App scene's container.
-    public static DiContainer Boot(bool restart = false)
+    public static DiContainer Boot(bool restart = false, params string[] args)
     {
-        Launch(restart);
+        Launch(restart, args);
         View = null;
         Frames.Until(() => SceneManager.GetSceneByName("App").isLoaded, "the App scene loads");
         Get<IAppViewController>().ViewOpened += view => View = view;

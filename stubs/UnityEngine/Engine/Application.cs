@@ -71,7 +71,10 @@ namespace UnityEngine
 
     public static class Debug
     {
+        // A release build unless the program says otherwise (at each launch).
         public static bool isDebugBuild { get; set; }
+
+        static Debug() => EngineLoop.ResetHandlers += () => isDebugBuild = false;
 
         static void Write(LogType type, object message)
         {

@@ -1,9 +1,10 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIUtility) and Gizmos
 // (Unity engine). Nothing is drawn or laid out: windows run their contents at once, labels and spaces do
 // nothing, a text field returns its text and a slider its (clamped) value. Button and Toggle answer a click
-// that a test queues with GUI.SimulateClick(label).
+// that a test queues with GUI.SimulateClick(label); GUI.ShownWindows names the windows the last GUI pass drew.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -35,9 +36,10 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         static readonly List<string> s_Clicks = new List<string>();
+        static readonly Dictionary<string, int> s_Windows = new Dictionary<string, int>(); // title, frame last drawn
         static GUISkin s_Skin;
 
-        static GUI() => EngineLoop.ResetHandlers += () => { s_Clicks.Clear(); enabled = true; color = contentColor = Color.white; };
+        static GUI() => EngineLoop.ResetHandlers += () => { s_Clicks.Clear(); s_Windows.Clear(); enabled = true; color = contentColor = Color.white; };
 
         public static bool enabled { get; set; } = true;
         public static Color color { get; set; } = Color.white;
@@ -54,8 +56,12 @@ namespace UnityEngine
 
         internal static bool Clicked(string label) => enabled && s_Clicks.Remove(label);
 
+        // Stand-in hook: the titles of the windows drawn in this frame's GUI pass.
+        public static IEnumerable<string> ShownWindows => s_Windows.Where(w => w.Value == Time.frameCount).Select(w => w.Key);
+
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
+            s_Windows[text] = Time.frameCount;
             func(id);
             return clientRect;
         }

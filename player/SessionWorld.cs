@@ -61,6 +61,7 @@ namespace Tangle.Player
             foreach (var root in new[] { world, s_Templates.gameObject })
             {
                 StylesAndTexts(root);
+                AppLayers.Localize(root, "Session");
                 foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform));
                 foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true)) Wiring.Set(picker, "roomPaletteToggles", Palette(picker.transform));
                 foreach (var owner in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is StickyEntity || c is SmartUrlLoader || c is SmartUrlInputField))

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI selectables (Unity UI package): Selectable with its selection states (pointer inside,
-// pressed, selected, disabled) and interactability through parent canvas groups, Button, Toggle and ToggleGroup.
+// pressed, selected, disabled) and interactability through parent canvas groups, Button, Toggle and ToggleGroup
+// (one that forbids all-off keeps a toggle on as toggles join it).
 // State transitions draw nothing; subclasses see them through DoStateTransition.
 using System;
 using System.Collections.Generic;
@@ -196,7 +197,12 @@ namespace UnityEngine.UI
             }
         }
 
-        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
+        // A group that forbids all-off turns on the first toggle that joins it.
+        public void RegisterToggle(Toggle toggle)
+        {
+            if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
+            if (!m_AllowSwitchOff && !AnyTogglesOn()) toggle.isOn = true;
+        }
         public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
 
         public void EnsureValidState()

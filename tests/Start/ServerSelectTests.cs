@@ -20,6 +20,9 @@ public class ServerSelectTests
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Nowhere");
         var view = (ServerSelectView)AppHarness.View;
         Assert.Equal(new[] { "Commons", "Workshop" }, AppHarness.Tiles);
+        // On a first start the first tile is chosen and its profile loads.
+        Assert.Equal(new[] { true, false }, view.GetComponentsInChildren<ServerSelectionToggleUI>().Select(t => t.isOn));
+        Frames.Until(() => ((Tangle.Unity.UI.Text.Text)Wiring.Get(view, "serverNameHeader")).text == "Commons", "the first tile's profile loads");
         var online = (TMP_Text)Wiring.Get(Wiring.Get(view, "userCountView"), "onlineUserCount");
         AppHarness.ChooseServer("Workshop");
         Assert.Equal("0", online.text);

@@ -82,6 +82,7 @@ namespace Tangle.Player
             Wiring.Set(settings, "settingsPageUis", pages);
             Shortcuts((ShortcutsSettings)pages[2]);
             Localize(settings.gameObject, "Settings");
+            Reachable((Component)Wiring.Get(settings, "closeButton"), 0.97f, 0.95f, 50, 50);
 
             Entry(entries, "General", settings.ShowGeneralPage);
             Entry(entries, "AudioVideo", settings.ShowAudioVideoPage);
@@ -161,6 +162,95 @@ namespace Tangle.Player
             rt.anchorMin = rt.anchorMax = new Vector2(x, y);
             rt.anchoredPosition = Vector2.zero;
             rt.sizeDelta = new Vector2(width, height);
+        }
+
+        // Placed as Place does, with an image of its own for the pointer to hit.
+        internal static void Reachable(Component c, float x, float y, float width, float height)
+        {
+            Place(c, x, y, width, height);
+            var graphic = c.GetComponent<Graphic>();
+            if (!graphic) graphic = c.gameObject.AddComponent<Image>();
+            graphic.raycastTarget = true;
+        }
+
+        // Filling its parent's rect.
+        internal static void Stretch(Component c)
+        {
+            var rt = (RectTransform)c.transform;
+            rt.anchorMin = rt.anchoredPosition = rt.sizeDelta = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+        }
+
+        // The login view on its canvas with the form the installer binds, whose fields, toggle and button sit where a
+        // click reaches them.
+        internal static void Login(LoginInstaller installer, LoginView view)
+        {
+            var form = Wiring.Child<LoginForm>(view.transform);
+            Wiring.Set(installer, "loginView", view);
+            Wiring.Set(installer, "form", form);
+            Stretch(view);
+            Stretch(form);
+            float y = 0.65f;
+            foreach (var control in new[] { "emailInput", "passwordInput", "rememberMeToggle", "loginButton" })
+                Reachable((Component)Wiring.Get(form, control), 0.5f, y -= 0.1f, 400, 60);
+        }
+
+        // Server select fills the screen; its display name field sits at the top left, clear of the avatar customization.
+        internal static void ServerSelect(ServerSelectView view)
+        {
+            Stretch(view);
+            Reachable((Component)Wiring.Get(view, "usernameInputField"), 0.2f, 0.85f, 400, 60);
+        }
+
+        // The avatar customization as its prefab lays it out on the right of the screen: the category row at the top, the
+        // group row under it, the scroll view with a divider (its text) and a grid of item toggles per group, the colour
+        // swatches under it and the randomize, reset and save buttons at the bottom. Every toggle has an image to click.
+        internal static void Customization(AvatarCustomizationUI ui)
+        {
+            Place(ui, 0.65f, 0.45f, 1000, 800);
+            var categories = (Component)Wiring.Get(ui, "categorySelectionUI");
+            Place(categories, 0.5f, 0.95f, 900, 80);
+            var categoryUI = (AvatarCategoryUI)Wiring.Get(ui, "categoryUI");
+            Place(categoryUI, 0.5f, 0.5f, 900, 560);
+            var groups = (Component)Wiring.Get(categoryUI, "subCategorySelectionUI");
+            Place(groups, 0.5f, 0.95f, 900, 60);
+            var scroll = (ScrollRect)Wiring.Get(categoryUI, "scrollRect");
+            Place(scroll, 0.5f, 0.45f, 900, 480);
+            Stretch(scroll.content);
+            var list = scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+            var sub = (AvatarSubCategoryUI)Wiring.Get(categoryUI, "subCategorySeed");
+            sub.transform.SetParent(scroll.content, false);
+            var column = sub.gameObject.AddComponent<VerticalLayoutGroup>();
+            var divider = (GameObject)Wiring.Get(sub, "dividerSeed");
+            divider.AddComponent<TextMeshProUGUI>().raycastTarget = false;
+            var grid = ((GameObject)Wiring.Get(sub, "gridSeed")).AddComponent<GridLayoutGroup>();
+            grid.cellSize = new Vector2(80, 80);
+            Wiring.Child<DataSelectionToggle>(grid.transform, "Item");
+            // The palettes share the colour row's swatch seed.
+            var colors = (Component)Wiring.Get(ui, "colorSelectionUI");
+            Place(colors, 0.5f, 0.12f, 900, 60);
+            foreach (var palette in colors.GetComponentsInChildren<ColorSelectionCategoryUI>(true))
+            {
+                UnityEngine.Object.DestroyImmediate(((Component)Wiring.Get(palette, "seed")).gameObject);
+                Wiring.Set(palette, "seed", Wiring.Get(colors, "seed"));
+            }
+            foreach (var layout in new HorizontalOrVerticalLayoutGroup[] { categories.gameObject.AddComponent<HorizontalLayoutGroup>(),
+                groups.gameObject.AddComponent<HorizontalLayoutGroup>(), list, column, colors.gameObject.AddComponent<HorizontalLayoutGroup>() })
+                layout.childForceExpandWidth = layout.childForceExpandHeight = false;
+            foreach (var toggle in ui.GetComponentsInChildren<DataSelectionToggle>(true))
+            {
+                Size(toggle, 80, 80);
+                ((Graphic)Wiring.Get(toggle, "iconImage")).raycastTarget = false;
+                Reachable((Component)Wiring.Get(toggle, "toggle"), 0.5f, 0.5f, 80, 80);
+            }
+            foreach (var swatch in ui.GetComponentsInChildren<AvatarColorSelectionItemUI>(true))
+            {
+                Size(swatch, 50, 50);
+                foreach (var image in swatch.GetComponentsInChildren<Graphic>(true)) image.raycastTarget = false;
+                Reachable((Component)Wiring.Get(swatch, "toggle"), 0.5f, 0.5f, 50, 50);
+            }
+            float x = 0;
+            foreach (var button in new[] { "randomizeButton", "resetButton", "saveButton" }) Reachable((Component)Wiring.Get(ui, button), x += 0.25f, 0.03f, 200, 50);
         }
 
         static void Size(Component c, float width, float height)

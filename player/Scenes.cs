@@ -42,7 +42,7 @@ namespace Tangle.Player
                 Wiring.Add<EventSystem>(events);
                 var module = Wiring.Add<InputSystemUIInputModule>(events);
                 var canvas = Canvas("App UI");
-                var splash = Wiring.Child<Splash>(canvas);
+                var splash = Wiring.Add<Splash>(Wiring.Child<CanvasGroup>(canvas, nameof(Splash)).gameObject); // blocks only while it shows
                 var installer = new GameObject("Installers").AddComponent<TangleInstaller>();
                 Wiring.Set(installer, "splash", splash);
                 Context(true, installer);
@@ -56,13 +56,18 @@ namespace Tangle.Player
             });
             Scene("Login", () =>
             {
-                Context(false, new GameObject("Installers").AddComponent<LoginInstaller>());
-                Wiring.Child<LoginView>(Canvas("Login"));
+                var installer = new GameObject("Installers").AddComponent<LoginInstaller>();
+                AppLayers.Login(installer, Wiring.Child<LoginView>(Canvas("Login")));
+                Context(false, installer);
             });
             Scene("Server Select", () =>
             {
-                Context(false, new GameObject("Installers").AddComponent<ServerSelectViewInstaller>());
-                var view = Wiring.Child<ServerSelectView>(Canvas("Server Select"));
+                var canvas = Canvas("Server Select");
+                var installer = new GameObject("Installers").AddComponent<ServerSelectViewInstaller>();
+                Wiring.Set(installer, "avatarCustomizationUI", Wiring.Child<AvatarCustomizationUI>(canvas));
+                Context(false, installer);
+                var view = Wiring.Child<ServerSelectView>(canvas);
+                AppLayers.ServerSelect(view);
                 // The server tiles are toggles of one group, copied from the inactive seed into its own list.
                 var seed = (Component)Wiring.Get(view, "serverSelectionToggleUISeed");
                 Wiring.Set(seed, "m_Group", Wiring.Get(view, "serverSelectionGroup"));
@@ -98,11 +103,12 @@ namespace Tangle.Player
             return installer;
         }
 
-        // What the prefabs lay out beyond serialized references: a scroll view's content.
+        // What the prefabs lay out beyond serialized references: a scroll view's content, the avatar customization's.
         static void Complete(GameObject root)
         {
             foreach (var scroll in root.GetComponentsInChildren<ScrollRect>(true))
                 if (!scroll.content) scroll.content = Wiring.Child<RectTransform>(scroll.transform, "Content");
+            foreach (var customization in root.GetComponentsInChildren<AvatarCustomizationUI>(true)) AppLayers.Customization(customization);
         }
 
         // A screen-space canvas that receives pointer events.

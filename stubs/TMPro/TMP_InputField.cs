@@ -1,7 +1,8 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro, Unity package): text with onValueChanged (also when set from
 // code, as in TMP), focus through selection (onSelect/onDeselect, Activate/DeactivateInputField, onEndEdit),
 // caret and selection with onTextSelection/onEndTextSelection, and typing through the stand-in hook TypeText,
-// each typed character passing onValidateInput and the character limit; Enter submits single-line fields.
+// each typed character passing onValidateInput and the character limit; Enter submits single-line fields. The text
+// component shows the text inside the text viewport; the placeholder shows while the text is empty.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -19,7 +20,9 @@ namespace TMPro
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
         [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
 
+        [SerializeField] protected RectTransform m_TextViewport;
         [SerializeField] protected TMP_Text m_TextComponent;
+        [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected LineType m_LineType;
         [SerializeField] protected int m_CharacterLimit, m_LineLimit;
         [SerializeField] protected string m_Text = "";
@@ -31,7 +34,9 @@ namespace TMPro
         bool m_AllowInput, m_WasCanceled;
         string m_OriginalText = "";
 
+        public RectTransform textViewport { get => m_TextViewport; set => m_TextViewport = value; }
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
         public LineType lineType { get => m_LineType; set => m_LineType = value; }
         public bool multiLine => m_LineType != LineType.SingleLine;
         public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = value; }
@@ -70,6 +75,7 @@ namespace TMPro
         void UpdateLabel()
         {
             if (m_TextComponent != null) m_TextComponent.text = m_Text;
+            if (m_Placeholder != null) m_Placeholder.enabled = m_Text.Length == 0;
         }
 
         // Moves the caret (focus) and selection anchor; a selection appearing or going away is reported.

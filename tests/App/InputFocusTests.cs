@@ -1,8 +1,11 @@
 using Tangle;
+using Tangle.App;
 using Tangle.App.Input;
 using Tangle.App.Preferences;
 using Tangle.App.Unity;
 using Tangle.Player;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 // Job 31 through InputInstaller (UnityInputSystem over the app's TangleActions, FocusManager): the session
@@ -39,5 +42,36 @@ public class InputFocusTests
         textField.Dispose(); // gives focus back to the session
         Press();
         Assert.False(prefs.UserStatusPopupState.GetValue());
+    }
+
+    // Jobs 15 and 31 from the program's start: the status shortcut opens the pop-up, a status typed there and submitted
+    // reaches the other user, and once it closes the session shortcuts act again.
+    [Fact]
+    public void AStatusTypedInThePopUpReachesTheOtherUserAndTheSessionShortcutsActAgainAfter()
+    {
+        AppHarness.Boot();
+        var bob = RealtimeClient.Join("bob");
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var setStatus = ((TangleActions)Wiring.Get(AppHarness.Get<IInputSystem>(), "_tangleInputActions")).Session.SetUserStatus;
+        TextInputPopup OpenPopUp()
+        {
+            setStatus.Simulate(true);
+            setStatus.Simulate(false);
+            TextInputPopup popUp = null;
+            Frames.Until(() => popUp = Object.FindAnyObjectByType<TextInputPopup>(), "the status pop-up opens");
+            return popUp;
+        }
+
+        var shown = OpenPopUp();
+        var field = (TMP_InputField)Wiring.Get(shown, "textInput");
+        AppHarness.ClickAt(field);
+        field.TypeText("In a meeting");
+        AppHarness.ClickAt((Component)Wiring.Get(shown, "primaryActionButton"));
+        var alice = AppHarness.Get<IClient>().Context.User.userId;
+        Frames.Until(() => bob.Get<IUserPanelStateProvider>().UserPanelStates.TryGetValue(alice, out var seen) && seen.UserStatus == "In a meeting", "bob sees alice's status");
+
+        Frames.Until(() => !shown, "the pop-up closes");
+        Assert.IsType<SessionFocusable>(AppHarness.Get<IFocusManager>().CurrentFocusable);
+        Assert.NotSame(shown, OpenPopUp());
     }
 }

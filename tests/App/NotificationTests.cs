@@ -11,22 +11,23 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Job 7 through INotificationService as UnityAppViewInstaller binds it (NotificationUI in the App scene).
+// Job 7 through INotificationService as UnityAppViewInstaller binds it (NotificationUI in the program's App scene),
+// clicked with the stand-in mouse.
 public class NotificationTests
 {
     static ILocalizationProvider s_Localization;
 
-    static INotificationService Setup(out Zenject.DiContainer c)
+    static INotificationService Setup()
     {
-        AppSupport.Reset();
-        c = AppSupport.Container();
-        s_Localization = AppSupport.Localization(c, ("Hello", "Hello {0}"), ("Leave", "Leave the server?"), ("Yes", "Yes"), ("No", "No"));
-        return AppSupport.Notifications(c);
+        AppHarness.Boot();
+        ScreenSupport.Strings(LocalizedTableName.Debug, ("Hello", "Hello {0}"), ("Leave", "Leave the server?"), ("Yes", "Yes"), ("No", "No"));
+        s_Localization = AppHarness.Get<ILocalizationProvider>();
+        return AppHarness.Get<INotificationService>();
     }
 
     static ILocalizedResult L(string key, params object[] args) => s_Localization.GetLocalizedResult(LocalizedTableName.Debug, key, args);
 
-    static void Click(Component target) => ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+    static void Click(Component target) => AppHarness.ClickAt(target);
 
     static Toast[] Toasts(INotificationService notifications) =>
         ((Transform)Wiring.Get(notifications, "toastParent")).Cast<Transform>().Select(t => t.GetComponent<Toast>()).ToArray();
@@ -34,18 +35,21 @@ public class NotificationTests
     [Fact]
     public void QueuedToastsShowStackUnderTheLimitAndAreDismissed()
     {
-        var notifications = Setup(out _);
+        var notifications = Setup();
         for (int i = 1; i <= 4; i++) notifications.QueueToast(new DefaultToastData(L("Hello", i)));
         EngineLoop.RunFrame();
         var toasts = Toasts(notifications);
         Assert.Equal(new[] { "Hello 4", "Hello 3", "Hello 2", "Hello 1" }, toasts.Select(t => t.message.text));
         Assert.Equal(new[] { false, false, false, true }, toasts.Select(t => t.Deactivated)); // the fourth waits
 
-        Click(toasts[0]);
+        Click((Component)Wiring.Get(toasts[0], "dismissButton"));
         EngineLoop.RunFrames(2);
         toasts = Toasts(notifications);
         Assert.Equal(new[] { "Hello 3", "Hello 2", "Hello 1" }, toasts.Select(t => t.message.text));
         Assert.DoesNotContain(toasts, t => t.Deactivated);
+        Click(toasts[0]); // a click on the toast itself dismisses it too
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { "Hello 2", "Hello 1" }, Toasts(notifications).Select(t => t.message.text));
 
         Time.Skip(10);
         EngineLoop.RunUntil(() => Toasts(notifications).Length == 0); // their timers run out
@@ -54,7 +58,7 @@ public class NotificationTests
     [Fact]
     public void AnErrorToastReplacesTheLastOnTopAndAnActionableToastRunsItsAction()
     {
-        var notifications = Setup(out _);
+        var notifications = Setup();
         bool accepted = false;
         notifications.QueueToast(new DefaultToastData(L("Hello", 1)));
         notifications.QueueToast(new ActionableToastData(L("Hello", 2), new NotificationActionData(() => accepted = true, L("Yes")),
@@ -75,8 +79,8 @@ public class NotificationTests
     [Fact]
     public void APopUpsActionRunsAndAwaitCloseReturns()
     {
-        var notifications = Setup(out var c);
-        var focus = c.Resolve<IFocusManager>();
+        var notifications = Setup();
+        var focus = AppHarness.Get<IFocusManager>();
         bool left = false;
         var data = new ActionablePopUpData(L("Leave"), L("Leave"), new NotificationActionData(() => left = true, L("Yes")), new NotificationActionData(null, L("No")));
         var shown = notifications.QueuePopup<ActionablePopUp, ActionablePopUpData>(data).GetAwaiter();
@@ -89,17 +93,21 @@ public class NotificationTests
         EngineLoop.RunUntil(() => shown.IsCompleted);
         Assert.Same(popUp, shown.GetResult());
         Assert.True(left);
-        Assert.Null(focus.CurrentFocusable);
+        Assert.False(focus.ContainsFocusable(popUp));
         EngineLoop.RunFrame();
         Assert.False(popUp);
 
-        // Escape closes the pop-up that holds focus, without its action.
+        // Its close button and Escape close the pop-up that holds focus, without its action.
         left = false;
         shown = notifications.QueuePopup<ActionablePopUp, ActionablePopUpData>(data).GetAwaiter();
         EngineLoop.RunFrame();
-        var cancel = ((TangleActions)Wiring.Get(c.Resolve<IInputSystem>(), "_tangleInputActions")).UI.Cancel;
-        cancel.Simulate(true);
+        Click(((ActionablePopUp)focus.CurrentFocusable).dismissButton);
         EngineLoop.RunUntil(() => shown.IsCompleted);
+        shown = notifications.QueuePopup<ActionablePopUp, ActionablePopUpData>(data).GetAwaiter();
+        EngineLoop.RunFrame();
+        var cancel = ((TangleActions)Wiring.Get(AppHarness.Get<IInputSystem>(), "_tangleInputActions")).UI.Cancel;
+        cancel.Simulate(true);
+        Assert.True(EngineLoop.RunUntil(() => shown.IsCompleted));
         Assert.False(left);
     }
 }

@@ -79,6 +79,9 @@ public class SettingsMenuTests
 
         var pro = Show<TangleProSettings>(4);
         Assert.Equal((true, false), (Field<GameObject>(pro, "proContainer").activeSelf, Field<GameObject>(pro, "freeContainer").activeSelf));
+
+        Click(Field<Button>(menu, "closeButton"));
+        Assert.False(menu.gameObject.activeSelf);
     }
 
     [Fact]

@@ -29,8 +29,17 @@ public class ServerSelectTests
         AppHarness.ChooseServer("Commons");
         Assert.Equal("1", online.text);
 
-        AppHarness.OpenSession("Commons");
-        Assert.Equal("Commons", AppHarness.Get<Session>().Context.ServerInfo.name);
+        // A display name typed into its field is kept and saved to the profile on joining.
+        var name = (TMP_InputField)Wiring.Get(view, "usernameInputField");
+        AppHarness.ClickAt(name);
+        name.TypeText("Alice B\n");
+        Assert.Equal("Alice B", name.text);
+        AppHarness.Click((Button)Wiring.Get(view, "joinServerButton"));
+        Frames.Until(() => AppHarness.View is SessionView, "the session opens");
+        var session = AppHarness.Get<Session>().Context;
+        Assert.Equal("Commons", session.ServerInfo.name);
+        var profile = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(session.User.authToken, session.ServerInfo.serverId, default));
+        Assert.Equal("Alice B", profile.data.DisplayName);
     }
 
     [Fact]

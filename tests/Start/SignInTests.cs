@@ -16,12 +16,20 @@ public class SignInTests
         AppHarness.Boot();
         var form = AppHarness.ViewContainer.Resolve<LoginForm>();
         var login = (Button)Wiring.Get(form, "loginButton");
-        ((TMP_InputField)Wiring.Get(form, "emailInput")).text = "alice@tangle.test";
-        AppHarness.Click(login);
+        // Each field is clicked and typed into.
+        void Type(string field, string text)
+        {
+            var input = (TMP_InputField)Wiring.Get(form, field);
+            AppHarness.ClickAt(input);
+            input.TypeText(text);
+            Assert.Equal(text, input.text);
+        }
+        Type("emailInput", "alice@tangle.test");
+        AppHarness.ClickAt(login);
         Frames.Until(() => !form.OnlyEmailFieldShown, "the email is checked and the password asked for");
-        ((TMP_InputField)Wiring.Get(form, "passwordInput")).text = "alice-pass-1";
+        Type("passwordInput", "alice-pass-1");
         ((Toggle)Wiring.Get(form, "rememberMeToggle")).isOn = true;
-        AppHarness.Click(login);
+        AppHarness.ClickAt(login);
         Frames.Until(() => AppHarness.View is ServerSelectView, "server select opens");
         var token = AppHarness.Get<IClient>().Context.User.authToken;
         Assert.Equal(token, AppHarness.Get<IPreferencesProvider>().Authentication.GetValue());

@@ -90,6 +90,18 @@ public static class AppHarness
     public static void Click(Component target) =>
         ((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
+    // A click with the stand-in mouse at the target, once the pointer reaches it there (nothing over it, the splash gone).
+    public static void ClickAt(Component target)
+    {
+        var hits = new List<RaycastResult>();
+        Frames.Until(() =>
+        {
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = ScreenSupport.ScreenOf(target) }, hits);
+            return hits.Count > 0 && hits[0].gameObject.transform.IsChildOf(target.transform);
+        }, "the pointer reaches " + target.name);
+        ScreenSupport.Click(target);
+    }
+
     public static void Await(UniTask task)
     {
         var awaiter = task.GetAwaiter();

@@ -23,6 +23,7 @@ namespace Tangle.Player
             "Fingies/Atlas_Fingies.png[Dropshadow]", "Hair/Atlas_Hair_01.png[Hair_01_Main]", "Icons/Category_Body.png", "Icons/Category_Clothes.png",
             "Apparel/Atlas_Apparel_01.png[Apparel_01_Scalable_Color]", "Apparel/Atlas_Apparel_01.png[Apparel_01_Arm1_Color]",
             "Apparel/Atlas_Apparel_01.png[Apparel_01_Arm2_Color]", "Eyebrows/Atlas_Eyebrow_03.png[Eyebrow_03]", "Eyes/Atlas_Eyes_01.png[Eyes_01_Iris]",
+            "Thumbnails/Head_01.png", "Thumbnails/Eyes_01.png", "Thumbnails/Hair_00.png", "Thumbnails/Hair_01.png", "Thumbnails/Apparel_01.png", "Thumbnails/Headwear_01.png",
         };
 
         public static void Register()

@@ -1,10 +1,13 @@
+using System.Linq;
 using Newtonsoft.Json;
 using Tangle;
+using Tangle.App.Unity;
 using Tangle.Avatar;
 using Tangle.Avatar.Unity;
 using Tangle.PersistentData;
 using Tangle.Player;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class AvatarTests
@@ -38,6 +41,27 @@ public class AvatarTests
         seen.MouthOpennessChanged += (_, value) => mouth = value;
         bob.Get<IAvatarStateProvider>().LocalAvatarState.SetMouthOpenness(0.8f);
         Frames.Until(() => mouth == 0.8f && seen.MouthOpenness == 0.8f, "bob's avatar talks on alice's screen");
+    }
+
+    [Fact]
+    public void AnItemChosenInTheCustomizationGridChangesTheLookAndSaveStoresIt()
+    {
+        AppHarness.Boot();
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1");
+        var ui = AppHarness.ViewContainer.Resolve<AvatarCustomizationUI>();
+        DataSelectionToggle[] hairstyles = null;
+        Frames.Until(() => (hairstyles = ui.GetComponentsInChildren<AvatarSubCategoryUI>().FirstOrDefault(s => s.SubCategory?.CategoryID == "Hairstyle")
+            ?.GetComponentsInChildren<DataSelectionToggle>()) is { Length: 2 }, "the grid lists both hairstyles");
+        AppHarness.ClickAt((Component)Wiring.Get(hairstyles[1], "toggle"));
+        var save = (Button)Wiring.Get(ui, "saveButton");
+        Frames.Until(() => save.interactable, "the look changes");
+        Assert.Equal(1, ui.Avatar.Customization.Data.Hair.CategoryID);
+
+        AppHarness.ClickAt(save);
+        Frames.Until(() => !save.interactable, "the look is saved");
+        var server = AppHarness.View is ServerSelectView view ? view.GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.isOn).Server : default;
+        var saved = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(AppHarness.Get<IClient>().Context.User.authToken, server.serverId, default));
+        Assert.Contains("Hair_01_Main", saved.data.AvatarData);
     }
 
     [Fact]

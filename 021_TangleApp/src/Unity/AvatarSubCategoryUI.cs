@@ -61,7 +61,7 @@ namespace Tangle.App.Unity
                 }
 
                 var divider = Instantiate(dividerSeed, dividerSeed.transform.parent);
-                if (divider.TryGetComponentInChildren<TMP_Text>(out var dividerText))
+                if (divider.TryGetComponentInChildren<TMP_Text>(out var dividerText, true))
                 {
                     dividerText.text = await _localization.GetLocalizedResult(LocalizedTableName.AvatarCustomization, groupName).GetLocalizedStringAsync();
                     divider.gameObject.SetActive(true);
@@ -75,7 +75,7 @@ namespace Tangle.App.Unity
                 }
 
                 var grid = Instantiate(gridSeed, gridSeed.transform.parent);
-                if (grid.TryGetComponentInChildren<DataSelectionToggle>(out var toggleSeed))
+                if (grid.TryGetComponentInChildren<DataSelectionToggle>(out var toggleSeed, true))
                 {
                     // The toggle inside the cloned grid serves only as a template and is hidden
                     // like the other seeds.

@@ -20,14 +20,26 @@ public class ServerSelectTests
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Nowhere");
         var view = (ServerSelectView)AppHarness.View;
         Assert.Equal(new[] { "Commons", "Workshop", "aj" }, AppHarness.Tiles);
+        // On a first start the first tile is chosen and its profile loads.
+        Assert.Equal(new[] { true, false, false }, view.GetComponentsInChildren<ServerSelectionToggleUI>().Select(t => t.isOn));
+        Frames.Until(() => ((Tangle.Unity.UI.Text.Text)Wiring.Get(view, "serverNameHeader")).text == "Commons", "the first tile's profile loads");
         var online = (TMP_Text)Wiring.Get(Wiring.Get(view, "userCountView"), "onlineUserCount");
         AppHarness.ChooseServer("Workshop");
         Assert.Equal("0", online.text);
         AppHarness.ChooseServer("Commons");
         Assert.Equal("1", online.text);
 
-        AppHarness.OpenSession("Commons");
-        Assert.Equal("Commons", AppHarness.Get<Session>().Context.ServerInfo.name);
+        // A display name typed into its field is kept and saved to the profile on joining.
+        var name = (TMP_InputField)Wiring.Get(view, "usernameInputField");
+        AppHarness.ClickAt(name);
+        name.TypeText("Alice B\n");
+        Assert.Equal("Alice B", name.text);
+        AppHarness.Click((Button)Wiring.Get(view, "joinServerButton"));
+        Frames.Until(() => AppHarness.View is SessionView, "the session opens");
+        var session = AppHarness.Get<Session>().Context;
+        Assert.Equal("Commons", session.ServerInfo.name);
+        var profile = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(session.User.authToken, session.ServerInfo.serverId, default));
+        Assert.Equal("Alice B", profile.data.DisplayName);
     }
 
     [Fact]

@@ -2,7 +2,7 @@
 // RealtimeLoadData_* each provider loads (the Realtime root prefab it instantiates into its feature
 // scene, and the app settings given to it), and blank art for every address the shipped avatar data
 // (025_TangleAvatarUnity/Addressables/*.json) or the avatar code's defaults name; the layers they leave
-// empty need none.
+// empty need none; and the confetti prefab the effects handler loads.
 using Normal.Realtime;
 using Tangle.Avatar.Unity;
 using Tangle.CommonRealtime;
@@ -45,6 +45,12 @@ namespace Tangle.Player
                 loadData.normalAppSettings = ScriptableObject.CreateInstance<NormcoreAppSettings>();
                 Resources.Register("RealtimeLoadData_" + feature, loadData);
             }
+
+            // FXHandler's confetti (no remote configuration names another): a blank burst that plays once.
+            var confetti = Prefab("ConfettiFX");
+            var burst = confetti.AddComponent<ParticleSystem>().main;
+            burst.loop = false;
+            Resources.Register("ConfettiFX", confetti);
 
             Addressables.Register("Body/Body_03.prefab", Prefab("Body_03"));
             Addressables.Register("Head/HeadShape_01.prefab", Prefab("HeadShape_01"));

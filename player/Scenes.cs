@@ -78,13 +78,15 @@ namespace Tangle.Player
                 var background = (RectTransform)((Component)Wiring.Get(world[0], "worldBackground")).transform;
                 var canvas = Canvas("Session");
                 Wiring.Child<SessionView>(canvas);
+                Wiring.Child<KnockToastController>(canvas);
                 Context(false, new MonoInstaller[] { root.gameObject.AddComponent<SessionViewInstaller>() }.Concat(world)
                     .Append(SessionScreen.Viewport(root, background)).Concat(SessionScreen.Build(canvas)).Append(UserPanels(canvas)).ToArray());
             });
         }
 
         // The user panels on the session canvas; a panel holds its video target, raised hand, heart generator,
-        // status line and voice wave image.
+        // status line, voice wave image, and its name (with the mute indicator) on the button that opens avatar
+        // customization, with its tooltip.
         static UserPanelSystemInstaller UserPanels(Transform canvas)
         {
             var installer = canvas.gameObject.AddComponent<UserPanelSystemInstaller>();
@@ -93,6 +95,9 @@ namespace Tangle.Player
             Wiring.Child<FingieUI>(panel.transform);
             Wiring.Child<UserHeartGenerator>(panel.transform);
             Wiring.Child<UserPanelStatus>(panel.transform);
+            var name = AppLayers.Clickable<Button>(panel.transform, nameof(UserPanelName)).gameObject;
+            AppLayers.Add<TooltipTarget>(name, ("localizedString", new UnityEngine.Localization.LocalizedString("Session", "changeAvatarTooltip")));
+            Wiring.Add<UserPanelName>(name);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
             Wiring.Set(installer, "prefab", panel);
             return installer;

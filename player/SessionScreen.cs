@@ -7,6 +7,7 @@
 using System.Linq;
 using Tangle.App.Unity;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using Zenject;
@@ -35,12 +36,70 @@ namespace Tangle.Player
             Tool<RoomToolItem>(tools.transform, canvas);
             Tool<SmartUrlToolItem>(tools.transform, canvas);
 
+            ControlBar(canvas);
+            Wiring.Child<AVStreamHandler>(canvas);
+            Cursors(canvas);
+
             var installer = AppLayers.Add<SessionScreenInstaller>(canvas.gameObject, ("navigationToolbar", navigation));
             var previews = Wiring.Add<ScreenshareMenuInstaller>(((Component)Wiring.Get(installer, "screenshareMenu")).gameObject);
             foreach (var root in new[] { canvas, ((Component)Wiring.Get(installer, "sessionDirectoryUserUIPrefab")).transform,
                 ((Component)Wiring.Get(installer, "sessionDirectoryRoomUIPrefab")).transform }) AppLayers.OwnTexts(root.gameObject);
             AppLayers.Localize(canvas.gameObject, "Session");
             return new MonoInstaller[] { installer, previews };
+        }
+
+        // The control bar along the bottom: the mic, camera, screen share, status and volume toggles, each with the
+        // animator it drives, then a toggle per device list that shows the list above it; the volume slider (shown by
+        // its toggle) and the status indicator sit above the bar.
+        static void ControlBar(Transform canvas)
+        {
+            var go = Wiring.Child<RectTransform>(canvas, nameof(Tangle.App.Unity.ControlBar)).gameObject;
+            AppLayers.Place(go.transform, 0.5f, 0.05f, 640, 60);
+            var buttons = Wiring.Child<HorizontalLayoutGroup>(go.transform, "Buttons");
+            ((RectTransform)buttons.transform).sizeDelta = new Vector2(640, 60);
+            Toggle Toggle(string name)
+            {
+                var toggle = AppLayers.Clickable<Toggle>(buttons.transform, name);
+                toggle.gameObject.AddComponent<Animator>();
+                return toggle;
+            }
+            var set = new (string, object)[] { ("audioMuteToggle", Toggle("Mic")), ("videoMuteToggle", Toggle("Camera")), ("screenShareToggle", Toggle("Screen share")),
+                ("userStatusToggle", Toggle("Status")), ("environmentalVolumeToggle", Toggle("Volume")) };
+            var menus = new[] { "videoOutput", "audioInput", "audioOutput" }.Select((name, i) => (name, (object)DeviceMenu(go.transform, Toggle(name + " devices"), i))).ToArray();
+            var slider = AppLayers.Add<EnvironmentalVolumeSlider>(Wiring.Child<RectTransform>(go.transform, "Volume slider").gameObject,
+                ("volumeSlider", AppLayers.Clickable<Slider>(go.transform, "Slider")));
+            AppLayers.Place(slider.VolumeSlider, 0.6f, 3f, 200, 30);
+            slider.VolumeSlider.gameObject.SetActive(false);
+            AppLayers.Add<ControlBar>(go, set.Concat(menus).Append(("environmentalVolumeSlider", slider)).ToArray());
+        }
+
+        // A device list: its rows (copies of an inactive seed toggle, the group's first active toggle the choice)
+        // stack in its container; the toggle in the bar shows and hides it.
+        static DeviceSelectionSubmenu DeviceMenu(Transform bar, Toggle opener, int index)
+        {
+            var menu = Wiring.Child<ToggleGroup>(bar, opener.name);
+            AppLayers.Place(menu, 0.6f + index * 0.15f, 3f, 240, 120);
+            var rows = Wiring.Child<VerticalLayoutGroup>(menu.transform, "Devices");
+            ((RectTransform)rows.transform).sizeDelta = new Vector2(240, 120);
+            var seed = AppLayers.Clickable<Toggle>(menu.transform, "Device");
+            Wiring.Add<DeviceSelectionItem>(seed.gameObject);
+            seed.gameObject.SetActive(false);
+            var submenu = AppLayers.Add<DeviceSelectionSubmenu>(menu.gameObject, ("deviceSelectionSeed", seed.GetComponent<DeviceSelectionItem>()), ("deviceContainer", rows.transform));
+            opener.onValueChanged.AddPersistentListener((UnityAction<bool>)menu.gameObject.SetActive);
+            menu.gameObject.SetActive(false);
+            return submenu;
+        }
+
+        // The shared cursors over the screen: a cursor copied from the prefab per user shows their name on a
+        // background and the pointer's fill and outline, in the colour of their room.
+        static void Cursors(Transform canvas)
+        {
+            var cursor = Wiring.Prefab<SharedCursor>(nameof(SharedCursor));
+            var ui = Wiring.Child<RectTransform>(cursor.transform, "UI");
+            AppLayers.Add<CursorUI>(cursor.gameObject, ("uiContainer", ui.gameObject), ("cursorFillGraphic", Wiring.Child<Image>(ui, "Fill")),
+                ("cursorOutlineGraphic", Wiring.Child<Image>(ui, "Outline")), ("usernameBackground", Wiring.Child<Image>(ui, "Name")), ("username", Wiring.Child<TMPro.TextMeshProUGUI>(ui, "Username")));
+            foreach (var graphic in cursor.GetComponentsInChildren<Graphic>(true)) graphic.raycastTarget = false;
+            AppLayers.Add<SharedCursorSystem>(Wiring.Child<RectTransform>(canvas, nameof(SharedCursorSystem)).gameObject, ("sharedCursorPrefab", cursor));
         }
 
         // A palette tool: its toggle and animator on it, its icon dragged across the whole canvas, its tooltip
@@ -66,6 +125,7 @@ namespace Tangle.Player
             if (!background.GetComponent<Graphic>()) background.gameObject.AddComponent<Image>();
             AppLayers.Add<BackgroundContextMenuItems>(background.gameObject);
             AppLayers.Localize(background.gameObject, "Session");
+            AppLayers.Add<FocusOnRoomChange>(go);
             var system = AppLayers.Add<ViewportSystem>(go, ("viewport", AppLayers.Add<Viewport>(go)));
             return AppLayers.Add<ViewportInstaller>(go, ("viewportSystem", system), ("pan", AppLayers.Add<Pan>(go, ("worldRoot", background), ("worldBackground", background))),
                 ("zoom", AppLayers.Add<Zoom>(go, ("worldRoot", background))), ("focus", AppLayers.Add<Focus>(go)));

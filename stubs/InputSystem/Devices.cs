@@ -2,7 +2,8 @@
 // position, scroll and button controls. Nothing reads a real mouse: the stand-in hook
 // `control.Simulate(value)` (and Mouse.WarpCursorPosition) sets a control's value as the device would,
 // and every enabled action bound to that control ("<Mouse>/leftButton", "<Pointer>/position", ...)
-// reacts at once. Scroll is a delta: it returns to zero at the end of the frame that sees it.
+// reacts at once. Scroll is a delta: it returns to zero at the end of the frame that sees it. The mouse is the
+// one the legacy Input reads too: its position is Input.mousePosition.
 using System;
 using UnityEngine.InputSystem.Controls;
 
@@ -106,6 +107,7 @@ namespace UnityEngine.InputSystem.Controls
 
         public override void Simulate(Vector2 value)
         {
+            if (device is Mouse mouse && this == mouse.position) Input.SetMousePosition(value);
             base.Simulate(value);
             if (m_ResetEachFrame && value != Vector2.zero)
                 EngineLoop.Register(EnginePhase.LastTimeUpdate, () => { if (ReadValue() != Vector2.zero) base.Simulate(Vector2.zero); return false; });

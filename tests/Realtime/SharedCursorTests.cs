@@ -1,35 +1,51 @@
+using System.Collections;
 using Moq;
 using Tangle;
+using Tangle.App;
 using Tangle.App.Services.AudioFX;
+using Tangle.App.Unity;
+using Tangle.Player;
+using Tangle.Unity;
 using TangleDarkRiftCommon;
+using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using Zenject;
 
 public class SharedCursorTests
 {
+    // Job 14 in the player's session (alice) with bob as a second client: bob's cursor is drawn by alice's
+    // SharedCursorSystem where he puts it, hides and leaves with him; alice's mouse moves her cursor for bob.
     [Theory]
     [InlineData(NetworkFlavour.Normcore)]
     [InlineData(NetworkFlavour.DarkRift)]
-    public void SecondClientsCursorAppearsMovesHidesAndLeaves(NetworkFlavour flavour)
+    public void ASecondUsersCursorIsDrawnFollowsHidesAndLeavesAndTheLocalMouseReachesThem(NetworkFlavour flavour)
     {
-        RealtimeClient.Reset(flavour);
-        var alice = RealtimeClient.Join("alice", flavour);
+        AppHarness.Boot(false, ("networkflavour", flavour.ToString()), ("matchmakerserveruri", $"tcp://127.0.0.1:{RealtimeClient.MatchmakerPort}"));
+        var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        Assert.Equal(flavour, alice.Resolve<TangleEnvironmentSettings>().NetworkFlavour);
         var bob = RealtimeClient.Join("bob", flavour);
-        var cursors = alice.Get<ICursorStatesProvider>();
-        ICursorState Bobs() => cursors.CursorStates.TryGetValue(bob.User.userId, out var state) ? state : null;
+        var drawn = (IDictionary)Wiring.Get(AppHarness.InView<SharedCursorSystem>(), "_cursors");
+        var bobs = bob.Get<ICursorStatesProvider>().LocalCursorState;
+        SharedCursor Bobs() => drawn.Contains(bobs.TangleSessionId) ? (SharedCursor)drawn[bobs.TangleSessionId] : null;
         Frames.Until(() => Bobs() != null, "bob's cursor appears");
+        var shown = (GameObject)Wiring.Get(Bobs().GetComponent<CursorUI>(), "uiContainer");
 
-        var local = bob.Get<ICursorStatesProvider>().LocalCursorState;
-        local.Position = new Float3(10, 20);
-        local.IsVisible = true;
-        Frames.Until(() => Bobs().IsVisible && Bobs().Position.Y == 20, "shown where bob put it");
-        local.Position = new Float3(30, 40);
-        Frames.Until(() => Bobs().Position.X == 30, "moves");
-        local.IsVisible = false;
-        Frames.Until(() => !Bobs().IsVisible, "hides");
+        bobs.Position = new Float3(100, 50);
+        bobs.IsVisible = true;
+        Frames.Until(() => shown.activeSelf && Vector2.Distance(Bobs().transform.position, Camera.main.WorldToScreenPoint(new Vector3(100, 50))) < 1, "drawn where bob put it");
+        bobs.IsVisible = false;
+        Frames.Until(() => !shown.activeSelf, "hides");
+
+        var cursors = bob.Get<ICursorStatesProvider>();
+        var alices = alice.Resolve<ICursorStatesProvider>().LocalCursorState;
+        AppHarness.Click((UnityEngine.UI.Toggle)Wiring.Get(alice.Resolve<INavigationToolbar>(), "cursorToggle"));
+        Mouse.current.position.Simulate(new Vector2(700, 400));
+        Frames.Until(() => cursors.CursorStates.TryGetValue(alices.TangleUserId, out var seen) && seen.IsVisible
+            && Vector2.Distance(seen.Position.AsVector3(), Camera.main.ScreenToWorldPoint(new Vector3(700, 400))) < 1, "bob sees alice's cursor at her mouse");
 
         bob.Leave();
-        Frames.Until(() => Bobs() == null, "leaves with bob");
+        Frames.Until(() => !Bobs(), "leaves with bob");
     }
 
     [Fact]

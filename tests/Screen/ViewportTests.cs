@@ -21,28 +21,45 @@ public class ViewportTests
 
     static T Bar<T>(string field) => (T)Wiring.Get(SessionScene.Resolve<INavigationToolbar>(), field);
 
+    static RectTransform Room(uint id) => (RectTransform)SessionScene.Resolve<EntityGroup>().OfType<RoomEntity>().Single(r => r.Bit.bitId == id).transform;
+
+    static bool Framed(RectTransform room) => RectTransformUtility.RectangleContainsScreenPoint(room, new Vector2(960, 540), Camera.main);
+
     [Fact]
-    public void PanZoomFitAndMoveModeChangeTheView()
+    public void PanZoomFitAndMoveModeChangeTheViewWhichFramesTheUsersRoomAtStartAndOnEachChange()
     {
         Launch();
         OpenSession();
+        var rooms = SessionScene.Resolve<RoomOperations>();
+        var lobby = Room(rooms.GetLocalUserHomeroomOrLobby().bitId);
+        Assert.True(Framed(lobby)); // the session opens on the user's room, here the lobby
+
+        var start = Center;
+        var scale = 2 * Camera.main.orthographicSize / Screen.height;
         Drag(At, At + new Vector2(200, 100), Mouse.current.rightButton); // the world follows the pointer
-        Until(() => Vector2.Distance(Center, new Vector2(-200, -100)) < 0.5f, "a right-button drag pans");
+        Until(() => Vector2.Distance(Center, start - new Vector2(200, 100) * scale) < 0.5f, "a right-button drag pans");
         Assert.Empty(Object.FindObjectsOfType<ContextMenuItemUI>()); // and, a drag, opens no context menu
 
+        var size = Camera.main.orthographicSize;
         Point(At);
         Mouse.current.scroll.Simulate(new Vector2(0, 1));
-        Until(() => Camera.main.orthographicSize < 540 / 1.1f + 0.5f, "a scroll zooms in");
+        Until(() => Camera.main.orthographicSize < size / 1.1f + 0.5f, "a scroll zooms in");
 
         Click(Bar<Toggle>("moveModeToggle"));
         Assert.True(SessionScene.Resolve<ViewportSystem>().MoveMode);
         var before = Center;
+        scale = 2 * Camera.main.orthographicSize / Screen.height;
         Drag(At, At + new Vector2(-100, 0), Mouse.current.leftButton);
-        Until(() => Center.x > before.x + 50, "in move mode a left drag pans");
+        Until(() => Center.x > before.x + 50 * scale, "in move mode a left drag pans");
 
         Click(Bar<Button>("fitToViewButton")); // no selection: the whole session, here the local user's room
-        var room = (RectTransform)SessionScene.Resolve<EntityGroup>().OfType<RoomEntity>().Single().transform;
-        Until(() => RectTransformUtility.RectangleContainsScreenPoint(room, new Vector2(960, 540), Camera.main), "fit brings the room to the middle");
+        Until(() => Framed(lobby), "fit brings the room to the middle");
+
+        var own = (RoomEntity)AppSupport.Wait(SessionScene.Resolve<RoomFactory>().Create(new Float3(4000, 0, 0), default)); // her home room
+        Click(Bar<Button>("returnHomeButton"));
+        Until(() => Framed((RectTransform)own.transform) && !Framed(lobby), "the view follows the user home");
+        rooms.TryJoinRoom(lobby.GetComponent<RoomEntity>().Bit.bitId, default);
+        Until(() => Framed(lobby), "and into another room");
     }
 
     [Fact]

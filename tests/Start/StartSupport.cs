@@ -31,13 +31,16 @@ public static class AppHarness
     public static IView View { get; private set; }
     // The container of the scene holding the current view (Login, Server Select or Session).
     public static DiContainer ViewContainer => ((Component)View).gameObject.scene.FindObjectOfTypeInScene<SceneContext>().Container;
+    // An object of the current view's scene (its prefabs' copies included).
+    public static T InView<T>() => ((Component)View).gameObject.scene.FindObjectOfTypeInScene<T>(true);
     // The server tiles Server Select lists.
     public static string[] Tiles => View is ServerSelectView view ? view.GetComponentsInChildren<ServerSelectionToggleUI>().Select(t => t.Server.name).ToArray() : new string[0];
     public static IEnumerable<string> Toasts => ((Component)Get<INotificationService>()).GetComponentsInChildren<Toast>().Select(t => t.message.text);
 
     // Launches the program on a reset backend with a new persistent data folder (or, restarting, the same
-    // backend and folder), without running a frame.
-    public static void Launch(bool restart = false)
+    // backend and folder), without running a frame; services are values of the remote configuration changed
+    // from the shipped ones.
+    public static void Launch(bool restart = false, params (string key, string value)[] services)
     {
         if (!restart)
         {
@@ -45,13 +48,35 @@ public static class AppHarness
             s_DataFolder = Path.Combine(Path.GetTempPath(), "tangle-start", Guid.NewGuid().ToString("N"));
         }
         Program.Launch(new[] { "--persistentdatapath", s_DataFolder });
+        if (services.Length > 0) Serve(services);
+    }
+
+    // The shipped data with these services' values, served where the app loads its remote configuration; a
+    // matchmaker it names is started as the program's --matchmakerserveruri starts one.
+    static void Serve((string key, string value)[] services)
+    {
+        var data = Path.Combine(s_DataFolder, "data");
+        foreach (var file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(data, Path.GetRelativePath(Application.streamingAssetsPath, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "ServicesConfig.json")));
+        foreach (var (key, value) in services)
+        {
+            config[key] = value;
+            if (key == "matchmakerserveruri") DarkRift.Matchmaker.MatchmakerServer.Start(new Uri(value).Port);
+        }
+        File.WriteAllText(Path.Combine(data, "ServicesConfig.json"), config.ToString());
+        UnityEngine.Networking.UnityWebRequest.HostOverrides["downloads.example"] = DataServer.Start(data);
     }
 
     // Launches and runs frames until AppLoader has opened the first view (the test host's command line has
     // no --login); returns the App scene's container.
-    public static DiContainer Boot(bool restart = false)
+    public static DiContainer Boot(bool restart = false, params (string key, string value)[] services)
     {
-        Launch(restart);
+        Launch(restart, services);
         View = null;
         Frames.Until(() => SceneManager.GetSceneByName("App").isLoaded, "the App scene loads");
         Get<IAppViewController>().ViewOpened += view => View = view;

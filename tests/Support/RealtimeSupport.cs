@@ -46,13 +46,16 @@ public sealed class RealtimeClient
 
     public static RealtimeClient Join(string name, NetworkFlavour flavour = NetworkFlavour.Normcore) => Create(name, flavour).Connect();
 
-    // Signed in, its session not yet connected.
-    public static RealtimeClient Create(string name, NetworkFlavour flavour = NetworkFlavour.Normcore)
+    // Signed in, its session not yet connected; with an "av" service, with the voice and video connection the
+    // app binds for it (AVInstaller's engine and devices), as a second app would.
+    public static RealtimeClient Create(string name, NetworkFlavour flavour = NetworkFlavour.Normcore, string av = null)
     {
         var client = new RealtimeClient();
         var settings = client.Settings = new TangleEnvironmentSettings(EnvironmentType.Development, flavour, AbsurdServerUris.Development, new Uri($"tcp://127.0.0.1:{MatchmakerPort}"));
         var c = client.Container;
-        c.Bind<IRemoteConfiguration>().FromInstance(Mock.Of<IRemoteConfiguration>(r => r.AppAttributes == new AppAttributes { ServicesConfig = new() }));
+        var services = new System.Collections.Generic.Dictionary<string, string>();
+        if (av != null) services["av"] = av;
+        c.Bind<IRemoteConfiguration>().FromInstance(Mock.Of<IRemoteConfiguration>(r => r.AppAttributes == new AppAttributes { ServicesConfig = services }));
         c.BindInstance(settings);
         c.BindInterfacesTo<UnityLoggerWrapper>().FromInstance(new UnityLoggerWrapper(null));
         c.BindInterfacesTo<TangleBackendProvider>().AsSingle();
@@ -60,7 +63,8 @@ public sealed class RealtimeClient
         c.Install<PreferencesInstaller>();
         c.Install<UnityClientInstaller>();
         // As for the app's own second client (Puppet): no voice and video connection.
-        c.UnbindInterfacesTo<AgoraStreamingConnection>();
+        if (av == null) c.UnbindInterfacesTo<AgoraStreamingConnection>();
+        else c.Install<AVInstaller>();
         c.ResolveRoots();
         client.User = Await(AbsurdServer.Login(settings.AbsurdServerUri, $"{name}@tangle.test", name == "alice" ? "alice-pass-1" : "bob-pass-2"));
         var memberships = Await(client.Get<ITangleBackendProvider>().GetAllOwnMemberships(client.User.authToken, default));

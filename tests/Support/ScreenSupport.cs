@@ -1,8 +1,6 @@
 // The app as the screen jobs (20-22) meet it: the program started (its App scene with the menus of
-// player/AppLayers) and alice signed in, then on demand server select, or the "Commons" session connected with
-// a Session scene under the App scene's container as LoadSession loads one: the world (player/SessionWorld), the
-// viewport and the screen (player/SessionScreen) with SessionViewInstaller, set up as the session view sets them
-// up (its user panels aside).
+// player/AppLayers) and alice signed in, then on demand server select, or the "Commons" session opened in the
+// player's Session scene as server select opens it.
 // Input goes through the stand-in mouse and keys and the scene's UI input module.
 using System;
 using System.IO;
@@ -29,23 +27,13 @@ static class ScreenSupport
 {
     public static User User;
     public static DiContainer AppScene => Context("App").Container;
-    public static DiContainer SessionScene => Context("Screen session").Container;
+    public static DiContainer SessionScene => Context("Session").Container;
     public static IAppViewController Views => AppScene.Resolve<IAppViewController>();
 
     public static void Launch()
     {
         AbsurdServer.Store(AbsurdServerUris.Development).Reset();
         Program.Launch(new[] { "--persistentdatapath", Path.Combine(Path.GetTempPath(), "tangle-tests", Guid.NewGuid().ToString("N")) });
-        SceneManager.RegisterScene("Screen session", _ =>
-        {
-            var root = new GameObject("Session", typeof(RectTransform)).transform;
-            var installers = Tangle.Player.SessionWorld.Build(root);
-            var background = (RectTransform)((Component)Wiring.Get(installers[0], "worldBackground")).transform;
-            var context = root.gameObject.AddComponent<SceneContext>();
-            context.AutoRun = false;
-            context.Installers = installers.Append(SessionScreen.Viewport(root, background)).Concat(SessionScreen.Build(Scenes.Canvas("Session")))
-                .Append(Wiring.Add<SessionViewInstaller>(root.gameObject));
-        });
         Until(() => SceneManager.GetSceneByName("App").IsValid() && Views.CurrentView is LoginView, "login opens");
         var login = AppScene.Resolve<ITangleBackendProvider>().Login("alice@tangle.test", "alice-pass-1", default);
         Until(() => login.IsCompleted, "alice signs in");
@@ -59,31 +47,14 @@ static class ScreenSupport
         Assert.IsAssignableFrom<IServerSelectView>(Views.CurrentView);
     }
 
+    // Opens the "Commons" session as server select does (LoadSession: the client, the session, the player's
+    // Session scene), until the session view has focus.
     public static void OpenSession()
     {
-        var settings = AppScene.Resolve<TangleEnvironmentSettings>();
-        var client = AppScene.Resolve<IClient>().Connect(new ClientContext(User, settings), default); // as server select has it
-        Until(() => client.IsCompleted, "the client connects");
         var memberships = AppScene.Resolve<ITangleBackendProvider>().GetAllOwnMemberships(User.authToken, default);
         Until(() => memberships.IsCompleted, "memberships load");
-        var server = memberships.Result.Select(m => m.ExtractServerInfo()).First(s => s.name == "Commons");
-        var context = new SessionContext(User, server, settings, Guid.NewGuid());
-        var session = AppScene.Resolve<Session>().Connect(context, default);
-        Until(() => session.IsCompleted, "the session connects");
-        Assert.True(session.Result.IsT0, session.Result.Value?.ToString());
-        SceneContext.ParentContainers = new[] { AppScene };
-        SceneContext.ExtraBindingsInstallMethod = c =>
-        {
-            c.BindInstance(User);
-            c.BindInstance(server);
-            c.Bind<Guid>().FromInstance(context.SessionId);
-            c.Bind<SessionContext>().AsSingle();
-        };
-        SceneManager.LoadScene("Screen session", LoadSceneMode.Additive);
-        Context("Screen session").Run();
-        AppSupport.Wait(SessionScene.Resolve<EntitySystem>().Setup(default));
-        AppScene.Resolve<IFocusManager>().GetInputFocus(SessionScene.Resolve<SessionFocusable>());
-        EngineLoop.RunFrames(2);
+        AppSupport.Wait(Views.LoadSession(User, memberships.Result.Select(m => m.ExtractServerInfo()).First(s => s.name == "Commons"), default));
+        Until(() => AppScene.Resolve<IFocusManager>().CurrentFocusable is SessionFocusable, "the session view takes focus");
     }
 
     static SceneContext Context(string scene) =>

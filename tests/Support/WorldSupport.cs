@@ -1,7 +1,7 @@
-// Clients for the world jobs (8-13, 29): per client, the App scene's container as TangleInstaller fills it
+// Clients for the world jobs (8-11, 13, 29): per client, the App scene's container as TangleInstaller fills it
 // (UnityClientInstaller with the session services, input, preferences, notifications, sound, texture cache),
 // signed in on the stand-in backend with its session connected to "Commons", then the Session scene's world
-// (player/SessionWorld, the viewport, a knock toast controller) loaded under it as LoadSession loads its view
+// (player/SessionWorld, the viewport) loaded under it as LoadSession loads its view
 // and set up as SessionView.Load sets it up. Two clients share the backend (a loopback store, so it serves
 // uploaded files) and the stand-in rooms.
 using System;
@@ -92,7 +92,6 @@ public sealed class WorldClient
             var root = new GameObject("Session", typeof(RectTransform)).transform;
             var viewport = Wiring.Add<ViewportInstaller>(root.gameObject);
             Wiring.Set(Wiring.Get(Wiring.Get(viewport, "viewportSystem"), "viewport"), "camera", Camera.main);
-            Wiring.Child<KnockToastController>(root);
             root.gameObject.AddComponent<SceneContext>().AutoRun = false;
             root.GetComponent<SceneContext>().Installers = Tangle.Player.SessionWorld.Build(root).Append(viewport);
         });

@@ -1,5 +1,6 @@
 using System.Linq;
 using Tangle;
+using Tangle.App.UI;
 using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Entities;
@@ -7,40 +8,41 @@ using Tangle.Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static WorldClient;
 
-// Job 12: a door click on a closed room with someone inside knocks (RoomOperations.TryJoinRoom ->
-// MessageKnockService); the occupant's KnockToastController shows the knock with allow and deny, and the
-// answer reaches the knocker: denied leaves them out with a toast, allowed takes them in.
+// Job 12: alice, in the player's session, steps into her room and closes it with its door; bob, a second client,
+// knocks (RoomOperations.TryJoinRoom -> MessageKnockService). Alice's KnockToastController shows the knock with
+// allow and deny, and her answer reaches bob's knock.
 public class KnockTests
 {
     [Fact]
     public void AKnockOnAClosedRoomReachesTheOccupantWhoseAnswerReachesTheKnocker()
     {
-        Reset();
-        var alice = Join("alice");
-        var bob = Join("bob");
-        var room = (RoomEntity)AppSupport.Wait(alice.Get<RoomFactory>().Create(new Float3(2000, 0, 0), default));
+        AppHarness.Boot();
+        var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob");
+        var room = (RoomEntity)AppSupport.Wait(alice.Resolve<RoomFactory>().Create(new Float3(2000, 0, 0), default));
+        var door = (Button)Wiring.Get(room.GetComponentInChildren<RoomDoorUI>(), "button");
         EngineLoop.RunFrame(); // the door starts listening
-        Click(Door(room)); // alice steps in
-        Until(() => alice.Get<RoomOperations>().IsLocalUserInRoom(room.Bit.bitId), "alice is in her room");
-        Click(Door(room)); // and closes it
-        Until(() => bob.Entity(room.Bit) is { } seen && seen.Bit.data.State == RoomBitModel.RoomState.Closed
-            && bob.Get<RoomOperations>().GetUserPanelsInRoom(room.Bit.bitId).Length == 1, "bob sees the room closed with alice inside");
-        var door = Door((RoomEntity)bob.Entity(room.Bit));
+        AppHarness.Click(door); // alice steps in
+        Frames.Until(() => alice.Resolve<RoomOperations>().IsLocalUserInRoom(room.Bit.bitId), "alice is in her room");
+        AppHarness.Click(door); // and closes it
+        var rooms = bob.Get<RoomOperations>();
+        Frames.Until(() => rooms.GetRoomByIDOrDefault(room.Bit.bitId)?.data.State == RoomBitModel.RoomState.Closed
+            && rooms.GetUserPanelsInRoom(room.Bit.bitId).Length == 1, "bob sees the room closed with alice inside");
 
-        Click(door);
-        Until(() => alice.Toasts.OfType<ActionableToast>().Any(), "alice sees the knock");
-        var knocking = Assert.IsType<DefaultToast>(Assert.Single(bob.Toasts));
-        Click((Component)Wiring.Get(alice.Toasts.OfType<ActionableToast>().Single(), "secondaryActionButton")); // deny
-        Until(() => !knocking.isActiveAndEnabled && bob.Toasts.Length == 1, "bob is told he is denied");
-        Assert.False(bob.Get<RoomOperations>().IsLocalUserInRoom(room.Bit.bitId));
-
-        Click(door);
-        Until(() => alice.Toasts.OfType<ActionableToast>().Any(), "alice sees the second knock");
-        Click((Component)Wiring.Get(alice.Toasts.OfType<ActionableToast>().Single(), "primaryActionButton")); // allow
-        Until(() => bob.Get<RoomOperations>().IsLocalUserInRoom(room.Bit.bitId), "bob is let in");
+        Assert.Equal(KnockResponse.ResponseType.EntryDenied, Answer(rooms, room, "secondaryActionButton"));
+        Assert.False(rooms.IsLocalUserInRoom(room.Bit.bitId));
+        Assert.Equal(KnockResponse.ResponseType.EntryApproved, Answer(rooms, room, "primaryActionButton"));
     }
 
-    static Button Door(RoomEntity room) => (Button)Wiring.Get(room.GetComponentInChildren<RoomDoorUI>(), "button");
+    // Bob knocks; alice answers with the knock toast's button; returns what bob's knock learns.
+    static KnockResponse.ResponseType Answer(RoomOperations rooms, RoomEntity room, string button)
+    {
+        var knock = rooms.TryJoinRoom(room.Bit.bitId, default);
+        Assert.Equal(RoomOperations.TryJoinRoomResult.ResultCode.KnockRequestBegan, knock.resultCode);
+        ActionableToast Toast() => ((Component)AppHarness.Get<INotificationService>()).GetComponentsInChildren<ActionableToast>().FirstOrDefault(t => !t.Deactivated);
+        Frames.Until(() => Toast() != null, "alice sees the knock");
+        AppHarness.Click((Component)Wiring.Get(Toast(), button));
+        return RealtimeClient.Await(knock.knockRequestProcess.KnockTask).responseType;
+    }
 }

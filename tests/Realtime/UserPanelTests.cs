@@ -1,56 +1,58 @@
+using System.Collections.Generic;
 using System.Linq;
-using Moq;
 using Tangle;
-using Tangle.App;
 using Tangle.App.Unity;
 using Tangle.Player;
+using TMPro;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
+// Job 15 in the player's session (alice) with bob as a second client: alice's UserPanelUISystem shows bob's panel
+// with his name and mute indicator, his room, status and fingies; the directory lists both; alice's mic, from the
+// control bar and its shortcut, reaches her panel and bob.
 public class UserPanelTests
 {
-    // A client's session directory, with the row factories SessionScreenInstaller binds.
-    static SessionDirectory Directory(RealtimeClient client)
-    {
-        var screen = new DiContainer(new[] { client.Container });
-        screen.Bind<IAvatarIcons>().FromInstance(Mock.Of<IAvatarIcons>());
-        screen.Bind<Focus>().FromInstance(null);
-        var templates = new GameObject("Row templates");
-        templates.SetActive(false);
-        screen.BindFactory<SessionDirectoryUserUI, SessionDirectoryUserUI.Factory>().FromComponentInNewPrefab(Wiring.Child<SessionDirectoryUserUI>(templates.transform));
-        screen.BindFactory<SessionDirectoryRoomUI, SessionDirectoryRoomUI.Factory>().FromComponentInNewPrefab(Wiring.Child<SessionDirectoryRoomUI>(templates.transform));
-        var directory = Wiring.Add<SessionDirectory>(new GameObject("Session directory", typeof(RectTransform)));
-        screen.BindInstance(directory);
-        screen.Inject(directory.GetComponentInChildren<SessionDirectoryUISpawner>());
-        screen.Inject(directory);
-        return directory;
-    }
-
     [Fact]
-    public void PanelChangeReachesTheOtherClientAndTheDirectoryListsBoth()
+    public void PanelsShowEachUsersStateTheDirectoryListsThemAndTheMicToggleReachesTheLocalPanel()
     {
-        RealtimeClient.Reset(avatarData: true);
-        var alice = RealtimeClient.Join("alice");
+        AppHarness.Boot();
+        var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var bob = RealtimeClient.Join("bob");
-        var panels = alice.Get<IUserPanelStateProvider>();
-        Frames.Until(() => panels.UserPanelStates.ContainsKey(bob.User.userId), "bob's panel appears");
-        var directory = Directory(alice);
+        var panels = (IDictionary<uint, UserPanelUI>)Wiring.Get(AppHarness.InView<UserPanelUISystem>(), "_userUIPanels");
+        Frames.Until(() => panels.ContainsKey(bob.User.userId), "bob's panel shows");
+        var name = panels[bob.User.userId].GetComponentInChildren<UserPanelName>();
+        var muted = (GameObject)Wiring.Get(name, "muteIndicator");
+        Frames.Until(() => ((TMP_Text)Wiring.Get(name, "nameLabel")).text == "Bob Baker" && muted.activeSelf, "with his name, muted");
+        var directory = alice.Resolve<SessionDirectory>();
         Frames.Until(() => directory.UserUIs.Count == 2, "the directory lists both users");
         var bobsRow = directory.UserUIs.Values.Single(row => row.UserId == bob.User.userId);
-        var muted = (GameObject)Wiring.Get(bobsRow, "muteIndicator");
-        Assert.True(muted.activeSelf);
+        Assert.True(((GameObject)Wiring.Get(bobsRow, "muteIndicator")).activeSelf);
 
         var local = bob.Get<IUserPanelStateProvider>().LocalUserPanel;
         local.SetMic(true);
         local.SetUserStatus("focusing");
         local.SetFingieState(0.5f);
         local.SetOverlayState(IUserPanelState.PanelOverlayState.NiceTowne);
-        var seen = panels.UserPanelStates[bob.User.userId];
+        var seen = alice.Resolve<IUserPanelStateProvider>().UserPanelStates[bob.User.userId];
         Frames.Until(() => seen.UserStatus == "focusing" && seen.FingieState == 0.5f && seen.OverlayState == IUserPanelState.PanelOverlayState.NiceTowne, "bob's panel follows");
         Assert.False(muted.activeSelf);
+        Assert.False(((GameObject)Wiring.Get(bobsRow, "muteIndicator")).activeSelf);
+
+        var mic = (UnityEngine.UI.Toggle)Wiring.Get(AppHarness.InView<ControlBar>(), "audioMuteToggle");
+        var alices = bob.Get<IUserPanelStateProvider>().UserPanelStates[alice.Resolve<SessionContext>().User.userId];
+        AppHarness.Click(mic);
+        Frames.Until(() => alices.IsMicOn, "alice's mic, on from the bar, reaches bob");
+        ScreenSupport.Press(ScreenSupport.Actions.Session.ToggleMic);
+        Frames.Until(() => !alices.IsMicOn && !mic.isOn, "and off with its shortcut");
+
+        // Only her own name is the button that opens avatar customization, with its tooltip.
+        foreach (var (id, own) in new[] { (alice.Resolve<SessionContext>().User.userId, true), (bob.User.userId, false) })
+        {
+            var panelName = panels[id].GetComponentInChildren<UserPanelName>();
+            Assert.Equal((own, own), (((Behaviour)Wiring.Get(panelName, "button")).enabled, ((Behaviour)Wiring.Get(panelName, "changeAvatarTooltip")).enabled));
+        }
 
         bob.Leave();
-        Frames.Until(() => directory.UserUIs.Count == 1 && !panels.UserPanelStates.ContainsKey(bob.User.userId), "bob's panel and row go");
+        Frames.Until(() => directory.UserUIs.Count == 1 && !panels.ContainsKey(bob.User.userId), "bob's panel and row go");
     }
 }

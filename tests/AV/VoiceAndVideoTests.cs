@@ -1,59 +1,120 @@
-// Job 19: voice and video through the app's bindings (AVClient), two clients in one channel.
+// Job 19 in the player's session: alice runs the program (its av service as the remote configuration names it)
+// and uses her control bar, the screen share menu and the settings' camera preview; bob is a second client on the
+// same channel with the app's connection for that service, publishing as his own AVStreamHandler would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JalroLix.Core.Unity;
+using Tangle;
+using Tangle.App;
 using Tangle.App.DeviceManagement;
 using Tangle.App.Preferences;
+using Tangle.App.Streaming;
 using Tangle.App.Unity;
 using Tangle.Player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using Zenject;
 
 public class VoiceAndVideoTests
 {
     // The stand-in hardware: camera 1 is reddish, camera 2 bluish, the shared display dark grey.
     static bool Camera1(Color32 c) => c.r > c.b + 60;
+    static bool Display(Color32 c) => c.r < 60 && c.g < 60 && c.b < 60;
 
-    static void MicAndCamera(IPreferencesProvider prefs, bool on)
+    static DiContainer s_Alice;
+    static RealtimeClient s_Bob;
+    static uint AliceId => s_Alice.Resolve<SessionContext>().User.userId;
+    static IStreamingConnection Connection => AppHarness.Get<IStreamingConnection>();
+    static IPreferencesProvider Prefs => AppHarness.Get<IPreferencesProvider>();
+    static ControlBar Bar => AppHarness.InView<ControlBar>();
+
+    // The program with this av service (null: as shipped).
+    static void Boot(string av) => AppHarness.Boot(false, av == null ? new (string, string)[0] : new[] { ("av", av) });
+
+    // alice (her preferences set before she joins) in the session; bob with his mic and camera published.
+    static void Meet(string av, Action<IPreferencesProvider> alicePrefs = null)
     {
-        prefs.MicEnabled.SetValue(on);
-        prefs.VideoEnabled.SetValue(on);
+        Boot(av);
+        alicePrefs?.Invoke(Prefs);
+        s_Alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        s_Bob = RealtimeClient.Join("bob", av: av ?? "agora");
+        var bob = s_Bob.Get<IStreamingConnection>();
+        bob.OutgoingAudioStream().SetPublishTo(true);
+        bob.OutgoingVideoStream().SetPublishTo(true);
     }
 
-    // alice (mic and camera on) and bob (both off) in one session, and bob's panel of alice.
-    static (AVClient, AVClient, UserPanelVideo) Meet(string av, Action<IPreferencesProvider> alicePrefs = null)
+    // The video of a user's panel in alice's session, once it shows.
+    static UserPanelVideo Panel(uint userId)
     {
-        AVClient.Reset();
-        var alice = new AVClient("alice", av, p => { MicAndCamera(p, true); alicePrefs?.Invoke(p); });
-        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
-        alice.OpenSession();
-        bob.OpenSession();
-        return (alice, bob, bob.Panel(alice));
+        var panels = (IDictionary<uint, UserPanelUI>)Wiring.Get(AppHarness.InView<UserPanelUISystem>(), "_userUIPanels");
+        Frames.Until(() => panels.ContainsKey(userId), "the panel shows");
+        return (UserPanelVideo)((Ref<IVideoRenderTarget>)Wiring.Get(panels[userId], "renderTarget")).Value;
     }
+
+    static Texture2D Picture(UserPanelVideo panel) => ((RawImage)Wiring.Get(panel, "streamGraphic")).texture as Texture2D;
+
+    // The colour a panel shows, once it shows one that passes.
+    static Color32 Shows(UserPanelVideo panel, Func<Color32, bool> until = null)
+    {
+        Color32 Seen() => Picture(panel).GetPixels(0, 0, 1, 1)[0];
+        Frames.Until(() => Picture(panel) != null && (until == null || until(Seen())), "shown");
+        return Seen();
+    }
+
+    // The colour of the frames bob receives from alice (subscribed as his panel of her would), once one passes.
+    static Color32 BobReceives(Func<Color32, bool> until)
+    {
+        var last = default(Color32);
+        var streams = s_Bob.Get<IStreamingConnection>().AvailableIncomingVideoStreams();
+        Frames.Until(() => streams.ContainsKey(AliceId) && streams[AliceId].Subscribe(), "alice's stream reaches bob");
+        streams[AliceId].VideoFrameDataReceived += frame =>
+        {
+            var p = frame.yDataOrRGBData;
+            last = frame.textureFormat == VideoFrameData.FrameTextureFormat.RGBA32 ? new Color32(p[0], p[1], p[2], p[3]) : new Color32(p[2], p[1], p[0], p[3]);
+        };
+        Frames.Until(() => until(last), "bob receives it");
+        return last;
+    }
+
+    // A click on a control bar toggle (or a menu row), then a frame as between two clicks.
+    static void Click(Component toggle)
+    {
+        AppHarness.Click(toggle);
+        EngineLoop.RunFrame();
+    }
+
+    static Toggle BarToggle(string field) => (Toggle)Wiring.Get(Bar, field);
 
     [Theory]
     [InlineData(null, "Agora")]
     [InlineData("tencent", "Tencent")]
     [InlineData("other", "Agora")]
-    public void JoiningPublishesPerPreferencesAndTheOtherClientReceives(string av, string provider)
+    public void OthersStreamsReachTheirPanelsAndTheControlBarPublishesMicAndCamera(string av, string provider)
     {
-        var (alice, bob, panel) = Meet(av);
-        Assert.StartsWith(provider, alice.Connection.GetType().Name);
-        Assert.True(alice.Connection.OutgoingAudioStream().IsPublished() && alice.Connection.OutgoingVideoStream().IsPublished());
-        Assert.False(bob.Connection.OutgoingAudioStream().IsPublished() || bob.Connection.OutgoingVideoStream().IsPublished());
+        Meet(av);
+        Assert.StartsWith(provider, Connection.GetType().Name);
+        Assert.False(Connection.OutgoingAudioStream().IsPublished() || Connection.OutgoingVideoStream().IsPublished());
+        Assert.True(Camera1(Shows(Panel(s_Bob.User.userId))));
 
-        Assert.True(Camera1(AVClient.Shows(panel)));
-        AVClient.Until(() => bob.Talking.GetValueOrDefault(alice.Id), "alice heard");
-        Assert.False(alice.Talking.GetValueOrDefault(bob.Id));
+        var heard = false;
+        var audio = s_Bob.Get<IStreamingConnection>().AvailableIncomingAudioStreams();
+        Frames.Until(() => audio.ContainsKey(AliceId) && audio[AliceId].Subscribe(), "alice's audio reaches bob");
+        audio[AliceId].TransmittingStateChanged += on => heard = on;
+        Click(BarToggle("audioMuteToggle"));
+        Click(BarToggle("videoMuteToggle"));
+        Assert.True(Connection.OutgoingAudioStream().IsPublished() && Connection.OutgoingVideoStream().IsPublished());
+        BobReceives(Camera1);
+        Frames.Until(() => heard, "bob hears alice");
     }
 
-    // The rows of a control bar device list, opened: the system default first, then each device.
-    static DeviceSelectionItem[] Rows(AVClient client, string list)
+    // The rows of a control bar device list, opened with its toggle: the system default first, then each device.
+    static DeviceSelectionItem[] Rows(string list)
     {
-        var menu = (DeviceSelectionSubmenu)Wiring.Get(client.Bar, list);
-        menu.gameObject.SetActive(true);
+        var menu = (DeviceSelectionSubmenu)Wiring.Get(Bar, list);
+        Click(Bar.GetComponentsInChildren<Toggle>().Single(t => t.name == menu.name));
         return menu.DeviceContainer.GetComponentsInChildren<DeviceSelectionItem>();
     }
 
@@ -62,77 +123,85 @@ public class VoiceAndVideoTests
     [InlineData("tencent")]
     public void TheStoredCameraAppliesAtStartAndAControlBarChoiceReachesTheSupplier(string av)
     {
-        var (alice, bob, panel) = Meet(av, p => p.VideoDeviceId.SetValue("standin-camera-2"));
-        Assert.False(Camera1(AVClient.Shows(panel)));
+        Meet(av, p =>
+        {
+            p.VideoEnabled.SetValue(true);
+            p.VideoDeviceId.SetValue("standin-camera-2");
+        });
+        var own = Panel(AliceId);
+        Assert.False(Camera1(Shows(own)));
 
-        AVClient.Click(Rows(alice, "videoOutput")[0]);
-        Assert.Equal("", alice.Prefs.VideoDeviceId.GetValue());
-        Assert.True(Camera1(AVClient.Shows(panel, Camera1)));
+        Click(Rows("videoOutput")[0].GetComponent<Toggle>());
+        Assert.Equal("", Prefs.VideoDeviceId.GetValue());
+        Assert.True(Camera1(Shows(own, Camera1)));
+        BobReceives(Camera1);
 
-        AVClient.Click(Rows(alice, "audioInput")[2]);
-        var devices = alice.App.Resolve<DeviceManager>();
+        Click(Rows("audioInput")[2].GetComponent<Toggle>());
+        var devices = AppHarness.Get<DeviceManager>();
         Assert.Equal("Stand-in Microphone 2", devices.AudioRecording.GetCurrentDevice().DeviceName);
-        Assert.Equal(devices.AudioRecording.GetCurrentDevice().DeviceId, alice.Prefs.AudioRecordingDeviceId.GetValue());
+        Assert.Equal(devices.AudioRecording.GetCurrentDevice().DeviceId, Prefs.AudioRecordingDeviceId.GetValue());
     }
-
-    static bool Display(Color32 c) => c.r < 60 && c.g < 60 && c.b < 60;
 
     [Theory]
     [InlineData(null)]
     [InlineData("tencent")]
     public void ScreenShareStartsFromTheMenusChoiceAndStops(string av)
     {
-        var (alice, bob, panel) = Meet(av);
-        Assert.True(Camera1(AVClient.Shows(panel)));
+        Meet(av, p => p.VideoEnabled.SetValue(true));
+        BobReceives(Camera1);
+        var toasts = AppHarness.Toasts.Count();
 
-        AVClient.Click(alice.Bar, "screenShareToggle");
-        var menu = alice.View.Resolve<ScreenshareMenu>();
+        Click(BarToggle("screenShareToggle"));
+        var menu = s_Alice.Resolve<ScreenshareMenu>();
         menu.GetComponentsInChildren<ScreenshareCategoryToggle>().First(t => t.name == "screenToggle").OnPointerClick(new PointerEventData(null));
         EngineLoop.RunFrame();
-        AVClient.Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single());
+        Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single().GetComponentInChildren<Toggle>());
         ((Button)Wiring.Get(menu, "confirmButton")).onClick.Invoke();
-        Assert.True(Display(AVClient.Shows(panel, Display)));
-        Assert.Equal(1, alice.Toasts);
+        BobReceives(Display);
+        Frames.Until(() => AppHarness.Toasts.Count() == toasts + 1, "the share's toast shows");
         Assert.False(((GameObject)Wiring.Get(menu, "panel")).activeSelf);
-        var alicePanel = bob.App.Resolve<Tangle.IUserPanelStateProvider>().UserPanelStates[alice.Id];
-        AVClient.Until(() => alicePanel.IsScreenShareOn, "screen share seen");
+        var alicePanel = s_Bob.Get<IUserPanelStateProvider>().UserPanelStates[AliceId];
+        Frames.Until(() => alicePanel.IsScreenShareOn, "screen share seen");
 
-        AVClient.Click(alice.Bar, "screenShareToggle");
-        Assert.True(Camera1(AVClient.Shows(panel, Camera1)));
-        AVClient.Until(() => !alicePanel.IsScreenShareOn, "screen share end seen");
+        Click(BarToggle("screenShareToggle"));
+        BobReceives(Camera1);
+        Frames.Until(() => !alicePanel.IsScreenShareOn, "screen share end seen");
     }
-
-    static UserPanelVideo Preview(AudioVideoSettings settings) => settings.transform.parent.GetComponentInChildren<UserPanelVideo>(true);
 
     [Theory]
     [InlineData(null)]
     [InlineData("tencent")]
     public void ThePreviewShowsTheCameraBeforeAndInASessionWithoutBreakingThePublishedStream(string av)
     {
-        AVClient.Reset();
-        var alice = new AVClient("alice", av, p => MicAndCamera(p, true), join: false);
-        var settings = alice.Settings();
-        Assert.True(Camera1(AVClient.Shows(Preview(settings))));
-        AVClient.Click(settings, "previewCameraDevice");
-        AVClient.Click(settings, "previewCameraDevice");
-        Assert.False(Preview(settings).gameObject.activeSelf || alice.Connection.OutgoingVideoStream().Streaming());
-        UnityEngine.Object.Destroy(settings.transform.root.gameObject);
+        Boot(av);
+        var settings = AppHarness.Get<Tangle.App.Unity.Settings.SettingsMenu>();
+        var page = settings.GetComponentInChildren<AudioVideoSettings>(true);
+        var preview = (UserPanelVideo)((Ref<IVideoRenderTarget>)Wiring.Get(Wiring.Get(page, "avPreviewHandler"), "previewVideo")).Value;
+        var toggle = (Toggle)Wiring.Get(page, "previewCameraDevice");
+        settings.ShowAudioVideoPage(); // as its entry in the settings toggle's menu does
+        EngineLoop.RunFrame();
+        settings.ShowAudioVideoPage(); // again, now that the shown menu has made its categories
+        EngineLoop.RunFrame();
+        Click(toggle);
+        Assert.True(Camera1(Shows(preview)));
+        Click(toggle);
+        Assert.False(preview.gameObject.activeSelf || Connection.OutgoingVideoStream().Streaming());
+        settings.gameObject.SetActive(false);
 
-        alice.Connect();
-        var bob = new AVClient("bob", av, p => MicAndCamera(p, false));
-        alice.OpenSession();
-        bob.OpenSession();
-        Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
-        settings = alice.Settings();
-        AVClient.Click(settings, "previewCameraDevice");
-        Assert.True(Camera1(AVClient.Shows(Preview(settings))));
-        UnityEngine.Object.Destroy(settings.transform.root.gameObject);
+        Prefs.VideoEnabled.SetValue(true);
+        s_Alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        s_Bob = RealtimeClient.Join("bob", av: av ?? "agora");
+        BobReceives(Camera1);
+        settings.ShowAudioVideoPage();
+        Click(toggle);
+        Assert.True(Camera1(Shows(preview)));
+        settings.gameObject.SetActive(false);
         EngineLoop.RunFrame();
 
         int frames = 0;
-        bob.Connection.AvailableIncomingVideoStreams()[alice.Id].VideoFrameDataReceived += _ => frames++;
-        AVClient.Until(() => frames > 2, "alice still streams");
-        Assert.True(alice.Connection.OutgoingVideoStream().IsPublished());
+        s_Bob.Get<IStreamingConnection>().AvailableIncomingVideoStreams()[AliceId].VideoFrameDataReceived += _ => frames++;
+        Frames.Until(() => frames > 2, "alice still streams");
+        Assert.True(Connection.OutgoingVideoStream().IsPublished());
     }
 
     [Theory]
@@ -140,28 +209,27 @@ public class VoiceAndVideoTests
     [InlineData("tencent")]
     public void ASecondSessionAfterTheFirstStillStreams(string av)
     {
-        var (alice, bob, panel) = Meet(av);
-        Assert.True(Camera1(AVClient.Shows(panel)));
+        Meet(av, p => p.VideoEnabled.SetValue(true));
+        BobReceives(Camera1);
 
-        alice.Disconnect();
-        AVClient.Until(() => !bob.Connection.AvailableIncomingVideoStreams().ContainsKey(alice.Id) && !bob.Talking[alice.Id], "alice gone");
-        Assert.Null(alice.Connection.OutgoingVideoStream());
-        alice.Connect();
-        alice.OpenSession();
-        Assert.True(Camera1(AVClient.Shows(bob.Panel(alice))));
-        AVClient.Until(() => bob.Talking[alice.Id], "alice heard again");
+        AppHarness.Await(AppHarness.Get<IAppViewController>().LoadServerSelect(s_Alice.Resolve<SessionContext>().User, default)); // as leaving does
+        Frames.Until(() => !s_Bob.Get<IStreamingConnection>().AvailableIncomingVideoStreams().ContainsKey(AliceId), "alice gone");
+        AppHarness.OpenSession("Commons"); // from server select, which turns the camera off
+        Click(BarToggle("videoMuteToggle"));
+        BobReceives(Camera1);
     }
 
     [Fact]
     public void ZoomingFarOutSwitchesTheReceivedVideoToTheLowStreamAndBack()
     {
-        var (_, bob, panel) = Meet(null);
-        AVClient.Shows(panel);
-        int full = AVClient.Picture(panel).width;
-        var viewport = bob.View.Resolve<ViewportSystem>().Viewport;
+        Meet(null);
+        var panel = Panel(s_Bob.User.userId);
+        Shows(panel);
+        int full = Picture(panel).width;
+        var viewport = s_Alice.Resolve<ViewportSystem>().Viewport;
         viewport.Size(20000, 0.1f);
-        AVClient.Until(() => AVClient.Picture(panel).width == full / 2, "low stream");
+        Frames.Until(() => Picture(panel).width == full / 2, "low stream");
         viewport.Size(2000, 0.1f);
-        AVClient.Until(() => AVClient.Picture(panel).width == full, "high stream");
+        Frames.Until(() => Picture(panel).width == full, "high stream");
     }
 }

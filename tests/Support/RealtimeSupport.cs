@@ -44,10 +44,10 @@ public sealed class RealtimeClient
             type.GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
     }
 
-    public static RealtimeClient Join(string name, NetworkFlavour flavour = NetworkFlavour.Normcore) => Create(name, flavour).Connect();
+    public static RealtimeClient Join(string name, NetworkFlavour flavour = NetworkFlavour.Normcore, string av = null) => Create(name, flavour, av).Connect();
 
     // Signed in, its session not yet connected; with an "av" service, with the voice and video connection the
-    // app binds for it (AVInstaller's engine and devices), as a second app would.
+    // app binds for it (AVInstaller's engine and devices, TrackingInstaller's error tracker), as a second app would.
     public static RealtimeClient Create(string name, NetworkFlavour flavour = NetworkFlavour.Normcore, string av = null)
     {
         var client = new RealtimeClient();
@@ -64,7 +64,11 @@ public sealed class RealtimeClient
         c.Install<UnityClientInstaller>();
         // As for the app's own second client (Puppet): no voice and video connection.
         if (av == null) c.UnbindInterfacesTo<AgoraStreamingConnection>();
-        else c.Install<AVInstaller>();
+        else
+        {
+            c.Install<TrackingInstaller>();
+            c.Install<AVInstaller>();
+        }
         c.ResolveRoots();
         client.User = Await(AbsurdServer.Login(settings.AbsurdServerUri, $"{name}@tangle.test", name == "alice" ? "alice-pass-1" : "bob-pass-2"));
         var memberships = Await(client.Get<ITangleBackendProvider>().GetAllOwnMemberships(client.User.authToken, default));

@@ -144,6 +144,7 @@ namespace UnityEngine
                 RunHooks(EnginePhase.LastPreLateUpdate);
                 ProcessDestroys();
                 RunHooks(EnginePhase.PostLateUpdate);
+                Renderer.Cull();
                 CallAll("OnGUI");
                 Coroutine.Step(CoroutineWait.EndOfFrame);
                 RunHooks(EnginePhase.LastPostLateUpdate);

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Sprite, Renderer, SpriteRenderer, SpriteMask, Material and Shader (Unity engine). Nothing is
 // drawn: a sprite is a texture region with its pivot and size in world units, a renderer's bounds follow its
-// sprite and transform (or the bounds set on it), and a material keeps the property values set on it.
+// sprite and transform (or the bounds set on it) and it is visible while they meet a camera's view, and a material
+// keeps the property values set on it.
 using System;
 using System.Collections.Generic;
 
@@ -34,9 +35,30 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        static readonly List<Renderer> s_All = new List<Renderer>();
         [SerializeField] Material m_Material;
         [NonSerialized] bool m_OwnsMaterial;
         [NonSerialized] Bounds? m_BoundsOverride;
+        [NonSerialized] bool m_Visible;
+
+        static Renderer() => EngineLoop.ResetHandlers += () => s_All.Clear();
+        protected Renderer() => s_All.Add(this);
+
+        public bool isVisible => m_Visible;
+
+        // Unity's culling as a frame renders: a renderer of an active object is visible while its bounds meet an
+        // enabled camera's view; a change sends OnBecameVisible or OnBecameInvisible to the object's scripts.
+        internal static void Cull()
+        {
+            s_All.RemoveAll(r => !r);
+            foreach (var r in s_All.ToArray())
+            {
+                bool visible = r && r.gameObject.activeInHierarchy && Camera.AnySees(r.bounds);
+                if (visible == r.m_Visible) continue;
+                r.m_Visible = visible;
+                foreach (var script in r.GetComponents<MonoBehaviour>()) EngineLoop.Call(script, visible ? "OnBecameVisible" : "OnBecameInvisible");
+            }
+        }
 
         public Material sharedMaterial { get => m_Material; set { m_Material = value; m_OwnsMaterial = false; } }
 

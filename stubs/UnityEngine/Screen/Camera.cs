@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Camera (Unity engine): projection between world, viewport and screen space from the
 // camera's transform, orthographic or perspective, over the whole screen. Camera.main is the first enabled camera
-// tagged "MainCamera". Rendering draws nothing.
+// tagged "MainCamera". Rendering draws nothing; it tells renderers whether a camera sees them.
 using System;
 using System.Collections.Generic;
 
@@ -59,6 +59,19 @@ namespace UnityEngine
             var v = WorldToViewportPoint(position);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
+
+        // Whether the bounds meet the view of an enabled camera (across its width and height).
+        internal static bool AnySees(Bounds bounds) => s_Enabled.Exists(camera =>
+        {
+            Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = -min;
+            for (int i = 0; i < 8; i++)
+            {
+                var v = camera.WorldToViewportPoint(bounds.center + Vector3.Scale(bounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+                min = Vector2.Min(min, v);
+                max = Vector2.Max(max, v);
+            }
+            return min.x <= 1 && max.x >= 0 && min.y <= 1 && max.y >= 0;
+        });
 
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
 

@@ -36,4 +36,19 @@ public class RealtimeMessageTests
         alice.Get<IBitAlertProvider>().TransmitBitAlert(new BitAlertMessage { DeletedBitIds = new() { [7] = "2026-01-01T00:00:00Z" } });
         Frames.Until(() => alert?.DeletedBitIds?.ContainsKey(7) == true, "the alert arrives");
     }
+
+    // In the player's session the effects handler plays the confetti prefab (ConfettiFX) where a message puts it.
+    [Fact]
+    public void AConfettiMessagePlaysTheConfettiWhereItIsSent()
+    {
+        AppHarness.Boot();
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob");
+        var fx = (Transform)Wiring.Get(AppHarness.InView<WorldInstaller>(), "fxContainer");
+        bob.Get<IMessageProvider>().SendMessageToAll(RealtimeMessageType.Confetti, JsonConvert.SerializeObject(new VFXData(0, bob.User.userId, new Float2(30, 40), 0)));
+        Frames.Until(() => fx.childCount == 1, "the confetti comes");
+        var confetti = fx.GetChild(0).GetComponent<ParticleSystem>();
+        Assert.True(confetti.isPlaying);
+        Assert.Equal(new Vector3(30, 40, 0), confetti.transform.localPosition);
+    }
 }

@@ -79,10 +79,12 @@ public class VoiceAndVideoTests
         return last;
     }
 
-    // A click on a control bar toggle (or a menu row), then a frame as between two clicks.
-    static void Click(Component toggle)
+    // A mouse click on a control bar toggle or a device row (or, where the mouse is false, a click handed to
+    // the control itself), then a frame as between two clicks.
+    static void Click(Component toggle, bool mouse = true)
     {
-        AppHarness.Click(toggle);
+        if (mouse) ScreenSupport.Click(toggle);
+        else AppHarness.Click(toggle);
         EngineLoop.RunFrame();
     }
 
@@ -155,7 +157,7 @@ public class VoiceAndVideoTests
         var menu = s_Alice.Resolve<ScreenshareMenu>();
         menu.GetComponentsInChildren<ScreenshareCategoryToggle>().First(t => t.name == "screenToggle").OnPointerClick(new PointerEventData(null));
         EngineLoop.RunFrame();
-        Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single().GetComponentInChildren<Toggle>());
+        Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single().GetComponentInChildren<Toggle>(), false);
         ((Button)Wiring.Get(menu, "confirmButton")).onClick.Invoke();
         BobReceives(Display);
         Frames.Until(() => AppHarness.Toasts.Count() == toasts + 1, "the share's toast shows");
@@ -182,9 +184,9 @@ public class VoiceAndVideoTests
         EngineLoop.RunFrame();
         settings.ShowAudioVideoPage(); // again, now that the shown menu has made its categories
         EngineLoop.RunFrame();
-        Click(toggle);
+        Click(toggle, false);
         Assert.True(Camera1(Shows(preview)));
-        Click(toggle);
+        Click(toggle, false);
         Assert.False(preview.gameObject.activeSelf || Connection.OutgoingVideoStream().Streaming());
         settings.gameObject.SetActive(false);
 
@@ -193,7 +195,7 @@ public class VoiceAndVideoTests
         s_Bob = RealtimeClient.Join("bob", av: av ?? "agora");
         BobReceives(Camera1);
         settings.ShowAudioVideoPage();
-        Click(toggle);
+        Click(toggle, false);
         Assert.True(Camera1(Shows(preview)));
         settings.gameObject.SetActive(false);
         EngineLoop.RunFrame();

@@ -40,7 +40,7 @@ public class UserPanelTests
 
         var mic = (UnityEngine.UI.Toggle)Wiring.Get(AppHarness.InView<ControlBar>(), "audioMuteToggle");
         var alices = bob.Get<IUserPanelStateProvider>().UserPanelStates[alice.Resolve<SessionContext>().User.userId];
-        AppHarness.Click(mic);
+        ScreenSupport.Click(mic); // with the mouse
         Frames.Until(() => alices.IsMicOn, "alice's mic, on from the bar, reaches bob");
         ScreenSupport.Press(ScreenSupport.Actions.Session.ToggleMic);
         Frames.Until(() => !alices.IsMicOn && !mic.isOn, "and off with its shortcut");

@@ -49,8 +49,8 @@ namespace Tangle.Player
         }
 
         // The control bar along the bottom: the mic, camera, screen share, status and volume toggles, each with the
-        // animator it drives, then a toggle per device list that shows the list above it; the volume slider (shown by
-        // its toggle) and the status indicator sit above the bar.
+        // animator it drives, then a toggle per device list that shows the list above it; the volume slider, shown by
+        // its toggle, sits above the bar too.
         static void ControlBar(Transform canvas)
         {
             var go = Wiring.Child<RectTransform>(canvas, nameof(Tangle.App.Unity.ControlBar)).gameObject;

@@ -44,8 +44,6 @@ namespace UnityEngine
         static Renderer() => EngineLoop.ResetHandlers += () => s_All.Clear();
         protected Renderer() => s_All.Add(this);
 
-        public bool isVisible => m_Visible;
-
         // Unity's culling as a frame renders: a renderer of an active object is visible while its bounds meet an
         // enabled camera's view; a change sends OnBecameVisible or OnBecameInvisible to the object's scripts.
         internal static void Cull()

@@ -89,6 +89,7 @@ namespace Tangle.Player
         static RoomEntity Room()
         {
             var room = Prefab<RoomEntity>("Room");
+            ((RectTransform)room.transform).sizeDelta = new Vector2(800, 600); // its user panels' grid lays out in it
             var context = new GameObject("Room context", typeof(RectTransform));
             context.transform.SetParent(room.transform, false);
             context.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { Wiring.Add<RoomInstaller>(context) };

@@ -68,7 +68,7 @@ public class DebugToolsTests
     [Fact]
     public void PuppetControls_AddAPuppet_ThatJoinsTheSessionAndShowsUpForTheUser()
     {
-        AppHarness.Boot(false, "--developmentbuild");
+        AppHarness.Boot(false, new[] { "--developmentbuild" });
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "aj");
         Assert.Single(UnityEngine.Object.FindObjectsOfType<UserPanelUI>());
         Option("Show Controls");

@@ -16,7 +16,7 @@ using static ScreenSupport;
 // tools, with the stand-in mouse.
 public class ContextMenuTooltipsToolsTests
 {
-    static readonly Vector2 At = new Vector2(500, 300); // over the world background
+    static readonly Vector2 At = new Vector2(200, 300); // over the world background, left of the room the view frames
 
     // The stickies stored in the backend, by position.
     static Float3[] Stickies()

@@ -68,7 +68,7 @@ public class EntityControlTests
         AppHarness.Boot();
         var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var at = new Vector2(600, 700);
-        var background = at + new Vector2(500, 0);
+        var background = at - new Vector2(500, 0); // left of the room the view frames
         ScreenSupport.Click(Object.FindObjectOfType<StickyToolItem>()); // arms the tool
         ScreenSupport.Point(at);
         Mouse.current.leftButton.Simulate(1);

@@ -108,11 +108,16 @@ namespace Tangle.Player
             return page;
         }
 
-        // The camera preview shows on a panel video.
+        // The camera preview shows on a panel video; the device dropdowns' lists (and their rows' seed) start hidden.
         static void Preview(AudioVideoSettings page)
         {
             var handler = (Component)Wiring.Get(page, "avPreviewHandler");
             ((Ref<IVideoRenderTarget>)Wiring.Get(handler, "previewVideo")).Value = Wiring.Child<UserPanelVideo>(handler.transform);
+            foreach (var list in page.GetComponentsInChildren<DeviceSelectionSubmenu>(true))
+            {
+                ((Component)Wiring.Get(list, "deviceSelectionSeed")).gameObject.SetActive(false);
+                list.gameObject.SetActive(false);
+            }
         }
 
         // The page lists the session's navigation shortcuts as the app's action asset binds them.

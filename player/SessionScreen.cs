@@ -37,11 +37,12 @@ namespace Tangle.Player
             Tool<SmartUrlToolItem>(tools.transform, canvas);
 
             ControlBar(canvas);
-            Wiring.Child<AVStreamHandler>(canvas);
+            FullScreenView(Wiring.Child<AVStreamHandler>(canvas).fsdt);
             Cursors(canvas);
 
             var installer = AppLayers.Add<SessionScreenInstaller>(canvas.gameObject, ("navigationToolbar", navigation));
             var previews = Wiring.Add<ScreenshareMenuInstaller>(((Component)Wiring.Get(installer, "screenshareMenu")).gameObject);
+            ScreenshareMenu((ScreenshareMenu)Wiring.Get(installer, "screenshareMenu"), previews.screensharePreviewPrefab);
             AppLayers.Localize(previews.screensharePreviewPrefab.gameObject, "Session");
             foreach (var root in new[] { canvas, ((Component)Wiring.Get(installer, "sessionDirectoryUserUIPrefab")).transform,
                 ((Component)Wiring.Get(installer, "sessionDirectoryRoomUIPrefab")).transform }) AppLayers.OwnTexts(root.gameObject);
@@ -51,8 +52,9 @@ namespace Tangle.Player
         }
 
         // The control bar along the bottom: the mic, camera, screen share, status and volume toggles, each with the
-        // animator it drives, then a toggle per device list that shows the list above it; the volume slider, shown by
-        // its toggle, sits above the bar too.
+        // animator it drives (the status toggle with the dot that shows while the user has a status), then a toggle
+        // per device list that shows the list above it; the volume slider, shown by its toggle, sits above the bar too
+        // (its volume icons take no clicks).
         static void ControlBar(Transform canvas)
         {
             var go = Wiring.Child<RectTransform>(canvas, nameof(Tangle.App.Unity.ControlBar)).gameObject;
@@ -72,7 +74,53 @@ namespace Tangle.Player
                 ("volumeSlider", AppLayers.Clickable<Slider>(go.transform, "Slider")));
             AppLayers.Place(slider.VolumeSlider, 0.6f, 3f, 200, 30);
             slider.VolumeSlider.gameObject.SetActive(false);
-            AppLayers.Add<ControlBar>(go, set.Concat(menus).Append(("environmentalVolumeSlider", slider)).ToArray());
+            foreach (var icon in (Image[])Wiring.Get(slider, "environmentalVolumeIndicator")) icon.raycastTarget = false;
+            var indicator = Wiring.Child<Image>(((Component)set.First(s => s.Item1 == "userStatusToggle").Item2).transform, "Status indicator");
+            indicator.raycastTarget = false;
+            AppLayers.Place(indicator, 0.85f, 0.85f, 12, 12);
+            indicator.gameObject.SetActive(false);
+            AppLayers.Add<ControlBar>(go, set.Concat(menus).Append(("environmentalVolumeSlider", slider)).Append(("userStatusIndicator", indicator.gameObject)).ToArray());
+        }
+
+        // The full screen view of a stream shows only once a stream is chosen for it.
+        static void FullScreenView(FullScreenToggleDebug view)
+        {
+            var container = (GameObject)Wiring.Get(view, "parentContainer");
+            ((Component)Wiring.Get(view, "rawImage")).transform.SetParent(container.transform, false);
+            container.SetActive(false);
+        }
+
+        // The screen share menu: a full screen overlay that cancels when clicked, and over it the panel in the middle
+        // with the screen and window tabs at its top, the previews in a grid below them (each clicked through its toggle,
+        // its picture and label taking no clicks), and the cancel and confirm buttons at its bottom, the close button in
+        // its corner.
+        static void ScreenshareMenu(ScreenshareMenu menu, ScreensharePreviewButton preview)
+        {
+            AppLayers.Stretch(menu);
+            var panel = (GameObject)Wiring.Get(menu, "panel");
+            AppLayers.Reachable(panel.transform, 0.5f, 0.5f, 1000, 640);
+            void Cover(Component c)
+            {
+                AppLayers.Reachable(c, 0, 0, 0, 0);
+                AppLayers.Stretch(c);
+            }
+            var overlay = (Component)Wiring.Get(menu, "overlayButton");
+            Cover(overlay);
+            overlay.transform.SetAsFirstSibling();
+            foreach (var (field, x, y, width, height) in new[] { ("categoryUI", 0.5f, 0.9f, 400f, 60f), ("spawnContainer", 0.5f, 0.5f, 900f, 360f),
+                ("cancelButton", 0.3f, 0.08f, 200f, 50f), ("confirmButton", 0.7f, 0.08f, 200f, 50f), ("closeButton", 0.96f, 0.93f, 40f, 40f) })
+            {
+                var part = (Component)Wiring.Get(menu, field);
+                part.transform.SetParent(panel.transform, false);
+                if (part is Button) AppLayers.Reachable(part, x, y, width, height);
+                else AppLayers.Place(part, x, y, width, height);
+            }
+            var tabs = (Component)Wiring.Get(menu, "categoryUI");
+            AppLayers.Reachable((Component)Wiring.Get(tabs, "screenToggle"), 0.25f, 0.5f, 180, 50);
+            AppLayers.Reachable((Component)Wiring.Get(tabs, "windowToggle"), 0.75f, 0.5f, 180, 50);
+            ((RectTransform)Wiring.Get(menu, "spawnContainer")).gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(280, 170);
+            foreach (var graphic in preview.GetComponentsInChildren<Graphic>(true)) graphic.raycastTarget = false;
+            Cover((Component)Wiring.Get(preview, "toggle"));
         }
 
         // A device list: its rows (copies of an inactive seed toggle, the group's first active toggle the choice)

@@ -180,6 +180,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_AllowSwitchOff;
         readonly List<Toggle> m_Toggles = new List<Toggle>();
+        readonly HashSet<Toggle> m_Joined = new HashSet<Toggle>();
 
         public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
@@ -197,11 +198,12 @@ namespace UnityEngine.UI
             }
         }
 
-        // A group that forbids all-off turns on the first toggle that joins it.
+        // A group that forbids all-off turns on the first toggle that joins it; toggles enabled again with their group
+        // (each registers anew) keep their state.
         public void RegisterToggle(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
-            if (!m_AllowSwitchOff && !AnyTogglesOn()) toggle.isOn = true;
+            if (m_Joined.Add(toggle) && !m_AllowSwitchOff && !AnyTogglesOn()) toggle.isOn = true;
         }
         public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
 

@@ -13,7 +13,6 @@ using Tangle.App.Streaming;
 using Tangle.App.Unity;
 using Tangle.Player;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Zenject;
@@ -79,12 +78,10 @@ public class VoiceAndVideoTests
         return last;
     }
 
-    // A mouse click on a control bar toggle or a device row (or, where the mouse is false, a click handed to
-    // the control itself), then a frame as between two clicks.
-    static void Click(Component toggle, bool mouse = true)
+    // A mouse click on a control, once the pointer reaches it, then a frame as between two clicks.
+    static void Click(Component control)
     {
-        if (mouse) ScreenSupport.Click(toggle);
-        else AppHarness.Click(toggle);
+        AppHarness.ClickAt(control);
         EngineLoop.RunFrame();
     }
 
@@ -155,10 +152,9 @@ public class VoiceAndVideoTests
 
         Click(BarToggle("screenShareToggle"));
         var menu = s_Alice.Resolve<ScreenshareMenu>();
-        menu.GetComponentsInChildren<ScreenshareCategoryToggle>().First(t => t.name == "screenToggle").OnPointerClick(new PointerEventData(null));
-        EngineLoop.RunFrame();
-        Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single().GetComponentInChildren<Toggle>(), false);
-        ((Button)Wiring.Get(menu, "confirmButton")).onClick.Invoke();
+        Click(menu.GetComponentsInChildren<ScreenshareCategoryToggle>().First(t => t.name == "screenToggle"));
+        Click(menu.GetComponentsInChildren<ScreensharePreviewButton>().Single().GetComponentInChildren<Toggle>());
+        Click((Button)Wiring.Get(menu, "confirmButton"));
         BobReceives(Display);
         Frames.Until(() => AppHarness.Toasts.Count() == toasts + 1, "the share's toast shows");
         Assert.False(((GameObject)Wiring.Get(menu, "panel")).activeSelf);
@@ -176,29 +172,31 @@ public class VoiceAndVideoTests
     public void ThePreviewShowsTheCameraBeforeAndInASessionWithoutBreakingThePublishedStream(string av)
     {
         Boot(av);
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1"); // at server select
         var settings = AppHarness.Get<Tangle.App.Unity.Settings.SettingsMenu>();
         var page = settings.GetComponentInChildren<AudioVideoSettings>(true);
         var preview = (UserPanelVideo)((Ref<IVideoRenderTarget>)Wiring.Get(Wiring.Get(page, "avPreviewHandler"), "previewVideo")).Value;
         var toggle = (Toggle)Wiring.Get(page, "previewCameraDevice");
-        settings.ShowAudioVideoPage(); // as its entry in the settings toggle's menu does
-        EngineLoop.RunFrame();
-        settings.ShowAudioVideoPage(); // again, now that the shown menu has made its categories
-        EngineLoop.RunFrame();
-        Click(toggle, false);
+        void OpenPage() // with the settings toggle and the entry of its menu
+        {
+            Click(AppHarness.Get<SettingsMenuToggle>());
+            Click(AppHarness.Get<SettingsContextMenu>().transform.Find("AudioVideo"));
+        }
+        OpenPage();
+        Click(toggle);
         Assert.True(Camera1(Shows(preview)));
-        Click(toggle, false);
+        Click(toggle);
         Assert.False(preview.gameObject.activeSelf || Connection.OutgoingVideoStream().Streaming());
-        settings.gameObject.SetActive(false);
+        Click((Button)Wiring.Get(settings, "closeButton"));
 
         Prefs.VideoEnabled.SetValue(true);
         s_Alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         s_Bob = RealtimeClient.Join("bob", av: av ?? "agora");
         BobReceives(Camera1);
-        settings.ShowAudioVideoPage();
-        Click(toggle, false);
+        OpenPage();
+        Click(toggle);
         Assert.True(Camera1(Shows(preview)));
-        settings.gameObject.SetActive(false);
-        EngineLoop.RunFrame();
+        Click((Button)Wiring.Get(settings, "closeButton"));
 
         int frames = 0;
         s_Bob.Get<IStreamingConnection>().AvailableIncomingVideoStreams()[AliceId].VideoFrameDataReceived += _ => frames++;

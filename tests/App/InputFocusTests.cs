@@ -44,8 +44,9 @@ public class InputFocusTests
         Assert.False(prefs.UserStatusPopupState.GetValue());
     }
 
-    // Jobs 15 and 31 from the program's start: the status shortcut opens the pop-up, a status typed there and submitted
-    // reaches the other user, and once it closes the session shortcuts act again.
+    // Jobs 15 and 31 from the program's start: the control bar's status toggle opens the pop-up, a status typed there
+    // and submitted reaches the other user and lights the toggle's indicator, and once it closes the session shortcuts
+    // (the status shortcut among them) act again.
     [Fact]
     public void AStatusTypedInThePopUpReachesTheOtherUserAndTheSessionShortcutsActAgainAfter()
     {
@@ -53,22 +54,28 @@ public class InputFocusTests
         var bob = RealtimeClient.Join("bob");
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var setStatus = ((TangleActions)Wiring.Get(AppHarness.Get<IInputSystem>(), "_tangleInputActions")).Session.SetUserStatus;
-        TextInputPopup OpenPopUp()
+        var bar = AppHarness.InView<ControlBar>();
+        TextInputPopup OpenPopUp(bool shortcut = true)
         {
-            setStatus.Simulate(true);
-            setStatus.Simulate(false);
+            if (!shortcut) AppHarness.ClickAt((Component)Wiring.Get(bar, "userStatusToggle"));
+            else
+            {
+                setStatus.Simulate(true);
+                setStatus.Simulate(false);
+            }
             TextInputPopup popUp = null;
             Frames.Until(() => popUp = Object.FindAnyObjectByType<TextInputPopup>(), "the status pop-up opens");
             return popUp;
         }
 
-        var shown = OpenPopUp();
+        var shown = OpenPopUp(false);
         var field = (TMP_InputField)Wiring.Get(shown, "textInput");
         AppHarness.ClickAt(field);
         field.TypeText("In a meeting");
         AppHarness.ClickAt((Component)Wiring.Get(shown, "primaryActionButton"));
         var alice = AppHarness.Get<IClient>().Context.User.userId;
         Frames.Until(() => bob.Get<IUserPanelStateProvider>().UserPanelStates.TryGetValue(alice, out var seen) && seen.UserStatus == "In a meeting", "bob sees alice's status");
+        Assert.True(((GameObject)Wiring.Get(bar, "userStatusIndicator")).activeInHierarchy);
 
         Frames.Until(() => !shown, "the pop-up closes");
         Assert.IsType<SessionFocusable>(AppHarness.Get<IFocusManager>().CurrentFocusable);

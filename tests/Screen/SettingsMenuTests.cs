@@ -39,11 +39,12 @@ public class SettingsMenuTests
         var prefs = Get<IPreferencesProvider>();
         prefs.LowPerfEnabled.SetValue(true);
         prefs.MicrophoneLevel.SetValue(0.4f);
-        Open("General");
+        Open("AudioVideo"); // its page shows at the menu's first opening
         var menu = Get<SettingsMenu>();
         Assert.True(menu.gameObject.activeSelf);
         EngineLoop.RunFrame();
         var pages = Field<SettingsPageUI[]>(menu, "settingsPageUis");
+        Assert.Equal(pages.Select(p => p is AudioVideoSettings), pages.Select(p => p.gameObject.activeSelf));
         var categories = Field<Transform>(menu, "categoryContainer").GetComponentsInChildren<SettingsMenuCategory>();
         T Show<T>(int i) where T : SettingsPageUI
         {

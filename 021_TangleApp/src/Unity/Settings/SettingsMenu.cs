@@ -34,8 +34,7 @@ namespace Tangle.App.Unity.Settings
         [SerializeField] private Text leaveButtonText;
 
         /// <summary>
-        /// Filled in Start. ManuallyToggleOnCategory relies on it, so page shortcuts do nothing
-        /// before Start has run.
+        /// Filled by CreateCategories, at Start or at the first page shown, whichever comes first.
         /// </summary>
         private readonly Dictionary<SettingsMenuCategory, SettingsPageUI> _settingsCategoryPageDictionary = new Dictionary<SettingsMenuCategory, SettingsPageUI>();
         
@@ -119,6 +118,7 @@ namespace Tangle.App.Unity.Settings
 
         private void CreateCategories()
         {
+            if (_settingsCategoryPageDictionary.Count > 0) return;
             foreach (var pageUi in settingsPageUis)
             {
                 var category = Instantiate(categoryPrefab, categoryContainer);
@@ -273,6 +273,8 @@ namespace Tangle.App.Unity.Settings
             _settingsMenuToggle.SetToggle(true);
             _settingsContextMenu.SetVisibility(false);
             ToggleMenuVisibility(true);
+            // The menu hides itself in Awake, so its first showing comes before its Start.
+            CreateCategories();
             
             foreach (var (category, pageUi) in _settingsCategoryPageDictionary)
             {

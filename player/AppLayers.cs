@@ -252,6 +252,7 @@ namespace Tangle.Player
             }
             float x = 0;
             foreach (var button in new[] { "randomizeButton", "resetButton", "saveButton" }) Reachable((Component)Wiring.Get(ui, button), x += 0.25f, 0.03f, 200, 50);
+            ui.gameObject.SetActive(false);
         }
 
         static void Size(Component c, float width, float height)

@@ -103,7 +103,9 @@ namespace Tangle.Player
             Wiring.Child<FingieUI>(panel.transform);
             Wiring.Child<UserHeartGenerator>(panel.transform);
             Wiring.Child<UserPanelStatus>(panel.transform);
-            var name = AppLayers.Clickable<Button>(panel.transform, nameof(UserPanelName)).gameObject;
+            var nameButton = AppLayers.Clickable<Button>(panel.transform, nameof(UserPanelName));
+            AppLayers.Place(nameButton, 0.5f, 0.1f, 240, 40); // along the panel's foot, clear of its video
+            var name = nameButton.gameObject;
             AppLayers.Add<TooltipTarget>(name, ("localizedString", new UnityEngine.Localization.LocalizedString("Session", "changeAvatarTooltip")));
             Wiring.Add<UserPanelName>(name);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();

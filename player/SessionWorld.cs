@@ -101,7 +101,11 @@ namespace Tangle.Player
             Add<EditRoomColorUI>(editing.gameObject, ("room", room));
             Wiring.Child<DeleteRoomUI>(editing);
             editing.gameObject.SetActive(false); // shown while editing
-            Wiring.Child<RoomLayout>(context.transform);
+            // The user panels lay out in a grid over the room: the layout, its grid and its panels are one object.
+            var grid = Wiring.Child<UnityEngine.UI.GridLayoutGroup>(context.transform, nameof(RoomLayout));
+            Stretch(context.transform);
+            Stretch(grid.transform);
+            Add<RoomLayout>(grid.gameObject, ("grid", grid), ("userPanelContainer", grid.transform));
             var fill = ((UnityEngine.UI.Image[])Wiring.Get(room, "colorTargets"))[0]; // the room's coloured floor
             Underlay(fill.transform);
             HitBox(room, false);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Tangle;
@@ -49,6 +50,39 @@ public class AvatarTests
         AppHarness.Boot();
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1");
         var ui = AppHarness.ViewContainer.Resolve<AvatarCustomizationUI>();
+        ChooseTheSecondHairstyleAndSave(ui);
+        var server = ((ServerSelectView)AppHarness.View).GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.isOn).Server;
+        var saved = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(AppHarness.Get<IClient>().Context.User.authToken, server.serverId, default));
+        Assert.Contains("Hair_01_Main", saved.data.AvatarData);
+    }
+
+    // In the session the customization starts hidden; the name on her own panel opens it, and the look she saves
+    // is in her profile and reaches bob, and the customization closes.
+    [Fact]
+    public void InTheSessionHerPanelsNameOpensTheCustomizationAndTheSavedLookReachesTheOtherClient()
+    {
+        AppHarness.Boot();
+        var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob");
+        var ui = session.Resolve<AvatarCustomizationUI>();
+        var context = session.Resolve<SessionContext>();
+        var panels = (IDictionary<uint, UserPanelUI>)Wiring.Get(AppHarness.InView<UserPanelUISystem>(), "_userUIPanels");
+        Frames.Until(() => ui.CurrentMembership != null && panels.ContainsKey(bob.User.userId), "the customization is set up and bob's panel shows");
+        Assert.False(ui.gameObject.activeSelf);
+
+        AppHarness.ClickAt((Component)Wiring.Get(panels[context.User.userId].GetComponentInChildren<UserPanelName>(), "button"));
+        Frames.Until(() => ui.gameObject.activeInHierarchy, "her name opens the customization");
+        ChooseTheSecondHairstyleAndSave(ui);
+        Frames.Until(() => !ui.gameObject.activeSelf, "saving closes it");
+        var saved = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(context.User.authToken, context.ServerInfo.serverId, default));
+        Assert.Contains("Hair_01_Main", saved.data.AvatarData);
+        Frames.Until(() => bob.Get<MemberProfileDirectory>().TryGetMemberProfileForUserId(context.User.userId, out var hers)
+            && hers.data.AvatarData == saved.data.AvatarData, "bob sees her new look");
+    }
+
+    // The grid lists both hairstyles; the second, clicked, changes the look, and the save button stores it.
+    static void ChooseTheSecondHairstyleAndSave(AvatarCustomizationUI ui)
+    {
         DataSelectionToggle[] hairstyles = null;
         Frames.Until(() => (hairstyles = ui.GetComponentsInChildren<AvatarSubCategoryUI>().FirstOrDefault(s => s.SubCategory?.CategoryID == "Hairstyle")
             ?.GetComponentsInChildren<DataSelectionToggle>()) is { Length: 2 }, "the grid lists both hairstyles");
@@ -56,12 +90,8 @@ public class AvatarTests
         var save = (Button)Wiring.Get(ui, "saveButton");
         Frames.Until(() => save.interactable, "the look changes");
         Assert.Equal(1, ui.Avatar.Customization.Data.Hair.CategoryID);
-
         AppHarness.ClickAt(save);
         Frames.Until(() => !save.interactable, "the look is saved");
-        var server = AppHarness.View is ServerSelectView view ? view.GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.isOn).Server : default;
-        var saved = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(AppHarness.Get<IClient>().Context.User.authToken, server.serverId, default));
-        Assert.Contains("Hair_01_Main", saved.data.AvatarData);
     }
 
     [Fact]

@@ -41,9 +41,9 @@ namespace Tangle.App.Unity  {
 			// Waits one frame so the clones are live in the hierarchy before searching; stops if
 			// this object is destroyed.
 			await UniTask.NextFrame(cancellationToken: this.GetCancellationTokenOnDestroy());
-			// Searches only active children, so the inactive seed is skipped and the first clone
-			// in hierarchy order is chosen.
-			var categoryToggle = GetComponentInChildren<Toggle>(false);
+			// The first clone in hierarchy order is chosen, never the seed; its toggle is found
+			// while the screen is still hidden, as it is set up before it is shown.
+			var categoryToggle = _categoryToggles.Count > 0 ? _categoryToggles[0].GetComponentInChildren<Toggle>(true) : null;
 			if (categoryToggle) categoryToggle.isOn = true;
 		}
 

@@ -194,18 +194,34 @@ namespace Tangle.Player
             float y = 0.65f;
             foreach (var control in new[] { "emailInput", "passwordInput", "rememberMeToggle", "loginButton" })
                 Reachable((Component)Wiring.Get(form, control), 0.5f, y -= 0.1f, 400, 60);
+            Reachable((Component)Wiring.Get(form, "clearUsernameButton"), 0.63f, 0.55f, 60, 60); // beside the email field
+            Reachable((Component)Wiring.Get(form, "forgotPasswordButton"), 0.5f, 0.15f, 400, 40);
         }
 
-        // Server select fills the screen; its display name field sits at the top left, clear of the avatar customization.
+        // Server select fills the screen; down its left, clear of the avatar customization, sit the display name field,
+        // the server tiles (ServerTiles), the join button and the log out button.
         internal static void ServerSelect(ServerSelectView view)
         {
             Stretch(view);
             Reachable((Component)Wiring.Get(view, "usernameInputField"), 0.2f, 0.85f, 400, 60);
+            Reachable((Component)Wiring.Get(view, "joinServerButton"), 0.2f, 0.3f, 400, 60);
+            Reachable((Component)Wiring.Get(view, "logoutButton"), 0.2f, 0.15f, 200, 50);
+        }
+
+        // The tiles, copies of the seed, stack in its parent's list under the display name field, each an image to click
+        // with its server's name on it.
+        internal static void ServerTiles(Component seed)
+        {
+            Place(seed.transform.parent.gameObject.AddComponent<VerticalLayoutGroup>(), 0.2f, 0.6f, 400, 300);
+            Size(seed, 400, 80);
+            seed.gameObject.AddComponent<Image>();
+            OwnTexts(seed.gameObject);
         }
 
         // The avatar customization as its prefab lays it out on the right of the screen: the category row at the top, the
         // group row under it, the scroll view with a divider (its text) and a grid of item toggles per group, the colour
         // swatches under it and the randomize, reset and save buttons at the bottom. Every toggle has an image to click.
+        // It starts hidden: each view sets it up, then shows it (Server Select at once, the session from the panel's name).
         internal static void Customization(AvatarCustomizationUI ui)
         {
             Place(ui, 0.65f, 0.45f, 1000, 800);

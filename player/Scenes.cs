@@ -75,6 +75,7 @@ namespace Tangle.Player
                 var seed = (Component)Wiring.Get(view, "serverSelectionToggleUISeed");
                 Wiring.Set(seed, "m_Group", Wiring.Get(view, "serverSelectionGroup"));
                 seed.transform.SetParent(Wiring.Child<RectTransform>(view.transform, "Servers"), false);
+                AppLayers.ServerTiles(seed);
                 seed.gameObject.SetActive(false);
             }, "Server Select");
             // The world (SessionWorld) with the viewport over it, and on its canvas the screen (SessionScreen), the

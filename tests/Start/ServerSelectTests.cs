@@ -34,7 +34,7 @@ public class ServerSelectTests
         AppHarness.ClickAt(name);
         name.TypeText("Alice B\n");
         Assert.Equal("Alice B", name.text);
-        AppHarness.Click((Button)Wiring.Get(view, "joinServerButton"));
+        AppHarness.ClickAt((Button)Wiring.Get(view, "joinServerButton"));
         Frames.Until(() => AppHarness.View is SessionView, "the session opens");
         var session = AppHarness.Get<Session>().Context;
         Assert.Equal("Commons", session.ServerInfo.name);
@@ -47,11 +47,11 @@ public class ServerSelectTests
     {
         AppHarness.Boot();
         AppHarness.SignIn("alice@tangle.test", "alice-pass-1");
-        AppHarness.Click((Button)Wiring.Get(AppHarness.View, "logoutButton"));
+        AppHarness.ClickAt((Button)Wiring.Get(AppHarness.View, "logoutButton"));
         Component confirm = null;
         Frames.Until(() => Object.FindAnyObjectByType<ActionablePopUp>() is ActionablePopUp popUp
             && Wiring.Get(confirm = (Component)Wiring.Get(popUp, "primaryActionButton"), "_popUp") != null, "the log out pop-up is ready");
-        AppHarness.Click(confirm);
+        AppHarness.ClickAt(confirm);
         Frames.Until(() => AppHarness.View is LoginView, "login opens");
         Assert.Equal(ClientConnectionState.Disconnected, AppHarness.Get<IClient>().ConnectionState);
     }

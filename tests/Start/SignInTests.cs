@@ -77,6 +77,9 @@ public class SignInTests
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectPasswordMessage")).alpha == 1, "the wrong password is told");
         Assert.Equal(1, Wiring.Get(AppHarness.ViewContainer.Resolve<LoginTimeout>(), "_incorrectLoginAttempts"));
+        // The button beside the email clears it and asks for an email again.
+        AppHarness.ClickAt((Button)Wiring.Get(form, "clearUsernameButton"));
+        Frames.Until(() => form.OnlyEmailFieldShown && email.text == "", "the email is cleared");
 
         // As --login signs in.
         AppHarness.Get<IPreferencesProvider>().Authentication.SetValue("an earlier token");

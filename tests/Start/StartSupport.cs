@@ -97,7 +97,7 @@ public static class AppHarness
     // On Server Select, picks the server's tile as a user would, until its profile is loaded.
     public static void ChooseServer(string serverName)
     {
-        Click(((Component)View).GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.Server.name == serverName));
+        ClickAt(((Component)View).GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.Server.name == serverName));
         var join = (Button)Wiring.Get(View, "joinServerButton");
         var header = (Tangle.Unity.UI.Text.Text)Wiring.Get(View, "serverNameHeader");
         Frames.Until(() => header.text == serverName && join.IsInteractable(), "the tile's profile loads");
@@ -107,7 +107,7 @@ public static class AppHarness
     public static DiContainer OpenSession(string serverName)
     {
         ChooseServer(serverName);
-        Click((Button)Wiring.Get(View, "joinServerButton"));
+        ClickAt((Button)Wiring.Get(View, "joinServerButton"));
         Frames.Until(() => View is SessionView, "the session opens");
         return ViewContainer;
     }

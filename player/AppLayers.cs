@@ -81,7 +81,7 @@ namespace Tangle.Player
                 Page<HelpAccountSettings>(settings), Page<TangleProSettings>(settings) };
             Wiring.Set(settings, "settingsPageUis", pages);
             Shortcuts((ShortcutsSettings)pages[2]);
-            Localize(settings.gameObject, "Settings");
+            Localize(settings.gameObject, "Settings Menu");
             Reachable((Component)Wiring.Get(settings, "closeButton"), 0.97f, 0.95f, 50, 50);
 
             Entry(entries, "General", settings.ShowGeneralPage);
@@ -91,7 +91,7 @@ namespace Tangle.Player
             Entry(entries, "PatchNotes", entries.ShowPatchNotesPopup);
             Wiring.Set(entries, "leaveText", Entry(entries, null, entries.LogOutOrLeaveServer)); // labelled by the menu per view
             Entry(entries, "Exit", entries.ExitApp);
-            Localize(entries.gameObject, "Settings");
+            Localize(entries.gameObject, "Settings Menu");
             entries.gameObject.SetActive(false);
         }
 
@@ -101,7 +101,7 @@ namespace Tangle.Player
             var page = Wiring.Child<T>(settings.transform);
             fill?.Invoke(page);
             Place(page, 0.6f, 0.5f, 700, 550);
-            Wiring.Set(page, "pageTitleLocalizedString", new LocalizedString("Settings", typeof(T).Name));
+            Wiring.Set(page, "pageTitleLocalizedString", new LocalizedString("Settings Menu", typeof(T).Name));
             foreach (var graphic in page.GetComponentsInChildren<Graphic>(true)) graphic.raycastTarget = false;
             foreach (var control in page.GetComponentsInChildren<Selectable>(true)) control.gameObject.AddComponent<Image>();
             page.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -129,15 +129,15 @@ namespace Tangle.Player
             {
                 new ShortcutSection
                 {
-                    categoryLocalizedString = new LocalizedString("Settings", "Navigation"),
-                    sectionContent = actions.Select(a => new ShortcutSectionContent { contentLocalizedString = new LocalizedString("Settings", a.name), inputAction = InputActionReference.Create(a) }).ToArray()
+                    categoryLocalizedString = new LocalizedString("Settings Menu", "Navigation"),
+                    sectionContent = actions.Select(a => new ShortcutSectionContent { contentLocalizedString = new LocalizedString("Settings Menu", a.name), inputAction = InputActionReference.Create(a) }).ToArray()
                 }
             });
             var item = (ShortcutsSettingsLineItem)Wiring.Get(page, "shortcutSettingsLineItem");
             ((Transform)Wiring.Get(item, "keyContainer")).gameObject.AddComponent<HorizontalLayoutGroup>();
             OwnTexts(((Component)Wiring.Get(item, "shortcutKeyPrefab")).gameObject);
             OwnTexts(((Component)Wiring.Get(item, "separatorPrefab")).gameObject);
-            Localize(((Component)Wiring.Get(item, "separatorPrefab")).gameObject, "Settings");
+            Localize(((Component)Wiring.Get(item, "separatorPrefab")).gameObject, "Settings Menu");
         }
 
         // An entry whose button runs the action, as its inspector event names it, with its label localized by
@@ -148,7 +148,7 @@ namespace Tangle.Player
             Size(entry, 240, 40);
             ((UnityEvent)Wiring.Get(entry, "onClickAction")).AddPersistentListener(action);
             var label = Wiring.Child<Text>(entry.transform);
-            if (name != null) Wiring.Set(label, "localizedText", new LocalizedString("Settings", name));
+            if (name != null) Wiring.Set(label, "localizedText", new LocalizedString("Settings Menu", name));
             return label;
         }
 

@@ -179,14 +179,6 @@ namespace Tangle.Player
             graphic.raycastTarget = true;
         }
 
-        // Filling its parent's rect.
-        internal static void Stretch(Component c)
-        {
-            var rt = (RectTransform)c.transform;
-            rt.anchorMin = rt.anchoredPosition = rt.sizeDelta = Vector2.zero;
-            rt.anchorMax = Vector2.one;
-        }
-
         // The login view on its canvas with the form the installer binds, whose fields, toggle and button sit where a
         // click reaches them.
         internal static void Login(LoginInstaller installer, LoginView view)
@@ -194,8 +186,8 @@ namespace Tangle.Player
             var form = Wiring.Child<LoginForm>(view.transform);
             Wiring.Set(installer, "loginView", view);
             Wiring.Set(installer, "form", form);
-            Stretch(view);
-            Stretch(form);
+            Wiring.Stretch(view);
+            Wiring.Stretch(form);
             float y = 0.65f;
             foreach (var control in new[] { "emailInput", "passwordInput", "rememberMeToggle", "loginButton" })
                 Reachable((Component)Wiring.Get(form, control), 0.5f, y -= 0.1f, 400, 60);
@@ -207,7 +199,7 @@ namespace Tangle.Player
         // the server tiles (ServerTiles), the join button and the log out button.
         internal static void ServerSelect(ServerSelectView view)
         {
-            Stretch(view);
+            Wiring.Stretch(view);
             Reachable((Component)Wiring.Get(view, "usernameInputField"), 0.2f, 0.85f, 400, 60);
             Reachable((Component)Wiring.Get(view, "joinServerButton"), 0.2f, 0.3f, 400, 60);
             Reachable((Component)Wiring.Get(view, "logoutButton"), 0.2f, 0.15f, 200, 50);
@@ -238,7 +230,7 @@ namespace Tangle.Player
             Place(groups, 0.5f, 0.95f, 900, 60);
             var scroll = (ScrollRect)Wiring.Get(categoryUI, "scrollRect");
             Place(scroll, 0.5f, 0.45f, 900, 480);
-            Stretch(scroll.content);
+            Wiring.Stretch(scroll.content);
             var list = scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
             var sub = (AvatarSubCategoryUI)Wiring.Get(categoryUI, "subCategorySeed");
             sub.transform.SetParent(scroll.content, false);

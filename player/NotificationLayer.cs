@@ -36,7 +36,7 @@ namespace Tangle.Player
 
         static void Layout(NotificationUI ui)
         {
-            AppLayers.Stretch(ui);
+            Wiring.Stretch(ui);
             var stack = (Transform)Wiring.Get(ui, "toastParent");
             AppLayers.Place(stack, 0.85f, 0.6f, 420, 700);
             var layout = stack.gameObject.AddComponent<VerticalLayoutGroup>();

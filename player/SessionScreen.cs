@@ -96,13 +96,13 @@ namespace Tangle.Player
         // its corner.
         static void ScreenshareMenu(ScreenshareMenu menu, ScreensharePreviewButton preview)
         {
-            AppLayers.Stretch(menu);
+            Wiring.Stretch(menu);
             var panel = (GameObject)Wiring.Get(menu, "panel");
             AppLayers.Reachable(panel.transform, 0.5f, 0.5f, 1000, 640);
             void Cover(Component c)
             {
                 AppLayers.Reachable(c, 0, 0, 0, 0);
-                AppLayers.Stretch(c);
+                Wiring.Stretch(c);
             }
             var overlay = (Component)Wiring.Get(menu, "overlayButton");
             Cover(overlay);

@@ -80,7 +80,7 @@ namespace Tangle.Player
             var input = (TMP_InputField)Wiring.Get(sticky, "inputField");
             input.transform.SetParent(((Component)Wiring.Get(sticky, "inputFieldCanvasGroup")).transform, false);
             if (!input.textComponent) input.textComponent = Wiring.Child<TextMeshProUGUI>(input.transform);
-            for (var t = input.textComponent.transform; t != sticky.transform; t = t.parent) Stretch(t);
+            for (var t = input.textComponent.transform; t != sticky.transform; t = t.parent) Wiring.Stretch(t);
             HitBox(sticky, false);
             return sticky;
         }
@@ -103,8 +103,8 @@ namespace Tangle.Player
             editing.gameObject.SetActive(false); // shown while editing
             // The user panels lay out in a grid over the room: the layout, its grid and its panels are one object.
             var grid = Wiring.Child<UnityEngine.UI.GridLayoutGroup>(context.transform, nameof(RoomLayout));
-            Stretch(context.transform);
-            Stretch(grid.transform);
+            Wiring.Stretch(context.transform);
+            Wiring.Stretch(grid.transform);
             Add<RoomLayout>(grid.gameObject, ("grid", grid), ("userPanelContainer", grid.transform));
             var fill = ((UnityEngine.UI.Image[])Wiring.Get(room, "colorTargets"))[0]; // the room's coloured floor
             Underlay(fill.transform);
@@ -115,7 +115,7 @@ namespace Tangle.Player
         static ImageEntity Image()
         {
             var image = Prefab<ImageEntity>("Image");
-            Stretch(((Component)Wiring.Get(image, "image")).transform);
+            Wiring.Stretch(((Component)Wiring.Get(image, "image")).transform);
             HitBox(image, true);
             return image;
         }
@@ -158,17 +158,10 @@ namespace Tangle.Player
             }
         }
 
-        // Fills the parent.
-        static void Stretch(Transform t)
-        {
-            var rect = (RectTransform)t;
-            (rect.anchorMin, rect.anchorMax, rect.sizeDelta, rect.anchoredPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-        }
-
         // Fills the parent, drawn behind the parent's other parts.
         static void Underlay(Transform t)
         {
-            Stretch(t);
+            Wiring.Stretch(t);
             t.SetAsFirstSibling();
         }
 

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
+using UnityEngine.Networking;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -298,56 +298,33 @@ namespace JalroLix.AbsurdServer
                 lock (FileServers)
                 {
                     if (FileServers.TryGetValue(key, out var served)) return served;
-                    var uri = new Uri($"http://{_baseUri.Authority}/");
-                    if (!_baseUri.IsLoopback || _baseUri.Scheme != Uri.UriSchemeHttp)
-                    {
-                        var probe = new TcpListener(IPAddress.Loopback, 0);
-                        probe.Start();
-                        uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-                        probe.Stop();
-                    }
-                    var listener = new HttpListener();
-                    listener.Prefixes.Add(uri.ToString());
-                    listener.Start();
-                    Task.Run(() => ServeLoop(_baseUri, listener));
-                    return FileServers[key] = uri;
+                    var own = _baseUri.IsLoopback && _baseUri.Scheme == Uri.UriSchemeHttp ? new Uri($"http://{_baseUri.Authority}/") : null;
+                    var baseUri = _baseUri;
+                    return FileServers[key] = LoopbackServer.Start(context => Serve(baseUri, context), own);
                 }
             }
         }
 
-        // Serves the files of the store the base URI has now (a restart loads a new one).
-        private static async Task ServeLoop(Uri baseUri, HttpListener listener)
+        // Serves a file of the store the base URI has now (a restart loads a new one).
+        private static async Task Serve(Uri baseUri, HttpListenerContext context)
         {
-            while (true)
+            var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
+            byte[] bytes = null;
+            string name = null;
+            var store = For(baseUri);
+            if (segments.Length >= 2 && segments[^2] == "files")
+                lock (store)
+                {
+                    name = store.Uploads.Values.Select(u => u.upload).FirstOrDefault(u => u.hashedFilename == segments[^1])?.originalFilename;
+                    if (name != null) bytes = File.ReadAllBytes(store.FilePath(segments[^1]));
+                }
+            var response = context.Response;
+            if (bytes == null) response.StatusCode = 404;
+            else
             {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try
-                {
-                    var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                    byte[] bytes = null;
-                    string name = null;
-                    var store = For(baseUri);
-                    if (segments.Length >= 2 && segments[^2] == "files")
-                        lock (store)
-                        {
-                            name = store.Uploads.Values.Select(u => u.upload).FirstOrDefault(u => u.hashedFilename == segments[^1])?.originalFilename;
-                            if (name != null) bytes = File.ReadAllBytes(store.FilePath(segments[^1]));
-                        }
-                    var response = context.Response;
-                    if (bytes == null) response.StatusCode = 404;
-                    else
-                    {
-                        response.ContentType = ContentType(name);
-                        response.ContentLength64 = bytes.Length;
-                        if (context.Request.HttpMethod != "HEAD") await response.OutputStream.WriteAsync(bytes);
-                    }
-                    response.Close();
-                }
-                catch (Exception e) when (e is HttpListenerException or IOException)
-                {
-                }
+                response.ContentType = ContentType(name);
+                response.ContentLength64 = bytes.Length;
+                if (context.Request.HttpMethod != "HEAD") await response.OutputStream.WriteAsync(bytes);
             }
         }
 

@@ -7,11 +7,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine.Networking;
 
 namespace UserLog
 {
@@ -25,25 +23,12 @@ namespace UserLog
             lock (s_Served)
             {
                 if (s_Served.TryGetValue(folder, out var served)) return served;
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-                probe.Stop();
-                var listener = new HttpListener();
-                listener.Prefixes.Add(uri.ToString());
-                listener.Start();
                 Directory.CreateDirectory(folder);
-                Task.Run(async () =>
+                return s_Served[folder] = LoopbackServer.Start(async context =>
                 {
-                    while (listener.IsListening)
-                    {
-                        var context = await listener.GetContextAsync();
-                        using var reader = new StreamReader(context.Request.InputStream);
-                        context.Response.StatusCode = Post(folder, context.Request.HttpMethod, context.Request.Url.AbsolutePath, await reader.ReadToEndAsync());
-                        context.Response.Close();
-                    }
+                    using var reader = new StreamReader(context.Request.InputStream);
+                    context.Response.StatusCode = Post(folder, context.Request.HttpMethod, context.Request.Url.AbsolutePath, await reader.ReadToEndAsync());
                 });
-                return s_Served[folder] = uri;
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -13,6 +12,7 @@ using NatSuite.ML.Internal;
 using Newtonsoft.Json.Linq;
 using Tangle.Player;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -32,28 +32,16 @@ public class SmallPartsTests
     // The cloud recording REST service on this machine: answers acquire and start, records every call.
     static (string host, ConcurrentQueue<(string path, string auth, JObject body)> calls) RecordingService()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
         var calls = new ConcurrentQueue<(string, string, JObject)>();
-        Task.Run(async () =>
+        var site = LoopbackServer.Start(async context =>
         {
-            while (listener.IsListening)
-            {
-                var context = await listener.GetContextAsync();
-                var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-                var path = context.Request.Url.AbsolutePath;
-                calls.Enqueue((path, context.Request.Headers["Authorization"], body.Length > 0 ? JObject.Parse(body) : null));
-                var answer = path.EndsWith("/acquire") ? "{\"resourceId\":\"res-7\"}" : path.EndsWith("/start") ? "{\"sid\":\"sid-9\"}" : "{}";
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer));
-                context.Response.Close();
-            }
+            var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+            var path = context.Request.Url.AbsolutePath;
+            calls.Enqueue((path, context.Request.Headers["Authorization"], body.Length > 0 ? JObject.Parse(body) : null));
+            var answer = path.EndsWith("/acquire") ? "{\"resourceId\":\"res-7\"}" : path.EndsWith("/start") ? "{\"sid\":\"sid-9\"}" : "{}";
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer));
         });
-        return ($"http://127.0.0.1:{port}", calls);
+        return (site.GetLeftPart(UriPartial.Authority), calls);
     }
 
     [Fact]

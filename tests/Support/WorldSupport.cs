@@ -7,7 +7,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using JalroLix.AbsurdServer;
 using Moq;
@@ -156,23 +155,5 @@ public sealed class WorldClient
         context.Response.ContentType = content.type;
         await context.Response.OutputStream.WriteAsync(content.body);
         context.Response.Close();
-    }
-
-    // An HTTP server on a free loopback port (with no handler, only the address of a free port).
-    public static Uri Listen(Func<HttpListenerContext, Task> handle)
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-        probe.Stop();
-        if (handle == null) return uri;
-        var listener = new HttpListener();
-        listener.Prefixes.Add(uri.ToString());
-        listener.Start();
-        Task.Run(async () =>
-        {
-            while (listener.IsListening) _ = handle(await listener.GetContextAsync());
-        });
-        return uri;
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Tangle;
 using Tangle.App.Queue;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using static WorldClient;
 
@@ -22,7 +23,7 @@ public class HttpQueueTests
         Reset();
         Received.Clear();
         var held = s_Held = new TaskCompletionSource<bool>();
-        site = Listen(async context =>
+        site = LoopbackServer.Start(async context =>
         {
             Received.Enqueue(context.Request.Url.AbsolutePath);
             await held.Task;

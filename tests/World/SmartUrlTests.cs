@@ -6,6 +6,7 @@ using Tangle.App.Unity.Entities;
 using Tangle.Player;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 using static WorldClient;
@@ -21,7 +22,7 @@ public class SmartUrlTests
     public void APastedLinkIsUnfurledShownAndRetitled()
     {
         Reset();
-        var site = Listen(context => Respond(context, context.Request.Url.AbsolutePath == "/icon.png" ? ("image/png", Png) : ("text/html", Encoding.UTF8.GetBytes(Page))));
+        var site = LoopbackServer.Start(context => Respond(context, context.Request.Url.AbsolutePath == "/icon.png" ? ("image/png", Png) : ("text/html", Encoding.UTF8.GetBytes(Page))));
         var alice = Join("alice");
         var bob = Join("bob");
         GUIUtility.systemCopyBuffer = site + "plan";

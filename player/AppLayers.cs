@@ -217,7 +217,8 @@ namespace Tangle.Player
 
         // The avatar customization as its prefab lays it out on the right of the screen: the category row at the top, the
         // group row under it, the scroll view with a divider (its text) and a grid of item toggles per group, the colour
-        // swatches under it and the randomize, reset and save buttons at the bottom. Every toggle has an image to click.
+        // swatches under it and the randomize, reset and save buttons at the bottom. Every toggle has an image to click;
+        // the category and group rows' toggles are in their rows' groups, a grid's item toggles in the grid's own.
         // It starts hidden: each view sets it up, then shows it (Server Select at once, the session from the panel's name).
         internal static void Customization(AvatarCustomizationUI ui)
         {
@@ -239,7 +240,10 @@ namespace Tangle.Player
             divider.AddComponent<TextMeshProUGUI>().raycastTarget = false;
             var grid = ((GameObject)Wiring.Get(sub, "gridSeed")).AddComponent<GridLayoutGroup>();
             grid.cellSize = new Vector2(80, 80);
-            Wiring.Child<DataSelectionToggle>(grid.transform, "Item");
+            var items = grid.gameObject.AddComponent<ToggleGroup>();
+            items.allowSwitchOff = true; // a look may have none of a grid's items
+            Group(Wiring.Child<DataSelectionToggle>(grid.transform, "Item"), items);
+            foreach (var row in new[] { categories, groups }) Group((DataSelectionToggle)Wiring.Get(row, "seed"), (ToggleGroup)Wiring.Get(row, "toggleGroup"));
             // The palettes share the colour row's swatch seed.
             var colors = (Component)Wiring.Get(ui, "colorSelectionUI");
             Place(colors, 0.5f, 0.12f, 900, 60);
@@ -267,6 +271,8 @@ namespace Tangle.Player
             foreach (var button in new[] { "randomizeButton", "resetButton", "saveButton" }) Reachable((Component)Wiring.Get(ui, button), x += 0.25f, 0.03f, 200, 50);
             ui.gameObject.SetActive(false);
         }
+
+        static void Group(DataSelectionToggle item, ToggleGroup group) => Wiring.Set(Wiring.Get(item, "toggle"), "m_Group", group);
 
         static void Size(Component c, float width, float height)
         {

@@ -3,7 +3,8 @@
 // the code writes show their own text rather than a localized string, and the actionable toast's icon sits
 // in its own container (a timed toast hides that container). The toasts stack in the top right corner, the
 // pop-ups show in the middle; each has a background to click, and its close and action buttons and input
-// field sit apart where a click reaches them (its texts and pictures take no clicks).
+// field sit apart where a click reaches them (its texts and pictures take no clicks); a toast's close button is
+// a child in its corner.
 using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.Unity.UI.Text;
@@ -49,7 +50,9 @@ namespace Tangle.Player
                 {
                     AppLayers.Reachable(toast, 0, 0, 400, 104);
                     AppLayers.Place(toast.icon.transform.parent == toast.transform ? toast.icon.transform : toast.icon.transform.parent, 0.1f, 0.5f, 60, 60);
-                    AppLayers.Reachable((Component)Wiring.Get(toast, "dismissButton"), 0.95f, 0.85f, 30, 30);
+                    var dismiss = AppLayers.Clickable<Button>(toast.transform, "Dismiss"); // a child, not the toast's own button
+                    Wiring.Set(toast, "dismissButton", dismiss);
+                    AppLayers.Reachable(dismiss, 0.95f, 0.85f, 30, 30);
                     if (!(toast is ActionableToast)) continue;
                     Action(toast, "primaryActionButton", 0.45f, 0.2f, 120, 30);
                     Action(toast, "secondaryActionButton", 0.75f, 0.2f, 120, 30);

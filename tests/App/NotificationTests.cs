@@ -77,6 +77,8 @@ public class NotificationTests
         Assert.Equal(new[] { "Hello 4", "Hello 2", "Hello 1" }, toasts.Select(t => t.message.text));
         Assert.DoesNotContain(toasts, t => t.Deactivated);
 
+        ScreenSupport.Click(toasts[1].message); // a click on its text leaves it; its close button is its own
+        Assert.Equal(3, Toasts(notifications).Length);
         Click((Component)Wiring.Get(toasts[1], "primaryActionButton"));
         EngineLoop.RunFrame();
         Assert.True(accepted);

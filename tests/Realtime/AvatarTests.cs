@@ -54,6 +54,14 @@ public class AvatarTests
         var server = ((ServerSelectView)AppHarness.View).GetComponentsInChildren<ServerSelectionToggleUI>().Single(t => t.isOn).Server;
         var saved = RealtimeClient.Await(AppHarness.Get<ITangleBackendProvider>().GetOwnMemberProfile(AppHarness.Get<IClient>().Context.User.authToken, server.serverId, default));
         Assert.Contains("Hair_01_Main", saved.data.AvatarData);
+
+        // One category is on at a time: Clothes, clicked twice, stays the one chosen.
+        var row = ui.GetComponentInChildren<AvatarCategorySelectionUI>();
+        var categories = row.GetComponentsInChildren<DataSelectionToggle>().Select(c => (Toggle)Wiring.Get(c, "toggle")).ToArray();
+        AppHarness.ClickAt(categories[1]);
+        AppHarness.ClickAt(categories[1]);
+        Assert.Equal(new[] { false, true }, categories.Select(t => t.isOn));
+        Assert.Equal("Clothes", row.CategorySelection.CategoryName);
     }
 
     // In the session the customization starts hidden; the name on her own panel opens it, and the look she saves
@@ -90,6 +98,7 @@ public class AvatarTests
         var save = (Button)Wiring.Get(ui, "saveButton");
         Frames.Until(() => save.interactable, "the look changes");
         Assert.Equal(1, ui.Avatar.Customization.Data.Hair.CategoryID);
+        Assert.Equal(new[] { false, true }, hairstyles.Select(h => ((Toggle)Wiring.Get(h, "toggle")).isOn)); // one item of a grid is on
         AppHarness.ClickAt(save);
         Frames.Until(() => !save.interactable, "the look is saved");
     }

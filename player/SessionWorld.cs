@@ -3,7 +3,9 @@
 // URL input field. Wiring fills the references; on top of that each part gets what the code finds by itself:
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
-// each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings.
+// each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings; what is clicked
+// (a sticky's delete button and colour toggles, a room's name, name field, door and edit controls) has an image
+// for the pointer to hit and a place of its own.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +28,7 @@ namespace Tangle.Player
             new Color(0, 0.5f, 0.5f), new Color(0, 0, 1), new Color(0.5f, 0, 1), new Color(1, 0.7f, 0.9f) }; // by DesignSystemColor
         static Transform s_Templates; // the prefabs of the world being built
         const int ResizeLayer = 8; // the layer of the entities' edges, which Resize's layer mask hit-tests
+        const float Top = 1.05f; // a room's controls: along its top, above its edge
 
         // Builds the world under the session root; returns its installers for the scene's context.
         public static MonoInstaller[] Build(Transform sessionRoot)
@@ -62,8 +65,9 @@ namespace Tangle.Player
             {
                 StylesAndTexts(root);
                 AppLayers.Localize(root, "Session");
-                foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform));
-                foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true)) Wiring.Set(picker, "roomPaletteToggles", Palette(picker.transform));
+                foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform, 36));
+                foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true))
+                    Wiring.Set(picker, "roomPaletteToggles", Palette(((GameObject)Wiring.Get(picker, "paletteContainerGameObject")).transform, 50));
                 foreach (var owner in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is StickyEntity || c is SmartUrlLoader || c is SmartUrlInputField))
                     Stylables(owner);
             }
@@ -71,21 +75,31 @@ namespace Tangle.Player
         }
 
         // Its text field sits in the canvas group that keeps it from taking clicks until editing begins, with
-        // its text area as large as the sticky; the stylable's graphic is its background (see Stylables).
+        // its text area as large as the sticky; the stylable's graphic is its background (see Stylables). Drawn
+        // over the text: the author's name along its foot, the delete button in its top right corner, and the
+        // colour editor (shown while it is selected) a row of toggles under it.
         static StickyEntity Sticky()
         {
             var sticky = Prefab<StickyEntity>("Sticky");
             ((RectTransform)sticky.transform).sizeDelta = new Vector2(300, 300);
-            Wiring.Child<StickyMetaDataUI>(sticky.transform);
+            var meta = Wiring.Child<StickyMetaDataUI>(sticky.transform);
+            AppLayers.Place(meta, 0.5f, 0.08f, 280, 30);
+            Wiring.Stretch((Component)Wiring.Get(meta, "authorName"));
             var input = (TMP_InputField)Wiring.Get(sticky, "inputField");
             input.transform.SetParent(((Component)Wiring.Get(sticky, "inputFieldCanvasGroup")).transform, false);
             if (!input.textComponent) input.textComponent = Wiring.Child<TextMeshProUGUI>(input.transform);
             for (var t = input.textComponent.transform; t != sticky.transform; t = t.parent) Wiring.Stretch(t);
+            AppLayers.Reachable((Component)Wiring.Get(sticky, "deleteButton"), 0.92f, 0.92f, 40, 40);
+            AppLayers.Place((Component)Wiring.Get(sticky, "editEntityColorUI"), 0.5f, -0.08f, 300, 36);
             HitBox(sticky, false);
             return sticky;
         }
 
-        // A room's parts that take RoomInstaller's bindings (its name label) sit under a child context.
+        // A room's parts that take RoomInstaller's bindings (its name label) sit under a child context. Along the
+        // top of the room, above its edge: the name (a tab to click, which opens the edit mode) on the left and the
+        // door's button on the right; in the edit mode the name field takes the name's place, followed by the
+        // palette toggle, the delete, cancel and confirm buttons, and the palette (shown by its toggle) is a row of
+        // toggles just inside the room's top. All of them are drawn over the user panels' grid.
         static RoomEntity Room()
         {
             var room = Prefab<RoomEntity>("Room");
@@ -93,16 +107,35 @@ namespace Tangle.Player
             var context = new GameObject("Room context", typeof(RectTransform));
             context.transform.SetParent(room.transform, false);
             context.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { Wiring.Add<RoomInstaller>(context) };
+            var name = (RoomNameUI)Wiring.Get(context.GetComponent<RoomInstaller>(), "roomNameUI");
+            AppLayers.Reachable(name, 0.2f, Top, 300, 50);
+            var label = (TMP_Text)Wiring.Get(name, "roomLabel");
+            Wiring.Stretch(label);
+            label.raycastTarget = false;
             var edit = (RoomEdit)Wiring.Get(room, "roomEdit");
             edit.transform.SetParent(context.transform, false);
-            ((Component)Wiring.Get(room, "roomDoorUI")).transform.SetParent(context.transform, false);
+            var door = (Component)Wiring.Get(room, "roomDoorUI");
+            door.transform.SetParent(context.transform, false);
+            AppLayers.Reachable((Component)Wiring.Get(door, "button"), 0.95f, Top, 60, 50);
             var editing = ((GameObject)Wiring.Get(edit, "roomEditContainer")).transform;
-            Wiring.Child<EditRoomName>(editing);
-            Add<EditRoomColorUI>(editing.gameObject, ("room", room));
-            Wiring.Child<DeleteRoomUI>(editing);
+            var field = Wiring.Child<EditRoomName>(editing);
+            AppLayers.Place(field, 0.2f, Top, 300, 50);
+            AppLayers.Reachable((Component)Wiring.Get(field, "roomNameInputField"), 0.5f, 0.5f, 300, 50);
+            var colours = Add<EditRoomColorUI>(editing.gameObject, ("room", room));
+            AppLayers.Reachable((Component)Wiring.Get(colours, "paletteToggle"), 0.45f, Top, 50, 50);
+            var palette = (GameObject)Wiring.Get(colours, "paletteContainerGameObject");
+            AppLayers.Place(palette.transform, 0.5f, 0.94f, 400, 50);
+            palette.SetActive(false); // shown by its toggle
+            var delete = Wiring.Child<DeleteRoomUI>(editing);
+            AppLayers.Reachable((Component)Wiring.Get(delete, "deleteButton"), 0.6f, Top, 50, 50);
+            AppLayers.Reachable((Component)Wiring.Get(edit, "cancelButton"), 0.72f, Top, 50, 50);
+            AppLayers.Reachable((Component)Wiring.Get(edit, "confirmButton"), 0.8f, Top, 50, 50);
+            foreach (var t in new[] { edit.transform, editing, delete.transform, door.transform }) Wiring.Stretch(t); // holders over the room, so their controls are placed by its rect
             editing.gameObject.SetActive(false); // shown while editing
-            // The user panels lay out in a grid over the room: the layout, its grid and its panels are one object.
+            // The user panels lay out in a grid over the room: the layout, its grid and its panels are one object,
+            // drawn first.
             var grid = Wiring.Child<UnityEngine.UI.GridLayoutGroup>(context.transform, nameof(RoomLayout));
+            grid.transform.SetAsFirstSibling();
             Wiring.Stretch(context.transform);
             Wiring.Stretch(grid.transform);
             Add<RoomLayout>(grid.gameObject, ("grid", grid), ("userPanelContainer", grid.transform));
@@ -186,9 +219,19 @@ namespace Tangle.Player
             }
         }
 
-        // A colour picker's toggles: one per design colour.
-        static DesignColorPaletteToggle[] Palette(Transform picker) => Enum.GetValues(typeof(DesignSystemColor)).Cast<DesignSystemColor>()
-            .Select(color => Add<DesignColorPaletteToggle>(Wiring.Child<RectTransform>(picker, color.ToString()).gameObject, ("designSystemColor", color))).ToArray();
+        // A colour picker's toggles: one per design colour, side by side along the row, each an image of the given
+        // size to click.
+        static DesignColorPaletteToggle[] Palette(Transform row, float size)
+        {
+            var colors = Enum.GetValues(typeof(DesignSystemColor)).Cast<DesignSystemColor>().ToArray();
+            return colors.Select((color, i) =>
+            {
+                var toggle = Add<DesignColorPaletteToggle>(Wiring.Child<RectTransform>(row, color.ToString()).gameObject, ("designSystemColor", color));
+                AppLayers.Place(toggle, (i + 0.5f) / colors.Length, 0.5f, size, size);
+                AppLayers.Reachable((Component)Wiring.Get(toggle, "toggle"), 0.5f, 0.5f, size, size);
+                return toggle;
+            }).ToArray();
+        }
 
         // A component with the given references set, its others filled by Wiring.
         static T Add<T>(GameObject go, params (string field, object value)[] set) where T : Component

@@ -1,4 +1,4 @@
-// Clients for the world jobs (8-11, 13, 29): per client, the App scene's container as TangleInstaller fills it
+// Clients for the world jobs (9, 10, 13, 29): per client, the App scene's container as TangleInstaller fills it
 // (UnityClientInstaller with the session services, input, preferences, notifications, sound, texture cache),
 // signed in on the stand-in backend with its session connected to "Commons", then the Session scene's world
 // (player/SessionWorld, the viewport) loaded under it as LoadSession loads its view and set up as
@@ -115,8 +115,6 @@ public sealed class WorldClient
     // The toasts showing in this client's notification layer, newest first.
     public Toast[] Toasts => ((Transform)Wiring.Get(App.Resolve<INotificationService>(), "toastParent")).Cast<Transform>()
         .Select(t => t.GetComponent<Toast>()).Where(t => t.isActiveAndEnabled && !t.Deactivated).ToArray();
-
-    public BitEntity<T> Entity<T>(Bit<T> bit) where T : IBitModel => Entities.GetEntityForBit(bit);
 
     // Runs frames until the condition holds; fails the test if it never does.
     public static void Until(Func<bool> condition, string what) => Assert.True(EngineLoop.RunUntil(condition, 20), what);

@@ -9,9 +9,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 12: alice, in the player's session, steps into her room and closes it with its door; bob, a second client,
-// knocks (RoomOperations.TryJoinRoom -> MessageKnockService). Alice's KnockToastController shows the knock with
-// allow and deny, and her answer reaches bob's knock.
+// Job 12 with the mouse: alice, in the player's session, zooms out to see her room, steps into it and closes it with
+// its door; bob, a second client, knocks (RoomOperations.TryJoinRoom -> MessageKnockService). Alice's
+// KnockToastController shows the knock with allow and deny, and her answer, clicked, reaches bob's knock.
 public class KnockTests
 {
     [Fact]
@@ -20,12 +20,14 @@ public class KnockTests
         AppHarness.Boot();
         var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var bob = RealtimeClient.Join("bob");
-        var room = (RoomEntity)AppSupport.Wait(alice.Resolve<RoomFactory>().Create(new Float3(2000, 0, 0), default));
+        var room = (RoomEntity)AppSupport.Wait(alice.Resolve<RoomFactory>().Create(new Float3(1500, 0, 0), default));
         var door = (Button)Wiring.Get(room.GetComponentInChildren<RoomDoorUI>(), "button");
-        EngineLoop.RunFrame(); // the door starts listening
-        AppHarness.Click(door); // alice steps in
+        var zoomOut = (Button)Wiring.Get(AppHarness.InView<NavigationToolbar>(), "zoomOutButton");
+        AppHarness.ClickAt(zoomOut);
+        AppHarness.ClickAt(zoomOut); // the room comes into view beside the lobby
+        AppHarness.ClickAt(door); // alice steps in
         Frames.Until(() => alice.Resolve<RoomOperations>().IsLocalUserInRoom(room.Bit.bitId), "alice is in her room");
-        AppHarness.Click(door); // and closes it
+        AppHarness.ClickAt(door); // and closes it
         var rooms = bob.Get<RoomOperations>();
         Frames.Until(() => rooms.GetRoomByIDOrDefault(room.Bit.bitId)?.data.State == RoomBitModel.RoomState.Closed
             && rooms.GetUserPanelsInRoom(room.Bit.bitId).Length == 1, "bob sees the room closed with alice inside");
@@ -42,7 +44,7 @@ public class KnockTests
         Assert.Equal(RoomOperations.TryJoinRoomResult.ResultCode.KnockRequestBegan, knock.resultCode);
         ActionableToast Toast() => ((Component)AppHarness.Get<INotificationService>()).GetComponentsInChildren<ActionableToast>().FirstOrDefault(t => !t.Deactivated);
         Frames.Until(() => Toast() != null, "alice sees the knock");
-        AppHarness.Click((Component)Wiring.Get(Toast(), button));
+        AppHarness.ClickAt((Component)Wiring.Get(Toast(), button));
         return RealtimeClient.Await(knock.knockRequestProcess.KnockTask).responseType;
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Tangle;
+using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Entities;
 using Tangle.Player;
@@ -8,48 +9,55 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static WorldClient;
 
-// Job 11: a room made by RoomFactory (as RoomToolItem makes it), renamed and recoloured in its edit mode,
-// joined and closed through its door, and deleted through its delete button and pop-up; the second client
-// sees each change (RoomOperations raising RoomStateChanged for the remote close).
+// Job 11 in the player's session (alice) with bob as a second client, with the mouse: a room made by RoomFactory (as
+// RoomToolItem makes it), seen with the lobby after zooming out, is renamed and recoloured in its edit mode (its name
+// clicked), joined and closed through its door, and, once alice is back in the lobby through its door, deleted through
+// its delete button and pop-up; bob sees each change (RoomOperations raising RoomStateChanged for the remote close).
 public class RoomTests
 {
     [Fact]
     public void ARoomIsCreatedRenamedRecolouredClosedAndDeleted()
     {
-        Reset();
-        var alice = Join("alice");
-        var bob = Join("bob");
+        AppHarness.Boot();
+        var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob").Get<RoomOperations>();
         RoomBitModel.RoomState? changed = null;
-        bob.Get<RoomOperations>().RoomStateChanged += (room, state) => changed = state;
-        var made = (RoomEntity)AppSupport.Wait(alice.Get<RoomFactory>().Create(new Float3(2000, 0, 0), default));
+        bob.RoomStateChanged += (room, state) => changed = state;
+        var made = (RoomEntity)AppSupport.Wait(alice.Resolve<RoomFactory>().Create(new Float3(1500, 0, 0), default));
         Assert.Equal(RoomBitModel.RoomType.Home, made.Bit.data.Type); // the first room a user makes is their home
-        Until(() => bob.Entity(made.Bit) != null, "bob sees the room");
-        var seen = bob.Entity(made.Bit);
+        RoomBitModel Seen() => bob.GetRoomByIDOrDefault(made.Bit.bitId)?.data;
+        Frames.Until(() => Seen() != null, "bob sees the room");
+        var zoomOut = (Button)Wiring.Get(AppHarness.InView<NavigationToolbar>(), "zoomOutButton");
+        void Overview() { AppHarness.ClickAt(zoomOut); AppHarness.ClickAt(zoomOut); } // the lobby and the room in view
 
-        Click(made.GetComponentInChildren<RoomNameUI>());
+        Overview();
+        AppHarness.ClickAt(made.GetComponentInChildren<RoomNameUI>());
         var name = made.GetComponentInChildren<EditRoomName>().GetComponentInChildren<TMP_InputField>();
-        name.ActivateInputField(); // as clicking into it does
+        AppHarness.ClickAt(name);
         name.TypeText("Den");
         var colours = made.GetComponentInChildren<EditRoomColorUI>();
-        Click((Toggle)Wiring.Get(colours, "paletteToggle"));
-        Click((Toggle)Wiring.Get(colours.GetComponentsInChildren<DesignColorPaletteToggle>().Single(t => t.name == "Green"), "toggle"));
-        Click((Button)Wiring.Get(made.GetComponentInChildren<RoomEdit>(), "confirmButton"));
-        Until(() => seen.Bit.data.Name == "Den" && seen.Bit.data.Color.AsColor() == new Color(0, 1, 0), "bob sees the new name and colour");
+        AppHarness.ClickAt((Toggle)Wiring.Get(colours, "paletteToggle"));
+        AppHarness.ClickAt((Toggle)Wiring.Get(colours.GetComponentsInChildren<DesignColorPaletteToggle>().Single(t => t.name == "Green"), "toggle"));
+        AppHarness.ClickAt((Button)Wiring.Get(made.GetComponentInChildren<RoomEdit>(), "confirmButton"));
+        Frames.Until(() => Seen().Name == "Den" && Seen().Color.AsColor() == new Color(0, 1, 0), "bob sees the new name and colour");
 
         var door = (Button)Wiring.Get(made.GetComponentInChildren<RoomDoorUI>(), "button");
-        Click(door); // alice steps in
-        Until(() => alice.Get<RoomOperations>().IsLocalUserInRoom(made.Bit.bitId), "alice is in the room");
-        Click(door); // and closes it
-        Until(() => seen.Bit.data.State == RoomBitModel.RoomState.Closed && changed == RoomBitModel.RoomState.Closed, "bob sees the room closed");
+        AppHarness.ClickAt(door); // alice steps in
+        Frames.Until(() => made.IsLocalUserHere, "alice is in the room");
+        AppHarness.ClickAt(door); // and closes it
+        Frames.Until(() => Seen().State == RoomBitModel.RoomState.Closed && changed == RoomBitModel.RoomState.Closed, "bob sees the room closed");
 
-        alice.Get<RoomOperations>().SudoJoinRoom(alice.Store.BitCache.GetBits<RoomBitModel>().Single(r => r.data.Type == RoomBitModel.RoomType.Lobby).bitId);
-        Click(made.GetComponentInChildren<RoomNameUI>());
-        Click((Button)Wiring.Get(made.GetComponentInChildren<DeleteRoomUI>(), "deleteButton"));
-        EngineLoop.RunFrame();
-        var popUp = Object.FindObjectOfType<ActionablePopUp>();
-        Click((Component)Wiring.Get(popUp, "primaryActionButton"));
-        Until(() => !seen && !made, "the room is gone at both");
+        Overview();
+        var lobby = alice.Resolve<EntityGroup>().OfType<RoomEntity>().Single(r => r.Bit.data.Type == RoomBitModel.RoomType.Lobby);
+        AppHarness.ClickAt((Button)Wiring.Get(lobby.GetComponentInChildren<RoomDoorUI>(), "button")); // alice steps back into the lobby
+        Frames.Until(() => lobby.IsLocalUserHere, "alice is in the lobby");
+        Overview();
+        AppHarness.ClickAt(made.GetComponentInChildren<RoomNameUI>());
+        AppHarness.ClickAt((Button)Wiring.Get(made.GetComponentInChildren<DeleteRoomUI>(), "deleteButton"));
+        ActionablePopUp popUp = null;
+        Frames.Until(() => popUp = Object.FindObjectOfType<ActionablePopUp>(), "the pop-up asks");
+        AppHarness.ClickAt((Component)Wiring.Get(popUp, "primaryActionButton"));
+        Frames.Until(() => Seen() == null && !made, "the room is gone at both");
     }
 }

@@ -162,8 +162,9 @@ namespace Tangle.Player
         }
 
         // The viewport over the world: its camera (the main camera, whose near plane lies behind the world plane
-        // at z 0 wherever a view puts it), pan and zoom observing the world background, which takes the pointer
-        // and provides the background's context menu, and focus. Returns its installer for the scene's context.
+        // at z 0 wherever a view puts it), pan and zoom observing the world (the background's parent, which holds
+        // the entities too), the background, which takes the pointer and provides the background's context menu,
+        // and focus. Returns its installer for the scene's context.
         public static ViewportInstaller Viewport(Transform sessionRoot, RectTransform background)
         {
             var go = new GameObject(nameof(Viewport)) { tag = "MainCamera" };
@@ -177,8 +178,9 @@ namespace Tangle.Player
             AppLayers.Localize(background.gameObject, "Session");
             AppLayers.Add<FocusOnRoomChange>(go);
             var system = AppLayers.Add<ViewportSystem>(go, ("viewport", AppLayers.Add<Viewport>(go)));
-            return AppLayers.Add<ViewportInstaller>(go, ("viewportSystem", system), ("pan", AppLayers.Add<Pan>(go, ("worldRoot", background), ("worldBackground", background))),
-                ("zoom", AppLayers.Add<Zoom>(go, ("worldRoot", background))), ("focus", AppLayers.Add<Focus>(go)));
+            var world = (RectTransform)background.parent;
+            return AppLayers.Add<ViewportInstaller>(go, ("viewportSystem", system), ("pan", AppLayers.Add<Pan>(go, ("worldRoot", world), ("worldBackground", background))),
+                ("zoom", AppLayers.Add<Zoom>(go, ("worldRoot", world))), ("focus", AppLayers.Add<Focus>(go)));
         }
     }
 }

@@ -27,7 +27,9 @@ namespace Tangle.Player
         static Transform s_Templates; // the prefabs of the world being built
         const int ResizeLayer = 8; // the layer of the entities' edges, which Resize's layer mask hit-tests
 
-        // Builds the world under the session root; returns its installers for the scene's context.
+        // Builds the world under the session root; returns its installers for the scene's context. Box selection
+        // observes the world itself, as pan and zoom do (SessionScreen.Viewport), and so gets the drags over the
+        // background that pan gets too.
         public static MonoInstaller[] Build(Transform sessionRoot)
         {
             s_Templates = new GameObject("World templates").transform;
@@ -50,7 +52,7 @@ namespace Tangle.Player
             blocker.SetActive(false);
             Add<Selection>(system, ("inputTarget", entities));
             Add<Movement>(system, ("inputTarget", entities));
-            Add<BoxSelection>(system, ("backgroundInputTarget", background));
+            Add<BoxSelection>(system, ("backgroundInputTarget", world)); // drags over the world that no entity takes, as pan's
             Add<Deselection>(system, ("backgroundInputTarget", background));
             Add<Resize>(system, ("inputTarget", blocker), ("resizingInputBlocker", blocker), ("layerMask", new LayerMask { value = 1 << ResizeLayer }));
             Wiring.Add<Tangle.App.Unity.SessionWorld>(world);

@@ -7,6 +7,7 @@ using Tangle.App.Unity.Entities;
 using Tangle.Player;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using Xunit;
 using static ScreenSupport;
@@ -41,16 +42,18 @@ public class ViewportTests
         Assert.Empty(Object.FindObjectsOfType<ContextMenuItemUI>()); // and, a drag, opens no context menu
 
         var size = Camera.main.orthographicSize;
-        Point(At);
+        var inRoom = (Vector2)Camera.main.WorldToScreenPoint(lobby.position) + new Vector2(300, -200); // clear of its panels
+        Point(inRoom);
+        Assert.True(Object.FindObjectOfType<InputSystemUIInputModule>().GetLastRaycastResult(0).gameObject.transform.IsChildOf(lobby));
         Mouse.current.scroll.Simulate(new Vector2(0, 1));
-        Until(() => Camera.main.orthographicSize < size / 1.1f + 0.5f, "a scroll zooms in");
+        Until(() => Camera.main.orthographicSize < size / 1.1f + 0.5f, "a scroll over the room zooms in");
 
         Click(Bar<Toggle>("moveModeToggle"));
         Assert.True(SessionScene.Resolve<ViewportSystem>().MoveMode);
         var before = Center;
         scale = 2 * Camera.main.orthographicSize / Screen.height;
-        Drag(At, At + new Vector2(-100, 0), Mouse.current.leftButton);
-        Until(() => Center.x > before.x + 50 * scale, "in move mode a left drag pans");
+        Drag(inRoom, inRoom + new Vector2(-100, 0), Mouse.current.leftButton);
+        Until(() => Center.x > before.x + 50 * scale, "in move mode a left drag over the room pans");
 
         Click(Bar<Button>("fitToViewButton")); // no selection: the whole session, here the local user's room
         Until(() => Framed(lobby), "fit brings the room to the middle");

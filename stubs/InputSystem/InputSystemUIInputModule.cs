@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.InputSystem.UI.InputSystemUIInputModule (Unity Input System): each frame it
 // reads its point/click/scroll actions (by default bound to the mouse), raycasts into the UI, and sends
-// enter/exit, down/up/click (with click counts), drag (past the drag threshold) and scroll events.
+// enter/exit, down/up/click (with click counts), drag (as the pointer moves past the drag threshold, or at
+// once where useDragThreshold was turned off) and scroll events.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -81,6 +82,7 @@ namespace UnityEngine.InputSystem.UI
                 p.pressPosition = p.position;
                 p.pointerPressRaycast = p.pointerCurrentRaycast;
                 p.dragging = false;
+                p.useDragThreshold = true;
                 var press = ExecuteEvents.ExecuteHierarchy(target, p, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
                 p.clickCount = press == m_LastPress && Time.unscaledTime - p.clickTime < 0.3f ? p.clickCount + 1 : 1;
                 p.clickTime = Time.unscaledTime;
@@ -91,7 +93,8 @@ namespace UnityEngine.InputSystem.UI
             }
             else if (pressed && p.pointerDrag != null)
             {
-                if (!p.dragging && (p.position - p.pressPosition).sqrMagnitude >= eventSystem.pixelDragThreshold * eventSystem.pixelDragThreshold)
+                // A drag begins as the pointer moves: at once if a potential-drag handler turned the threshold off.
+                if (!p.dragging && p.delta.sqrMagnitude > 0 && (!p.useDragThreshold || (p.position - p.pressPosition).sqrMagnitude >= eventSystem.pixelDragThreshold * eventSystem.pixelDragThreshold))
                 {
                     p.dragging = true;
                     p.eligibleForClick = false;

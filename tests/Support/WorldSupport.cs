@@ -1,4 +1,4 @@
-// Clients for the world jobs (8-11, 13, 29): per client, the App scene's container as TangleInstaller fills it
+// Clients for the world jobs (8-11, 29): per client, the App scene's container as TangleInstaller fills it
 // (UnityClientInstaller with the session services, input, preferences, notifications, sound, texture cache),
 // signed in on the stand-in backend with its session connected to "Commons", then the Session scene's world
 // (player/SessionWorld, the viewport) loaded under it as LoadSession loads its view and set up as
@@ -138,17 +138,6 @@ public sealed class WorldClient
     public static void Click(Component target) => Click(target.gameObject);
     public static void Click(GameObject target) =>
         ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-
-    // A pointer event at a world point over the target, as the event system would send it.
-    public static PointerEventData Pointer(GameObject target, Vector3 world)
-    {
-        var screen = (Vector2)Camera.main.WorldToScreenPoint(world);
-        return new PointerEventData(EventSystem.current)
-        {
-            position = screen, pressPosition = screen, button = PointerEventData.InputButton.Left, clickCount = 1,
-            pointerCurrentRaycast = new RaycastResult { gameObject = target }, pointerPressRaycast = new RaycastResult { gameObject = target },
-        };
-    }
 
     public static async Task Respond(HttpListenerContext context, (string type, byte[] body) content)
     {

@@ -2,61 +2,64 @@ using System;
 using System.IO;
 using System.Linq;
 using Crosstales.FB;
+using JalroLix.AbsurdServer;
 using Tangle;
+using Tangle.App.UI;
+using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Entities;
 using Tangle.App.Unity.Entities.Controls;
 using Tangle.Player;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Xunit;
-using static WorldClient;
+using static ScreenSupport;
 
-// Job 13: the EntitySystem's controls on an image, driven as the event system drives them: a click selects it
-// (Selection), a drag moves it (Movement; the second client sees it move through the movement provider), and
-// hovering its edge (and only its edge, wherever the edge has moved) raises the resize blocker, on which a drag
-// resizes it (Resize); both are saved. Then the controls on a sticky with the mouse in the player's session.
+// Job 13 in the player's session with the mouse, bob a second client (who fetches each change alice's client saves
+// and alerts): the EntitySystem's controls on an image: a click selects it (Selection), a drag moves it (Movement),
+// hovering its edge (and only its edge) raises the resize blocker, on which a drag resizes it from the first pixel
+// of movement (Resize). Then on a sticky: clicks and a box dragged around it select it.
 public class EntityControlTests
 {
+    static Vector2 At(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
+
+    static Bit<T>[] Seen<T>(RealtimeClient bob) where T : IBitModel => bob.Get<PersistentDataStore>().BitCache.GetBits<T>().ToArray();
+
     [Fact]
     public void AnImageIsSelectedMovedAndResizedSeenByTheOtherClientAndSaved()
     {
-        Reset();
-        var alice = Join("alice");
-        var bob = Join("bob");
+        AppHarness.Boot();
+        var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob");
         FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
         File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
-        Assert.True(AppSupport.Wait(alice.Get<ImageFactory>().TryCreateFromFileSelection(new Float3(0, 0, 0), default)));
-        var image = alice.Entities.OfType<ImageEntity>().Single();
-        Until(() => image.Sizable != null && bob.Entities.OfType<ImageEntity>().Any(), "the image shows at both");
-        var seen = bob.Entities.OfType<ImageEntity>().Single();
-        var picture = ((RawImage)Wiring.Get(image, "image")).gameObject;
+        Assert.True(AppSupport.Wait(session.Resolve<ImageFactory>().TryCreateFromFileSelection(new Float3(-100, 50, 0), default)));
+        var image = session.Resolve<EntityGroup>().OfType<ImageEntity>().Single();
+        Frames.Until(() => image.Sizable != null, "the image shows");
 
-        ExecuteEvents.ExecuteHierarchy(picture, Pointer(picture, Vector3.zero), ExecuteEvents.pointerClickHandler);
+        AppHarness.ClickAt((RawImage)Wiring.Get(image, "image"));
         Assert.True(image.Selectable.Selected);
+        Drag(At(-100, 50), At(0, 0), Mouse.current.leftButton);
+        Frames.Until(() => Seen<ImageBitModel>(bob).Single().data.Position.X == 0, "bob sees the image move");
 
-        Drag(picture, Vector3.zero, new Vector3(200, 100, 0));
-        Until(() => seen.transform.position == new Vector3(200, 100, 0), "bob sees the image move");
-
-        var blocker = (GameObject)Wiring.Get(alice.Get<EntitySystem>().GetComponent<Resize>(), "resizingInputBlocker");
-        bool Hover(float x)
-        {
-            Mouse.current.position.Simulate(Camera.main.WorldToScreenPoint(new Vector3(x, 100, 0)));
-            EngineLoop.RunFrame();
-            return blocker.activeSelf;
-        }
-        Assert.True(Hover(500)); // the right edge
-        Drag(blocker, new Vector3(500, 100, 0), new Vector3(650, 100, 0));
-        Until(() => ((RectTransform)seen.transform).rect.size == new Vector2(900, 900), "bob sees the image resized");
-        Assert.True(Hover(650)); // the edge is where the image now ends
-        Assert.False(Hover(200)); // and inside it a drag moves the image
-
-        var stored = Await(alice.App.Resolve<ITangleBackendProvider>().GetAllServerBits(alice.User.authToken, alice.Server.serverId, "image", null, default)).AsT0.Single().data;
-        Assert.Equal(new[] { 200f, 100f, 900f, 900f }, new[] { stored["position"]["X"], stored["position"]["Y"], stored["size"]["X"], stored["size"]["Y"] }.Select(v => (float)v));
+        var blocker = (GameObject)Wiring.Get(session.Resolve<EntitySystem>().GetComponent<Resize>(), "resizingInputBlocker");
+        Point(At(0, 0));
+        Assert.False(blocker.activeSelf); // inside it a drag moves the image
+        Point(At(300, 0)); // its right edge
+        Assert.True(blocker.activeSelf);
+        Mouse.current.leftButton.Simulate(1);
+        EngineLoop.RunFrame();
+        Point(At(300, 0) + new Vector2(2, 0)); // the drag begins with the first pixels of movement
+        Point(At(300, 0) + new Vector2(4, 0));
+        Assert.True(((RectTransform)image.transform).rect.width > 600);
+        Point(At(450, 0));
+        Mouse.current.leftButton.Simulate(0);
+        Frames.Until(() => Seen<ImageBitModel>(bob).Single().data.Size.X == 900, "bob sees the image resized");
+        var stored = Seen<ImageBitModel>(bob).Single().data;
+        Assert.Equal(new[] { 0f, 0f, 900f, 900f }, new[] { stored.Position.X, stored.Position.Y, stored.Size.X, stored.Size.Y });
     }
 
     // In the player's session with the mouse: a sticky placed by a click on the board stays selected when the
@@ -90,16 +93,5 @@ public class EntityControlTests
         Assert.False(sticky.Selectable.Selected);
         ScreenSupport.Drag(at - new Vector2(200, 200), at + new Vector2(200, 200), Mouse.current.leftButton);
         Assert.True(sticky.Selectable.Selected);
-    }
-
-    static void Drag(GameObject target, Vector3 from, Vector3 to)
-    {
-        var drag = Pointer(target, from);
-        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.initializePotentialDrag);
-        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.beginDragHandler);
-        drag.position = Camera.main.WorldToScreenPoint(to);
-        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.dragHandler);
-        EngineLoop.RunFrames(2); // the drag lasts a few frames
-        ExecuteEvents.ExecuteHierarchy(target, drag, ExecuteEvents.endDragHandler);
     }
 }

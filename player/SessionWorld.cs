@@ -1,5 +1,5 @@
-// The Session scene's world as its objects and prefabs hold it: the entity system with its controls, the
-// entity and effect containers, the background, the four entity prefabs with their factories, and the smart
+// The Session scene's world as its objects and prefabs hold it: the entity system with its controls, holding the
+// entity container; the effect container, the background, the four entity prefabs with their factories, and the smart
 // URL input field. Wiring fills the references; on top of that each part gets what the code finds by itself:
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
@@ -45,6 +45,7 @@ namespace Tangle.Player
             var background = ((Component)Wiring.Get(installer, "worldBackground")).gameObject;
             background.transform.SetAsFirstSibling(); // drawn behind the entities
             var system = ((Component)Wiring.Get(installer, "entitySystem")).gameObject;
+            entities.transform.SetParent(system.transform, false); // a right click on an entity finds the selection menu items among its parents
             var blocker = new GameObject("Resizing input blocker", typeof(RectTransform));
             blocker.transform.SetParent(world.transform, false);
             ((RectTransform)blocker.transform).sizeDelta = new Vector2(20000, 20000); // over the whole world, to take the drag
@@ -55,6 +56,7 @@ namespace Tangle.Player
             Add<BoxSelection>(system, ("backgroundInputTarget", world)); // drags over the world that no entity takes, as pan's
             Add<Deselection>(system, ("backgroundInputTarget", background));
             Add<Resize>(system, ("inputTarget", blocker), ("resizingInputBlocker", blocker), ("layerMask", new LayerMask { value = 1 << ResizeLayer }));
+            Add<EntitySelectionContextMenuItems>(system);
             Wiring.Add<Tangle.App.Unity.SessionWorld>(world);
             var input = Prefab<SmartUrlInputField>("SmartUrlInputField");
             Wiring.Child<TMP_InputField>(input.transform);

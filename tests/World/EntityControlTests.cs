@@ -21,7 +21,8 @@ using static ScreenSupport;
 // Job 13 in the player's session with the mouse, bob a second client (who fetches each change alice's client saves
 // and alerts): the EntitySystem's controls on an image: a click selects it (Selection), a drag moves it (Movement),
 // hovering its edge (and only its edge) raises the resize blocker, on which a drag resizes it from the first pixel
-// of movement (Resize). Then on a sticky: clicks and a box dragged around it select it.
+// of movement (Resize). Then on a sticky: clicks and a box dragged around it select it, and the selection's context
+// menu deletes it (job 22).
 public class EntityControlTests
 {
     static Vector2 At(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
@@ -38,12 +39,12 @@ public class EntityControlTests
         File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
         Assert.True(AppSupport.Wait(session.Resolve<ImageFactory>().TryCreateFromFileSelection(new Float3(-100, 50, 0), default)));
         var image = session.Resolve<EntityGroup>().OfType<ImageEntity>().Single();
-        Frames.Until(() => image.Sizable != null, "the image shows");
+        Until(() => image.Sizable != null, "the image shows");
 
         AppHarness.ClickAt((RawImage)Wiring.Get(image, "image"));
         Assert.True(image.Selectable.Selected);
         Drag(At(-100, 50), At(0, 0), Mouse.current.leftButton);
-        Frames.Until(() => Seen<ImageBitModel>(bob).Single().data.Position.X == 0, "bob sees the image move");
+        Until(() => Seen<ImageBitModel>(bob).Single().data.Position.X == 0, "bob sees the image move");
 
         var blocker = (GameObject)Wiring.Get(session.Resolve<EntitySystem>().GetComponent<Resize>(), "resizingInputBlocker");
         Point(At(0, 0));
@@ -57,19 +58,20 @@ public class EntityControlTests
         Assert.True(((RectTransform)image.transform).rect.width > 600);
         Point(At(450, 0));
         Mouse.current.leftButton.Simulate(0);
-        Frames.Until(() => Seen<ImageBitModel>(bob).Single().data.Size.X == 900, "bob sees the image resized");
+        Until(() => Seen<ImageBitModel>(bob).Single().data.Size.X == 900, "bob sees the image resized");
         var stored = Seen<ImageBitModel>(bob).Single().data;
         Assert.Equal(new[] { 0f, 0f, 900f, 900f }, new[] { stored.Position.X, stored.Position.Y, stored.Size.X, stored.Size.Y });
     }
 
-    // In the player's session with the mouse: a sticky placed by a click on the board stays selected when the
-    // button comes up and keeps a long text; a click on the background deselects it, a later click on it and a
-    // box dragged around it select it again.
+    // A sticky placed by a click on the board stays selected when the button comes up and keeps a long text; a click
+    // on the background deselects it, a later click on it and a box dragged around it select it again; a right click
+    // on it lists Delete, which deletes it.
     [Fact]
-    public void AStickyIsHitByClicksAndByABoxDraggedAroundIt()
+    public void AStickyIsHitByClicksAndByABoxDraggedAroundItAndDeletedFromItsMenu()
     {
         AppHarness.Boot();
         var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bob = RealtimeClient.Join("bob");
         var at = new Vector2(600, 700);
         var background = at - new Vector2(500, 0); // left of the room the view frames
         ScreenSupport.Click(Object.FindObjectOfType<StickyToolItem>()); // arms the tool
@@ -93,5 +95,14 @@ public class EntityControlTests
         Assert.False(sticky.Selectable.Selected);
         ScreenSupport.Drag(at - new Vector2(200, 200), at + new Vector2(200, 200), Mouse.current.leftButton);
         Assert.True(sticky.Selectable.Selected);
+
+        Until(() => Seen<StickyBitModel>(bob).Length == 1, "bob sees the sticky");
+        Click(at, right: true);
+        var items = ((Component)AppHarness.Get<IContextMenu>()).GetComponentsInChildren<ContextMenuItemUI>();
+        Assert.Equal(new[] { "Delete" }, items.Select(i => i.GetComponentInChildren<TMP_Text>().text));
+        AppHarness.ClickAt(items[0]);
+        Until(() => !sticky && Seen<StickyBitModel>(bob).Length == 0, "the sticky is gone at both");
+        var stored = RealtimeClient.Await(bob.Get<ITangleBackendProvider>().GetAllServerBits(bob.User.authToken, bob.Server.serverId, StickyBitModel.BitType, null, default));
+        Assert.Empty(stored.AsT0);
     }
 }

@@ -2,7 +2,8 @@
 // code, as in TMP), focus through selection (onSelect/onDeselect, Activate/DeactivateInputField, onEndEdit),
 // caret and selection with onTextSelection/onEndTextSelection, and typing through the stand-in hook TypeText,
 // each typed character passing onValidateInput and the character limit; Enter submits single-line fields. The text
-// component shows the text inside the text viewport; the placeholder shows while the text is empty.
+// component shows the text inside the text viewport; the placeholder shows while the text is empty. As in TMP, setting
+// the text component or the line type wraps the text component's words only for a multi-line field.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -35,9 +36,9 @@ namespace TMPro
         string m_OriginalText = "";
 
         public RectTransform textViewport { get => m_TextViewport; set => m_TextViewport = value; }
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; SetTextComponentWrapMode(); UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
+        public LineType lineType { get => m_LineType; set { m_LineType = value; SetTextComponentWrapMode(); } }
         public bool multiLine => m_LineType != LineType.SingleLine;
         public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = value; }
         public int lineLimit { get => m_LineLimit; set => m_LineLimit = value; }
@@ -71,6 +72,11 @@ namespace TMPro
         public float minHeight => 0;
         public float preferredWidth => m_TextComponent != null ? m_TextComponent.preferredWidth : 0;
         public float preferredHeight => m_TextComponent != null ? m_TextComponent.preferredHeight : 0;
+
+        void SetTextComponentWrapMode()
+        {
+            if (m_TextComponent != null) m_TextComponent.textWrappingMode = multiLine ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
+        }
 
         void UpdateLabel()
         {

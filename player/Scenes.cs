@@ -93,17 +93,22 @@ namespace Tangle.Player
             }, "Session");
         }
 
-        // The user panels on the session canvas; a panel holds its video target, raised hand, heart generator,
-        // status line, voice wave image, and its name (with the mute indicator) on the button that opens avatar
-        // customization, with its tooltip.
+        // The user panels on the session canvas; a panel holds its video target and voice wave image in its middle, its
+        // status (PanelStatus) along its top, down its right side the button that raises her hand (shown while the pointer is
+        // over her own panel; it stays put while the hand slides) and the heart button (on the others' panels), and along
+        // its foot its name (with the mute indicator) on the button that opens avatar customization, with its tooltip; its
+        // texts and hearts take no clicks.
         static UserPanelSystemInstaller UserPanels(Transform canvas)
         {
             var installer = canvas.gameObject.AddComponent<UserPanelSystemInstaller>();
             var panel = Wiring.Prefab<UserPanelUI>("UserPanel");
             ((Ref<IVideoRenderTarget>)Wiring.Get(panel, "renderTarget")).Value = Wiring.Child<UserPanelVideo>(panel.transform);
-            Wiring.Child<FingieUI>(panel.transform);
-            Wiring.Child<UserHeartGenerator>(panel.transform);
-            Wiring.Child<UserPanelStatus>(panel.transform);
+            var hand = (Component)Wiring.Get(Wiring.Child<FingieUI>(panel.transform), "fingieButton");
+            hand.transform.SetParent(panel.transform, false);
+            AppLayers.Reachable(hand, 0.9f, 0.6f, 50, 50);
+            AppLayers.Reachable((Component)Wiring.Get(panel, "userHeartButton"), 0.9f, 0.35f, 50, 50);
+            foreach (var heart in Wiring.Child<UserHeartGenerator>(panel.transform).GetComponentsInChildren<Graphic>(true)) heart.raycastTarget = false;
+            PanelStatus(Wiring.Child<UserPanelStatus>(panel.transform));
             var nameButton = AppLayers.Clickable<Button>(panel.transform, nameof(UserPanelName));
             AppLayers.Place(nameButton, 0.5f, 0.1f, 240, 40); // along the panel's foot, clear of its video
             var name = nameButton.gameObject;
@@ -111,8 +116,23 @@ namespace Tangle.Player
             Wiring.Add<UserPanelName>(name);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
             Wiring.Set(installer, "prefab", panel);
+            AppLayers.OwnTexts(panel.gameObject);
             AppLayers.Localize(panel.gameObject, "Session");
             return installer;
+        }
+
+        // The status strip across the panel's top (a remote panel's pulls in its right edge by its label spacing): on its
+        // left the button that opens the status pop-up, beside it the status line, showing the status text, that clears it.
+        static void PanelStatus(UserPanelStatus status)
+        {
+            var strip = (RectTransform)status.transform;
+            (strip.anchorMin, strip.anchorMax, strip.offsetMin, strip.offsetMax) = (new Vector2(0, 0.82f), new Vector2(1, 0.98f), Vector2.zero, Vector2.zero);
+            AppLayers.Reachable((Component)Wiring.Get(status, "userStatusButton"), 0.08f, 0.5f, 40, 40);
+            var line = (Component)Wiring.Get(status, "userStatusContainer");
+            AppLayers.Reachable(line, 0.55f, 0.5f, 280, 40);
+            var text = (Component)Wiring.Get(status, "userStatusText");
+            text.transform.SetParent(line.transform, false);
+            Wiring.Stretch(text);
         }
 
         // What the prefabs lay out beyond serialized references: a scroll view's content, the avatar customization's.

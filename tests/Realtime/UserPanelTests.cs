@@ -9,7 +9,8 @@ using Xunit;
 
 // Job 15 in the player's session (alice) with bob as a second client: alice's UserPanelUISystem shows bob's panel
 // with his name and mute indicator, his room, status and fingies; the directory lists both; alice's mic, from the
-// control bar and its shortcut, reaches her panel and bob.
+// control bar and its shortcut, reaches her panel and bob; with the mouse on the panels she sets a status of up to
+// its 50 characters and clears it, raises her hand and sends bob a heart.
 public class UserPanelTests
 {
     [Fact]
@@ -51,6 +52,34 @@ public class UserPanelTests
             var panelName = panels[id].GetComponentInChildren<UserPanelName>();
             Assert.Equal((own, own), (((Behaviour)Wiring.Get(panelName, "button")).enabled, ((Behaviour)Wiring.Get(panelName, "changeAvatarTooltip")).enabled));
         }
+
+        // Her status button opens the pop-up, where a long status is kept whole; her status line clears it.
+        var hers = panels[alice.Resolve<SessionContext>().User.userId];
+        var status = hers.GetComponentInChildren<UserPanelStatus>();
+        AppHarness.ClickAt((Component)Wiring.Get(status, "userStatusButton"));
+        TextInputPopup popUp = null;
+        Frames.Until(() => popUp = Object.FindAnyObjectByType<TextInputPopup>(), "the status pop-up opens");
+        var field = (TMP_InputField)Wiring.Get(popUp, "textInput");
+        const string text = "this status is far too long for the panel, really";
+        AppHarness.ClickAt(field);
+        field.TypeText(text);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(text, field.text);
+        AppHarness.ClickAt((Component)Wiring.Get(popUp, "primaryActionButton"));
+        Frames.Until(() => alices.UserStatus == text, "bob sees all of her status");
+        AppHarness.ClickAt((Component)Wiring.Get(status, "userStatusContainer"));
+        Frames.Until(() => alices.UserStatus == "", "and its clearing");
+
+        // The pointer over her panel shows the button that raises her hand; a tap raises it a step.
+        ScreenSupport.Point(ScreenSupport.ScreenOf(hers));
+        AppHarness.ClickAt((Component)Wiring.Get(hers.GetComponentInChildren<FingieUI>(), "fingieButton"));
+        Frames.Until(() => alices.FingieState == 0.3f, "bob sees her hand raised");
+
+        // The heart button on bob's panel sends him a heart, which rises on his panel.
+        RealtimeMessage heart = null;
+        bob.Get<Tangle.Messaging.IMessageProvider>().MessageReceived += message => heart = message;
+        AppHarness.ClickAt((Component)Wiring.Get(panels[bob.User.userId], "userHeartButton"));
+        Frames.Until(() => heart != null && Newtonsoft.Json.JsonConvert.DeserializeObject<VFXData>(heart.payload).TargetUserId == bob.User.userId && panels[bob.User.userId].GetComponentInChildren<UserHeart>(), "bob gets her heart");
 
         bob.Leave();
         Frames.Until(() => directory.UserUIs.Count == 1 && !panels.ContainsKey(bob.User.userId), "bob's panel and row go");

@@ -2,7 +2,9 @@
 // RealtimeLoadData_* each provider loads (the Realtime root prefab it instantiates into its feature
 // scene, and the app settings given to it), and blank art for every address the shipped avatar data
 // (025_TangleAvatarUnity/Addressables/*.json) or the avatar code's defaults name; the layers they leave
-// empty need none; and the confetti prefab the effects handler loads.
+// empty need none; the head shape with its reaction slots (Slots); and the confetti prefab the effects handler loads.
+using System;
+using System.Linq;
 using Normal.Realtime;
 using Tangle.Avatar.Unity;
 using Tangle.CommonRealtime;
@@ -54,7 +56,9 @@ namespace Tangle.Player
             Resources.Register("ConfettiFX", confetti);
 
             Addressables.Register("Body/Body_03.prefab", Prefab("Body_03"));
-            Addressables.Register("Head/HeadShape_01.prefab", Prefab("HeadShape_01"));
+            var head = Prefab("HeadShape_01");
+            Slots(Wiring.Add<AvatarReactionSlotContainer>(head));
+            Addressables.Register("Head/HeadShape_01.prefab", head);
             Addressables.Register("SkinColorPalette/SkinColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarSkintonePalette>());
             Addressables.Register("HairColorPalette/HairColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarHairtonePalette>());
             Addressables.Register("EyeColorPalette/EyeColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarColorSelectionPalette>());
@@ -62,6 +66,25 @@ namespace Tangle.Player
             Addressables.Register("ApparelColorPalette/ApparelColorPalette_01.asset", ScriptableObject.CreateInstance<AvatarApparelColorPalette>());
             var blank = Sprite.Create(new Texture2D(4, 4, TextureFormat.RGBA32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             foreach (var address in Sprites) Addressables.Register(address, blank);
+        }
+
+        // A head's reaction slots, one for each reaction (Neutral, where every reset ends, among them): each switches on a
+        // blank placeholder of its own, the face it shows, and all but Neutral's switch off Neutral's, the face at rest.
+        internal static void Slots(AvatarReactionSlotContainer head)
+        {
+            GameObject Face(Reaction reaction)
+            {
+                var face = new GameObject(reaction.ToString());
+                face.transform.SetParent(head.transform, false);
+                face.SetActive(reaction == Reaction.Neutral);
+                return face;
+            }
+            var rest = Face(Reaction.Neutral);
+            Wiring.Set(head, "avatarReactions", Enum.GetValues(typeof(Reaction)).Cast<Reaction>().Select(r => new AvatarReactionSlot
+            {
+                AvatarReaction = r, EnableObjects = new[] { r == Reaction.Neutral ? rest : Face(r) },
+                DisableObjects = r == Reaction.Neutral ? new GameObject[0] : new[] { rest }, Particles = new ParticleSystem[0],
+            }).ToList());
         }
     }
 }

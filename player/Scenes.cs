@@ -8,6 +8,7 @@ using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.Unity.Settings;
 using Tangle.App.Update;
+using Tangle.Avatar.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.UI;
@@ -97,7 +98,7 @@ namespace Tangle.Player
         // status (PanelStatus) along its top, down its right side the button that raises her hand (shown while the pointer is
         // over her own panel; it stays put while the hand slides) and the heart button (on the others' panels), and along
         // its foot its name (with the mute indicator) on the button that opens avatar customization, with its tooltip; its
-        // texts and hearts take no clicks.
+        // texts and hearts take no clicks. Its avatar is as PanelAvatar lays it out.
         static UserPanelSystemInstaller UserPanels(Transform canvas)
         {
             var installer = canvas.gameObject.AddComponent<UserPanelSystemInstaller>();
@@ -115,6 +116,7 @@ namespace Tangle.Player
             AppLayers.Add<TooltipTarget>(name, ("localizedString", new UnityEngine.Localization.LocalizedString("Session", "changeAvatarTooltip")));
             Wiring.Add<UserPanelName>(name);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
+            PanelAvatar((Tangle.Avatar.Unity.Avatar)Wiring.Get(panel, "avatar"));
             Wiring.Set(installer, "prefab", panel);
             AppLayers.OwnTexts(panel.gameObject);
             AppLayers.Localize(panel.gameObject, "Session");
@@ -133,6 +135,22 @@ namespace Tangle.Player
             var text = (Component)Wiring.Get(status, "userStatusText");
             text.transform.SetParent(line.transform, false);
             Wiring.Stretch(text);
+        }
+
+        // The panel's avatar: on it the motors that follow its state (talking, blinking, moving); its reactions with a
+        // reset delay for each reaction (the code's default, a second) and head slots (RealtimeAssets.Slots) of their own;
+        // and under its customization root the head shape binding, which puts in the look's head shape and hands over its
+        // slots in their place.
+        static void PanelAvatar(Tangle.Avatar.Unity.Avatar avatar)
+        {
+            var reactions = avatar.Reactions;
+            Wiring.Add<TalkingMotor>(avatar.gameObject);
+            AppLayers.Add<BlinkReactionMotor>(avatar.gameObject, ("avatarReactions", reactions));
+            Wiring.Add<RootMotor>(avatar.gameObject);
+            Wiring.Set(reactions, "reactionDelays", System.Enum.GetValues(typeof(Reaction)).Cast<Reaction>().Select(r => new ReactionDelay { reaction = r }).ToList());
+            RealtimeAssets.Slots(reactions.HeadReactions);
+            var root = ((Transform[])Wiring.Get(avatar.Customization, "customizationRoots"))[0];
+            AppLayers.Add<HeadShapeBinding>(root.gameObject, ("avatarReactions", reactions));
         }
 
         // What the prefabs lay out beyond serialized references: a scroll view's content, the avatar customization's.

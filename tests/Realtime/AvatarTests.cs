@@ -57,7 +57,7 @@ public class AvatarTests
     }
 
     // In the session the customization starts hidden; the name on her own panel opens it, and the look she saves
-    // is in her profile and reaches bob, and the customization closes.
+    // is in her profile and reaches bob, and the customization closes; bob's head on her screen talks, blinks and reacts.
     [Fact]
     public void InTheSessionHerPanelsNameOpensTheCustomizationAndTheSavedLookReachesTheOtherClient()
     {
@@ -78,6 +78,19 @@ public class AvatarTests
         Assert.Contains("Hair_01_Main", saved.data.AvatarData);
         Frames.Until(() => bob.Get<MemberProfileDirectory>().TryGetMemberProfileForUserId(context.User.userId, out var hers)
             && hers.data.AvatarData == saved.data.AvatarData, "bob sees her new look");
+
+        // Bob talks, blinks and reacts: his head on her screen follows, his reaction's face on until its delay passes.
+        var head = panels[bob.User.userId].GetComponentInChildren<Avatar>().Reactions.HeadReactions;
+        var his = bob.Get<IAvatarStateProvider>().LocalAvatarState;
+        his.SetMouthOpenness(0.8f);
+        his.SetEyeOpenness(new Float2(0.1f, 0.1f));
+        Frames.Until(() => ((Animator)Wiring.Get(head, "talkAnimator")).GetBool("Talk") && ((Animator)Wiring.Get(head, "reactionAnimator")).GetBool("Blink"), "his mouth moves and his eyes blink");
+        his.SetReaction("Stoked");
+        var stoked = head.transform.Find("Stoked").gameObject;
+        Frames.Until(() => stoked.activeSelf, "his reaction shows");
+        var shown = Time.time;
+        Frames.Until(() => !stoked.activeSelf, "and resets");
+        Assert.True(Time.time - shown >= 0.9f, "after its delay");
     }
 
     // The grid lists both hairstyles; the second, clicked, changes the look, and the save button stores it.

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -8,16 +7,13 @@ using Tangle.App;
 using Tangle.App.UI.Unity;
 using Tangle.App.Unity;
 using Tangle.App.UserPanelState.Normcore;
-using Tangle.Avatar;
-using Tangle.Avatar.Unity;
-using Tangle.Player;
 using UnityEngine;
 using Xunit;
 
 public class DebugToolsTests
 {
     // Presses the SRDebugger option with this display name, as its panel's button would (or turns its toggle on).
-    static void Option(string name)
+    internal static void Option(string name)
     {
         var (container, member) = SRDebug.Instance.OptionContainers
             .SelectMany(c => c.GetType().GetMembers().Where(m => m.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName == name).Select(m => (c, m)))
@@ -65,22 +61,6 @@ public class DebugToolsTests
         Assert.True(RuntimeInspectorIndex.TryGetInspectorTypeFor(typeof(NormcoreUserPanelStatesProvider), out var type));
         Assert.Equal(typeof(UserPanelStatesProviderInspector), type);
         Assert.False(RuntimeInspectorIndex.TryGetInspectorTypeFor(typeof(Client), out _));
-    }
-
-    // In a development build the Avatar Reactions window plays her reaction on her panel's head, and bob sees it.
-    [Fact]
-    public void AvatarReactionsWindow_PlaysHerReaction_OnHerPanelAndForTheOtherUser()
-    {
-        AppHarness.Boot(false, new[] { "--developmentbuild" });
-        var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
-        var bob = RealtimeClient.Join("bob");
-        var id = session.Resolve<SessionContext>().User.userId;
-        var panels = (IDictionary<uint, UserPanelUI>)Wiring.Get(AppHarness.InView<UserPanelUISystem>(), "_userUIPanels");
-        Frames.Until(() => panels.ContainsKey(id), "her panel shows");
-        Option("Avatar Reactions");
-        GUI.SimulateClick("Stoked");
-        var stoked = panels[id].GetComponentInChildren<Avatar>().Reactions.HeadReactions.transform.Find("Stoked").gameObject;
-        Frames.Until(() => stoked.activeSelf && bob.Get<IAvatarStateProvider>().GetOrGenerateAvatarState(id).Reaction == "Stoked", "her reaction plays, and bob sees it");
     }
 
     // In a development build on the Development server "aj", the puppet controls add a puppet to a room: a second

@@ -65,11 +65,12 @@ public class AvatarTests
     }
 
     // In the session the customization starts hidden; the name on her own panel opens it, and the look she saves
-    // is in her profile and reaches bob, and the customization closes; bob's head on her screen talks, blinks and reacts.
+    // is in her profile and reaches bob, and the customization closes; bob's head on her screen talks, blinks and reacts,
+    // and her reaction from the development build's Avatar Reactions window plays on her panel and reaches bob.
     [Fact]
     public void InTheSessionHerPanelsNameOpensTheCustomizationAndTheSavedLookReachesTheOtherClient()
     {
-        AppHarness.Boot();
+        AppHarness.Boot(false, new[] { "--developmentbuild" });
         var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var bob = RealtimeClient.Join("bob");
         var ui = session.Resolve<AvatarCustomizationUI>();
@@ -99,6 +100,11 @@ public class AvatarTests
         var shown = Time.time;
         Frames.Until(() => !stoked.activeSelf, "and resets");
         Assert.True(Time.time - shown >= 0.9f, "after its delay");
+
+        DebugToolsTests.Option("Avatar Reactions");
+        GUI.SimulateClick("Stoked");
+        var hers = panels[context.User.userId].GetComponentInChildren<Avatar>().Reactions.HeadReactions.transform.Find("Stoked").gameObject;
+        Frames.Until(() => hers.activeSelf && bob.Get<IAvatarStateProvider>().GetOrGenerateAvatarState(context.User.userId).Reaction == "Stoked", "her reaction plays, and bob sees it");
     }
 
     // The grid lists both hairstyles; the second, clicked, changes the look, and the save button stores it.

@@ -94,19 +94,19 @@ namespace Tangle.Player
             }, "Session");
         }
 
-        // The user panels on the session canvas; a panel holds its video target and voice wave image in its middle, its
-        // status (PanelStatus) along its top, down its right side the button that raises her hand (shown while the pointer is
-        // over her own panel; it stays put while the hand slides) and the heart button (on the others' panels), and along
-        // its foot its name (with the mute indicator) on the button that opens avatar customization, with its tooltip; its
-        // texts and hearts take no clicks. Its avatar is as PanelAvatar lays it out.
+        // The user panels on the session canvas; a panel, on a background that takes the pointer, holds its video target
+        // and voice wave image in its middle, its status (PanelStatus) along its top, down its right side the button that
+        // raises her hand under its tooltip (shown while the pointer is over her own panel; it stays put while the hand
+        // slides) and the heart button (on the others' panels), the volume slider (VolumeSlider) and along its foot its name
+        // (with the mute indicator) on the button that opens avatar customization, with its tooltip; its texts and hearts
+        // take no clicks. Its avatar is as PanelAvatar lays it out.
         static UserPanelSystemInstaller UserPanels(Transform canvas)
         {
             var installer = canvas.gameObject.AddComponent<UserPanelSystemInstaller>();
             var panel = Wiring.Prefab<UserPanelUI>("UserPanel");
             ((Ref<IVideoRenderTarget>)Wiring.Get(panel, "renderTarget")).Value = Wiring.Child<UserPanelVideo>(panel.transform);
-            var hand = (Component)Wiring.Get(Wiring.Child<FingieUI>(panel.transform), "fingieButton");
-            hand.transform.SetParent(panel.transform, false);
-            AppLayers.Reachable(hand, 0.9f, 0.6f, 50, 50);
+            var fingies = Wiring.Child<FingieUI>(panel.transform);
+            UnderTooltip((Component)Wiring.Get(fingies, "fingieButton"), (Component)Wiring.Get(fingies, "fingieTooltipTarget"), panel.transform, 0.9f, 0.6f, 50);
             AppLayers.Reachable((Component)Wiring.Get(panel, "userHeartButton"), 0.9f, 0.35f, 50, 50);
             foreach (var heart in Wiring.Child<UserHeartGenerator>(panel.transform).GetComponentsInChildren<Graphic>(true)) heart.raycastTarget = false;
             PanelStatus(Wiring.Child<UserPanelStatus>(panel.transform));
@@ -116,6 +116,8 @@ namespace Tangle.Player
             AppLayers.Add<TooltipTarget>(name, ("localizedString", new UnityEngine.Localization.LocalizedString("Session", "changeAvatarTooltip")));
             Wiring.Add<UserPanelName>(name);
             ((Component)Wiring.Get(panel, "volumeWaves")).gameObject.AddComponent<Image>();
+            panel.gameObject.AddComponent<Image>(); // its background, over which a remote panel shows its volume slider
+            VolumeSlider((Slider)Wiring.Get(panel, "volumeSlider"), (GameObject)Wiring.Get(panel, "volumeMuteIndicator"));
             PanelAvatar((Tangle.Avatar.Unity.Avatar)Wiring.Get(panel, "avatar"));
             Wiring.Set(installer, "prefab", panel);
             AppLayers.OwnTexts(panel.gameObject);
@@ -124,17 +126,46 @@ namespace Tangle.Player
         }
 
         // The status strip across the panel's top (a remote panel's pulls in its right edge by its label spacing): on its
-        // left the button that opens the status pop-up, beside it the status line, showing the status text, that clears it.
+        // left the button that opens the status pop-up, under its tooltip naming the Session map's shortcut, beside it the
+        // status line, showing the status text, that clears it.
         static void PanelStatus(UserPanelStatus status)
         {
             var strip = (RectTransform)status.transform;
             (strip.anchorMin, strip.anchorMax, strip.offsetMin, strip.offsetMax) = (new Vector2(0, 0.82f), new Vector2(1, 0.98f), Vector2.zero, Vector2.zero);
-            AppLayers.Reachable((Component)Wiring.Get(status, "userStatusButton"), 0.08f, 0.5f, 40, 40);
+            var tooltip = (Component)Wiring.Get(status, "userStatusButtonTooltip");
+            Wiring.Set(tooltip, "inputAction", UnityEngine.InputSystem.InputActionReference.Create(new TangleActions().Session.SetUserStatus));
+            UnderTooltip((Component)Wiring.Get(status, "userStatusButton"), tooltip, strip, 0.08f, 0.5f, 40);
             var line = (Component)Wiring.Get(status, "userStatusContainer");
             AppLayers.Reachable(line, 0.55f, 0.5f, 280, 40);
             var text = (Component)Wiring.Get(status, "userStatusText");
             text.transform.SetParent(line.transform, false);
             Wiring.Stretch(text);
+        }
+
+        // The volume slider across the panel above its name: its background, which takes the pointer, its fill and its
+        // handle, at full volume as the prefab holds it; the mute mark (shown at no volume) on its left.
+        static void VolumeSlider(Slider slider, GameObject muted)
+        {
+            AppLayers.Reachable(slider, 0.45f, 0.25f, 200, 20);
+            var (fill, handle) = (AppLayers.Clickable<RectTransform>(slider.transform, "Fill"), AppLayers.Clickable<RectTransform>(slider.transform, "Handle"));
+            Wiring.Stretch(fill);
+            Wiring.Stretch(handle);
+            handle.sizeDelta = new Vector2(12, 0);
+            (slider.fillRect, slider.handleRect) = (fill, handle);
+            slider.value = 1;
+            var mark = muted.AddComponent<Image>();
+            mark.raycastTarget = false;
+            AppLayers.Place(mark, 0.12f, 0.25f, 24, 24);
+        }
+
+        // A control under its tooltip target, which is placed on the parent where the control shows (the tooltip
+        // finds its target on what the pointer is over or a parent of it).
+        static void UnderTooltip(Component control, Component tooltip, Transform parent, float x, float y, float size)
+        {
+            tooltip.transform.SetParent(parent, false);
+            AppLayers.Place(tooltip, x, y, size, size);
+            control.transform.SetParent(tooltip.transform, false);
+            AppLayers.Reachable(control, 0.5f, 0.5f, size, size);
         }
 
         // The panel's avatar: on it the motors that follow its state (talking, blinking, moving); its reactions with a

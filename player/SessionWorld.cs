@@ -4,8 +4,8 @@
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
 // each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings; what is clicked
-// (a sticky's delete button and colour toggles, a room's name, name field, door and edit controls) has an image
-// for the pointer to hit and a place of its own.
+// (a sticky's delete button and colour toggles, a link card's colour toggles, a room's name, name field, door and
+// edit controls) has an image for the pointer to hit and a place of its own.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -17,6 +17,7 @@ using Tangle.App.Unity.Entities.Controls;
 using Tangle.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Zenject;
 using Object = UnityEngine.Object;
 
@@ -121,6 +122,7 @@ namespace Tangle.Player
             var door = (Component)Wiring.Get(room, "roomDoorUI");
             door.transform.SetParent(context.transform, false);
             AppLayers.Reachable((Component)Wiring.Get(door, "button"), 0.95f, Top, 60, 50);
+            Wiring.Set(door, "toggleDoorShortcut", InputActionReference.Create(new TangleActions().Session.ToggleDoorState)); // its tooltip names the key
             var editing = ((GameObject)Wiring.Get(edit, "roomEditContainer")).transform;
             var field = Wiring.Child<EditRoomName>(editing);
             AppLayers.Place(field, 0.2f, Top, 300, 50);
@@ -170,12 +172,18 @@ namespace Tangle.Player
             return entity;
         }
 
-        // A card a link shows as: its background, and colliders kept to the card's size (an image card's size
-        // can be changed).
+        // A card a link shows as: its background, colliders kept to the card's size (an image card's size can be
+        // changed), and as the sticky's, its colour picker a row of toggles under it, shown while it is edited.
         static SmartUrlUI Card(SmartUrlUI card)
         {
             var background = Wiring.Child<UnityEngine.UI.Image>(card.transform, "Background");
             Underlay(background.transform);
+            var edit = (Component)Wiring.Get(card, "smartUrlEditUI");
+            Wiring.Stretch(edit);
+            var picker = (Component)Wiring.Get(edit, "editEntityColorUI");
+            AppLayers.Place(picker, 0.5f, 0, 300, 36);
+            ((RectTransform)picker.transform).pivot = new Vector2(0.5f, 1); // hung from the card's foot, whatever its size
+            picker.gameObject.SetActive(false);
             HitBox(card, card is SmartUrlImage);
             return card;
         }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI.Slider and ScrollRect (Unity UI package). A slider's value follows the pointer along
-// its rect from left to right; a scroll rect moves its content by drags and scroll-wheel deltas, held inside the
-// viewport (clamped, without elastic bounce or inertia), and reads and sets its normalized position.
+// its rect from left to right, its fill and handle following the value; a scroll rect moves its content by drags
+// and scroll-wheel deltas, held inside the viewport (clamped, without elastic bounce or inertia), and reads and sets
+// its normalized position.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -13,18 +14,30 @@ namespace UnityEngine.UI
 
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] RectTransform m_FillRect, m_HandleRect;
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
         public virtual float value { get => m_Value; set => Set(value); }
         public SliderEvent onValueChanged => m_OnValueChanged;
+        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
+        public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
 
         void Set(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
             if (m_Value == v) return;
             m_Value = v;
+            UpdateVisuals();
             m_OnValueChanged.Invoke(v);
+        }
+
+        // The fill runs from the left end to the value; the handle stands at the value.
+        void UpdateVisuals()
+        {
+            float n = m_MaxValue > m_MinValue ? (m_Value - m_MinValue) / (m_MaxValue - m_MinValue) : 0;
+            if (m_FillRect) (m_FillRect.anchorMin, m_FillRect.anchorMax) = (Vector2.zero, new Vector2(n, 1));
+            if (m_HandleRect) (m_HandleRect.anchorMin, m_HandleRect.anchorMax) = (new Vector2(n, 0), new Vector2(n, 1));
         }
 
         void UpdateDrag(PointerEventData eventData)

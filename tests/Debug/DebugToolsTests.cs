@@ -64,7 +64,8 @@ public class DebugToolsTests
     }
 
     // In a development build on the Development server "aj", the puppet controls add a puppet to a room: a second
-    // client with its own container, which signs up, joins the session and shows up in the user's session.
+    // client with its own container, which signs up, joins the session and shows up in the user's session; the app
+    // still exits.
     [Fact]
     public void PuppetControls_AddAPuppet_ThatJoinsTheSessionAndShowsUpForTheUser()
     {
@@ -78,5 +79,13 @@ public class DebugToolsTests
         GUI.SimulateClick("Add"); // beside the lobby, the room the session opened in
         Frames.Until(() => UnityEngine.Object.FindObjectsOfType<UserPanelUI>().Length == 2, "the puppet's panel shows");
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<UserPanelUI>(), panel => !panel.name.Contains("Alice"));
+
+        // With the puppet about, Exit from the settings menu, confirmed, quits.
+        AppHarness.ClickAt(AppHarness.Get<SettingsMenuToggle>());
+        AppHarness.ClickAt(AppHarness.Get<SettingsContextMenu>().transform.Find("Exit"));
+        ActionablePopUp popUp = null;
+        Frames.Until(() => popUp = UnityEngine.Object.FindObjectOfType<ActionablePopUp>(), "the pop-up asks");
+        AppHarness.ClickAt((UnityEngine.Component)Tangle.Player.Wiring.Get(popUp, "primaryActionButton"));
+        Frames.Until(() => EngineLoop.QuitRequested, "the app quits");
     }
 }

@@ -4,13 +4,17 @@ using Tangle;
 using Tangle.App.Unity;
 using Tangle.Player;
 using TMPro;
+using Tangle.App.Preferences;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 15 in the player's session (alice) with bob as a second client: alice's UserPanelUISystem shows bob's panel
 // with his name and mute indicator, his room, status and fingies; the directory lists both; alice's mic, from the
 // control bar and its shortcut, reaches her panel and bob; with the mouse on the panels she sets a status of up to
-// its 50 characters and clears it, raises her hand and sends bob a heart.
+// its 50 characters and clears it, raises her hand and sends bob a heart, each control telling what it does in its
+// tooltip; she sets bob's volume on his panel.
 public class UserPanelTests
 {
     [Fact]
@@ -20,7 +24,7 @@ public class UserPanelTests
         var alice = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var bob = RealtimeClient.Join("bob");
         var panels = (IDictionary<uint, UserPanelUI>)Wiring.Get(AppHarness.InView<UserPanelUISystem>(), "_userUIPanels");
-        Frames.Until(() => panels.ContainsKey(bob.User.userId), "bob's panel shows");
+        Frames.Until(() => panels.ContainsKey(bob.User.userId) && panels.Values.All(p => p.transform.parent.GetComponent<RoomLayout>()), "bob's panel shows in the room beside hers");
         var name = panels[bob.User.userId].GetComponentInChildren<UserPanelName>();
         var muted = (GameObject)Wiring.Get(name, "muteIndicator");
         Frames.Until(() => ((TMP_Text)Wiring.Get(name, "nameLabel")).text == "Bob Baker" && muted.activeSelf, "with his name, muted");
@@ -56,6 +60,8 @@ public class UserPanelTests
         // Her status button opens the pop-up, where a long status is kept whole; her status line clears it.
         var hers = panels[alice.Resolve<SessionContext>().User.userId];
         var status = hers.GetComponentInChildren<UserPanelStatus>();
+        AppHarness.PointAt((Component)Wiring.Get(status, "userStatusButton"));
+        ScreenSupport.ShowsTooltip("Set your status");
         AppHarness.ClickAt((Component)Wiring.Get(status, "userStatusButton"));
         TextInputPopup popUp = null;
         Frames.Until(() => popUp = Object.FindAnyObjectByType<TextInputPopup>(), "the status pop-up opens");
@@ -74,6 +80,7 @@ public class UserPanelTests
         ScreenSupport.Point(ScreenSupport.ScreenOf(hers));
         AppHarness.ClickAt((Component)Wiring.Get(hers.GetComponentInChildren<FingieUI>(), "fingieButton"));
         Frames.Until(() => alices.FingieState == 0.3f, "bob sees her hand raised");
+        ScreenSupport.ShowsTooltip("Raise your hand"); // until it is all the way up
 
         // The heart button on bob's panel sends him a heart, which rises on his panel.
         RealtimeMessage heart = null;
@@ -81,7 +88,23 @@ public class UserPanelTests
         AppHarness.ClickAt((Component)Wiring.Get(panels[bob.User.userId], "userHeartButton"));
         Frames.Until(() => heart != null && Newtonsoft.Json.JsonConvert.DeserializeObject<VFXData>(heart.payload).TargetUserId == bob.User.userId && panels[bob.User.userId].GetComponentInChildren<UserHeart>(), "bob gets her heart");
 
+        // Over bob's panel shows his volume slider, at full volume: dragged to none it shows his mute mark; dragged to
+        // 60 % it stores his volume, which the app started again reads.
+        var slider = (Slider)Wiring.Get(panels[bob.User.userId], "volumeSlider");
+        var mark = (GameObject)Wiring.Get(panels[bob.User.userId], "volumeMuteIndicator");
+        ScreenSupport.Point(ScreenSupport.ScreenOf(panels[bob.User.userId]));
+        Assert.True(slider.gameObject.activeSelf);
+        Assert.Equal((1f, false), (slider.value, mark.activeSelf));
+        var (middle, half) = (ScreenSupport.ScreenOf(slider), ScreenSupport.ScreenOf(slider.handleRect) - ScreenSupport.ScreenOf(slider));
+        ScreenSupport.Drag(middle + half, middle - half - new Vector2(5, 0), Mouse.current.leftButton);
+        Assert.Equal((0f, true), (slider.value, mark.activeSelf));
+        ScreenSupport.Drag(middle - half, middle + half * 0.2f, Mouse.current.leftButton);
+        Assert.False(mark.activeSelf);
+        Assert.Equal(0.6f, slider.value, 2);
+
         bob.Leave();
         Frames.Until(() => directory.UserUIs.Count == 1 && !panels.ContainsKey(bob.User.userId), "bob's panel and row go");
+        AppHarness.Boot(restart: true);
+        Assert.Equal(0.6f, AppHarness.Get<IPreferencesProvider>().UserVolumesDictionary[bob.User.userId.ToString()], 2);
     }
 }

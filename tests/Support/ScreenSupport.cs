@@ -81,6 +81,13 @@ static class ScreenSupport
     public static Vector2 ScreenOf(Component c) =>
         c.GetComponentInParent<Canvas>().rootCanvas.renderMode == RenderMode.WorldSpace ? (Vector2)Camera.main.WorldToScreenPoint(c.transform.position) : (Vector2)c.transform.position;
 
+    // Runs frames until the tooltip shows this text.
+    public static void ShowsTooltip(string text)
+    {
+        var tooltip = (Component)AppScene.Resolve<ITooltip>();
+        Until(() => tooltip.gameObject.activeSelf && tooltip.GetComponentInChildren<TMPro.TMP_Text>().text == text, "the tooltip reads " + text);
+    }
+
     // A click (press and release in place) with the left or right button.
     public static void Click(Vector2 screen, bool right = false)
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 // Job 11 in the player's session (alice) with bob as a second client, with the mouse: a room made by RoomFactory (as
 // RoomToolItem makes it), seen with the lobby after zooming out, is renamed and recoloured in its edit mode (its name
-// clicked), joined and closed through its door, and, once alice is back in the lobby through its door, deleted through
+// clicked), joined and closed through its door (whose tooltip follows), and, once alice is back in the lobby through its door, deleted through
 // its delete button and pop-up; bob sees each change (RoomOperations raising RoomStateChanged for the remote close).
 public class RoomTests
 {
@@ -45,8 +45,11 @@ public class RoomTests
         var door = (Button)Wiring.Get(made.GetComponentInChildren<RoomDoorUI>(), "button");
         AppHarness.ClickAt(door); // alice steps in
         Frames.Until(() => made.IsLocalUserHere, "alice is in the room");
+        AppHarness.PointAt(door); // the view follows her in
+        ScreenSupport.ShowsTooltip("Close the door (<i><font-weight=300>L</i></font-weight>)"); // the door's tooltip names its key
         AppHarness.ClickAt(door); // and closes it
         Frames.Until(() => Seen().State == RoomBitModel.RoomState.Closed && changed == RoomBitModel.RoomState.Closed, "bob sees the room closed");
+        ScreenSupport.ShowsTooltip("Open the door (<i><font-weight=300>L</i></font-weight>)");
 
         Overview();
         var lobby = alice.Resolve<EntityGroup>().OfType<RoomEntity>().Single(r => r.Bit.data.Type == RoomBitModel.RoomType.Lobby);

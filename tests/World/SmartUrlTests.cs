@@ -36,8 +36,11 @@ public class SmartUrlTests
         Until(() => Title(alice) == "Team plan" && ((Image)Wiring.Get(Card(alice), "icon")).sprite?.texture.width == 4, "the card shows the page's title and icon");
         Until(() => Title(bob) == "Team plan", "bob sees the card");
         var card = Card(alice);
+        var colours = ((Component)Wiring.Get(card.SmartUrlEditUI, "editEntityColorUI")).gameObject;
+        Assert.False(colours.activeSelf); // its colour picker shows only while it is edited
 
         Click((Button)Wiring.Get(card, "editButton"));
+        Assert.True(colours.activeSelf);
         var title = (EditSmartUrlContent)Wiring.Get(card.SmartUrlEditUI, "editTitleUI");
         Click((GameObject)Wiring.Get(title, "hoverContainer"));
         ((TMP_InputField)Wiring.Get(title, "inputField")).TypeText(" draft\n");

@@ -243,7 +243,8 @@ namespace UnityEngine
         static bool IsFindable(Object o, bool includeInactive)
         {
             if (o.m_Destroyed) return false;
-            if (o is Component c) return c.gameObject.scene.isLoaded && (includeInactive || (c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)));
+            if (o is Component c) // one made with new has no game object, and no scene to be found in
+                return c.gameObject is GameObject go && go.scene.isLoaded && (includeInactive || (go.activeInHierarchy && (!(c is Behaviour b) || b.enabled)));
             if (o is GameObject g) return g.scene.isLoaded && (includeInactive || g.activeInHierarchy);
             return true;
         }

@@ -95,7 +95,8 @@ public class UserPanelTests
         ScreenSupport.Point(ScreenSupport.ScreenOf(panels[bob.User.userId]));
         Assert.True(slider.gameObject.activeSelf);
         Assert.Equal((1f, false), (slider.value, mark.activeSelf));
-        var (middle, half) = (ScreenSupport.ScreenOf(slider), ScreenSupport.ScreenOf(slider.handleRect) - ScreenSupport.ScreenOf(slider));
+        var middle = ScreenSupport.ScreenOf(slider);
+        var half = ScreenSupport.ScreenOf(slider.handleRect) - middle; // at full volume the handle stands at the right end
         ScreenSupport.Drag(middle + half, middle - half - new Vector2(5, 0), Mouse.current.leftButton);
         Assert.Equal((0f, true), (slider.value, mark.activeSelf));
         ScreenSupport.Drag(middle - half, middle + half * 0.2f, Mouse.current.leftButton);

@@ -115,16 +115,15 @@ public static class AppHarness
     public static void Click(Component target) =>
         ((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
-    // A click with the stand-in mouse at the target, once the pointer reaches it there (see PointAt).
-    public static void ClickAt(Component target)
-    {
-        PointAt(target);
-        ScreenSupport.Click(target);
-    }
+    // A click with the stand-in mouse at the target, once the pointer reaches it there (see Reach).
+    public static void ClickAt(Component target) => ScreenSupport.Click(Reach(target));
 
-    // The stand-in mouse over the target, once the pointer reaches it there (on the screen, holding still as the view
-    // glides, nothing over it, the splash gone).
-    public static void PointAt(Component target)
+    // The stand-in mouse over the target, once the pointer reaches it there (see Reach).
+    public static void PointAt(Component target) => ScreenSupport.Point(Reach(target));
+
+    // Where the pointer reaches the target, once it does (on the screen, holding still as the view glides, nothing
+    // over it, the splash gone).
+    static Vector2 Reach(Component target)
     {
         var hits = new List<RaycastResult>();
         var at = new Vector2(-1, -1);
@@ -135,7 +134,7 @@ public static class AppHarness
             EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = at }, hits);
             return Vector2.Distance(at, was) < 0.5f && new Rect(0, 0, Screen.width, Screen.height).Contains(at) && hits.Count > 0 && hits[0].gameObject.transform.IsChildOf(target.transform);
         }, "the pointer reaches " + target.name);
-        ScreenSupport.Point(at);
+        return at;
     }
 
     public static void Await(UniTask task)

@@ -95,7 +95,7 @@ namespace Tangle.Player
             if (!input.textComponent) input.textComponent = Wiring.Child<TextMeshProUGUI>(input.transform);
             for (var t = input.textComponent.transform; t != sticky.transform; t = t.parent) Wiring.Stretch(t);
             AppLayers.Reachable((Component)Wiring.Get(sticky, "deleteButton"), 0.92f, 0.92f, 40, 40);
-            AppLayers.Place((Component)Wiring.Get(sticky, "editEntityColorUI"), 0.5f, -0.08f, 300, 36);
+            UnderFoot((Component)Wiring.Get(sticky, "editEntityColorUI"));
             HitBox(sticky, false);
             return sticky;
         }
@@ -181,11 +181,17 @@ namespace Tangle.Player
             var edit = (Component)Wiring.Get(card, "smartUrlEditUI");
             Wiring.Stretch(edit);
             var picker = (Component)Wiring.Get(edit, "editEntityColorUI");
-            AppLayers.Place(picker, 0.5f, 0, 300, 36);
-            ((RectTransform)picker.transform).pivot = new Vector2(0.5f, 1); // hung from the card's foot, whatever its size
+            UnderFoot(picker);
             picker.gameObject.SetActive(false);
             HitBox(card, card is SmartUrlImage);
             return card;
+        }
+
+        // An entity's colour picker: a row hung from the entity's foot, whatever its size.
+        static void UnderFoot(Component picker)
+        {
+            AppLayers.Place(picker, 0.5f, 0, 300, 36);
+            ((RectTransform)picker.transform).pivot = new Vector2(0.5f, 1);
         }
 
         // The object's collider kept to its rect (what BoxSelection overlaps), and for a sizable entity its four

@@ -126,8 +126,9 @@ namespace Tangle.Player
         }
 
         // The status strip across the panel's top (a remote panel's pulls in its right edge by its label spacing): on its
-        // left the button that opens the status pop-up, under its tooltip naming the Session map's shortcut, beside it the
-        // status line, showing the status text, that clears it.
+        // left the button that opens the status pop-up, under its tooltip target, which holds the Session map's shortcut
+        // (the table's text has no place for it, so the tooltip reads "Set your status"), beside it the status line,
+        // showing the status text, that clears it.
         static void PanelStatus(UserPanelStatus status)
         {
             var strip = (RectTransform)status.transform;

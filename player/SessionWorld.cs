@@ -4,8 +4,8 @@
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
 // each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings; what is clicked
-// (a sticky's delete button and colour toggles, a link card's colour toggles, a room's name, name field, door and
-// edit controls) has an image for the pointer to hit and a place of its own.
+// (a sticky's delete button and colour toggles, a link card's title and address editors and colour toggles, a room's
+// name, name field, door and edit controls) has an image for the pointer to hit and a place of its own.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -73,7 +73,7 @@ namespace Tangle.Player
                 foreach (var picker in root.GetComponentsInChildren<EditEntityColorUI>(true)) Wiring.Set(picker, "paletteToggles", Palette(picker.transform, 36));
                 foreach (var picker in root.GetComponentsInChildren<EditRoomColorUI>(true))
                     Wiring.Set(picker, "roomPaletteToggles", Palette(((GameObject)Wiring.Get(picker, "paletteContainerGameObject")).transform, 50));
-                foreach (var owner in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is StickyEntity || c is SmartUrlLoader || c is SmartUrlInputField))
+                foreach (var owner in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is StickyEntity || c is SmartUrlLoader || c is SmartUrlInputField || c is SmartUrlUI))
                     Stylables(owner);
             }
             return new MonoInstaller[] { installer, urls };
@@ -172,19 +172,53 @@ namespace Tangle.Player
             return entity;
         }
 
-        // A card a link shows as: its background, colliders kept to the card's size (an image card's size can be
-        // changed), and as the sticky's, its colour picker a row of toggles under it, shown while it is edited.
+        // A card a link shows as: its background (a stylable, see Stylables), colliders kept to the card's size (an
+        // image card's size can be changed), the title (in its container) over the link's address, each with its editor
+        // over it (see Editor), and as the sticky's, its colour picker a row of toggles under it, shown while it is edited.
         static SmartUrlUI Card(SmartUrlUI card)
         {
-            var background = Wiring.Child<UnityEngine.UI.Image>(card.transform, "Background");
+            var background = Wiring.Child<Stylable>(card.transform, "Background");
             Underlay(background.transform);
             var edit = (Component)Wiring.Get(card, "smartUrlEditUI");
             Wiring.Stretch(edit);
+            var title = (Component)Wiring.Get(card, "title");
+            var titleContainer = (GameObject)Wiring.Get(card, "titleContainer");
+            title.transform.SetParent(titleContainer.transform, false);
+            Wiring.Stretch(title);
+            Editor(edit, "editTitleUI", titleContainer.transform, title, 0.5f, 1);
+            var link = (Component)Wiring.Get(card, "link");
+            Editor(edit, "editUrlLinkUI", link.transform, link, 0, 0.5f);
             var picker = (Component)Wiring.Get(edit, "editEntityColorUI");
             UnderFoot(picker);
             picker.gameObject.SetActive(false);
             HitBox(card, card is SmartUrlImage);
             return card;
+        }
+
+        // The text (in its holder, across the card from bottom to top, as fractions of its height) with its editor over
+        // it: the editor shows that text, a clear graphic over it takes the pointer (hovering shows the border, which
+        // lets the pointer through; a click opens the text field, hidden in its container until then), and the
+        // placeholder takes the text's place.
+        static void Editor(Component edit, string field, Transform holder, Component text, float bottom, float top)
+        {
+            var editor = (EditSmartUrlContent)Wiring.Get(edit, field);
+            foreach (var t in new[] { holder, editor.transform })
+            {
+                Wiring.Stretch(t);
+                (((RectTransform)t).anchorMin, ((RectTransform)t).anchorMax) = (new Vector2(0, bottom), new Vector2(1, top));
+            }
+            Object.DestroyImmediate(((Component)Wiring.Get(editor, "contentText")).gameObject);
+            Wiring.Set(editor, "contentText", text);
+            var hover = (GameObject)Wiring.Get(editor, "hoverContainer");
+            hover.AddComponent<UnityEngine.UI.Image>().color = Color.clear;
+            var border = (UnityEngine.UI.Image)Wiring.Get(editor, "hoverBorderImage");
+            var placeholder = (TMP_Text)Wiring.Get(editor, "placeholderText");
+            border.raycastTarget = placeholder.raycastTarget = border.enabled = false;
+            var editing = (GameObject)Wiring.Get(editor, "editContainer");
+            var input = (Component)Wiring.Get(editor, "inputField");
+            input.transform.SetParent(editing.transform, false);
+            foreach (var part in new Component[] { hover.transform, border, editing.transform, input, placeholder }) Wiring.Stretch(part);
+            editing.SetActive(false);
         }
 
         // An entity's colour picker: a row hung from the entity's foot, whatever its size.
@@ -218,10 +252,11 @@ namespace Tangle.Player
 
         // Each of the owner's stylables paints its graphic, a background under the owner's other parts, with the
         // colour its style names "normal": its style has no properties of its own and looks it up in the owner's
-        // style component, which the code formats with the design colour ("blue-normal").
+        // style component, which the code formats with the design colour ("blue-normal"). A card's stylables are those
+        // under it, as its installer binds them.
         static void Stylables(Component owner)
         {
-            foreach (var stylable in (Stylable[])Wiring.Get(owner, "stylables"))
+            foreach (var stylable in owner is SmartUrlUI ? owner.GetComponentsInChildren<Stylable>(true) : (Stylable[])Wiring.Get(owner, "stylables"))
             {
                 var background = Wiring.Add<UnityEngine.UI.Image>(stylable.gameObject);
                 Underlay(background.transform);

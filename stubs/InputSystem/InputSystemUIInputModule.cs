@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.InputSystem.UI.InputSystemUIInputModule (Unity Input System): each frame it
 // reads its point/click/scroll actions (by default bound to the mouse), raycasts into the UI, and sends
-// enter/exit, down/up/click (with click counts), drag (as the pointer moves past the drag threshold, or at
-// once where useDragThreshold was turned off) and scroll events.
+// enter/exit, down/up/click (with click counts; a press off the selected object deselects it), drag (as the
+// pointer moves past the drag threshold, or at once where useDragThreshold was turned off) and scroll events.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -83,6 +83,7 @@ namespace UnityEngine.InputSystem.UI
                 p.pointerPressRaycast = p.pointerCurrentRaycast;
                 p.dragging = false;
                 p.useDragThreshold = true;
+                if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != eventSystem.currentSelectedGameObject) eventSystem.SetSelectedGameObject(null, p);
                 var press = ExecuteEvents.ExecuteHierarchy(target, p, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
                 p.clickCount = press == m_LastPress && Time.unscaledTime - p.clickTime < 0.3f ? p.clickCount + 1 : 1;
                 p.clickTime = Time.unscaledTime;

@@ -1,9 +1,9 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro, Unity package): text with onValueChanged (also when set from
-// code, as in TMP), focus through selection (onSelect/onDeselect, Activate/DeactivateInputField, onEndEdit),
-// caret and selection with onTextSelection/onEndTextSelection, and typing through the stand-in hook TypeText,
-// each typed character passing onValidateInput and the character limit; Enter submits single-line fields. The text
-// component shows the text inside the text viewport; the placeholder shows while the text is empty. As in TMP, setting
-// the text component or the line type wraps the text component's words only for a multi-line field.
+// code, as in TMP), focus through selection and a left click (onSelect/onDeselect, Activate/DeactivateInputField,
+// onEndEdit), caret and selection with onTextSelection/onEndTextSelection, and typing through the stand-in hook
+// TypeText, each typed character passing onValidateInput and the character limit; Enter submits single-line fields.
+// The text component shows the text inside the text viewport; the placeholder shows while the text is empty. As in
+// TMP, setting the text component or the line type wraps the text component's words only for a multi-line field.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ILayoutElement
+    public class TMP_InputField : Selectable, ILayoutElement, IPointerClickHandler
     {
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
@@ -125,6 +125,12 @@ namespace TMPro
             base.OnSelect(eventData);
             m_OnSelect.Invoke(m_Text);
             ActivateInputField();
+        }
+
+        // A left click gives the field the keyboard, also when it is still the selected object.
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
         }
 
         public override void OnDeselect(BaseEventData eventData)

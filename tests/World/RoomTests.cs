@@ -12,8 +12,9 @@ using Xunit;
 
 // Job 11 in the player's session (alice) with bob as a second client, with the mouse: a room made by RoomFactory (as
 // RoomToolItem makes it), seen with the lobby after zooming out, is renamed and recoloured in its edit mode (its name
-// clicked), joined and closed through its door (whose tooltip follows), and, once alice is back in the lobby through its door, deleted through
-// its delete button and pop-up; bob sees each change (RoomOperations raising RoomStateChanged for the remote close).
+// clicked), joined and closed through its door (whose tooltip follows), and, once alice is back in the lobby through
+// its door, deleted through its delete button and pop-up; bob sees each change (RoomOperations raising
+// RoomStateChanged for the remote close).
 public class RoomTests
 {
     [Fact]

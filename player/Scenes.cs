@@ -51,9 +51,16 @@ namespace Tangle.Player
                 Wiring.Set(installer, "splash", splash);
                 Context(true, installer);
                 Wiring.Child<TransitionUI>(canvas);
+                // The screen blocker: a clear image over the screen that takes the pointer, hidden until shown, over
+                // what is before it and under the pop-ups and menus after it.
+                var blocker = Wiring.Child<ScreenBlockerUI>(canvas);
+                var cover = (GameObject)Wiring.Get(blocker, "blockerObject");
+                Wiring.Stretch(blocker);
+                Wiring.Stretch(cover.transform);
+                cover.AddComponent<Image>().color = Color.clear;
+                cover.SetActive(false);
                 NotificationLayer.Build(canvas);
                 Wiring.Child<ExitFlowPopupNotifications>(canvas);
-                Wiring.Child<ScreenBlockerUI>(canvas);
                 Wiring.Child<PatcherNotifications>(canvas);
                 AppLayers.Build(canvas, module);
                 Wiring.Add<StartLog>(new GameObject("Start log"));

@@ -4,8 +4,9 @@
 // an entity's own installers (on the root, or on a child context for a room's parts), a colour picker's
 // toggles, the design colours every style maps to, style sizes, texts where the field's type is abstract,
 // each entity's hit graphic and colliders kept to its size, and the stylables' colour bindings; what is clicked
-// (a sticky's delete button and colour toggles, a link card's title and address editors and colour toggles, a room's
-// name, name field, door and edit controls) has an image for the pointer to hit and a place of its own.
+// (a sticky's delete button and colour toggles, a link card's open-link hot spot, title and address editors, hover
+// buttons, colour toggles and a video's play button, a room's name, name field, door and edit controls) has an image
+// for the pointer to hit and a place of its own.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -175,37 +176,95 @@ namespace Tangle.Player
         // A card a link shows as: its background (a stylable, see Stylables), colliders kept to the card's size (an
         // image card's size can be changed), the title (in its container) over the link's address, each with its editor
         // over it (see Editor), and as the sticky's, its colour picker a row of toggles under it, shown while it is edited.
+        // A link card's site icon (or its placeholder) is a small square left of its texts, an image card's picture fills
+        // it. Over them the open-link hot spot: a clear image in its button across the card (BeginEdit lets the pointer
+        // through it to the editors); over that a video card's preview and play button (see Video), and last the hover
+        // buttons (see HoverButtons).
         static SmartUrlUI Card(SmartUrlUI card)
         {
             var background = Wiring.Child<Stylable>(card.transform, "Background");
             Underlay(background.transform);
             var edit = (Component)Wiring.Get(card, "smartUrlEditUI");
             Wiring.Stretch(edit);
+            var left = card is SmartUrlLink ? 0.3f : 0; // room for a link card's icon
             var title = (Component)Wiring.Get(card, "title");
             var titleContainer = (GameObject)Wiring.Get(card, "titleContainer");
             title.transform.SetParent(titleContainer.transform, false);
             Wiring.Stretch(title);
-            Editor(edit, "editTitleUI", titleContainer.transform, title, 0.5f, 1);
+            Editor(edit, "editTitleUI", titleContainer.transform, title, left, 0.5f, 1);
             var link = (Component)Wiring.Get(card, "link");
-            Editor(edit, "editUrlLinkUI", link.transform, link, 0, 0.5f);
+            Editor(edit, "editUrlLinkUI", link.transform, link, left, 0, 0.5f);
             var picker = (Component)Wiring.Get(edit, "editEntityColorUI");
             UnderFoot(picker);
             picker.gameObject.SetActive(false);
+            var open = (Component)Wiring.Get(card, "openUrlButton");
+            var spot = (UnityEngine.UI.Image)Wiring.Get(card, "openUrlHitboxImage");
+            spot.transform.SetParent(open.transform, false);
+            spot.color = Color.clear;
+            Wiring.Stretch(open);
+            Wiring.Stretch(spot);
+            open.transform.SetAsLastSibling();
+            if (card is SmartUrlLink) foreach (var icon in new[] { "icon", "placeholderIconContainer" }) AppLayers.Place(Part(card, icon), left / 2, 0.5f, 24, 24);
+            else if (card is SmartUrlImage) Wiring.Stretch(Part(card, "_urlImage"));
+            else Video((SmartUrlVideo)card);
+            HoverButtons(card);
             HitBox(card, card is SmartUrlImage);
             return card;
         }
 
-        // The text (in its holder, across the card from bottom to top, as fractions of its height) with its editor over
-        // it: the editor shows that text, a clear graphic over it takes the pointer (hovering shows the border, which
-        // lets the pointer through; a click opens the text field, hidden in its container until then), and the
-        // placeholder takes the text's place.
-        static void Editor(Component edit, string field, Transform holder, Component text, float bottom, float top)
+        // A serialized part of a card: a component's, or an object's, transform.
+        static Transform Part(Component card, string field) => Wiring.Get(card, field) is GameObject go ? go.transform : ((Component)Wiring.Get(card, field)).transform;
+
+        // The clip and its preview fill the card, the clip under the hot spot and the preview over it (the preview takes
+        // clicks once the clip plays); the play button, its own object with its canvas group and its image, at the
+        // card's centre over the preview; the external-link image in the top left corner.
+        static void Video(SmartUrlVideo video)
+        {
+            Wiring.Stretch(Part(video, "videoImage"));
+            var preview = Part(video, "videoPreviewImage");
+            Wiring.Stretch(preview);
+            preview.SetAsLastSibling();
+            var play = new GameObject("Play button", typeof(RectTransform), typeof(CanvasGroup));
+            play.transform.SetParent(video.transform, false);
+            AppLayers.Place(play.transform, 0.5f, 0.5f, 40, 40);
+            Wiring.Set(video, "playButtonCanvasGroup", play.GetComponent<CanvasGroup>());
+            var image = Part(video, "playButtonImage");
+            image.SetParent(play.transform, false);
+            Wiring.Stretch(image);
+            AppLayers.Place(Part(video, "externalLinkImage"), 0.12f, 0.88f, 16, 16);
+        }
+
+        // The edit and delete buttons (an image card's delete button in its own base) in their container over the card,
+        // each an image to click in its top right corner, clear of the resize edges' reach; hidden until the card alone
+        // is selected.
+        static void HoverButtons(SmartUrlUI card)
+        {
+            var hover = Part(card, "hoverButtonContainer");
+            hover.SetAsLastSibling();
+            var delete = hover;
+            if (card is SmartUrlImage) (delete = Part(card, "deleteButtonBase")).SetParent(hover, false);
+            foreach (var t in new[] { hover, delete }) Wiring.Stretch(t);
+            foreach (var (field, holder, x) in new[] { ("deleteButton", delete, -20f), ("editButton", hover, -48f) })
+            {
+                var button = Part(card, field);
+                button.SetParent(holder, false);
+                AppLayers.Reachable(button, 1, 1, 24, 24);
+                ((RectTransform)button).anchoredPosition = new Vector2(x, -20);
+            }
+            hover.gameObject.SetActive(false);
+        }
+
+        // The text (in its holder, across the card from left to its right edge and from bottom to top, as fractions of its
+        // size) with its editor over it: the editor shows that text, a clear graphic over it takes the pointer (hovering
+        // shows the border, which lets the pointer through; a click opens the text field, hidden in its container until
+        // then), and the placeholder takes the text's place.
+        static void Editor(Component edit, string field, Transform holder, Component text, float left, float bottom, float top)
         {
             var editor = (EditSmartUrlContent)Wiring.Get(edit, field);
             foreach (var t in new[] { holder, editor.transform })
             {
                 Wiring.Stretch(t);
-                (((RectTransform)t).anchorMin, ((RectTransform)t).anchorMax) = (new Vector2(0, bottom), new Vector2(1, top));
+                (((RectTransform)t).anchorMin, ((RectTransform)t).anchorMax) = (new Vector2(left, bottom), new Vector2(1, top));
             }
             Object.DestroyImmediate(((Component)Wiring.Get(editor, "contentText")).gameObject);
             Wiring.Set(editor, "contentText", text);

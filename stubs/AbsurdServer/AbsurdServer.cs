@@ -292,8 +292,8 @@ namespace JalroLix.AbsurdServer
 
         #region Unfurl
 
-        // Reads the page and answers what it declares (og: tags, else <title>); a page it can't
-        // read gives a plain result with the URL as title.
+        // Reads the page and answers what it declares (og: tags, else <title>); an image answers
+        // itself as its picture; a page it can't read gives a plain result with the URL as title.
         public static async Task<Unfurl> UnfurlURL(Uri baseUri, string authToken, string url, CancellationToken cancellationToken = default)
         {
             await Call(baseUri, authToken, cancellationToken, (s, a) => { });
@@ -304,6 +304,7 @@ namespace JalroLix.AbsurdServer
             {
                 using var response = await Http.GetAsync(url, cancellationToken);
                 string mediaType = response.Content.Headers.ContentType?.MediaType;
+                if (response.IsSuccessStatusCode && mediaType?.StartsWith("image/") == true) unfurl.image.url = url; // an image is its own picture
                 if (!response.IsSuccessStatusCode || (mediaType != "text/html" && mediaType != "application/xhtml+xml")) return unfurl;
                 html = await response.Content.ReadAsStringAsync(cancellationToken);
                 pageUri = response.RequestMessage.RequestUri;

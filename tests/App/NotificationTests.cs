@@ -119,4 +119,43 @@ public class NotificationTests
         Assert.True(EngineLoop.RunUntil(() => shown.IsCompleted));
         Assert.False(left);
     }
+
+    // Jobs 7, 21 and 31 from the program's start: the screen blocker lies behind an open pop-up or settings menu, and a
+    // click beside it closes it and reaches nothing under it: the status pop-up (no status set, the mic as it was under
+    // the click), the leave pop-up (still in the session) and the settings menu; with nothing open, clicks reach the
+    // session again.
+    [Fact]
+    public void AClickBesideAnOpenPopUpOrTheSettingsMenuClosesItAndReachesNothingUnderIt()
+    {
+        AppHarness.Boot();
+        AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        var bar = AppHarness.InView<ControlBar>();
+        var mic = (UnityEngine.UI.Toggle)Wiring.Get(bar, "audioMuteToggle");
+        var muted = mic.isOn;
+        Click((Component)Wiring.Get(bar, "userStatusToggle"));
+        TextInputPopup status = null;
+        Frames.Until(() => status = UnityEngine.Object.FindAnyObjectByType<TextInputPopup>(), "the status pop-up opens");
+        Click((Component)Wiring.Get(status, "textInput"));
+        ((TMPro.TMP_InputField)Wiring.Get(status, "textInput")).TypeText("Out to lunch");
+        ScreenSupport.Click(ScreenSupport.ScreenOf(mic));
+        Frames.Until(() => !status, "the status pop-up closes");
+        Assert.False(((GameObject)Wiring.Get(bar, "userStatusIndicator")).activeInHierarchy);
+        Assert.Equal(muted, mic.isOn);
+
+        var settings = AppHarness.Get<SettingsMenuToggle>();
+        Click(settings);
+        Click(AppHarness.Get<SettingsContextMenu>().transform.Find("Leave"));
+        ActionablePopUp leave = null;
+        Frames.Until(() => leave = UnityEngine.Object.FindAnyObjectByType<ActionablePopUp>(), "the leave pop-up opens");
+        ScreenSupport.Click(new Vector2(200, 540));
+        Frames.Until(() => !leave, "the leave pop-up closes");
+        Assert.IsType<SessionView>(AppHarness.View);
+
+        Click(settings);
+        Assert.True(AppHarness.Get<SettingsContextMenu>().gameObject.activeSelf);
+        ScreenSupport.Click(new Vector2(200, 540));
+        Assert.False(AppHarness.Get<SettingsContextMenu>().gameObject.activeSelf);
+        Click(mic);
+        Assert.NotEqual(muted, mic.isOn);
+    }
 }

@@ -61,15 +61,16 @@ namespace Tangle.Player
         }
 
         // The toggle in the top right corner, its menu of entries below it, and the settings menu in the middle
-        // with its category list on the left and its pages on the right.
+        // with its category list on the left and its pages on the right; each menu's face takes the pointer, so a click
+        // on it off its controls does not reach the screen blocker behind it.
         static void Settings(Transform canvas)
         {
             Place(Clickable<SettingsMenuToggle>(canvas, nameof(SettingsMenuToggle)), 0.97f, 0.95f, 60, 60);
             var entries = Wiring.Child<SettingsContextMenu>(canvas);
-            Place(entries, 0.9f, 0.6f, 240, 400);
+            Reachable(entries, 0.9f, 0.6f, 240, 400);
             entries.gameObject.AddComponent<VerticalLayoutGroup>();
             var settings = Wiring.Child<SettingsMenu>(canvas);
-            Place(settings, 0.5f, 0.5f, 1000, 600);
+            Reachable(settings, 0.5f, 0.5f, 1000, 600);
             var categories = (Transform)Wiring.Get(settings, "categoryContainer");
             Place(categories, 0.12f, 0.5f, 200, 500);
             categories.gameObject.AddComponent<VerticalLayoutGroup>();

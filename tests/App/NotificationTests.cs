@@ -161,24 +161,24 @@ public class NotificationTests
         var entries = AppHarness.Get<SettingsContextMenu>();
         ScreenSupport.Click(ScreenSupport.ScreenOf((Component)Wiring.Get(entries, "emailText")));
         Assert.True(entries.gameObject.activeSelf);
-        AppHarness.ClickAt(entries.transform.Find("General"));
+        Click(entries.transform.Find("General"));
         var menu = AppHarness.Get<Tangle.App.Unity.Settings.SettingsMenu>();
         var wiggle = (UnityEngine.UI.Toggle)Wiring.Get(((Component[])Wiring.Get(menu, "settingsPageUis"))[0], "audioWiggleToggle");
         var wiggling = wiggle.isOn;
-        AppHarness.ClickAt(wiggle);
+        Click(wiggle);
         Assert.NotEqual(wiggling, wiggle.isOn);
         var corners = new Vector3[4];
         ((RectTransform)menu.transform).GetWorldCorners(corners);
         foreach (var category in ((Transform)Wiring.Get(menu, "categoryContainer")).GetComponentsInChildren<Tangle.App.Unity.Settings.SettingsMenuCategory>())
         {
-            AppHarness.ClickAt(category);
+            Click(category);
             ScreenSupport.Click(new Vector2(corners[1].x + 10, corners[1].y - 10));
             Assert.True(menu.gameObject.activeSelf);
         }
-        AppHarness.ClickAt((Component)Wiring.Get(menu, "closeButton"));
+        Click((Component)Wiring.Get(menu, "closeButton"));
         Assert.False(menu.gameObject.activeSelf);
         Click(settings);
-        AppHarness.ClickAt(entries.transform.Find("General"));
+        Click(entries.transform.Find("General"));
         ScreenSupport.Click(ScreenSupport.ScreenOf(mic));
         Assert.False(menu.gameObject.activeSelf);
         Assert.Equal(muted, mic.isOn);

@@ -75,14 +75,16 @@ namespace JalroLix.Core.Unity
     public static T GetComponentOnNextSibling<T>(this Transform self, bool includeInactive) where T : Component
     {
       var parent = self.parent;
+      var roots = parent == null ? self.gameObject.scene.GetRootGameObjects() : null;
+      var count = parent != null ? parent.childCount : roots.Length;
       var start = self.GetSiblingIndex();
       var index = start;
       // Walks forward through the siblings with wrap-around; since index returns to start before
       // the loop ends, self is checked last.
       do
       {
-        index = (index + 1) % parent.childCount;
-        var next = parent.GetChild(index);
+        index = (index + 1) % count;
+        var next = parent != null ? parent.GetChild(index) : roots[index].transform;
 
         // Siblings without T are skipped rather than ending the search.
         if (!next.TryGetComponent<T>(out var nextComp)) continue;
@@ -100,6 +102,8 @@ namespace JalroLix.Core.Unity
     public static T GetComponentOnPreviousSibling<T>(this Transform self, bool includeInactive) where T : Component
     {
       var parent = self.parent;
+      var roots = parent == null ? self.gameObject.scene.GetRootGameObjects() : null;
+      var count = parent != null ? parent.childCount : roots.Length;
       var start = self.GetSiblingIndex();
       var index = start;
       do
@@ -107,8 +111,8 @@ namespace JalroLix.Core.Unity
         // Same walk as the forward search but backward, wrapping from index 0 to the last child.
         index -= 1;
         if (index < 0)
-          index = parent.childCount - 1;
-        var next = parent.GetChild(index);
+          index = count - 1;
+        var next = parent != null ? parent.GetChild(index) : roots[index].transform;
 
         if (!next.TryGetComponent<T>(out var nextComp)) continue;
         if (nextComp.gameObject.activeInHierarchy || includeInactive)

@@ -23,6 +23,13 @@ namespace jalrolix.net {
             }
         }
 
+        protected void OnEnable() {
+            if (model != null) {
+                model.boolValueDidChange -= BoolChanged;
+                model.boolValueDidChange += BoolChanged;
+            }
+        }
+
         protected void OnDisable() {
             if (model != null) {
                 model.boolValueDidChange -= BoolChanged;

@@ -25,6 +25,7 @@ namespace jalrolix.net {
         }
 
         private void ValueDidChange(DoubleModel doubleModel, double value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

@@ -10,6 +10,7 @@ namespace jalrolix.net {
     public sealed class SingleOwnerRealtimeView : MonoBehaviour {
         private RealtimeView realtimeView;
         private bool wasOwnedLastFrame;
+        private bool ownershipRequestPending;
 
         public UnityEvent OnGainedOwnership;
         public UnityEvent OnUpdateWithOwnership;
@@ -17,6 +18,7 @@ namespace jalrolix.net {
 
         private void OnEnable() {
             realtimeView = GetComponent<RealtimeView>();
+            ownershipRequestPending = false;
         }
 
         /// <summary>
@@ -30,9 +32,9 @@ namespace jalrolix.net {
                 if (realtimeView.isOwnedLocallySelf) {
                     ownedLastFrame = true;
                 }
-                else if (realtimeView.isUnownedSelf) {
-                    // Starts a new request every frame the view stays unowned, so several can be
-                    // pending at once.
+                else if (realtimeView.isUnownedSelf && !ownershipRequestPending) {
+                    // Starts a request while the view stays unowned, with at most one pending at once.
+                    ownershipRequestPending = true;
                     StartCoroutine(TempBugFixCoroutine());
                 }
             }
@@ -64,7 +66,10 @@ namespace jalrolix.net {
             yield return null;
             yield return null;
             yield return null;
-            realtimeView.RequestOwnership();
+            ownershipRequestPending = false;
+            if (realtimeView.isUnownedSelf) {
+                realtimeView.RequestOwnership();
+            }
             yield break;
         }
     }

@@ -36,6 +36,13 @@ namespace jalrolix.net {
             OnValueChanged?.Invoke(value);
         }
 
+        protected void OnEnable() {
+            if (model != null) {
+                model.floatValueDidChange -= ValueDidChange;
+                model.floatValueDidChange += ValueDidChange;
+            }
+        }
+
         protected void OnDisable() {
             // No null check, so disabling before a model is assigned throws.
             model.floatValueDidChange -= ValueDidChange;

@@ -34,6 +34,13 @@ namespace jalrolix.net {
             OnValueChanged?.Invoke(value);
         }
 
+        protected void OnEnable() {
+            if (model != null) {
+                model.intValueDidChange -= ValueDidChange;
+                model.intValueDidChange += ValueDidChange;
+            }
+        }
+
         protected void OnDisable() {
             // No null check, so disabling before a model is assigned throws.
             model.intValueDidChange -= ValueDidChange;

@@ -32,6 +32,13 @@ namespace jalrolix.net {
             OnValueChanged?.Invoke(value);
         }
 
+        protected void OnEnable() {
+            if (model != null) {
+                model.uintValueDidChange -= ValueDidChange;
+                model.uintValueDidChange += ValueDidChange;
+            }
+        }
+
         protected void OnDisable() {
             // No null check, so disabling before a model is assigned throws.
             model.uintValueDidChange -= ValueDidChange;

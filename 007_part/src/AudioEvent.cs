@@ -576,7 +576,7 @@ public class AudioEvent : IAudioBehaviour, IAudioRTPCXProvider {
                     playingList.Add(HeadController);
                     // The identity check means a stop from an older head controller does not clear
                     // a newer one.
-                    HeadController.AddEventOnStop((h) => { if(h == HeadController) { playingList.Remove(HeadController); HeadController = null; } } );
+                    HeadController.AddEventOnStop((h) => { playingList.Remove(h); if(h == HeadController) { HeadController = null; } } );
                 }
             }
 
@@ -585,7 +585,7 @@ public class AudioEvent : IAudioBehaviour, IAudioRTPCXProvider {
                 LoopController = AudioManager.Play(loopCue, worldPosition, owner, xProvider, rtpc, followTransform, fadeInOverride: fadeInOverride);
                 if(LoopController) {
                     playingList.Add(LoopController);
-                    LoopController.AddEventOnStop((l) => { if(l == LoopController) { playingList.Remove(LoopController); LoopController = null; } });
+                    LoopController.AddEventOnStop((l) => { playingList.Remove(l); if(l == LoopController) { LoopController = null; } });
                     
                     // If we have a Tail, set up the reference to an event call when the loop fades out
                     if(tailCue) {
@@ -596,7 +596,7 @@ public class AudioEvent : IAudioBehaviour, IAudioRTPCXProvider {
                                 TailController = AudioManager.Play(tailCue, worldPosition, owner, xProvider, rtpc, followTransform);
                                 if(TailController) {
                                     playingList.Add(TailController);
-                                    TailController.AddEventOnStop((t) => { if(t == TailController) { playingList.Remove(TailController); TailController = null; } });
+                                    TailController.AddEventOnStop((t) => { playingList.Remove(t); if(t == TailController) { TailController = null; } });
                                 }
                             }
                             OnLoopFadeOut = null;

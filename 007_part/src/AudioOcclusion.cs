@@ -219,9 +219,8 @@ public sealed class AudioOcclusion : AudioOcclusionBase
 
         //Check if there is anything between the player and the sound source
         float highestOccLvlCenter = 0;
-        // dirToRandomPoint now points from the jittered origin, so this ray's length is only close
-        // to the center distance.
-        int hitCenterCount = Physics.RaycastNonAlloc(ray, _hitCenterInfo, dirToRandomPoint.magnitude, _layer, _detectTrigger);
+        // The center ray uses the source-to-listener distance measured before the sampling loop.
+        int hitCenterCount = Physics.RaycastNonAlloc(ray, _hitCenterInfo, distance, _layer, _detectTrigger);
         for(int j = 0; j < hitCenterCount; j++)
         {
             PhysicMaterial mat = _hitCenterInfo[j].collider.sharedMaterial;

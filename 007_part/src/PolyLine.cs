@@ -157,7 +157,7 @@ public class PolyLine : MonoBehaviour
 
         // t is clamped to keep the result on the segment. For the segment (0,0,0)-(10,0,0), the
         // point (4,3,0) gives t 0.4, so (4,0,0), and (-2,1,0) gives the endpoint (0,0,0).
-        float _t = Mathf.Clamp01(d / m2);
+        float _t = m2 > 0f ? Mathf.Clamp01(d / m2) : 0f;
         return line0 + line1_line0 * _t;
     }
 

@@ -52,7 +52,7 @@ public class TapeDelay : AudioFilterBase
         _lastDelayTime = DelayTime;
 
         // For stereo the ring holds 2^16 = 65536 floats.
-        int stageLen = (int)Math.Pow(_channelCount, STAGE_POWER);
+        int stageLen = (int)Math.Pow(2, STAGE_POWER);
 
         _delayedBuffer = new float[stageLen];
         // Resampled samples per real sample, chosen so the whole ring spans DelayTime seconds. For

@@ -51,6 +51,7 @@ namespace Tangle.App.Streaming.Tencent
         bool previewing = false;
         public bool Previewing() => previewing;
         bool switchingChannel = false;
+        bool joinFailed = false;
 
         public override event Action<string, string> OSAudioFailure
         {
@@ -189,6 +190,7 @@ namespace Tangle.App.Streaming.Tencent
 
             _logger.Info("Entering room: " + this.trtcParams.strRoomId);
             isOnline = false;
+            joinFailed = false;
 
             TencentEngine.eventHandler.JoinChannelSuccess += joinChannelSuccessResponse;
             TencentEngine.eventHandler.SecurityFailure += OnSecurityFailure;
@@ -198,13 +200,16 @@ namespace Tangle.App.Streaming.Tencent
                 await Task.Run(async () =>
                 {
                     this.TRTCCloud.enterRoom(ref trtcParams, TencentEngine.scene);
-                    await UniTask.WaitUntil(() => isOnline, PlayerLoopTiming.Update, cancellationToken);
+                    await UniTask.WaitUntil(() => isOnline || joinFailed, PlayerLoopTiming.Update, cancellationToken);
+                    if (!isOnline)
+                        throw new Exception("Tencent enter room failed.");
                 }, cancellationToken);
             }
             catch (OperationCanceledException)
             {
                 LeaveChannel();
                 OnStreamStateChanged(StreamState.DISCONNECTED, StreamStateChangedReason.SUCCESS);
+                throw;
             }
             catch (Exception)
             {
@@ -238,6 +243,7 @@ namespace Tangle.App.Streaming.Tencent
             else
             {
                 _logger.Error("Tencent Enter Room Unsuccessful. Connection result: " + result);
+                joinFailed = true;
             }
             TencentEngine.eventHandler.JoinChannelSuccess -= OnLocalUserJoined;
         }

@@ -80,6 +80,11 @@ namespace Tangle.App.Streaming.Tencent
             Stopped?.Invoke();
             _eventHandler.RemoteVideoAvailable -= OnRemoteVideoStateChanged;
             _eventHandler.FirstRemoteVideoFrame -= OnFirstRemoteVideoFrame;
+            _tencentConnection.TRTCCloud.setRemoteVideoRenderCallback(_uid.ToString(), TRTCVideoStreamType.TRTCVideoStreamTypeBig, TRTCVideoPixelFormat.TRTCVideoPixelFormat_BGRA32, TRTCVideoBufferType.TRTCVideoBufferType_Buffer, null);
+            _tencentConnection.TRTCCloud.setRemoteVideoRenderCallback(_uid.ToString(), TRTCVideoStreamType.TRTCVideoStreamTypeSub, TRTCVideoPixelFormat.TRTCVideoPixelFormat_BGRA32, TRTCVideoBufferType.TRTCVideoBufferType_Buffer, null);
+            _tencentConnection.TRTCCloud.stopRemoteView(_uid.ToString(), TRTCVideoStreamType.TRTCVideoStreamTypeBig);
+            _tencentConnection.TRTCCloud.stopRemoteView(_uid.ToString(), TRTCVideoStreamType.TRTCVideoStreamTypeSub);
+            _streaming = false;
         }
 
         private void OnFirstRemoteVideoFrame(uint uid, TRTCVideoStreamType streamType, int width, int height)

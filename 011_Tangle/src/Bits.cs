@@ -129,7 +129,9 @@ namespace Tangle
             }
         }
 
-        [JsonProperty("strokes")]
+        // Replaced rather than populated in place, so a remote change reaches the setter instead of
+        // being appended to the current list.
+        [JsonProperty("strokes", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<BrushStroke> Strokes
         {
             get => _strokes;

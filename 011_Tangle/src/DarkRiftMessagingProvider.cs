@@ -84,21 +84,21 @@ namespace Tangle
                 darkRiftClient.Disconnect();
                 tcs.SetCanceled();
             });
-            // Single throws unless the host resolves to exactly one IPv4 address, e.g. a host with
-            // two A records fails here.
+            // First throws only when the host resolves to no IPv4 address; with several, the first
+            // one is used.
             IPAddress darkRiftServerIpAddress = Dns.GetHostAddresses(_tangleEnvironmentSettings.MatchmakerServerUri.Host)
-                .Single(ip => ip.AddressFamily == AddressFamily.InterNetwork);
+                .First(ip => ip.AddressFamily == AddressFamily.InterNetwork);
             darkRiftClient.ConnectInBackground(darkRiftServerIpAddress, _tangleEnvironmentSettings.MatchmakerServerUri.Port, true,
                 (Exception e) =>
                 {
                     registrationHandle.Dispose();
                     if (e != null)
                     {
-                        tcs.SetException(e);
+                        tcs.TrySetException(e);
                         return;
                     }
 
-                    tcs.SetResult(darkRiftClient);
+                    tcs.TrySetResult(darkRiftClient);
                 });
             DarkRiftClient readyClient = await tcs.Task;
 
@@ -191,8 +191,8 @@ namespace Tangle
             uint outgoingRequestId = ++_nextAvailableRequestId;
             requestIdField.Accessor.SetValue(requestPayload, outgoingRequestId);
 
-            // The same instance is merged into for every matching-tag message, so fields from a
-            // non-matching response can linger in the instance that is finally returned.
+            // This instance supplies the expected type; each matching-tag message is decoded into
+            // its own fresh instance.
             TExpectedResponsePayload responsePayload = new TExpectedResponsePayload();
             uint responseRequestId = 0;
             if (!NetworkMessageMaps.TryGetRequestIdFromMessage(responsePayload, ref responseRequestId))
@@ -215,14 +215,14 @@ namespace Tangle
                 {
                     using DarkRiftReader reader = message.GetReader();
                     byte[] bytes = reader.ReadBytes();
-                    // Remember, responsePayload is out of the request's scope, but we still have a handle to it, and C# is nice enough to decorate it as a closure
-                    // so we can continue to reference it, right here.
-                    responsePayload.MergeFrom(bytes);
+                    // Each message is decoded into its own instance, so a foreign response leaves nothing behind.
+                    TExpectedResponsePayload incomingPayload = new TExpectedResponsePayload();
+                    incomingPayload.MergeFrom(bytes);
                     // we have the right message type... but is this the response matching our request?
                     uint incomingRequestId = 0;
                     // Only the id check decides whether this is our response; a tag match alone
                     // isn't enough.
-                    if (!NetworkMessageMaps.TryGetRequestIdFromMessage(responsePayload, ref incomingRequestId))
+                    if (!NetworkMessageMaps.TryGetRequestIdFromMessage(incomingPayload, ref incomingRequestId))
                         return;
 
                     if (outgoingRequestId != incomingRequestId)
@@ -231,7 +231,7 @@ namespace Tangle
 
                     // A second matching response, or a timeout after the result, would make
                     // SetResult or SetCanceled throw.
-                    taskCompletionSource.SetResult(responsePayload);
+                    taskCompletionSource.SetResult(incomingPayload);
                 }
             }
 
@@ -245,6 +245,7 @@ namespace Tangle
                 timeoutTokenSource.Token.Register(() => taskCompletionSource.SetCanceled());
 
             // We want to start listening for responses *BEFORE* we send our request
+            DarkRiftClient requestClient = _darkRiftClient;
             _darkRiftClient.MessageReceived += DarkRiftClient_MessageReceived;
 
             Type outgoingMessageType = requestPayload.GetType();
@@ -274,7 +275,7 @@ namespace Tangle
             finally
             {
                 // Unsubscribes on every path so no stale handler keeps merging later messages.
-                _darkRiftClient.MessageReceived -= DarkRiftClient_MessageReceived;
+                requestClient.MessageReceived -= DarkRiftClient_MessageReceived;
             }
         }
 

@@ -3,8 +3,8 @@ using System.IO;
 namespace Tangle
 {
     /// <summary>
-    /// Path helpers; FileExists counts a directory as existing, so TryGetFileSize on a directory
-    /// path reaches FileInfo.Length.
+    /// Path helpers; FileExists counts a directory as existing, while TryGetFileSize only accepts
+    /// a path naming a file.
     /// </summary>
     public static class FileUtlis
     {
@@ -28,7 +28,7 @@ namespace Tangle
         {
             // On a missing path fileSize is -1 and the result false; callers should check the bool
             // before using the size.
-            if (!FileExists(filePath))
+            if (!File.Exists(filePath))
             {
                 fileSize = -1;
                 return false;
@@ -43,13 +43,11 @@ namespace Tangle
         /// </summary>
         /// <param name="path"></param>
         /// <returns>the file size in megabytes</returns>
-        private static long GetMBFileSizeFromPath(string path)
+        private static float GetMBFileSizeFromPath(string path)
         {
-            // Integer division truncates before the value is widened to float, so any file under
-            // 1024000 bytes reports 0.
             var length = new FileInfo(path).Length;
-            // The divisor is 1024000, not 1048576; a 2048000 byte file reports 2.
-            return length / 1024000;
+            // A megabyte is 1048576 bytes; a 524288 byte file reports 0.5.
+            return length / 1048576f;
         }
     }
 }

@@ -154,6 +154,7 @@ namespace Tangle
         {
             Debug.WriteLine("GetLocalUserCurrentRoom");
 
+            if (_userPanelStateProvider.LocalUserPanel == null) return new NotFound();
             var bitId = _userPanelStateProvider.LocalUserPanel.CurrentRoomId;
             var queryResult = _persistentDataStore.BitCache.GetBitsByIds(new[] { bitId });
 

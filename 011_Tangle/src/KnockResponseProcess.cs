@@ -99,6 +99,8 @@ namespace Tangle
         {
             if (_disposed)
                 throw new ObjectDisposedException("Cannot SetTimedOut, KnockResponseProcess was disposed");
+            if (_taskCompletionSource.Task.IsCompleted)
+                return;
             
             KnockResponse response = new KnockResponse(RemoteKnockRequest.knockingUserId, RemoteKnockRequest.knockRequestId, _localUserId,
                 KnockResponse.ResponseType.TimedOut);

@@ -57,7 +57,8 @@ namespace Tangle
         {
             // Copied to an array because cancelling runs continuations that remove entries from
             // the set during the loop.
-            var pendingRequestsOnDisconnect = _pendingKnockRequestProcesses.ToArray();
+            KnockRequestProcess[] pendingRequestsOnDisconnect;
+            lock (_pendingKnockRequestProcesses) pendingRequestsOnDisconnect = _pendingKnockRequestProcesses.ToArray();
             foreach (var pendingKnockRequestOnDisconnect in pendingRequestsOnDisconnect)
             {
                 if (pendingKnockRequestOnDisconnect == null)
@@ -69,7 +70,7 @@ namespace Tangle
             }
             // Incoming response processes are left here; they end through the lifecycle token or
             // their own timeouts.
-            _pendingKnockRequestProcesses.Clear();
+            lock (_pendingKnockRequestProcesses) _pendingKnockRequestProcesses.Clear();
             
             _messageProvider.MessageReceived -= HandleMessageReceived;
             return Task.CompletedTask;
@@ -83,9 +84,9 @@ namespace Tangle
                 LifecycleCancellationTokenSource.Token);
             // Registration is not disposed, so it lives as long as the caller's token.
             cancellationToken.Register(knockRequestProcess.CancelKnockRequest);
-            _pendingKnockRequestProcesses.Add(knockRequestProcess);
+            lock (_pendingKnockRequestProcesses) _pendingKnockRequestProcesses.Add(knockRequestProcess);
             // Removes the process however it finishes, whether answered, timed out or cancelled.
-            knockRequestProcess.KnockTask.ContinueWith(_ => _pendingKnockRequestProcesses.Remove(knockRequestProcess));
+            knockRequestProcess.KnockTask.ContinueWith(_ => { lock (_pendingKnockRequestProcesses) _pendingKnockRequestProcesses.Remove(knockRequestProcess); });
 
             var jsonMessage = JsonConvert.SerializeObject(knockRequestToSend);
             // Broadcast after the process is registered, so a fast response always finds it
@@ -144,13 +145,16 @@ namespace Tangle
                 knockRequest,
                 _messageProvider,
                 LifecycleCancellationTokenSource.Token);
-            _pendingKnockResponseProcesses.Add(knockResponseProcess);
+            lock (_pendingKnockResponseProcesses) _pendingKnockResponseProcesses.Add(knockResponseProcess);
             
             // Clean up KnockResponseProcess and remove from HashSet
             knockResponseProcess.KnockResponseTask.ContinueWith(knockResponseTask =>
             {
-                _pendingKnockResponseProcesses.Remove(knockResponseProcess);
-                knockResponseProcess.Dispose();
+                lock (_pendingKnockResponseProcesses)
+                {
+                    _pendingKnockResponseProcesses.Remove(knockResponseProcess);
+                    knockResponseProcess.Dispose();
+                }
             }, TaskContinuationOptions.RunContinuationsAsynchronously);
 
             SendKnockResponseEvent(knockResponseProcess);
@@ -163,9 +167,10 @@ namespace Tangle
             try {
                 // SingleOrDefault throws when two pending processes match; the catch rethrows
                 // unchanged.
-                knockRequestProcess = _pendingKnockRequestProcesses.SingleOrDefault(process =>
-                    process.KnockRequest.knockRequestId == knockResponse.knockRequestId &&
-                    process.KnockRequest.knockingUserId == knockResponse.knockingUserId);
+                lock (_pendingKnockRequestProcesses)
+                    knockRequestProcess = _pendingKnockRequestProcesses.SingleOrDefault(process =>
+                        process.KnockRequest.knockRequestId == knockResponse.knockRequestId &&
+                        process.KnockRequest.knockingUserId == knockResponse.knockingUserId);
             } catch (InvalidOperationException) {
                 throw;
             }
@@ -174,27 +179,31 @@ namespace Tangle
             if (knockRequestProcess != null)
             {
                 // Set KnockRequestProcess
-                _pendingKnockRequestProcesses.Remove(knockRequestProcess);
+                lock (_pendingKnockRequestProcesses) _pendingKnockRequestProcesses.Remove(knockRequestProcess);
                 knockRequestProcess.SetResult(knockResponse);
                 return;
             }
             
             KnockResponseProcess knockResponseProcess;
-            try {
-                knockResponseProcess = _pendingKnockResponseProcesses.SingleOrDefault(process => 
-                    process.RemoteKnockRequest.knockingUserId == knockResponse.knockingUserId && 
-                    process.RemoteKnockRequest.knockRequestId == knockResponse.knockRequestId &&
-                    knockResponse.respondingUserId != Context.User.userId);
-            } catch (InvalidOperationException) {
-                throw;
-            }
-
-            if (knockResponseProcess != null)
+            lock (_pendingKnockResponseProcesses)
             {
-                // Throws ObjectDisposedException if this process already ended but had not yet
-                // been removed from the set.
-                knockResponseProcess.SetOtherUserResponded(knockResponse);
-                return;
+                try {
+                    knockResponseProcess = _pendingKnockResponseProcesses.SingleOrDefault(process => 
+                        process.RemoteKnockRequest.knockingUserId == knockResponse.knockingUserId && 
+                        process.RemoteKnockRequest.knockRequestId == knockResponse.knockRequestId &&
+                        !process.KnockResponseTask.IsCompleted &&
+                        knockResponse.respondingUserId != Context.User.userId);
+                } catch (InvalidOperationException) {
+                    throw;
+                }
+
+                if (knockResponseProcess != null)
+                {
+                    // Ended processes are skipped above: they are disposed before their
+                    // continuation removes them from the set.
+                    knockResponseProcess.SetOtherUserResponded(knockResponse);
+                    return;
+                }
             }
         }
     }

@@ -192,11 +192,15 @@ namespace Tangle.PersistentData
             try
             {
                 // LifecycleCancellationTokenSource lets a disconnect cancel the fetch, and that
-                // cancellation is swallowed. Other exceptions escape the async void method.
+                // cancellation is swallowed. Other exceptions are logged.
                 await FetchUpdatedProfilesFromBackend(profileUserIdsThatNeedUpdating, LifecycleCancellationTokenSource.Token);
             }
             catch (OperationCanceledException)
             {
+            }
+            catch (Exception e)
+            {
+                _logger.Error($"Unable to fetch updated member profiles\nReason: {e.Message}");
             }
         }
 
@@ -263,6 +267,10 @@ namespace Tangle.PersistentData
             }
             catch (OperationCanceledException)
             {
+            }
+            catch (Exception e)
+            {
+                _logger.Error($"Unable to fetch member profile\nReason: {e.Message}\nUserId: {userId}");
             }
         }
     }

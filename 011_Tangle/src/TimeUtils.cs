@@ -36,7 +36,7 @@ namespace Tangle
             // Local or Unspecified values are converted first; Unspecified is treated as local by
             // ToUniversalTime.
             dateTime = dateTime.ToUniversalTime();
-            return dateTime.ToString(DotNetFormatString);
+            return dateTime.ToString(DotNetFormatString, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

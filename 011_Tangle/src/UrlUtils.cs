@@ -27,7 +27,7 @@ namespace Tangle
                 // give false.
                 if (scheme.Equals("http://") == scheme.Equals("https://"))
                 {
-                    return url.Replace(scheme, "http://");
+                    return scheme.EndsWith("://") ? url.Replace(scheme, "http://") : "http://" + url;
                 }
             }
             catch

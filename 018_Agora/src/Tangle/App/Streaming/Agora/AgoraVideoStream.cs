@@ -160,8 +160,9 @@ namespace Tangle.App.Streaming.Agora
 						}
 						break;
 					}
-					// Any other decoding reason reports preparing, not started.
-					Prepping?.Invoke();
+					// Any other decoding reason reports started.
+					Started?.Invoke();
+					_streaming = true;
 					break;
 				
 				case REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING:

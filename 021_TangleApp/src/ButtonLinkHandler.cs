@@ -6,8 +6,8 @@ using Zenject;
 using Tangle.App.Services.AudioFX;
 
 /// <summary>
-/// Opens the button's link both from the Button onClick listener and from OnPointerClick, so one
-/// click on a Button can open the link twice.
+/// Opens the button's link from the Button onClick listener; OnPointerClick only plays the click
+/// sound.
 /// </summary>
 public class ButtonLinkHandler : MonoBehaviour, IPointerClickHandler
 {
@@ -55,6 +55,5 @@ public class ButtonLinkHandler : MonoBehaviour, IPointerClickHandler
     {
         // Throws if injection has not run, because _audioFX is only set in Construct.
         _audioFX.Play(AudioKey.CLICK, 1f);
-        OpenLink();
     }
 }

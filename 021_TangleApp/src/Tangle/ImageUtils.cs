@@ -52,9 +52,9 @@ namespace Tangle
             try
             {
                 var rect = new Rect(0, 0, texture.width, texture.height);
-                // Sprite.Create reads the pivot as normalized 0..1; here it is in pixels, e.g. 128
-                // for a 256 px width.
-                var pivot = new Vector2(texture.width * 0.5f, texture.height * 0.5f);
+                // Sprite.Create reads the pivot as normalized 0..1; 0.5 on each axis is the
+                // centre.
+                var pivot = new Vector2(0.5f, 0.5f);
 
                 // 48 pixels per world unit: a 480 px wide image is 10 units wide.
                 return Sprite.Create(texture, rect, pivot, 48f);

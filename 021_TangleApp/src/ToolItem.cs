@@ -74,7 +74,11 @@ public abstract class ToolItem : MonoBehaviour, IDragHandler, IEndDragHandler, I
             icon.anchoredPosition = Vector2.zero;
 
         if (_inputModule)
+        {
             _inputModule.point.ToInputAction().performed -= OnMovedMouseOrFinger;
+            _inputModule.leftClick.ToInputAction().performed -= OnLeftClickedApp;
+            _inputModule.rightClick.ToInputAction().performed -= OnRightClickedApp;
+        }
     }
 
     public void OnDrag(PointerEventData eventData)

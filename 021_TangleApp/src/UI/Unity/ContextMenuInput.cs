@@ -43,9 +43,6 @@ namespace Tangle.App.UI.Unity
         {
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
-            // Waiting until the end of the frame lets the input module finish its raycast before
-            // the result is read.
-            await UniTask.Yield(PlayerLoopTiming.LastPostLateUpdate, _cancellationTokenSource.Token);
             
             // Press and release both arrive here; the press only records where it happened.
             var pressed = ctx.ReadValueAsButton();
@@ -54,6 +51,11 @@ namespace Tangle.App.UI.Unity
                 _pressPoint = inputModule.point.action.ReadValue<Vector2>();
                 return;
             }
+
+            // Waiting until the end of the frame lets the input module finish its raycast before
+            // the result is read.
+            if (await UniTask.Yield(PlayerLoopTiming.LastPostLateUpdate, _cancellationTokenSource.Token)
+                    .SuppressCancellationThrow()) return;
 
             // Raycast result 0 is the topmost UI element under the pointer.
             var result = inputModule.GetLastRaycastResult(0);

@@ -26,6 +26,7 @@ namespace Tangle.App.Unity
         private float offset;
         
         private UnityEngine.UI.Image image;
+        private Material sourceMaterial;
         private IPreferencesProvider _preferences;
         
         [Inject]
@@ -40,7 +41,8 @@ namespace Tangle.App.Unity
             {
                 // Each instance gets its own material copy so one panel's volume and offset never
                 // show on another panel sharing the asset.
-                image.material = Instantiate(image.material);
+                sourceMaterial = image.material;
+                image.material = Instantiate(sourceMaterial);
             }
         }
 
@@ -48,10 +50,10 @@ namespace Tangle.App.Unity
         {
             if (image != null)
             {
-                // Destroys the copy made in OnEnable; nulling it lets the next OnEnable copy from
-                // the default material instead of a destroyed one.
+                // Destroys the copy made in OnEnable; restoring the source lets the next OnEnable
+                // copy from the original material instead of a destroyed one.
                 Destroy(image.material);
-                image.material = null;
+                image.material = sourceMaterial;
             }
         }
 

@@ -108,6 +108,7 @@ namespace Tangle.App.Unity
         {
             if (_reloadingAvatars) return;
             _reloadingAvatars = true;
+            uint? inFlightId = null;
             try
             {
                 while (_dirtyIconIds.Count > 0)
@@ -116,16 +117,23 @@ namespace Tangle.App.Unity
                     // during a render are still picked up by this loop.
                     var dirtyId = _dirtyIconIds.First();
                     _dirtyIconIds.Remove(dirtyId);
+                    inFlightId = dirtyId;
                     await RefreshDirtyAvatarIcon(dirtyId, cancellationToken);
+                    cancellationToken.ThrowIfCancellationRequested();
+                    inFlightId = null;
                 }
             }
             catch (OperationCanceledException)
             {
-                // Ignore, it's just the way of stopping this loop.
+                // It's just the way of stopping this loop; the unfinished id stays dirty.
+                if (inFlightId.HasValue) _dirtyIconIds.Add(inFlightId.Value);
             }
             finally
             {
                 _reloadingAvatars = false;
+                if (cancellationToken.IsCancellationRequested && _currentRefreshCancellationTokenSource != null
+                    && !_currentRefreshCancellationTokenSource.IsCancellationRequested && _dirtyIconIds.Count > 0)
+                    RefreshDirtyAvatarIcons(_currentRefreshCancellationTokenSource.Token).Forget();
             }
         }
 

@@ -38,7 +38,7 @@ namespace Tangle.App.Unity {
 
             foreach (var item in _items) {
                 if (item) item.Teardown();
-                Object.Destroy(item);
+                if (item) Object.Destroy(item.gameObject);
             }
             
             _items.Clear();
@@ -60,9 +60,9 @@ namespace Tangle.App.Unity {
             var subCategories = currentCategory.SubCategories;
             // With at most one subcategory holding at most one group there is nothing to pick, so
             // the row is left empty and hidden.
-            if (subCategories != null 
-                && subCategories.Length <= 1 
-                && subCategories.All(sc => sc.CategoryGroupOrder != null && sc.CategoryGroupOrder.Length <= 1))
+            if (subCategories == null 
+                || (subCategories.Length <= 1 
+                && subCategories.All(sc => sc.CategoryGroupOrder != null && sc.CategoryGroupOrder.Length <= 1)))
                 return;
             
             // The first group of the first subcategory is the one toggle created already on.

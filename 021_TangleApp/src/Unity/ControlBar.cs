@@ -308,12 +308,13 @@ namespace Tangle.App.Unity
         }
 
         /// <summary>
-        /// Only the slider display is clamped to 0..1. The preference stores the raw value, so 1.15
-        /// is saved as 1.15 while the slider shows 1.
+        /// The value is clamped to 0..1 for both the slider display and the preference, so 1.15
+        /// is saved as 1 while the slider shows 1.
         /// </summary>
         void SetEnvironmentalVolume(float environmentalVolume)
         {
-            environmentalVolumeSlider.UpdateVolumeSlider(Mathf.Clamp01(environmentalVolume));
+            environmentalVolume = Mathf.Clamp01(environmentalVolume);
+            environmentalVolumeSlider.UpdateVolumeSlider(environmentalVolume);
             _prefs.EnvironmentalVolume.SetValue(environmentalVolume);
         }
 

@@ -137,8 +137,8 @@ namespace Tangle.App.Unity
             if (_linkedRoom is not null) _linkedRoom.data.ColorChanged -= OnLinkedRoomColorChanged;
 
             _linkedRoom = linkedRoom;
-            // If neither a home room nor a lobby exists this is null and subscribing throws.
-            _linkedRoom.data.ColorChanged += OnLinkedRoomColorChanged;
+            // If neither a home room nor a lobby exists this is null and nothing is subscribed.
+            if (_linkedRoom is not null) _linkedRoom.data.ColorChanged += OnLinkedRoomColorChanged;
         }
 
         private Color GetLinkedRoomColor()
@@ -180,6 +180,8 @@ namespace Tangle.App.Unity
             {
                 throw new Exception("CursorUI: Can't change cursor, object destoryed. Did you forget to Teardown?");
             }
+
+            if (_linkedRoom is null) return;
 
             var roomColor = GetLinkedRoomColor();
             cursorFillGraphic.color = roomColor;

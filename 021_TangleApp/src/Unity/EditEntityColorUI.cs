@@ -50,6 +50,7 @@ namespace Tangle.App.Unity
 		public void BeginEdit(DesignSystemColor initialColor)
 		{
 			_colorBeforeEdit = initialColor;
+			_currentColor = null;
 
 			foreach (DesignColorPaletteToggle toggle in paletteToggles)
 			{

@@ -79,8 +79,9 @@ public class SmartUrlTests
         var typed = (TMP_InputField)Wiring.Get(address, "inputField");
         typed.TypeText(new string('\b', typed.text.Length) + "\n");
         Assert.Equal(site + "plan", card.GetComponentInParent<SmartUrlEntity>().Bit.data.Url); // an empty address is not taken
+        Assert.Equal(site + "plan", typed.text); // and the field holds it again
         AppHarness.ClickAt(Hover(address));
-        typed.TypeText(site + "next\n");
+        typed.TypeText(new string('\b', typed.text.Length) + site + "next\n");
         Frames.Until(() => Seen().Url == site + "next", "bob sees the new address");
         Assert.Equal(2, Application.openedUrls.Count);
 

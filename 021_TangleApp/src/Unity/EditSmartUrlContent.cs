@@ -162,9 +162,8 @@ namespace Tangle.App.Unity
 			else
 			{
 				contentText.enabled = true;
-				// Blank input clears the field; other text is replaced by the value from before
-				// the edit.
-				inputField.text = didSubmitEmptyString ? null : _textBeforeEdit;
+				// Blank input is replaced by the value from before the edit.
+				inputField.text = _textBeforeEdit;
 			}
 		}
 

@@ -98,9 +98,9 @@ namespace Tangle.App.Unity.Entities.Controls
             else if (UnityEngine.Input.GetKey(negativeSelect)) SelectionMode = BoxSelectionMode.Negative;
             else SelectionMode = BoxSelectionMode.Replace;
 
-            // Snapshot of the selection before the drag, used by Negative mode to restore only
-            // items that were selected at the start.
-            _initialSelectables.UnionWith(EntityQueries.Selectable(_entities));
+            // Snapshot of the selection before the drag, used by Additive mode to keep and Negative
+            // mode to restore only items that were selected at the start.
+            _initialSelectables.UnionWith(_entities.Selected());
         }
 
         private void OnDrag(PointerEventData eventData)
@@ -141,7 +141,7 @@ namespace Tangle.App.Unity.Entities.Controls
             }
             else if (SelectionMode == BoxSelectionMode.Additive)
             {
-                foreach (var selectable in selectablesToDeselect)
+                foreach (var selectable in selectablesToDeselect.Except(_initialSelectables))
                     selectable.Deselect();
                 foreach (var selectable in selectablesToSelect)
                     selectable.Select();

@@ -178,7 +178,7 @@ namespace Tangle.App.Unity.Entities.Controls
         private async UniTaskVoid PollInput(CancellationToken cancellationToken)
         {
             // Pans once per frame while a move is active.
-            while (_moving)
+            while (_moving && !cancellationToken.IsCancellationRequested)
             {
                 if (autoPan) AutoPan();
                 await UniTask.Yield();

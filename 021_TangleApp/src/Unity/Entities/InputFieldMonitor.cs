@@ -44,10 +44,12 @@ namespace Tangle.App.Unity.Entities
                                      || _inputField.textComponent.isTextOverflowing);
 
         private bool IsExceedingLineLimit =>
-            _inputField.multiLine && _inputField.textComponent.textInfo.lineCount > _inputField.lineLimit;
+            _inputField.multiLine && _inputField.lineLimit > 0
+                                  && _inputField.textComponent.textInfo.lineCount > _inputField.lineLimit;
 
         private bool IsAtLineLimit =>
-            _inputField.multiLine && (_inputField.textComponent.textInfo.lineCount >= _inputField.lineLimit);
+            _inputField.multiLine && _inputField.lineLimit > 0
+                                  && (_inputField.textComponent.textInfo.lineCount >= _inputField.lineLimit);
 
         private bool IsAtCharacterLimit =>
             _inputField.characterLimit > 0 && (_inputField.text.Length >= _inputField.characterLimit);

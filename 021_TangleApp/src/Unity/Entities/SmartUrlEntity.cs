@@ -47,6 +47,12 @@ namespace Tangle.App.Unity.Entities
         /// the stored unfurl data; cleared when that re-unfurl starts.
         /// </summary>
         private bool _UrlChangeIsLocal = false;
+
+        /// <summary>
+        /// Incremented on every handled URL change so that an older unfurl request finishing late
+        /// does not apply its result.
+        /// </summary>
+        private int _urlChangeVersion = 0;
         
         public override IPositionable Positionable => _positionable;
         public override IMovable Movable => _movable;
@@ -141,6 +147,7 @@ namespace Tangle.App.Unity.Entities
                 ToggleLoaderVisibility(true);
                 
                 var cancelToken = this.GetCancellationTokenOnDestroy();
+                var requestVersion = ++_urlChangeVersion;
                 // The video check reads the stored unfurl data, not the new URL; it is recomputed
                 // from fresh data in the unfurl branch.
                 var isVideoUrl = UnfurlParseUtils.DoesUnfurlContainYoutubeUrl(Bit.data.UnfurlData);
@@ -165,6 +172,10 @@ namespace Tangle.App.Unity.Entities
                     _UrlChangeIsLocal = false;
                     
                     var unfurlResult = await UnfurlParseUtils.UnfurlUrlData(newUrl, _context.User.authToken, _context.TangleEnvironmentSettings.AbsurdServerUri, cancelToken);
+                    
+                    // A newer URL change has started since this request; its result takes over.
+                    if (requestVersion != _urlChangeVersion)
+                        return;
                     
                     try
                     {

@@ -131,11 +131,17 @@ namespace Tangle.App.Unity
             // destroyed once this creation ends.
             if (!_imageLoader) _imageLoader = Instantiate( imageLoaderPrefab, position.AsVector3(), Quaternion.identity );
 
-            var snippetEntity = await TryCreate( _context.ServerInfo.serverId, filePath, dimensions, position, cancellationToken );
-            // The cast turns a null entity, which is returned on handled failures, into false.
-            var success = (bool)snippetEntity;
-            Object.Destroy( _imageLoader );
-            return success;
+            try
+            {
+                var snippetEntity = await TryCreate( _context.ServerInfo.serverId, filePath, dimensions, position, cancellationToken );
+                // The cast turns a null entity, which is returned on handled failures, into false.
+                var success = (bool)snippetEntity;
+                return success;
+            }
+            finally
+            {
+                Object.Destroy( _imageLoader );
+            }
         }
 
         public async UniTask<BitEntity<ImageBitModel>> TryCreate( uint serverId, string filePath, Float2 dimensions,

@@ -66,13 +66,15 @@ namespace Tangle.App.Unity
             var secondActionFirstBinding = secondInputAction.action.bindings[0];
 
             // Only when both first bindings are composite does the first gain " +" and the second
-            // lose leading characters. TrimStart removes any leading characters of the second
-            // string that occur anywhere in the first.
+            // lose leading characters. The second loses its leading text only when it begins with
+            // the first string's text up to and including its first space.
             if (firstActionFirstBinding.isComposite && secondActionFirstBinding.isComposite)
             {
                 var indexOfFirstSpace = firstDisplayString.IndexOf(" ", StringComparison.Ordinal);
+                var sharedPrefix = firstDisplayString.Substring(0, indexOfFirstSpace + 1);
                 firstDisplayString = firstDisplayString.Insert(indexOfFirstSpace, " +");
-                secondDisplayString = secondDisplayString.TrimStart(firstDisplayString.ToCharArray());
+                if (secondDisplayString.StartsWith(sharedPrefix, StringComparison.Ordinal))
+                    secondDisplayString = secondDisplayString.Substring(sharedPrefix.Length);
             }
             
             // Formatting runs after the composite handling, so the opening tag never shifts the

@@ -53,7 +53,8 @@ namespace Tangle.App.Unity
         void HandleKnockRequestProcessBegan(IKnockService knockService, KnockRequestProcess knockRequestProcess)
         {
             var toastData = new DefaultToastData(knockerMessage.GetLocalizedResult(), IToastData.ToastContext.Success);
-            var defaultToast = _notificationSystem.QueueToast<DefaultToastData>(toastData);
+            var notificationSystem = _notificationSystem;
+            var defaultToast = notificationSystem.QueueToast<DefaultToastData>(toastData);
 
             // ExecuteSynchronously runs this on whichever thread completes the knock task, so the
             // toast calls here may run off the main thread.
@@ -69,16 +70,16 @@ namespace Tangle.App.Unity
                         case KnockResponse.ResponseType.EntryApproved:
                             break;
                         case KnockResponse.ResponseType.EntryDenied:
-                            _notificationSystem.QueueToast(new DefaultToastData(knockerDeniedEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
+                            notificationSystem.QueueToast(new DefaultToastData(knockerDeniedEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
                             break;
                         case KnockResponse.ResponseType.TimedOut:
-                            _notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Warning));
+                            notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Warning));
                             break;
                     }
                 }
                 else if (ant.IsCanceled)
                 {
-                    _notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Error));
+                    notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Error));
                 }
                 // Dismiss is guarded so that an error while closing the toast is logged and does
                 // not fault the continuation.
@@ -97,7 +98,8 @@ namespace Tangle.App.Unity
                 new NotificationActionData(knockResponseProcess.AllowEntry, actionButtonAllowEntry.GetLocalizedResult()),
                 new NotificationActionData(knockResponseProcess.DenyEntry, actionButtonDenyEntry.GetLocalizedResult()),
                 knockService.ResponseTimeoutDuration, IToastData.ToastContext.Information);
-            var responseToast = _notificationSystem.QueueToast<ActionableToastData>(toastData);
+            var notificationSystem = _notificationSystem;
+            var responseToast = notificationSystem.QueueToast<ActionableToastData>(toastData);
 
             // Here the task is this user's own answer; the toasts confirm the choice made, while
             // the other handler reports the outcome to the person knocking.
@@ -109,19 +111,19 @@ namespace Tangle.App.Unity
                     switch (response.responseType)
                     {
                         case KnockResponse.ResponseType.EntryApproved:
-                            _notificationSystem.QueueToast(new DefaultToastData(requesterAllowEntry.GetLocalizedResult(), IToastData.ToastContext.Success));
+                            notificationSystem.QueueToast(new DefaultToastData(requesterAllowEntry.GetLocalizedResult(), IToastData.ToastContext.Success));
                             break;
                         case KnockResponse.ResponseType.EntryDenied:
-                            _notificationSystem.QueueToast(new DefaultToastData(requesterDenyEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
+                            notificationSystem.QueueToast(new DefaultToastData(requesterDenyEntry.GetLocalizedResult(), IToastData.ToastContext.Error));
                             break;
                         case KnockResponse.ResponseType.TimedOut:
-                            _notificationSystem.QueueToast(new DefaultToastData(timedOut.GetLocalizedResult(), IToastData.ToastContext.Notice));
+                            notificationSystem.QueueToast(new DefaultToastData(timedOut.GetLocalizedResult(), IToastData.ToastContext.Notice));
                             break;
                     }
                 }
                 else if (ant.IsCanceled)
                 {
-                    _notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Error));
+                    notificationSystem.QueueToast(new DefaultToastData(noAnswer.GetLocalizedResult(), IToastData.ToastContext.Error));
                 }
                 try { responseToast?.Dismiss(); } catch (System.Exception ex) { Debug.LogError(ex); }
             }, TaskContinuationOptions.ExecuteSynchronously);

@@ -97,13 +97,13 @@ namespace Tangle.App.Unity {
                                 useAbstractBit = value.ToString().Contains(_filter, System.StringComparison.OrdinalIgnoreCase);
                             }
                             
-                            if (_bitFoldouts[bitId]) {
+                            if (typeFoldout && _bitFoldouts[bitId]) {
                                 linesAdded++;
                                 _drawQueue.Add(() => DrawField(name, value, 2));
                             }
                         }
                         catch (Exception e) {
-                            if(_bitFoldouts[bitId]) {
+                            if(typeFoldout && _bitFoldouts[bitId]) {
                                 linesAdded++;
                                 _drawQueue.Add(() => DrawField(fi.Name, e.GetType().Name, 2));
                             }

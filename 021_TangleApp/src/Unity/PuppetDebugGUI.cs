@@ -216,7 +216,10 @@ namespace Tangle.App.Unity
                 {
                     _logger.Warning("MemberProfileDirectory notConnected");
                 }
-                displayName = localMemberProfileState.data.DisplayName;
+                else
+                {
+                    displayName = localMemberProfileState.data.DisplayName;
+                }
             }
             
             using (new GUILayout.HorizontalScope())

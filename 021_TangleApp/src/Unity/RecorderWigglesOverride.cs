@@ -30,13 +30,17 @@ namespace Tangle.App.Unity
         float currentVolume;
         float offset;
         Image image;
+        Material originalMaterial;
 
         void OnEnable()
         {
             // Copies the material so the shader values set here do not change the shared material
             // used by other images.
             if (TryGetComponent(out image))
-                image.material = Instantiate(image.material);
+            {
+                originalMaterial = image.material;
+                image.material = Instantiate(originalMaterial);
+            }
         }
 
         void OnDisable()
@@ -45,7 +49,7 @@ namespace Tangle.App.Unity
             {
                 // Destroys the per-instance copy made in OnEnable.
                 Destroy(image.material);
-                image.material = null;
+                image.material = originalMaterial;
             }
         }
 

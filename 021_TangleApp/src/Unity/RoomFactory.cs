@@ -55,11 +55,11 @@ namespace Tangle.App.Unity
             // If the user has no profile, a default one is generated and recorded so a name is
             // always available.
             var getProfileResult = _memberProfileDirectory.GetOrGenerateProfileForUserId( user.userId, out bool requiredDefaultProfileGeneration );
-            // When the directory is not connected this only warns, and userProfile stays unset for
-            // the naming below.
+            // When the directory is not connected this warns and returns without creating a room.
             if ( !getProfileResult.TryPickT0( out var userProfile, out _ ) )
             {
                 _logger.Warning( $"MemberProfileDirectory is not connected" );
+                return null;
             }
 
             if ( requiredDefaultProfileGeneration ) 

@@ -76,6 +76,7 @@ namespace Tangle.App.Unity
     private Input.IFocusable _serverSelectFocusable;
     private IOnlineCountProvider _onlineCountProvider;
     private List<ServerSelectionToggleUI> _serverSelectionItems = new List<ServerSelectionToggleUI>();
+    private int _selectionVersion;
 
 
     [Inject]
@@ -267,8 +268,8 @@ namespace Tangle.App.Unity
     }
 
     private void UpdateJoinButtonInteractable() {
-      // Only the username decides this; capacity is not consulted here.
-      joinServerButton.interactable = IsValidUsername();
+      // Both the username and the selected server's remaining capacity decide this.
+      joinServerButton.interactable = IsValidUsername() && ServerHasRemainingCapacity();
     }
 
     private void HandleLogoutButtonClicked()
@@ -351,19 +352,24 @@ namespace Tangle.App.Unity
     }
 
     /// <summary>
-    /// async void: exceptions are not observed by any caller, and overlapping selections may finish
-    /// out of order.
+    /// async void: exceptions are not observed by any caller, and a selection superseded by a later
+    /// one stops after its current await.
     /// </summary>
     private async void OnServerSelectionChanged()
     {
+      var selectionVersion = ++_selectionVersion;
       var server = GetSelectedServer();
       var cancellationToken = this.GetCancellationTokenOnDestroy();
       var memberProfile = await GetOrGenerateOwnMembershipProfileForServer(server, cancellationToken);
+      if (selectionVersion != _selectionVersion)
+        return;
       userCountView.UpdateViewForServer(server);
 
       var membership = (await _backendProvider
          .GetAllMembershipsForServer(_context.User.authToken, server.serverId, cancellationToken))
                                     .FirstOrDefault(membership => membership.userId == memberProfile.userId);
+      if (selectionVersion != _selectionVersion)
+        return;
       // FirstOrDefault yields a default struct when nothing matches, so the userId comparison
       // detects a missing membership.
       if (membership.userId != memberProfile.userId)
@@ -376,6 +382,8 @@ namespace Tangle.App.Unity
         await _featureSet.SetCurrentMembership(_context.User, membership, cancellationToken);
       }
 
+      if (selectionVersion != _selectionVersion)
+        return;
       await LoadUIForMember(server, memberProfile, cancellationToken);
     }
 

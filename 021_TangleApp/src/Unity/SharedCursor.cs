@@ -72,7 +72,7 @@ namespace Tangle.App.Unity
         private void LateUpdate()
         {
             // Hidden cursors neither publish the local position nor move remote ones.
-            if (!_cursorState.IsVisible) return;
+            if (_cursorState is null || !_cursorState.IsVisible) return;
             
             // The local cursor is driven by the mouse and writes its world position into the
             // shared state; remote cursors only follow that state.

@@ -145,9 +145,11 @@ namespace Tangle.App.Unity
             _currentSmartInputField.cancelButtonClickedEvent.AddListener( () => uiState = InputFieldUIState.Cancel );
             _currentSmartInputField.InputField.ActivateInputField();
             _currentSmartInputField.Setup( roomColor.AsColor() );
-            // If the field is dismissed by a click-off, neither submit nor cancel runs and this
-            // waits until the token is cancelled.
-            await UniTask.WaitUntil( () => uiState != InputFieldUIState.Pending, cancellationToken: cancellationToken );
+            // If the field is dismissed by a click-off, neither submit nor cancel runs, so the wait
+            // also ends once the field has been destroyed.
+            var inputField = _currentSmartInputField;
+            await UniTask.WaitUntil( () => uiState != InputFieldUIState.Pending || inputField == null, cancellationToken: cancellationToken );
+            if ( uiState == InputFieldUIState.Pending ) return false;
 
             // Read the text and position before the field is destroyed below.
             string url = _currentSmartInputField.InputField.text;

@@ -47,7 +47,7 @@ namespace Tangle.App.Unity
             if (!raycastResult.isValid)
             {
                 _lastHoveredGameObject = null;
-                tooltipUI.Hide();
+                CancelCurrentTooltip();
             }
             else
             {

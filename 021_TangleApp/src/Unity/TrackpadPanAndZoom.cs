@@ -129,10 +129,10 @@ namespace Tangle.App.Unity
                 
                 //Zoom out case
                 if (zoom < 1) {
-                    // Makes the scale symmetric. Example: ratio 0.5 becomes -2, so with
-                    // sensitivity 0.075 the delta is +0.15, against -0.075 for ratio 1 (no
+                    // Makes the scale symmetric. Example: ratio 0.5 becomes 0, so with
+                    // sensitivity 0.075 the delta is +0.075, against 0 for ratio 1 (no
                     // change).
-                    zoom = -1 / zoom;
+                    zoom = 2 - 1 / zoom;
                 }
 
                 // NaN comes from 0/0 when the distance and the previous distance are both zero.
@@ -142,7 +142,7 @@ namespace Tangle.App.Unity
                     // trackpad coordinates.
                     var mousePosition = UnityEngine.Input.mousePosition;
                     
-                    _viewport.ZoomToScreen(mousePosition, -zoom * pinchZoomSensitivity, smooth ? smoothTime : 0);
+                    _viewport.ZoomToScreen(mousePosition, -(zoom - 1) * pinchZoomSensitivity, smooth ? smoothTime : 0);
                 }
             }
             else

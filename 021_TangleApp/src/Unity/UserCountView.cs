@@ -42,6 +42,7 @@ namespace Tangle.App.Unity {
       // Detach from the previous server's count so its updates stop driving this view.
       if(_currentOnlineCount != null) {
         _currentOnlineCount.UserCountChanged -= UpdateViewForUserCount;
+        _currentOnlineCount = null;
       }
       UpdateUiVisibilityTo(false, false);
       if(_onlineCountProvider.OnlineCountsByServer.ContainsKey(server)) {

@@ -113,10 +113,10 @@ namespace Tangle.App.Unity
             if (_avatarCustomizationUI.CurrentMembership == null)
                 _logger.Info("avatar ui  current membership is null");
 
-            // The customization UI is reloaded only when it currently holds another member, so
+            // The customization UI is reloaded only when it holds no member or another member, so
             // reopening it for the same user keeps unsaved edits; the token ends the reload if
             // this panel is destroyed.
-            if (_avatarCustomizationUI.CurrentMembership.userId != _context.User.userId)
+            if (_avatarCustomizationUI.CurrentMembership == null || _avatarCustomizationUI.CurrentMembership.userId != _context.User.userId)
             {
                 _avatarCustomizationUI.ReloadForMember(_context.ServerInfo, _memberProfile, false, this.GetCancellationTokenOnDestroy(), _memberProfileSaver);
             }

@@ -54,7 +54,7 @@ namespace Tangle.App
                             // case 1: (.3).2.1 <= 3.2.1
                             result = VersionCheckResult.UpToDate;
                         }
-                        else if (onlineVersion.Revision > currentVersion.Revision && onlineVersion.Minor == currentVersion.Minor)
+                        else if (onlineVersion.Revision > currentVersion.Revision && onlineVersion.Minor == currentVersion.Minor && onlineVersion.Major == currentVersion.Major)
                         {
                             // manual update
                             // case 2: (.3).2.2 > 3.2.0

@@ -51,6 +51,7 @@ namespace Tangle.Avatar.Unity
         private void OnPositionChanged(IAvatarState state, Float3 value)
         {
             _targetPosition = value.AsVector3();
+            if (_targetRotation.Equals(default(Quaternion))) _targetRotation = transform.localRotation;
             // The check stops a second loop from starting; one running loop follows both targets.
             if (!_following) FollowLoop().Forget();
         }
@@ -78,7 +79,7 @@ namespace Tangle.Avatar.Unity
                 t.localRotation = Quaternion.Slerp(t.localRotation, _targetRotation, smoothRotateSpeed * Time.deltaTime);
 
                 // Marks the avatar dirty on every step so the moved transform is picked up.
-                _avatar.SetDirty();
+                _avatar?.SetDirty();
 
                 // sqrMagnitude is squared, so a tolerance of 0.01 means a distance of 0.1 units.
                 var positionMatchesTarget = (t.localPosition - _targetPosition).sqrMagnitude < movementTolerance;

@@ -51,6 +51,7 @@ namespace Tangle.App.Unity
             if (!result.TryPickT0(out var profile, out var notConnectIssue))
             {
                 _logger.Warning("MemberProfileDirectory is not connected");
+                return;
             }
 
             // Copies the saved avatar string exactly as it is stored in the profile.
@@ -65,6 +66,7 @@ namespace Tangle.App.Unity
             if (!getProfileResult.TryPickT0(out var profile, out var notConnectIssue))
             {
                 _logger.Warning("MemberProfileDirectory is not connected");
+                return;
             }
             // Replaces only AvatarData with the clipboard text. The whole profile data is then
             // written back under the profile's userId.

@@ -325,6 +325,7 @@ namespace Tangle.App.Unity
                             if (!result.TryPickT0(out var profile, out var notConnectIssue))
                             {
                                 _logger.Warning("MemberProfileDirector is not connected");
+                                return userId.ToString();
                             }
 
                             return profile.data.DisplayName;

@@ -36,7 +36,7 @@ namespace jalrolix.net {
             }
         }
 
-        protected virtual void BoolChanged(BoolModel boolModel, bool value) { }
+        protected virtual void BoolChanged(BoolModel boolModel, bool value) { valueIsSet = true; }
 
         public bool Value {
             get {

@@ -24,6 +24,7 @@ namespace jalrolix.net {
 
 
         private void ValueDidChange(StringModel stringModel, string value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

@@ -25,6 +25,7 @@ namespace jalrolix.net {
         }
 
         private void ValueDidChange(UintModel uintModel, uint value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

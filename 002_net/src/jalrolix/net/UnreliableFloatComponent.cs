@@ -33,6 +33,7 @@ namespace jalrolix.net {
         /// Forwards both local and remote changes to the UnityEvent.
         /// </summary>
         private void ValueDidChange(UnreliableFloatModel uintModel, float value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

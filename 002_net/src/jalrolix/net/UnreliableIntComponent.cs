@@ -31,6 +31,7 @@ namespace jalrolix.net {
         }
 
         private void ValueDidChange(UnreliableIntModel uintModel, int value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

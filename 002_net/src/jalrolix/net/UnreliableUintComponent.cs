@@ -29,6 +29,7 @@ namespace jalrolix.net {
         /// Forwards every change, local or remote, to the UnityEvent.
         /// </summary>
         private void ValueDidChange(UnreliableUintModel uintModel, uint value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }
 

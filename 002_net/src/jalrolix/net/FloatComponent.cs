@@ -26,7 +26,15 @@ namespace jalrolix.net {
         }
 
         private void ValueDidChange(FloatModel uintModel, float value) {
+            valueIsSet = true;
             OnValueChanged?.Invoke(value);
+        }
+
+        protected void OnEnable() {
+            if (model != null) {
+                model.floatValueDidChange -= ValueDidChange;
+                model.floatValueDidChange += ValueDidChange;
+            }
         }
 
         protected void OnDisable() {

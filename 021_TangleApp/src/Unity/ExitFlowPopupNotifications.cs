@@ -89,7 +89,7 @@ namespace Tangle.App.Unity
             // The time is local (DateTime.Now), not UTC, in day-month-year order, for example
             // "05-03-2024,14:07:09".
             DateTime dt = DateTime.Now;
-            string logoutTimeInUTC = dt.ToString("dd-MM-yyyy,HH:mm:ss");
+            string logoutTimeInUTC = dt.ToString("dd-MM-yyyy,HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             string logentry = _client.Context.User.emailAddress;
             // The logout time is only posted for a user with an email address; either way the
             // login screen loads once the post has finished or failed.

@@ -191,7 +191,7 @@ namespace Tangle.App.Unity
             {
                 // Get the current local time
                 DateTime dt = DateTime.Now;
-                string loginTimeInUTC =dt.ToString("dd-MM-yyyy,HH:mm:ss");
+                string loginTimeInUTC =dt.ToString("dd-MM-yyyy,HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
                 // Create the log data
                 UserLogData logData = new UserLogData

@@ -102,6 +102,7 @@ namespace Tangle.App.Unity  {
 
 			_subCategoryUIs.Clear();
 
+			if (currentCategory.SubCategories == null) return;
 			await currentCategory.SubCategories.Select(subCategoryData => {
 				AvatarSubCategoryUI subCategory = Instantiate(subCategorySeed, subCategorySeed.transform.parent);
 				_subCategoryUIs.Add(subCategory);

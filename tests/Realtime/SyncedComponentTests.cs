@@ -29,9 +29,10 @@ public class SyncedComponentTests
         var first = Client("first");
         var second = Client("second");
         string seen = null;
-        second.text.OnValueChanged.AddListener(value => seen = value);
-        first.text.Value = "hello";
-        Frames.Until(() => seen == "hello", "the second client hears the value");
+        first.text.OnValueChanged.AddListener(value => seen = value);
+        second.text.Value = "hello";
+        Frames.Until(() => seen == "hello", "the first client hears the value");
+        Assert.Equal("hello", first.text.Value); // its model was new, and it reads the value it heard
 
         // Messages travel both ways, also to the client whose models seeded the room.
         second.messages.TransmitMessage("to first");

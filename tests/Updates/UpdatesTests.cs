@@ -109,8 +109,10 @@ public class UpdatesTests
         try
         {
             var container = ToolsSupport.Start(ToolsSupport.NewFolder());
-            ServeVersions("{\"release\": \"1.1.0\"}");
+            ServeVersions("{\"release\": \"0.0.5\"}"); // an older build, though of a higher revision, is no update
             var versionCheck = BindUnityVersionCheck(container);
+            Assert.Equal(VersionCheckResult.UpToDate, Check(versionCheck));
+            ServeVersions("{\"release\": \"1.1.0\"}");
             Assert.Equal(VersionCheckResult.OptionalUpdateAvailable, Check(versionCheck));
             Check(versionCheck);
             Assert.Single(UnityEngine.Object.FindObjectsOfType<ActionableToast>(), t => t.name.EndsWith("(Clone)"));

@@ -64,8 +64,9 @@ public class EntityControlTests
     }
 
     // A sticky placed by a click on the board stays selected when the button comes up and keeps a long text; a click
-    // on the background deselects it, a later click on it and a box dragged around it select it again; a right click
-    // on it lists Delete, which deletes it.
+    // on the background deselects it, a later click on it and a box dragged around it select it again (a box drawn
+    // over it and back off it with Control held leaves it unselected, with Shift held selected); a right click on it
+    // lists Delete, which deletes it.
     [Fact]
     public void AStickyIsHitByClicksAndByABoxDraggedAroundItAndDeletedFromItsMenu()
     {
@@ -93,7 +94,24 @@ public class EntityControlTests
         Assert.True(sticky.Selectable.Selected);
         ScreenSupport.Click(background);
         Assert.False(sticky.Selectable.Selected);
+        void BoxOverItAndBack(KeyCode held)
+        {
+            UnityEngine.Input.SetKey(held, true);
+            ScreenSupport.Point(background);
+            Mouse.current.leftButton.Simulate(1);
+            EngineLoop.RunFrame();
+            ScreenSupport.Point(background + new Vector2(10, 10)); // the drag begins
+            ScreenSupport.Point(at + new Vector2(200, 200));
+            ScreenSupport.Point(background + new Vector2(50, 50));
+            Mouse.current.leftButton.Simulate(0);
+            EngineLoop.RunFrames(2);
+            UnityEngine.Input.SetKey(held, false);
+        }
+        BoxOverItAndBack(KeyCode.LeftControl); // Control removes: the box leaving it brings back only what was selected
+        Assert.False(sticky.Selectable.Selected);
         ScreenSupport.Drag(at - new Vector2(200, 200), at + new Vector2(200, 200), Mouse.current.leftButton);
+        Assert.True(sticky.Selectable.Selected);
+        BoxOverItAndBack(KeyCode.LeftShift); // Shift adds: the box leaving it keeps what was selected before
         Assert.True(sticky.Selectable.Selected);
 
         Until(() => Seen<StickyBitModel>(bob).Length == 1, "bob sees the sticky");

@@ -20,11 +20,12 @@ using static WorldClient;
 // Job 9 in the player's session (alice) with bob as a second client, by the stand-in mouse and typing: the smart-URL
 // tool places its field, which after an empty Enter takes the keyboard again when clicked; the link typed there
 // becomes a link bit, unfurled by the backend from the page's og: tags, shown as a card with the page's title and
-// icon (through the texture cache) beside its texts. A left click on the card opens its address; a right click
-// selects it, shows its edit and delete buttons and lists its menu. From its edit button: the title, hovered (its
-// border shows) and clicked, is typed into twice, the second time left by a click on the address; an emptied address
-// is not taken, a new one is; no click in the edit opens the address. The Green toggle colours the card. Bob gets
-// each change; after the edit a left click opens the address again, and in a new session the card shows its colour.
+// icon (through the texture cache, centred) beside its texts. A left click on the card opens its address; a right
+// click selects it, shows its edit and delete buttons and lists its menu. From its edit button: the title, hovered
+// (its border shows) and clicked, is typed into twice, the second time left by a click on the address; an emptied
+// address is not taken (its field holds it again), a new one is; no click in the edit opens the address. The Green
+// toggle colours the card. Bob gets each change; after the edit a left click opens the address again, and in a new
+// session the card shows its colour.
 public class SmartUrlTests
 {
     const string Page = "<html><head><meta property=\"og:title\" content=\"Team plan\"><meta property=\"og:image\" content=\"/icon.png\"></head></html>";
@@ -51,6 +52,7 @@ public class SmartUrlTests
         Frames.Until(() => Seen()?.Url == site + "plan", "bob sees the link");
         var card = Card(session);
         var icon = (Image)Wiring.Get(card, "icon");
+        Assert.Equal(icon.sprite.rect.size / 2, icon.sprite.pivot); // its picture is centred on it
         Assert.True(Shown(card, icon) > 0);
         Assert.All(new[] { "title", "link" }, text => Assert.True(Area(icon.transform).max.x <= Area(Part(card, text)).min.x)); // left of its texts
         var colours = ((Component)Wiring.Get(card.SmartUrlEditUI, "editEntityColorUI")).gameObject;
@@ -85,7 +87,7 @@ public class SmartUrlTests
         Frames.Until(() => Seen().Url == site + "next", "bob sees the new address");
         Assert.Equal(2, Application.openedUrls.Count);
 
-        Frames.Until(() => card.GetComponent<CanvasGroup>().blocksRaycasts, "the card shows again");
+        Frames.Until(() => card.GetComponent<CanvasGroup>().blocksRaycasts && !card.GetComponentInParent<SmartUrlEntity>().GetComponentInChildren<SmartUrlLoader>().GetComponent<CanvasGroup>().blocksRaycasts, "the card shows again, its loader gone");
         Menu(card, "Edit link");
         AppHarness.ClickAt((Toggle)Wiring.Get(colours.GetComponentsInChildren<DesignColorPaletteToggle>().Single(t => t.name == "Green"), "toggle"));
         Frames.Until(() => Seen().Color.AsColor() == new Color(0, 1, 0), "bob gets the colour");

@@ -1,7 +1,7 @@
 // The assets the code loads by name (Resources, Addressables) that a build would carry. Missing art
-// and sound are blank placeholders; data files ship in the numbered folders and are loaded as text. The string
-// tables (021_TangleApp/StringTables, one JSON object of key and English text per table) are registered as the
-// localization system would load them.
+// and sound are blank placeholders; data files ship beside the code under src/ and are loaded as text. The
+// string tables (src/Tangle/App/StringTables, one JSON object of key and English text per table) are
+// registered as the localization system would load them.
 using System;
 using System.Collections.Generic;
 using System.IO;

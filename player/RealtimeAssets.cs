@@ -1,7 +1,7 @@
 // The assets the realtime and avatar code loads by name that a build would carry: the Resources
 // RealtimeLoadData_* each provider loads (the Realtime root prefab it instantiates into its feature
 // scene, and the app settings given to it), and blank art for every address the shipped avatar data
-// (025_TangleAvatarUnity/Addressables/*.json) or the avatar code's defaults name; the layers they leave
+// (src/Tangle/Avatar/Unity/Addressables/*.json) or the avatar code's defaults name; the layers they leave
 // empty need none; the head shape with its reaction slots (Slots); and the confetti prefab the effects handler loads.
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the user log web service the links "UserLog" and "updatesupportuserlistJsonAPI" name
-// (021_TangleApp/StreamingAssets/env/*.json): an HTTP server on loopback that keeps what is posted in
+// (src/Tangle/App/StreamingAssets/env/*.json): an HTTP server on loopback that keeps what is posted in
 // a folder a user can read. POST /log appends the posted JSON object (a sign-in or log-out time) as a
 // line to userlog.jsonl; POST /supportusers sets the posted {Email, LoginStatus} in supportusers.json
 // (each support user's address and whether they are signed in). A body that is no JSON object, or

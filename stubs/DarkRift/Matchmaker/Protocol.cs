@@ -1,8 +1,9 @@
 // Stand-in for the matchmaker server's side of the client's cursor protocol (the real matchmaker is a
 // separate server program): the DarkRift tags and protobuf field numbers of each message, which must
-// stay equal to the client's (TangleDarkRiftCommon.NetworkMessageTag and 014_Tangle/proto/*.proto), and
-// the protobuf wire format read and written with Google.Protobuf's coded streams, since the stand-ins
-// cannot see the client's generated message classes.
+// stay equal to the client's (TangleDarkRiftCommon.NetworkMessageTag and
+// src/Tangle/ProtocolBuffers/*.proto), and the protobuf wire format read and written with
+// Google.Protobuf's coded streams, since the stand-ins cannot see the client's generated message
+// classes.
 using System.Collections.Generic;
 using System.IO;
 using Google.Protobuf;

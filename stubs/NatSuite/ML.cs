@@ -1,6 +1,6 @@
-// Stand-in for NatML (NatSuite.ML): the model types the debug model data of 009 builds. Inference has no
-// runtime here, so an edge model only keeps the graph bytes and execution flags it was made from. The flags enum
-// (NMLHubFlags) is 009's own, so the constructor takes the pointer to it untyped.
+// Stand-in for NatML (NatSuite.ML): the model types that MLDebugModelData builds. Inference has no runtime
+// here, so an edge model only keeps the graph bytes and execution flags it was made from. The flags enum
+// (NMLHubFlags) is the project's own (NatSuite.ML.Internal), so the constructor takes the pointer to it untyped.
 using System;
 
 namespace NatSuite.ML

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Job 25 through the 007 calls BrisafenAudioFXService makes: initialise from the "audio config"
+// Job 25 through the audio library calls BrisafenAudioFXService makes: initialise from the "audio config"
 // asset, find the key in the global bank, AudioPlayHelper.Play with the caller's volume.
 public class AudioLibraryTests
 {

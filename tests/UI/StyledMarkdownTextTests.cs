@@ -7,7 +7,8 @@ using UnityEngine.EventSystems;
 using Xunit;
 using Text = Tangle.Unity.UI.Text.Text;
 
-// Job 26: a Stylable applies its Style to a component; 028's Text renders markdown, and a click on a link opens its url.
+// Job 26: a Stylable applies its Style to a component; the project's Text (Tangle.Unity.UI.Text) renders markdown,
+// and a click on a link opens its url.
 public class StyledMarkdownTextTests
 {
     // Serialized fields that a scene would hold and the classes expose no other way.

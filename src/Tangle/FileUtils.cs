@@ -6,7 +6,7 @@ namespace Tangle
     /// Path helpers; FileExists counts a directory as existing, while TryGetFileSize only accepts
     /// a path naming a file.
     /// </summary>
-    public static class FileUtlis
+    public static class FileUtils
     {
         /// <summary>
         /// Checks if a file exists at the specified path.

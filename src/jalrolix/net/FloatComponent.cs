@@ -25,7 +25,7 @@ namespace jalrolix.net {
             }
         }
 
-        private void ValueDidChange(FloatModel uintModel, float value) {
+        private void ValueDidChange(FloatModel floatModel, float value) {
             valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }

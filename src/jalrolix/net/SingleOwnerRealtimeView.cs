@@ -35,7 +35,7 @@ namespace jalrolix.net {
                 else if (realtimeView.isUnownedSelf && !ownershipRequestPending) {
                     // Starts a request while the view stays unowned, with at most one pending at once.
                     ownershipRequestPending = true;
-                    StartCoroutine(TempBugFixCoroutine());
+                    StartCoroutine(RequestOwnershipAfterThreeFrames());
                 }
             }
 
@@ -62,7 +62,7 @@ namespace jalrolix.net {
         /// <summary>
         /// Waits three frames before requesting ownership of the unowned view.
         /// </summary>
-        private IEnumerator TempBugFixCoroutine() {
+        private IEnumerator RequestOwnershipAfterThreeFrames() {
             yield return null;
             yield return null;
             yield return null;

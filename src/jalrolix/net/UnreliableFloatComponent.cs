@@ -32,7 +32,7 @@ namespace jalrolix.net {
         /// <summary>
         /// Forwards both local and remote changes to the UnityEvent.
         /// </summary>
-        private void ValueDidChange(UnreliableFloatModel uintModel, float value) {
+        private void ValueDidChange(UnreliableFloatModel floatModel, float value) {
             valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }

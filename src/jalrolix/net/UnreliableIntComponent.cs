@@ -30,7 +30,7 @@ namespace jalrolix.net {
             }
         }
 
-        private void ValueDidChange(UnreliableIntModel uintModel, int value) {
+        private void ValueDidChange(UnreliableIntModel intModel, int value) {
             valueIsSet = true;
             OnValueChanged?.Invoke(value);
         }

@@ -101,12 +101,12 @@ namespace Tangle.App.Unity
 			_focusManager.ReleaseInputFocus(this);
 		}
 
-		private void ReleaseFocus(string a)
+		private void ReleaseFocus(string text)
 		{
 			_focusManager.ReleaseInputFocus(this);
 		}
 
-		private void GetFocus(string a)
+		private void GetFocus(string text)
 		{
 			_focusManager.GetInputFocus(this);
 		}

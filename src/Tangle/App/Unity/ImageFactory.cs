@@ -135,8 +135,7 @@ namespace Tangle.App.Unity
             {
                 var snippetEntity = await TryCreate( _context.ServerInfo.serverId, filePath, dimensions, position, cancellationToken );
                 // The cast turns a null entity, which is returned on handled failures, into false.
-                var success = (bool)snippetEntity;
-                return success;
+                return (bool)snippetEntity;
             }
             finally
             {

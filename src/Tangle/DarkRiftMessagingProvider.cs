@@ -246,7 +246,7 @@ namespace Tangle
 
             // We want to start listening for responses *BEFORE* we send our request
             DarkRiftClient requestClient = _darkRiftClient;
-            _darkRiftClient.MessageReceived += DarkRiftClient_MessageReceived;
+            requestClient.MessageReceived += DarkRiftClient_MessageReceived;
 
             Type outgoingMessageType = requestPayload.GetType();
             NetworkMessageTag outgoingMessageTag = NetworkMessageMaps.GetTagForMessageType(requestPayload.GetType());

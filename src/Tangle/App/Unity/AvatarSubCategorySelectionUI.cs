@@ -37,8 +37,10 @@ namespace Tangle.App.Unity {
         public void Teardown() {
 
             foreach (var item in _items) {
-                if (item) item.Teardown();
-                if (item) Object.Destroy(item.gameObject);
+                if (item) {
+                    item.Teardown();
+                    Object.Destroy(item.gameObject);
+                }
             }
             
             _items.Clear();

@@ -124,6 +124,10 @@ namespace Tangle
 
 			// Step 1: Prepare. A throw counts as a failed result, so the steps below still run.
 			ServiceConnectionResult prepareInternalResult = await ServiceStep.Run(() => PrepareInternal(context, linkedCancellation.Token), _logger);
+			// A Disconnect while PrepareInternal ran released the lifecycle source and waits on the
+			// connect task, so a success that ignored the cancellation still ends as cancelled.
+			if (prepareInternalResult.IsT0 && LifecycleCancellationTokenSource == null)
+				prepareInternalResult = new Cancelled();
 
 			// Any non-success result completes the connect task first, so the Disconnect awaited
 			// next does not wait on it forever.

@@ -1,7 +1,11 @@
 // Job 4: the session connects every service in order and opens its view; a server-side revocation ends it.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Tangle;
+using Tangle.App;
 using Tangle.App.Unity;
 using UnityEngine;
 using Xunit;
@@ -40,5 +44,28 @@ public class SessionTests
         AppHarness.Backend.RevokeToken(user.authToken);
         Time.Skip(61);
         Frames.Until(() => AppHarness.View is LoginView, "login opens");
+    }
+
+    // A service whose prepare step ends when the test says, with a success that ignores its token.
+    class SlowToPrepare : SessionService
+    {
+        public readonly TaskCompletionSource Prepared = new();
+        public SlowToPrepare() : base(new UnityLoggerWrapper(null)) { }
+        protected override async Task<ServiceConnectionResult> PrepareInternal(SessionContext context, CancellationToken cancellationToken)
+        {
+            await Prepared.Task;
+            return new OneOf.Types.Success();
+        }
+    }
+
+    [Fact]
+    public void ADisconnectWhilePreparingEndsTheConnectAsCancelledAndItselfFinishes()
+    {
+        var service = new SlowToPrepare();
+        var connect = service.Connect(new SessionContext(null, default(JalroLix.AbsurdServer.Server), null, Guid.NewGuid()), default);
+        var disconnect = service.Disconnect(new RequestedDisconnect());
+        service.Prepared.SetResult();
+        Assert.True(disconnect.Wait(5000), "the disconnect finishes");
+        Assert.True(connect.Result.IsT1, "the connect ends as cancelled");
     }
 }

@@ -105,6 +105,19 @@ public class AvatarTests
         GUI.SimulateClick("Stoked");
         var hers = panels[context.User.userId].GetComponentInChildren<Avatar>().Reactions.HeadReactions.transform.Find("Stoked").gameObject;
         Frames.Until(() => hers.activeSelf && bob.Get<IAvatarStateProvider>().GetOrGenerateAvatarState(context.User.userId).Reaction == "Stoked", "her reaction plays, and bob sees it");
+
+        // A save the server refuses leaves the customization open.
+        AppHarness.ClickAt((Component)Wiring.Get(panels[context.User.userId].GetComponentInChildren<UserPanelName>(), "button"));
+        Frames.Until(() => ui.gameObject.activeInHierarchy, "her name opens it again");
+        AppHarness.ClickAt((Component)Wiring.Get(ui.GetComponentsInChildren<AvatarSubCategoryUI>().First(s => s.SubCategory?.CategoryID == "Hairstyle")
+            .GetComponentsInChildren<DataSelectionToggle>()[0], "toggle"));
+        var save = (Button)Wiring.Get(ui, "saveButton");
+        Frames.Until(() => save.interactable, "the look changes again");
+        AppHarness.Backend.RevokeToken(context.User.authToken);
+        AppHarness.ClickAt(save);
+        var group = (CanvasGroup)Wiring.Get(ui, "canvasGroup");
+        Frames.Until(() => group.interactable, "the refused save ends");
+        Assert.True(ui.gameObject.activeSelf);
     }
 
     // The grid lists both hairstyles; the second, clicked, changes the look, and the save button stores it.

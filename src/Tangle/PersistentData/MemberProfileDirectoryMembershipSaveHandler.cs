@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using JalroLix.AbsurdServer;
@@ -19,9 +20,10 @@ namespace Tangle.PersistentData
         
         public async Task Save(Server serverInfo, MembershipProfile<MemberProfileData> membershipProfile, CancellationToken cancellationToken)
         {
-            // A failed update yields null inside the directory, so this save completes without
-            // throwing.
-            await _memberProfileDirectory.UpdateMemberProfile(membershipProfile.userId, membershipProfile.data, cancellationToken);
+            // A failed update yields null inside the directory; the save throws then, as the
+            // backend's save handler does, so callers don't take it as saved.
+            if (await _memberProfileDirectory.UpdateMemberProfile(membershipProfile.userId, membershipProfile.data, cancellationToken) == null)
+                throw new ApplicationException("Unable to update member profile");
         }
     }
 }

@@ -67,19 +67,27 @@ public class SignInTests
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectEmailMessage")).alpha == 1, "the unknown email is told");
 
-        // A support user's sign-in status goes to the support user list.
+        // A support user's sign-in status goes to the support user list once the server takes the password.
+        string list = Path.Combine(ServerStore.Folder, "UserLog", "supportusers.json");
+        File.Delete(list);
         email.text = "support@tangle.test";
         AppHarness.Click(login);
         Frames.Until(() => !form.OnlyEmailFieldShown, "the password is asked for");
-        string list = Path.Combine(ServerStore.Folder, "UserLog", "supportusers.json");
-        Frames.Until(() => File.Exists(list) && File.ReadAllText(list).Contains("\"support@tangle.test\": true"), "the support user is listed as signed in");
-        ((TMP_InputField)Wiring.Get(form, "passwordInput")).text = "not-the-password";
+        var password = (TMP_InputField)Wiring.Get(form, "passwordInput");
+        password.text = "not-the-password";
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectPasswordMessage")).alpha == 1, "the wrong password is told");
         Assert.Equal(1, Wiring.Get(AppHarness.ViewContainer.Resolve<LoginTimeout>(), "_incorrectLoginAttempts"));
+        Assert.False(File.Exists(list), "the support user is not listed as signed in");
         // The button beside the email clears it and asks for an email again.
         AppHarness.ClickAt((Button)Wiring.Get(form, "clearUsernameButton"));
         Frames.Until(() => form.OnlyEmailFieldShown && email.text == "", "the email is cleared");
+        email.text = "support@tangle.test";
+        AppHarness.ClickAt(login);
+        Frames.Until(() => !form.OnlyEmailFieldShown, "the password is asked for again");
+        password.text = "support-pass-3";
+        AppHarness.ClickAt(login);
+        Frames.Until(() => File.Exists(list) && File.ReadAllText(list).Contains("\"support@tangle.test\": true"), "the support user is listed as signed in");
 
         // As --login signs in.
         AppHarness.Get<IPreferencesProvider>().Authentication.SetValue("an earlier token");

@@ -345,13 +345,6 @@ namespace Tangle.App.Unity
                 await UniTask.Yield();
             }
 
-            if (emailInput.text.Trim().Contains("support"))
-            {
-                PlayerPrefs.SetString("emailInput", emailInput.text);
-                Debug.Log("playerpref ==== " + PlayerPrefs.GetString("emailInput"));
-                updateSupportUserLoginStatus(emailInput.text.Trim(), true).Forget();
-            }
-
 
 
         }

@@ -162,6 +162,13 @@ namespace Tangle.App.Unity
                 {
                     // The token is saved only when "remember me" is ticked.
                     if (_loginForm.RememberMe) _prefs.Authentication.SetValue(user.authToken);
+                    // A support user is reported as signed in once the server has taken the password.
+                    if (_loginForm.Email.Contains("support"))
+                    {
+                        PlayerPrefs.SetString("emailInput", _loginForm.Email);
+                        Debug.Log("playerpref ==== " + PlayerPrefs.GetString("emailInput"));
+                        _loginForm.updateSupportUserLoginStatus(_loginForm.Email, true).Forget();
+                    }
                     _appViewController.LoadServerSelect(user, CancellationToken.None);
                 },
                 messageException =>

@@ -123,4 +123,29 @@ public class EntityControlTests
         var stored = RealtimeClient.Await(bob.Get<ITangleBackendProvider>().GetAllServerBits(bob.User.authToken, bob.Server.serverId, StickyBitModel.BitType, null, default));
         Assert.Empty(stored.AsT0);
     }
+
+    // Two images placed with the image tool, one lying over the other: a double-click on it selects the one under it too.
+    [Fact]
+    public void ADoubleClickOnAnImageSelectsTheImageItOverlaps()
+    {
+        AppHarness.Boot();
+        var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
+        FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
+        File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
+        var images = session.Resolve<EntityGroup>().OfType<ImageEntity>();
+        foreach (var x in new[] { -100f, 0f })
+        {
+            int placed = images.Count();
+            ScreenSupport.Click(Object.FindObjectOfType<ImageToolItem>()); // arms the tool
+            ScreenSupport.Click(At(x, 50));
+            Until(() => images.Count() == placed + 1 && images.All(i => i.Sizable != null), "an image shows");
+        }
+        ScreenSupport.Click(At(-1000, 50)); // the background
+        Assert.DoesNotContain(images, i => i.Selectable.Selected);
+
+        ScreenSupport.Click(At(-50, 50));
+        Assert.Single(images, i => i.Selectable.Selected);
+        ScreenSupport.Click(At(-50, 50));
+        Assert.All(images, i => Assert.True(i.Selectable.Selected));
+    }
 }

@@ -141,10 +141,10 @@ namespace Tangle.App.Unity.Entities.Controls
 						}
 
 						selectEntity.Select();
-
-						foreach (ISelectable e in underlyingEntities.Deselected())
-							e.Select();
 					}
+
+					foreach (ISelectable e in underlyingEntities.Deselected())
+						e.Select();
 				}
 
 				// Every selected entity is told whether more than one is selected.

@@ -1193,10 +1193,10 @@ public class AudioSourceController : MonoBehaviour, IAudioBehaviour, IAudioRTPCX
         _chainOfVolume.Add(_attenuationVol);
 
         // May be null when no settings volume exists for the group. AudioSettingsVol then reads as
-        // 1.
+        // 1, and the chain leaves it out.
         _audioSettingsVol = AudioManager.GetAudioSettingsVolume(Bus.AudioSettingsGroup);
 
-        _chainOfVolume.Add(_audioSettingsVol);
+        if (_audioSettingsVol != null) _chainOfVolume.Add(_audioSettingsVol);
 
         _chainOfVolume.Add(_bus.BusVolume);
 

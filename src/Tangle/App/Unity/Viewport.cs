@@ -377,12 +377,13 @@ namespace Tangle.App.Unity
         {
             SmoothTime = smoothTime;
 
-            // The instant branch does not freeze, so the next LateUpdate smooths back toward the
-            // old target when SmoothTime is positive.
             if (smoothTime > 0)
                 TargetView = ZoomToWorld(TargetView, worldPoint, delta);
             else
+            {
                 CurrentView = ZoomToWorld(CurrentView, worldPoint, delta);
+                Freeze();
+            }
         }
 
         public void Freeze()

@@ -37,9 +37,9 @@ public class LinkLoader : MonoBehaviour
             // destroys itself before it can start a download.
             instance = this;
             DontDestroyOnLoad(gameObject);
-            // The environment is always Development here, and the _tangleEnvironmentSettings field
-            // is never read.
-            string _environment = EnvironmentType.Development.ToString();
+            // The environment of the _tangleEnvironmentSettings field, or Development while none is
+            // set.
+            string _environment = (_tangleEnvironmentSettings?.EnvironmentType ?? EnvironmentType.Development).ToString();
             StartCoroutine(LoadLinksFromJson(_environment));
         }
         else

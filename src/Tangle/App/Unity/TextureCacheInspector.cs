@@ -14,9 +14,8 @@ using UnityEngine.Profiling;
 namespace Tangle.App.Unity
 {
     /// <summary>
-    /// Registered for UnityTextureCache, so RuntimeInspectorIndex creates this inspector with a
-    /// Ref&lt;T&gt; argument, while SessionDebugInspector passes the service directly; only a
-    /// constructor that accepts the actual argument works.
+    /// Marked for UnityTextureCache; the app's installer creates it with the cache itself, the
+    /// argument RuntimeInspectorIndex also hands an inspector.
     /// </summary>
     [RuntimeInspectorAttribute(typeof(UnityTextureCache))]
     public class TextureCacheInspector : IDisposable

@@ -173,6 +173,9 @@ namespace Tangle
 				
 				// Step 3: Initialize (optional). A throw counts as a failed result.
 				ServiceConnectionResult initializeResult = await ServiceStep.Run(() => InitializeInternal(linkedCancellation.Token), _logger);
+				// As in Prepare: a success after a Disconnect released the lifecycle source is cancelled.
+				if (initializeResult.IsT0 && LifecycleCancellationTokenSource == null)
+					initializeResult = new Cancelled();
 				return await initializeResult.Match<Task<ServiceConnectionResult>>(
 					async initializeSuccess =>
 					{

@@ -46,26 +46,38 @@ public class SessionTests
         Frames.Until(() => AppHarness.View is LoginView, "login opens");
     }
 
-    // A service whose prepare step ends when the test says, with a success that ignores its token.
-    class SlowToPrepare : SessionService
+    // A service whose prepare and initialize steps end when the test says, with successes that ignore their token.
+    class HeldSteps : SessionService
     {
-        public readonly TaskCompletionSource Prepared = new();
-        public SlowToPrepare() : base(new UnityLoggerWrapper(null)) { }
+        public readonly TaskCompletionSource Prepared = new(), Initialized = new();
+        public HeldSteps() : base(new UnityLoggerWrapper(null)) { }
         protected override async Task<ServiceConnectionResult> PrepareInternal(SessionContext context, CancellationToken cancellationToken)
         {
             await Prepared.Task;
             return new OneOf.Types.Success();
         }
+        protected override async Task<ServiceConnectionResult> InitializeInternal(CancellationToken cancellationToken)
+        {
+            await Initialized.Task;
+            return new OneOf.Types.Success();
+        }
     }
 
-    [Fact]
-    public void ADisconnectWhilePreparingEndsTheConnectAsCancelledAndItselfFinishes()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ADisconnectWhileAStepRunsEndsTheConnectAsCancelledAndItselfFinishes(bool whileInitializing)
     {
-        var service = new SlowToPrepare();
+        var service = new HeldSteps();
+        bool connected = false;
+        service.ServiceConnected += _ => connected = true;
         var connect = service.Connect(new SessionContext(null, default(JalroLix.AbsurdServer.Server), null, Guid.NewGuid()), default);
+        if (whileInitializing) service.Prepared.SetResult();
         var disconnect = service.Disconnect(new RequestedDisconnect());
-        service.Prepared.SetResult();
+        service.Prepared.TrySetResult();
+        service.Initialized.SetResult();
         Assert.True(disconnect.Wait(5000), "the disconnect finishes");
         Assert.True(connect.Result.IsT1, "the connect ends as cancelled");
+        Assert.False(connected || service.IsConnected);
     }
 }

@@ -68,6 +68,7 @@ public class SessionTests
     [InlineData(true)]
     public void ADisconnectWhileAStepRunsEndsTheConnectAsCancelledAndItselfFinishes(bool whileInitializing)
     {
+        EngineLoop.Reset();
         var service = new HeldSteps();
         bool connected = false;
         service.ServiceConnected += _ => connected = true;
@@ -76,7 +77,7 @@ public class SessionTests
         var disconnect = service.Disconnect(new RequestedDisconnect());
         service.Prepared.TrySetResult();
         service.Initialized.SetResult();
-        Assert.True(disconnect.Wait(5000), "the disconnect finishes");
+        Frames.Until(() => disconnect.IsCompleted && connect.IsCompleted, "the disconnect and the connect finish");
         Assert.True(connect.Result.IsT1, "the connect ends as cancelled");
         Assert.False(connected || service.IsConnected);
     }

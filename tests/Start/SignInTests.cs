@@ -69,7 +69,9 @@ public class SignInTests
 
         // A support user's sign-in status goes to the support user list once the server takes the password.
         string list = Path.Combine(ServerStore.Folder, "UserLog", "supportusers.json");
+        string log = Path.Combine(ServerStore.Folder, "UserLog", "userlog.jsonl");
         File.Delete(list);
+        File.Delete(log);
         email.text = "support@tangle.test";
         AppHarness.Click(login);
         Frames.Until(() => !form.OnlyEmailFieldShown, "the password is asked for");
@@ -78,7 +80,7 @@ public class SignInTests
         AppHarness.Click(login);
         Frames.Until(() => ((CanvasGroup)Wiring.Get(form, "incorrectPasswordMessage")).alpha == 1, "the wrong password is told");
         Assert.Equal(1, Wiring.Get(AppHarness.ViewContainer.Resolve<LoginTimeout>(), "_incorrectLoginAttempts"));
-        Assert.False(File.Exists(list), "the support user is not listed as signed in");
+        Assert.False(File.Exists(list) || File.Exists(log), "the support user is neither listed nor logged as signed in");
         // The button beside the email clears it and asks for an email again.
         AppHarness.ClickAt((Button)Wiring.Get(form, "clearUsernameButton"));
         Frames.Until(() => form.OnlyEmailFieldShown && email.text == "", "the email is cleared");
@@ -88,6 +90,7 @@ public class SignInTests
         password.text = "support-pass-3";
         AppHarness.ClickAt(login);
         Frames.Until(() => File.Exists(list) && File.ReadAllText(list).Contains("\"support@tangle.test\": true"), "the support user is listed as signed in");
+        Frames.Until(() => File.Exists(log) && File.ReadAllText(log).Contains("\"userEmail\":\"support@tangle.test\""), "and logged");
 
         // As --login signs in.
         AppHarness.Get<IPreferencesProvider>().Authentication.SetValue("an earlier token");

@@ -153,11 +153,9 @@ namespace Tangle.App.Unity
             }
             else
             {
-                // Proceed with login
-                if (ValidatePassword())
-                {
-                    SendUserLogDataAsync().Forget();
-                }
+                // The login belongs to LoginView, which logs the sign-in once the server has taken
+                // the password.
+                ValidatePassword();
             }
         }
 
@@ -185,7 +183,7 @@ namespace Tangle.App.Unity
 
         private bool isEmailValidated = false;
 
-        private async UniTask SendUserLogDataAsync()
+        public async UniTask SendUserLogDataAsync()
         {
             try
             {

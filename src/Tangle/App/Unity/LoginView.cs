@@ -162,6 +162,7 @@ namespace Tangle.App.Unity
                 {
                     // The token is saved only when "remember me" is ticked.
                     if (_loginForm.RememberMe) _prefs.Authentication.SetValue(user.authToken);
+                    _loginForm.SendUserLogDataAsync().Forget();
                     // A support user is reported as signed in once the server has taken the password.
                     if (_loginForm.Email.Contains("support"))
                     {

@@ -29,14 +29,20 @@ public class EntityControlTests
 
     static Bit<T>[] Seen<T>(RealtimeClient bob) where T : IBitModel => bob.Get<PersistentDataStore>().BitCache.GetBits<T>().ToArray();
 
+    // The file the stand-in file browser hands the image tool: a 2x2 PNG.
+    static void PickASquareImage()
+    {
+        FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
+        File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
+    }
+
     [Fact]
     public void AnImageIsSelectedMovedAndResizedSeenByTheOtherClientAndSaved()
     {
         AppHarness.Boot();
         var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
         var bob = RealtimeClient.Join("bob");
-        FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
-        File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
+        PickASquareImage();
         Assert.True(AppSupport.Wait(session.Resolve<ImageFactory>().TryCreateFromFileSelection(new Float3(-100, 50, 0), default)));
         var image = session.Resolve<EntityGroup>().OfType<ImageEntity>().Single();
         Until(() => image.Sizable != null, "the image shows");
@@ -130,8 +136,7 @@ public class EntityControlTests
     {
         AppHarness.Boot();
         var session = AppHarness.SignIn("alice@tangle.test", "alice-pass-1", "Commons");
-        FileBrowser.PickedFile = Path.Combine(Application.persistentDataPath, "square.png");
-        File.WriteAllBytes(FileBrowser.PickedFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEElEQVR42mNgYPj/H4KhDAA/0gf5XBPgQgAAAABJRU5ErkJggg=="));
+        PickASquareImage();
         var images = session.Resolve<EntityGroup>().OfType<ImageEntity>();
         foreach (var x in new[] { -100f, 0f })
         {
